@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "New color presets", menuName = "Shader/Color Preset")]
+public class ColorPresets : ScriptableObject
+{
+    public Color[] colors;
+}

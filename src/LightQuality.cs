@@ -1,0 +1,9 @@
+using UnityEngine;
+using Lanmevia;
+using PlayerPrefsWrapping;
+using Decals;
+
+[ExecuteInEditMode]
+public class LightQuality : MonoBehaviour
+{
+}
