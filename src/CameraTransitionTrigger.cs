@@ -7,7 +7,7 @@ using UnityEngine;
 /// cameras with colliders that handle switching them.
 /// 
 /// Here are the modes we currently support for this script.
-///     - DualSwitchOnEnter means there should be triggers that are on the _outside_ of collections, not the inside.
+///     - EnterExit means there should be triggers that are on the _outside_ of collections, not the inside.
 ///       When a player enters, the camera swaps over to the assigned camera; when the player leaves, the previous
 ///       camera is restored.
 ///       
@@ -106,7 +106,7 @@ public class CameraTransitionTrigger : MonoBehaviour
     public void OnTriggerEnter(Collider other)
     {
         // First time entering
-        if (previousCamera == null && Behaviour == TriggerBehaviour.DualSwitchOnEnter)
+        if (previousCamera == null && Behaviour == TriggerBehaviour.EnterExit)
         {
             SwitchCamera(true);
         }
@@ -119,7 +119,7 @@ public class CameraTransitionTrigger : MonoBehaviour
     private void OnTriggerExit(Collider other)
     {
         // Any collider leaving restores; the colliders are not filtered.
-        if (Behaviour == TriggerBehaviour.DualSwitchOnEnter)
+        if (Behaviour == TriggerBehaviour.EnterExit)
         {
             SwitchPreviousCamera();
         }

@@ -9,6 +9,7 @@ using UnityEngine;
 using FMOD;
 using FMODUnity;
 using ObjectPooling;
+using Debug = UnityEngine.Debug;
 
 
 [RequireComponent(typeof(PlayerRangeChecker))]

@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;
 using UnityEngine.Playables;
+using Lake;
 
 #pragma warning disable IDE0053
 #pragma warning disable S907
@@ -358,7 +359,7 @@ public class CharacterManager : Singleton<CharacterManager>
             // the one campaign named here.
             if (index >= objArray.Length)
             {
-                if (GameManager.CurrentCampaign == Campaign.Summer2021)
+                if (GameManager.CurrentCampaign == Campaign.Classic)
                 {
                     Debug.LogError("Index could not be found in clothing array, use a clothing index that can be found in the Clothes Array");
                 }

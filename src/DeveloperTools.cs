@@ -16,6 +16,7 @@ using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 using DialogueManager = PixelCrushers.DialogueSystem.DialogueManager;
+using Lake;
 
 /// <summary>
 /// IMGUI developer window. It is toggled with Shift+backquote and has tabs for locations, time,

@@ -1,7 +1,6 @@
 using Lanmevia;
 using Lanmevia.Attributes;
 using Lanmevia.CommonExtensions;
-using Lanmevia.Extensions.Reflection;
 using InControl;
 using PixelCrushers.DialogueSystem;
 using System.Collections;
@@ -66,7 +65,7 @@ public class DialogueTrigger : MonoBehaviour
     [Tooltip("Flag to allow object to clean itself up after first use. Note, object will be destroyed.")]
     public bool DestroyAfterUse;
 
-    private const string INPUT_ACTION = nameof(InputManager.Actions.Interact);
+    private const string INPUT_ACTION = nameof(PlayerActions.Interact);
 
     public void ShowDialogue(DialogueTriggerType type)
     {

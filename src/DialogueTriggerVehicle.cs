@@ -64,7 +64,7 @@ public class DialogueTriggerVehicle : MonoBehaviour
     [Tooltip("Flag to allow object to clean itself up after first use. Note, object will be destroyed.")]
     public bool DestroyAfterUse;
 
-    private const string INPUT_ACTION = nameof(InputManager.Actions.Interact);
+    private const string INPUT_ACTION = nameof(PlayerActions.Interact);
 
     public void ShowDialogue(DialogueTriggerType type)
     {

@@ -75,7 +75,7 @@ public static class FMODExtensions
         return hasLoaded;
     }
 
-    public static string GUIDToPath(GUID guid)
+    public static string GUIDToPath(this GUID guid)
     {
         // The lookup result is ignored; on failure the returned path is whatever lookupPath left
         // in it.
@@ -83,7 +83,7 @@ public static class FMODExtensions
         return path;
     }
 
-    public static GUID PathToGUID(string path)
+    public static GUID PathToGUID(this string path)
     {
         RuntimeManager.StudioSystem.lookupID(path, out var id);
         return id;
@@ -103,7 +103,7 @@ public static class FMODExtensions
         emitter.EventInstance.clearHandle();
     }
 
-    public static RESULT[] ReleaseAudio(FMOD.Studio.EventInstance instance, FMOD.Studio.STOP_MODE stopMode = FMOD.Studio.STOP_MODE.ALLOWFADEOUT)
+    public static RESULT[] ReleaseAudio(this FMOD.Studio.EventInstance instance, FMOD.Studio.STOP_MODE stopMode = FMOD.Studio.STOP_MODE.ALLOWFADEOUT)
     {
         if (AudioInstances.Contains(instance))
         {

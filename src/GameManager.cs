@@ -19,6 +19,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq; // Required for LINQ-to-Objects
 using UnityEngine.ResourceManagement.ResourceLocations;
+using Lake;
 
 
 public class GameManager : Singleton<GameManager>
@@ -2264,7 +2265,7 @@ public class GameManager : Singleton<GameManager>
         Invoke(OnGameLoaded);
     }
 
-    public void PauseGame(bool requestedByUser)
+    public void PauseGame(bool requestedByUser = false)
     {
         // The pause is refused while the camera manager is gone, while the app is quitting, while
         // returning to the menu, during a fade, or whenever IsPauseAllowed is false.
@@ -2329,7 +2330,7 @@ public class GameManager : Singleton<GameManager>
         AnalyticsEventDispatcher.InvokeSaveGame(TimeManager.Instance.Timer.GameTime.Day);
     }
 
-    public void UnpauseGame(bool requestedByUser)
+    public void UnpauseGame(bool requestedByUser = false)
     {
         DialogueManager.Instance.Unpause();
 

@@ -2,6 +2,7 @@ using System;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
+using Lanmevia;
 
 [Serializable]
 public class GameTimer

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Cinemachine.Examples;
-using Cinemachine.Utility;
 using UnityEngine;
 
 

@@ -132,7 +132,7 @@ public class GraphicsManager : Singleton<GraphicsManager>
         // This captures the project's shadow distance as a fallback. ApplyQualitySettings, called
         // last, replaces it with the profile's own distance.
         baseShadowDistance = QualitySettings.shadowDistance;
-        int currentQualityLevel = QualityLevels.currentQualityLevel;
+        int currentQualityLevel = (int)QualityLevels.currentQualityLevel;
         // This seeds the value ListenForQualityChange compares against, so the first paused frame
         // does not count as a change.
         m_currentQualityLevel = QualitySettings.GetQualityLevel();

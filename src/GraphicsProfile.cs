@@ -96,7 +96,8 @@ public class GraphicsProfile : ScriptableObject
     {
         Sky,
         SkyTrees,
-        SkyTreesTerrain
+        SkyTreesTerrain,
+        None
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using Lanmevia;
 using UnityEngine;
 using UnityEngine.Playables;
-using Utility;
 
 /// <summary>
 /// Turns the player controller on or off. With UseFirstFrame it applies the change on the first

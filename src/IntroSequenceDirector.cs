@@ -2,7 +2,6 @@ using Lanmevia;
 using PixelCrushers.DialogueSystem.SequencerCommands;
 using UnityEngine;
 using UnityEngine.Playables;
-using Utility;
 
 [RequireComponent(typeof(PlayableDirector))]
 public class IntroSequenceDirector : MonoBehaviour {

@@ -137,13 +137,13 @@ public static class LakeExtensions
     {
         // Relies on InControl's enum order, treating every style between the bounds as that
         // family.
-        if ((int)InputManager.ActiveDevice.DeviceStyle >= (int)InputDeviceStyle.PlayStation2 &&
-            (int)InputManager.ActiveDevice.DeviceStyle <= (int)InputDeviceStyle.PlayStation4)
+        if ((int)InControl.InputManager.ActiveDevice.DeviceStyle >= (int)InputDeviceStyle.PlayStation2 &&
+            (int)InControl.InputManager.ActiveDevice.DeviceStyle <= (int)InputDeviceStyle.PlayStation4)
             return ControllerType.Playstation;
-        else if (InputManager.ActiveDevice.DeviceStyle == InputDeviceStyle.PlayStation5)
+        else if (InControl.InputManager.ActiveDevice.DeviceStyle == InputDeviceStyle.PlayStation5)
             return ControllerType.Playstation;
-        else if ((int)InputManager.ActiveDevice.DeviceStyle >= (int)InputDeviceStyle.Xbox360 &&
-           (int)InputManager.ActiveDevice.DeviceStyle <= (int)InputDeviceStyle.XboxSeriesX)
+        else if ((int)InControl.InputManager.ActiveDevice.DeviceStyle >= (int)InputDeviceStyle.Xbox360 &&
+           (int)InControl.InputManager.ActiveDevice.DeviceStyle <= (int)InputDeviceStyle.XboxSeriesX)
             return ControllerType.Xbox;
 
         // Falls back to joystick names when InControl's style is unrecognised; the first name
@@ -254,7 +254,7 @@ public static class LakeExtensions
     }
 
 
-    public static void SetMinRequiredBindings(this PlayerAction action, int amountKeyboard, int amountDevice)
+    public static void SetMinRequiredBindings(this PlayerAction action, int amountKeyboard = 1, int amountDevice = 1)
     {
         action.MinBindingKeyboard = amountKeyboard;
         action.MinBindingsDevice = amountDevice;
@@ -270,7 +270,7 @@ public static class LakeExtensions
     /// True when both sources are mouse or keyboard, in any mix; false whenever a device source is
     /// involved.
     /// </summary>
-    public static bool IsMouseOrKeyboard(BindingSourceType type, BindingSourceType sourceType)
+    public static bool IsMouseOrKeyboard(this BindingSourceType type, BindingSourceType sourceType)
     {
         if(type == sourceType)
             if(type == BindingSourceType.MouseBindingSource || type == BindingSourceType.KeyBindingSource)

@@ -816,7 +816,7 @@ public class MapController : MonoBehaviour
             if (HideCursorInactivity.HideCursor || !UnityEngine.Cursor.visible)
             {
                 HideCursorInactivity.HideCursor = false;
-                hideCursorInactivity.SetMouseVisible(visiblity: true, forceVisible: false);
+                hideCursorInactivity.SetMouseVisible(visible: true, lockState: false);
             }
         }
     }
@@ -832,7 +832,7 @@ public class MapController : MonoBehaviour
             if (!HideCursorInactivity.HideCursor || UnityEngine.Cursor.visible)
             {
                 HideCursorInactivity.HideCursor = true;
-                hideCursorInactivity.SetMouseVisible(visiblity: false, forceVisible: false);
+                hideCursorInactivity.SetMouseVisible(visible: false, lockState: false);
             }
 
         }

@@ -482,7 +482,7 @@ public class MinimapWaypoint : SimpleSingleton<MinimapWaypoint>
 
             // In the normal campaign only one entry is removed per call, so each delivered mail
             // clears one icon. Other campaigns clear every entry for the address.
-            if (GameManager.CurrentCampaign == Campaign.MailDelivery)
+            if (GameManager.CurrentCampaign == Campaign.Classic)
             {
                 //Normal behaviour.
                 var item = mailtoRemove[0];

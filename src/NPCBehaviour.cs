@@ -5,7 +5,6 @@ using Lanmevia;
 using System;
 using System.Linq;
 using System.Collections;
-using Cinemachine.PostFX;
 using PixelCrushers.DialogueSystem;
 
 /// <summary>
@@ -795,7 +794,7 @@ public class NPCBehaviour : MonoBehaviour
             // && binds tighter than ||, so OverrideConversationState alone is enough, but only
             // while some conversation is active and no custom destination has set
             // shouldOverrideConversationState.
-            if (Singleton<ConversationManager>.Instance.ActiveConversation == ConversationInfo && ConversationState != ConversationState.Idle || OverrideConversationState)
+            if (Singleton<ConversationManager>.Instance.ActiveConversation == ConversationInfo && ConversationState != ConversationState.None || OverrideConversationState)
             {
                 result = true;
             }

@@ -200,9 +200,9 @@ public class NewDayDialogueManager : MonoBehaviour
         // Lori's held objects are cleared first so the book added below is the only one she holds.
         Singleton<CharacterManager>.Instance.ObjectManager.RemoveAllObjectsFromCharacter("Lori Young");
 
-        // Lori's spot depends on the campaign. In any campaign other than Campaign1 or Seasons
+        // Lori's spot depends on the campaign. In any campaign other than Classic or Seasons
         // Greetings, she only has her objects removed and is not moved.
-        if (GameManager.CurrentCampaign == Campaign.Campaign1)
+        if (GameManager.CurrentCampaign == Campaign.Classic)
         {
             Singleton<CharacterManager>.Instance.ObjectManager.AddObjectToCharacter("Lori Book", "Lori Young");
             Singleton<CharacterManager>.Instance.SetAnimation("Lori Young", "ReadingBook", true);
@@ -294,9 +294,9 @@ public class NewDayDialogueManager : MonoBehaviour
             Singleton<TimeManager>.Instance.Load();
             Singleton<TimeManager>.Instance.SetTime(DataManager.CurrentLoad.SaveData.Time.Day, DataManager.CurrentLoad.SaveData.Time.Hour, DataManager.CurrentLoad.SaveData.Time.Minute);
         }
-        else if (GameManager.CurrentCampaign == Campaign.Campaign1)
+        else if (GameManager.CurrentCampaign == Campaign.Classic)
         {
-            // Campaign1 starts on day 2 at 7:00.
+            // Classic starts on day 2 at 7:00.
             Singleton<TimeManager>.Instance.SetTime(2, 7);
         }
         else

@@ -67,7 +67,7 @@ public class PhotoCamera : Singleton<PhotoCamera>
 
     public bool IsAllowedPhotoCam
     {
-        get { return GameManager.CurrentCampaign == Campaign.Main && DialogueManager.instance.isConversationActive == false && GameManager.Instance.playerIsOnFoot && DialogueLua.GetVariable(HAS_FOTO_CAMERA_KEY).AsBool && DialogueLua.GetVariable(CURRENT_FOTO_KEY).AsInt < DialogueLua.GetVariable(MAX_FOTO_KEY).AsInt && PlayerManager.Instance.IsHoldingPackage == false && PlayerManager.Instance.IsHoldingItem == false && GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday && ArcadeInteractable.IsPlayerPlaying == false; }
+        get { return GameManager.CurrentCampaign == Campaign.Classic && DialogueManager.instance.isConversationActive == false && GameManager.Instance.playerIsOnFoot && DialogueLua.GetVariable(HAS_FOTO_CAMERA_KEY).AsBool && DialogueLua.GetVariable(CURRENT_FOTO_KEY).AsInt < DialogueLua.GetVariable(MAX_FOTO_KEY).AsInt && PlayerManager.Instance.IsHoldingPackage == false && PlayerManager.Instance.IsHoldingItem == false && GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday && ArcadeInteractable.IsPlayerPlaying == false; }
     }
 
     #region Constant keys
@@ -141,7 +141,7 @@ public class PhotoCamera : Singleton<PhotoCamera>
 
     private void Update()
     {
-        if(GameManager.CurrentCampaign != Campaign.Main)
+        if(GameManager.CurrentCampaign != Campaign.Classic)
             return;
 
         CheckPhotoCameraTutorial();
@@ -637,7 +637,7 @@ public class PhotoCamera : Singleton<PhotoCamera>
     public void SetPhotoCameraTutorial()
     {
         // Set the tutorial on
-        if(TimeManager.Instance.Timer.GameTime.Day <= 5 && GameManager.CurrentCampaign == Campaign.Main)
+        if(TimeManager.Instance.Timer.GameTime.Day <= 5 && GameManager.CurrentCampaign == Campaign.Classic)
         {
             // Text
             canvasText.text = photoCameraText;

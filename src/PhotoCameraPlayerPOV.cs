@@ -14,7 +14,7 @@ public class PhotoCameraPlayerPOV : MonoBehaviour
     void OnEnable()
     {
         // We need to add this check for it to function on re-entry
-        if(GameManager.CurrentCampaign == Campaign.Main)
+        if(GameManager.CurrentCampaign == Campaign.Classic)
             Singleton<PhotoCamera>.Instance.playerPOV = transform;
     }
 }

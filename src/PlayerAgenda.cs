@@ -7,6 +7,7 @@ using TMPro;
 using PixelCrushers;
 using FMODUnity;
 using PixelCrushers.DialogueSystem;
+using Lanmevia;
 
 [RequireComponent(typeof(Animator))]
 public class PlayerAgenda : Lanmevia.Singleton<PlayerAgenda>

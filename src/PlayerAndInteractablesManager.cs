@@ -22,7 +22,7 @@ public class PlayerAndInteractablesManager : MonoBehaviour
             conversationDelay = 0.0f;
         }
         // Only reacts after more than 0.5 seconds without an active conversation.
-        if (InputManager.ActiveDevice.Action1.WasReleased && conversationDelay > MIN_TIME_FOR_NEXT_CONVERSATION)
+        if (InControl.InputManager.ActiveDevice.Action1.WasReleased && conversationDelay > MIN_TIME_FOR_NEXT_CONVERSATION)
         {
             
 

@@ -18,6 +18,7 @@ using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
+using Lake;
 
 public class PlayerManager : Singleton<PlayerManager>, ISaveLoadHandler {
 

@@ -342,7 +342,7 @@ public class PlayerMovementController : MonoBehaviour {
 
 		// Input is only read during the workday, or during startup in the SeasonsGreetings
 		// campaign; otherwise it stays zero.
-		if (GameManager.Instance.FlowHandler.CurrentState != FlowHandler.State.Workday && !(GameManager.CurrentCampaign == Campaign.SeasonsGreetings && GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.StartUp)) {
+		if (GameManager.Instance.FlowHandler.CurrentState != FlowHandler.State.Workday && !(GameManager.CurrentCampaign == Campaign.SeasonsGreetings && GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Intro)) {
 			return;
 		}
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.Timeline;
-using Campaign = MysteryOf1986.Campaign;
 using Random = UnityEngine.Random;
 
 [Serializable]

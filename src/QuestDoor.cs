@@ -123,7 +123,7 @@ public class QuestDoor : MonoBehaviour
 
 	private void UpdateInteractionText()
 	{
-		if (ActionType == DoorBellActionType.Knock)
+		if (ActionType == DoorBellActionType.KnockOnDoor)
 		{
 			InteractionText = KNOCK_TEXT;
 		}
@@ -214,8 +214,8 @@ public class QuestDoor : MonoBehaviour
 
 					// Resetting first keeps a trigger left set by an earlier press from playing
 					// the animation twice.
-					Singleton<PlayerManager>.Instance.PlayerController.PlayerAnimator.ResetTrigger(ActionType == DoorBellActionType.Knock ? ANIMATION_KEY_KNOCK_ON_DOOR : ANIMATION_KEY_RING_DOORBELL);
-					Singleton<PlayerManager>.Instance.PlayerController.PlayerAnimator.SetTrigger(ActionType == DoorBellActionType.Knock ? ANIMATION_KEY_KNOCK_ON_DOOR : ANIMATION_KEY_RING_DOORBELL);
+					Singleton<PlayerManager>.Instance.PlayerController.PlayerAnimator.ResetTrigger(ActionType == DoorBellActionType.KnockOnDoor ? ANIMATION_KEY_KNOCK_ON_DOOR : ANIMATION_KEY_RING_DOORBELL);
+					Singleton<PlayerManager>.Instance.PlayerController.PlayerAnimator.SetTrigger(ActionType == DoorBellActionType.KnockOnDoor ? ANIMATION_KEY_KNOCK_ON_DOOR : ANIMATION_KEY_RING_DOORBELL);
 
 					// Clears the prompt so the door cannot be rung again while the animation and
 					// conversation are running.
@@ -371,7 +371,7 @@ public class QuestDoor : MonoBehaviour
 		if (QuestLog.GetQuestState(QuestKey) == QuestState.Active)
 		{
 			currentActionState = DoorBellAction.Ring;
-			InteractionText = ActionType == DoorBellActionType.Knock ? KNOCK_TEXT : RING_TEXT;
+			InteractionText = ActionType == DoorBellActionType.KnockOnDoor ? KNOCK_TEXT : RING_TEXT;
 		}
 		else
 		{

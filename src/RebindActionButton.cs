@@ -6,7 +6,6 @@ using PixelCrushers.DialogueSystem.TextMeshProSupport;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using SettingsMenu = Lanmevia.UI.Menu.SettingsMenu;
 
 /// <summary>
 /// One row of the controls screen for a single PlayerAction: owns its RebindSourceButton slots,

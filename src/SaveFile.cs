@@ -6,8 +6,8 @@ using MysteryOf1986;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using Campaign = MysteryOf1986.Campaign;
 using Random = UnityEngine.Random;
+using Lanmevia;
 
 [Serializable]
 public class SaveFile

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using UnityEngine.SceneManagement;
-using PlayerManager = Lanmevia.Singleton<Lake.PlayerManager>;
 using PixelCrushers.DialogueSystem;
 
 using PixelCrushers;

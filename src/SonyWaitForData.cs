@@ -2,7 +2,6 @@ using Lanmevia;
 using UnityEngine;
 
 using UnityEngine.SceneManagement;
-using PlayerManager = Lanmevia.Singleton<Lake.PlayerManager>;
 using PixelCrushers.DialogueSystem;
 
 using PixelCrushers;

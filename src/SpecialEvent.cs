@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MysteryOf1986;
 using PixelCrushers.DialogueSystem;
-using Tools;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Serialization;

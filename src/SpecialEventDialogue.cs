@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
+using Lanmevia;
+using Lake;
 
 /// <summary>
 /// Runs in edit mode only so OnEnable can link the parent SpecialEvent; every runtime step below is
@@ -139,7 +141,7 @@ public class SpecialEventDialogue : MonoBehaviour
         // Opens the conversation with an infinite delay, skipping its run conditions, so the talk
         // waits for player input.
         ConversationHandler.SetDelayInfinite();
-        ConversationHandler.ExecuteFunction(false, dontRunConditionally: true);
+        ConversationHandler.ExecuteFunction(false, forced: true);
 
         // Set the active conversation
         if (ConversationManager.HasInstance)

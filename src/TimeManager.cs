@@ -311,7 +311,7 @@ public class TimeManager : Singleton<TimeManager>, ISaveLoadHandler {
       Singleton<TimeManager>.Instance.Timer.SetCurrentTimeDelta (iDay, iHour, iMinute);
   }
 
-  public void SetTime (double day, double hour, double minute) {
+  public void SetTime (double day, double hour, double minute = 0) {
     var iDay = Convert.ToInt32 (day);
     var iHour = Convert.ToInt32 (hour);
     var iMinute = Convert.ToInt32 (minute);

@@ -7,7 +7,6 @@ using Scripts.NPC;
 using UnityEngine;
 using UnityEngine.Playables;
 using Debug = UnityEngine.Debug;
-using Utility;
 using Object = UnityEngine.Object;
 
 [Serializable]

@@ -15,7 +15,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ObjectPosManager = ObjectPooling.ObjectPosManager;
 using GhostBlasters;
 
 /// <summary>

@@ -7,7 +7,7 @@ using InControl;
 using UnityEngine;
 using static FMODExtensions;
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.DialogueSystem.Lua;
+using static PixelCrushers.DialogueSystem.Lua;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -17,7 +17,7 @@ public class WaterCollisionHandler : RespawnHandler
 
     private void OnTriggerEnter(Collider other)
     {
-        if (GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday || GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.MainGame)
+        if (GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday)
             if (other.gameObject.layer.IsLayerInMask(mask) && !isHandelingCollision)
             {
                 isHandelingCollision = true;

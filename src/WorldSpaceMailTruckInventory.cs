@@ -222,7 +222,7 @@ public class WorldSpaceMailTruckInventory : BasicAudioControllerFMOD
                 PlayOneshot(AudioMoveEventReference, PlayerPrefsWrapper.GetFloat("MasterVolume", 1), Vector3.zero);
             }
 
-            idx = (idx + inc).Clamp(count - 1);
+            idx = Extensions.Clamp(idx + inc, count - 1);
             curMail = Singleton<PlayerManager>.Instance.DeliveryData.MailInTruck[idx];
             selected = idx;
 

@@ -11,6 +11,7 @@ using PixelCrushers.DialogueSystem;
 using Plugins.CommonExtensions.Scripts;
 using UnityEngine;
 using UnityEngine.Events;
+using Lake;
 
 /// <summary>
 /// Switches the player between driving the truck and walking. Walking swaps the driving vehicle for
@@ -581,7 +582,7 @@ public class WorldTransition : MonoBehaviour
     {
         var vehicle = Lanmevia.Singleton<PlayerManager>.Instance.Vehicle.gameObject;
         var size = Vector3.one * Lanmevia.Singleton<PlayerManager>.Instance.SphereCastRadius;
-        if (GameManager.CurrentCampaign == Campaign.DeadMail && Lanmevia.Singleton<TimeManager>.Instance.Timer.GameTime.Day < 2)
+        if (GameManager.CurrentCampaign == Campaign.Classic && Lanmevia.Singleton<TimeManager>.Instance.Timer.GameTime.Day < 2)
             side = Side.Left;
         var castPosition = side == Side.Right ? right : left;
         var exitPosition = side == Side.Right ? rightExit : leftExit;

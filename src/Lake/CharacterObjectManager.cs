@@ -140,7 +140,7 @@ namespace Lake
         /// and only for that one name, which resolves to the player's own Character and registers
         /// it first.
         /// </summary>
-        public void AddObjectToCharacter(string objectName, string characterName, double boneIndex)
+        public void AddObjectToCharacter(string objectName, string characterName, double boneIndex = 0)
         {
             var temp = GetCharacter(characterName);
             if (temp)

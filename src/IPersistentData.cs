@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the data classes that a save file holds.
+/// </summary>
+public interface IPersistentData
+{
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// Calendar months, numbered as in dates.
+/// </summary>
+public enum Month
+{
+    January = 1,
+    February,
+    March,
+    April,
+    May,
+    June,
+    July,
+    August,
+    September,
+    October,
+    November,
+    December
+}
