@@ -707,11 +707,11 @@ public class DataManager
 
     /// <summary>
     /// Reduces a file name or path to the bare save name: the extension and the "-data"/"-meta"
-    /// suffix are stripped. For example "3-x-meta.txt" becomes "\3-x-meta", then "3-x".
+    /// suffix are stripped. For example "3-x-meta.txt" becomes "3-x-meta", then "3-x".
     /// </summary>
     private static string ValidatePath(string dataFileName)
     {
-        dataFileName = Path.GetDirectoryName(dataFileName) + "\\" + Path.GetFileNameWithoutExtension(dataFileName);
+        dataFileName = Path.Combine(Path.GetDirectoryName(dataFileName), Path.GetFileNameWithoutExtension(dataFileName));
         if (dataFileName.Contains(NAME_DATA))
         {
             dataFileName = dataFileName.Replace(NAME_DATA, "");
@@ -1085,12 +1085,12 @@ public class DataManager
     #region GlobalData
 
     /// <summary>
-    /// Rebuilds the path as directory, backslash and file name. When there is no directory, the
+    /// Rebuilds the path as directory, separator and file name. When there is no directory, any
     /// leading backslash and any others are removed.
     /// </summary>
     private static string ValidateGlobalPath(string dataFileName)
     {
-        dataFileName = Path.GetDirectoryName(dataFileName) + "\\" + Path.GetFileName(dataFileName);
+        dataFileName = Path.Combine(Path.GetDirectoryName(dataFileName), Path.GetFileName(dataFileName));
         if (dataFileName.StartsWith("\\"))
         {
             dataFileName = dataFileName.Replace("\\", "");

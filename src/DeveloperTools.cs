@@ -240,6 +240,15 @@ public class DeveloperTools : MonoBehaviour
 		// without a reference to this component.
 		DisplayWindow = displayWindow;
 	}
+
+	private void OnGUI()
+	{
+		if (!displayWindow)
+			return;
+		UpdateMouseDelta();
+		ResizeWindow();
+		windowRect = GUILayout.Window(0, windowRect, DrawWindow, windowTitle);
+	}
 	
 	private void ToggleUI(bool enabled)
 	{

@@ -1,3 +1,8 @@
+// Boot, platform and the save list (issue 11, A1–A4) through the start program's scenes.
+using System.IO;
+using System.Linq;
+using FMODUnity;
+using PlatformFunc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -15,5 +20,61 @@ public class BootTests : GameTest
         MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
         Assert.False(menu.ContinueGameButton.gameObject.activeSelf);
         Assert.False(menu.LoadGameButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PlatformIsInitialisedOnceAndASecondPlatformHandlerGoes()
+    {
+        Assert.True(Scenes.ReachMainMenu());
+        PlatformHandler first = Object.FindObjectOfType<PlatformHandler>();
+
+        GameObject second = new GameObject("PlatformHandler (2)");
+        second.AddComponent<PlatformHandler>();
+        Engine.Step();
+
+        Assert.True(second == null);
+        Assert.Same(first, Object.FindObjectOfType<PlatformHandler>());
+        Assert.True(PlatformFunctionality.Initialized);
+        Assert.True(PlatformFunctionality.Instance.ActivePlatform.Storage.IsPrepared);
+    }
+
+    [Fact]
+    public void SavesInTheDataFolderAreListedAndTheMenuShowsContinueAndLoadLeavingOutOldVersions()
+    {
+        WriteASaveInTheWorld();
+        string saves = Path.Combine(DataPath, "lake", "saves");
+        var old = new SaveData("100", 2, "old") { SaveSystemVersion = "0.05" };
+        File.WriteAllText(Path.Combine(saves, old.Name + "-meta.txt"), JsonUtility.ToJson(old));
+        File.WriteAllText(Path.Combine(saves, old.Name + "-data.txt"), JsonUtility.ToJson(new GameData()));
+        Engine.Reset();
+        Scenes.Register();
+
+        Assert.True(Scenes.ReachMainMenu());
+
+        Assert.Single(DataManager.cachedSaves);
+        Assert.Equal(1, DataManager.cachedSaves[0].SaveData.SaveSlot);
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        Assert.True(menu.ContinueGameButton.gameObject.activeSelf);
+        Assert.True(menu.LoadGameButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheMenuLoadsTheSelectedCampaignsBanksOnly()
+    {
+        Assert.True(Scenes.ReachMainMenu());
+
+        Assert.True(RuntimeManager.HasBankLoaded("Master"));
+        Assert.True(RuntimeManager.HasBankLoaded("Classic"));
+        Assert.False(RuntimeManager.HasBankLoaded("Segr"));
+    }
+
+    private static void WriteASaveInTheWorld()
+    {
+        Assert.True(Scenes.LoadWorld());
+        GameManager.Instance.EnablePlayerPostIntro();
+        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
+        Engine.Step();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
     }
 }

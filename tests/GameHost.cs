@@ -1,6 +1,12 @@
-// Test helper: a fresh engine, an empty data folder and the start program's scenes for each test.
+// Test helper: a fresh engine, the game's and the stand-ins' static state as before the first
+// test, an empty data folder and the start program's scenes for each test.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -13,15 +19,95 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Engine.Reset();
+        StaticState.Restore();
         DataPath = Path.Combine(Path.GetTempPath(), "lake-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
         PlayerPrefs.Reload();
         Scenes.Register();
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         Engine.Reset();
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
+    }
+}
+
+/// <summary>
+/// Records every static field of the game and the stand-ins before the first test, and puts those
+/// values back before each later one, so no test sees what an earlier one left: flags such as
+/// applicationIsQuitting, cached lists, event subscribers of destroyed objects.
+/// </summary>
+internal static class StaticState
+{
+    private static List<(FieldInfo field, object value)> snapshot;
+
+    public static void Restore()
+    {
+        if (snapshot == null)
+        {
+            snapshot = Fields().Select(field => (field, Copy(field.GetValue(null)))).ToList();
+            return;
+        }
+        foreach ((FieldInfo field, object value) in snapshot)
+        {
+            object current = field.GetValue(null);
+            if (current is IList list && !(current is Array) && value is IList saved)
+            {
+                list.Clear();
+                foreach (object item in saved)
+                    list.Add(item);
+            }
+            else if (current is IDictionary dictionary && value is IDictionary savedDictionary)
+            {
+                dictionary.Clear();
+                foreach (DictionaryEntry entry in savedDictionary)
+                    dictionary.Add(entry.Key, entry.Value);
+            }
+            else if (!field.IsInitOnly)
+            {
+                field.SetValue(null, Copy(value));
+            }
+        }
+    }
+
+    private static IEnumerable<FieldInfo> Fields()
+    {
+        Assembly[] assemblies = { typeof(GameManager).Assembly, typeof(Engine).Assembly };
+        List<Type> types = assemblies.SelectMany(assembly => assembly.GetTypes()).Where(type => !type.ContainsGenericParameters).ToList();
+        // The singletons' statics live in their closed generic types, one per manager type.
+        foreach (Type type in types.Where(type => typeof(MonoBehaviour).IsAssignableFrom(type)).ToList())
+        {
+            types.Add(typeof(Lanmevia.Singleton<>).MakeGenericType(type));
+            types.Add(typeof(SimpleSingleton<>).MakeGenericType(type));
+        }
+        foreach (Type type in types)
+        {
+            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!field.IsLiteral)
+                    yield return field;
+            }
+        }
+    }
+
+    private static object Copy(object value)
+    {
+        if (value is IList list && !(value is Array) && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+        {
+            IList copy = (IList)Activator.CreateInstance(value.GetType());
+            foreach (object item in list)
+                copy.Add(item);
+            return copy;
+        }
+        if (value is IDictionary dictionary && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+        {
+            IDictionary copy = (IDictionary)Activator.CreateInstance(value.GetType());
+            foreach (DictionaryEntry entry in dictionary)
+                copy.Add(entry.Key, entry.Value);
+            return copy;
+        }
+        return value;
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Prime31 TransitionKit (TransitionKit, FadeTransition): runs a transition over frames and raises
-// its events; nothing is drawn. The TransitionKitDelegate interface is the game's own copy in src (the Game
-// assembly), which this assembly cannot name, so a delegate is taken as object and its
-// onScreenObscured(TransitionKit) coroutine is found by name.
+// its events; nothing is drawn. TransitionKitDelegate.cs beside it is the package's own interface, which the
+// game shipped in its scripts.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -35,20 +34,17 @@ namespace Prime31.TransitionKit
 
         /// <summary>Starts a transition: next frame onScreenObscured is raised, then the delegate's
         /// onScreenObscured coroutine runs to its end, then onTransitionComplete is raised.</summary>
-        public void transitionWithDelegate(object transitionKitDelegate)
+        public void transitionWithDelegate(TransitionKitDelegate transitionKitDelegate)
         {
             StartCoroutine(RunTransition(transitionKitDelegate));
         }
 
-        IEnumerator RunTransition(object transitionKitDelegate)
+        IEnumerator RunTransition(TransitionKitDelegate transitionKitDelegate)
         {
             yield return null;
             onScreenObscured?.Invoke();
 
-            var method = transitionKitDelegate?.GetType().GetMethod("onScreenObscured", new[] { typeof(TransitionKit) });
-            var steps = method?.Invoke(transitionKitDelegate, new object[] { this }) as IEnumerator;
-            while (steps != null && steps.MoveNext())
-                yield return steps.Current;
+            yield return transitionKitDelegate.onScreenObscured(this);
 
             onTransitionComplete?.Invoke();
         }
@@ -56,7 +52,7 @@ namespace Prime31.TransitionKit
 
     /// <summary>Fades to a colour over durationIn, holds it for fadedDelay, then fades back over durationOut
     /// (seconds of unscaled time, so it also runs while the game is paused).</summary>
-    public class FadeTransition
+    public class FadeTransition : TransitionKitDelegate
     {
         /// <summary>Project-added: raised when the fade has fully reached fadeToColor.</summary>
         public static event Action OnFullyObscured;
@@ -65,6 +61,12 @@ namespace Prime31.TransitionKit
         public float durationIn = 0.5f;
         public float durationOut = 0.5f;
         public float fadedDelay = 0f;
+
+        public Shader shaderForTransition() => null;
+
+        public Mesh meshForDisplay() => null;
+
+        public Texture2D textureForDisplay() => null;
 
         public IEnumerator onScreenObscured(TransitionKit transitionKit)
         {

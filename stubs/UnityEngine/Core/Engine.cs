@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop: the host drives frames with Engine.Step/Run. Holds the live objects,
-// runs the lifecycle (Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnDisable/OnDestroy) in
+// runs the lifecycle (Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnGUI/OnDisable/OnDestroy) in
 // [DefaultExecutionOrder] then creation order, coroutines, Invoke timers and end-of-frame destroys.
 using System;
 using System.Collections;
@@ -63,6 +63,7 @@ namespace UnityEngine
                 RunInvokes();
                 RunCoroutines(Phase.Update);
                 foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "LateUpdate");
+                foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "OnGUI");
                 RunCoroutines(Phase.EndOfFrame);
                 ProcessDestroys();
                 currentPhase = Phase.Update;
@@ -74,7 +75,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in gameObjects.ToArray()) if (!go.destroyed && go.transform.parent == null) Object.DestroyImmediate(go);
+            // A few passes, since OnDestroy handlers may create objects (e.g. a pending unload's callback object).
+            for (int pass = 0; pass < 3; pass++)
+                foreach (var go in gameObjects.ToArray()) if (!go.destroyed && go.transform.parent == null) Object.DestroyImmediate(go);
             foreach (var so in scriptableObjects.ToArray()) Object.DestroyImmediate(so);
             foreach (var b in behaviours) b.registered = false;
             gameObjects.Clear(); behaviours.Clear(); scriptableObjects.Clear(); deferred.Clear();
@@ -303,6 +306,8 @@ namespace UnityEngine
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e, co.owner); Finish(co); return; }
+                // The routine may have stopped itself (or its object) while it ran.
+                if (co.done) return;
                 if (!moved)
                 {
                     co.stack.Pop();

@@ -1,5 +1,5 @@
 // Stand-in for small UnityEngine services: Screen/Resolution, Cursor, QualitySettings, SystemInfo, Resources, PropertyName,
-// CrashReportHandler (stores metadata), Profiler/ProfilerRecorder (no profiler: recorders are never Valid), and the
+// CrashReportHandler (stores metadata), Profiler/ProfilerRecorder (no profiler: only memory recorders are Valid), and the
 // namespaces src names only in using lines (Assertions, Pool, SocialPlatforms.Impl, Windows). Values are held; nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -133,12 +133,14 @@ namespace Unity.Profiling
 {
     public enum ProfilerCategory { Memory = 12 }
 
-    // No profiler runs here: a recorder is never Valid.
+    // No profiler runs here; the memory counters (as in a release player) read the process's
+    // working set, and a recorder of any other counter is never Valid.
     public struct ProfilerRecorder : IDisposable
     {
-        public bool Valid { get { return false; } }
-        public long CurrentValue { get { return 0; } }
-        public static ProfilerRecorder StartNew(ProfilerCategory category, string statName, int capacity = 1) { return new ProfilerRecorder(); }
+        bool memory;
+        public bool Valid { get { return memory; } }
+        public long CurrentValue { get { return memory ? Environment.WorkingSet : 0; } }
+        public static ProfilerRecorder StartNew(ProfilerCategory category, string statName, int capacity = 1) { return new ProfilerRecorder { memory = category == ProfilerCategory.Memory }; }
         public void Dispose() { }
     }
 }

@@ -79,6 +79,8 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text) { }
         public static void DragWindow(Rect position) { }
+
+        public delegate void WindowFunction(int id);
     }
 
     public static class GUILayout
@@ -103,6 +105,9 @@ namespace UnityEngine
         public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("MaxWidth", maxWidth); }
         public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("MinHeight", minHeight); }
         public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("ExpandWidth", expand ? 1f : 0f); }
+
+        // The window's contents are laid out (and its controls answer clicks) at once; its rect is kept.
+        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) { func(id); return screenRect; }
 
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }

@@ -1,0 +1,213 @@
+// Main menu, campaigns, save slots and the world load (issue 11, A5–A6, B1–B6), through the start
+// program's scenes and the menu's buttons.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using FMODUnity;
+using Lanmevia;
+using PlatformFunc;
+using PlayerPrefsWrapping;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests : GameTest
+{
+    private string SavesFolder => Path.Combine(DataPath, "lake", "saves");
+
+    [Fact]
+    public void NewGameLoadsTheCampaignScenesHidesTheLoadingScreenAndStartsThePrologue()
+    {
+        bool hidden = false;
+        UILoadingStreamer.onHide += () => hidden = true;
+
+        Assert.True(Scenes.LoadWorld());
+
+        Assert.True(SceneManager.GetSceneByName("MainStreet").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("AI").isLoaded);
+        Assert.Equal(1f, PersistentLoadingManager.Instance.SceneLoadingProgress);
+        Assert.True(hidden);
+        Assert.False(UILoadingStreamer.Instance.IsShowing);
+        Assert.True(InputManager.HasInstance);
+        Assert.Equal("Meredith Weiss", PlayerManager.Instance.PlayerController.name);
+        Assert.True(SceneManager.GetSceneByName("CityApartment").isLoaded);
+        Assert.Same(GameManager.Instance.PrologueDirector, PixelCrushers.DialogueSystem.SequencerCommands.SequencerCommandTimeline.ActivePlayableDirector);
+        Assert.Equal(FlowHandler.State.Intro, GameManager.Instance.FlowHandler.CurrentState);
+    }
+
+    [Fact]
+    public void WithoutTheAddOnClassicIsForcedAndTheCampaignButtonHidden()
+    {
+        PlayerPrefsWrapper.SetInt("SelectedCampaign", (int)Campaign.SeasonsGreetings);
+
+        Assert.True(Scenes.ReachMainMenu());
+
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        Assert.False(menu.CampaignButton.gameObject.activeSelf);
+        Assert.Equal(Campaign.Classic, GameManager.CurrentCampaign);
+        Assert.True(RuntimeManager.HasBankLoaded("Classic"));
+        Assert.False(RuntimeManager.HasBankLoaded("Segr"));
+    }
+
+    [Fact]
+    public void WithTheAddOnTheCampaignButtonSwitchesStoresTheChoiceAndSwapsBanks()
+    {
+        PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Add(0);
+        try
+        {
+            // Not the first launch with the add-on (that one moves the player to it once).
+            PlayerPrefsWrapper.SetInt("hasOpenedGameWithSegrInstalled", 1);
+            PlayerPrefsWrapper.SetInt("SelectedCampaign", (int)Campaign.Classic);
+            Assert.True(Scenes.ReachMainMenu());
+            MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+            Assert.Equal(Campaign.Classic, GameManager.CurrentCampaign);
+            Assert.False(menu.SegrWelcomePopup.activeSelf);
+
+            menu.CampaignButton.onClick.Invoke();
+
+            Assert.Equal(Campaign.SeasonsGreetings, GameManager.CurrentCampaign);
+            Assert.Equal((int)Campaign.SeasonsGreetings, PlayerPrefsWrapper.GetInt("SelectedCampaign"));
+            Assert.True(RuntimeManager.HasBankLoaded("Segr"));
+            Assert.False(RuntimeManager.HasBankLoaded("Classic"));
+        }
+        finally
+        {
+            PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Remove(0);
+        }
+    }
+
+    [Fact]
+    public void NewGameIntoAUsedSlotOverwritesItsFilesAndPhotosAndRecordsTheSlot()
+    {
+        SaveAndQuitToMenu();
+        string photos = Path.Combine(DataPath, "lake", "photos");
+        Directory.CreateDirectory(photos);
+        File.WriteAllBytes(Path.Combine(photos, "1-0-1.png"), new byte[] { 1 });
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+
+        menu.NewGameButton.onClick.Invoke();
+        Assert.True(menu.SaveslotPopup.activeSelf);
+        Click("SaveSlot1");
+        Click("ConfirmOverwrite");
+
+        Assert.Empty(Directory.GetFiles(SavesFolder));
+        Assert.Empty(Directory.GetFiles(photos));
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && PlayerManager.HasInstance && PlayerManager.Instance.mailGenerated, 3000));
+        Assert.Equal(1, DataManager.SaveSlot[(int)Campaign.Classic]);
+        string global = null;
+        DataManager.RequestGlobalData(Path.Combine(DataPath, "lake", "global.lake"), data => global = data);
+        // Overwriting clears the last played slot (-1) until the new game's first save.
+        Assert.StartsWith("-1;", global);
+    }
+
+    [Fact]
+    public void ContinueLoadsTheMostRecentlyWrittenSave()
+    {
+        StartOnFootOnDayTwo();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        DataManager.SaveSlot[(int)Campaign.Classic] = 2;
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        QuitToMenu();
+
+        Object.FindObjectOfType<MainMenuController>().ContinueGameButton.onClick.Invoke();
+        Engine.Step();
+
+        Assert.True(GameManager.IsGameLoading);
+        Assert.Equal(2, DataManager.CurrentLoad.SaveData.SaveSlot);
+        Assert.StartsWith("2-", DataManager.SaveToLoad);
+    }
+
+    [Fact]
+    public void LoadBrowserShowsACardPerSaveAndConfirmingItLoadsThatSave()
+    {
+        StartOnFootOnDayTwo();
+        PlayerManager.Instance.LastStreet = Street.Lakeview_Blvd;
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        QuitToMenu();
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        Assert.True(menu.LoadGameButton.gameObject.activeSelf);
+
+        menu.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+
+        UISaveGameEntry[] cards = menu.LoadingManager.Parent.GetComponentsInChildren<UISaveGameEntry>();
+        Assert.Single(cards);
+        Assert.Equal(Street.Lakeview_Blvd.Description(), cards[0].LabelLocation.text);
+        Assert.Equal("Wednesday September 3", cards[0].LabelTitle.text);
+        cards[0].onClick.Invoke();
+        Assert.True(menu.PopupConfirmLoad.activeSelf);
+        menu.PopupConfirmLoadConfirm.onClick.Invoke();
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && !GameManager.IsGameLoading, 3000));
+        Assert.Equal(menu.LoadingManager.SaveToLoad, DataManager.CurrentLoad.SaveData.Name);
+    }
+
+    [Fact]
+    public void EndlessModeDrawsTheDaysDeliveriesFromTheEndlessAddressesAndSavesToSlotZero()
+    {
+        Assert.True(Scenes.LoadWorld(menu =>
+        {
+            Click("EndlessModeButton");
+            Assert.True(menu.PopupEndlessMode.activeSelf);
+            Assert.False(menu.ButtonEndlessContinue.activeSelf);
+            menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.Invoke();
+        }));
+
+        Assert.True(GameManager.EndlessMode);
+        List<Mail> deliveries = PlayerManager.Instance.DeliveryData.Deliveries;
+        Assert.NotEmpty(deliveries);
+        Assert.All(deliveries, mail => Assert.Contains(EndlessModeAddresses.Addresses, a => a.Address == mail.Address));
+
+        Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 1000);
+        GameManager.Instance.QuitToMenu();
+        Engine.Run(5);
+        Assert.Contains(Directory.GetFiles(SavesFolder).Select(Path.GetFileName), f => f.StartsWith("0-") && f.EndsWith("-meta.lake"));
+    }
+
+    [Fact]
+    public void CreditsOpenAndTheStoreLinkOpensTheStorePage()
+    {
+        Assert.True(Scenes.ReachMainMenu());
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        var logs = new List<string>();
+        Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+
+        Click("CreditsButton");
+        Click("StorePageButton");
+
+        Assert.True(menu.CreditsClassic.gameObject.activeSelf);
+        Assert.False(menu.Menu.activeSelf);
+        Assert.Contains("Application.OpenURL: https://store.steampowered.com/app/2450860/Lake__Seasons_Greetings/", logs);
+    }
+
+    private static void Click(string button)
+    {
+        GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
+    }
+
+    private static void StartOnFootOnDayTwo()
+    {
+        Assert.True(Scenes.LoadWorld());
+        GameManager.Instance.EnablePlayerPostIntro();
+        TimeManager.Instance.Timer.SetCurrentTime(3, 9, 0, null);
+        Engine.Step();
+    }
+
+    private static void SaveAndQuitToMenu()
+    {
+        StartOnFootOnDayTwo();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        QuitToMenu();
+    }
+
+    private static void QuitToMenu()
+    {
+        GameManager.Instance.QuitToMenu();
+        Assert.True(Scenes.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.MainMenu && DataManager.savesReady, 300));
+        Engine.Run(3);
+    }
+}
