@@ -12,7 +12,9 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.Playables;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -30,6 +32,9 @@ public static class Scenes
         Engine.SceneBuilders[Boot] = BuildBoot;
         Engine.SceneBuilders[MainMenu] = BuildMainMenu;
         Engine.SceneBuilders[WorldMain] = BuildWorldMain;
+        Engine.SceneBuilders[GhostBlasterScene] = BuildGhostBlasterScene;
+        Engine.SceneBuilders[AudioScene] = BuildAudioScene;
+        Engine.SceneBuilders[AIScene] = BuildAIScene;
         foreach (string scene in AdditiveScenes)
             if (!Engine.SceneBuilders.ContainsKey(scene))
                 Engine.SceneBuilders[scene] = () => { };
@@ -277,8 +282,24 @@ public static class Scenes
             Addressables.Register(scene, scene);
         Addressables.Register(ClassicPlayerKey, PlayerPrefab("Meredith Weiss"));
         Addressables.Register(SegrPlayerKey, PlayerPrefab("Thomas Weiss"));
+        // The control sprites (ControllerImageLibrary): keys, and the controllers' action buttons.
+        foreach (string key in new[] { "E", "M", "Escape", "Tab", "X" })
+            Addressables.Register(LakeAddressableExtensions.LABEL_BUTTON_IMAGES, NamedSprite(key));
+        foreach (string label in new[] { "Xbox", "Playstation" })
+        {
+            Sprite sprite = NamedSprite("Action1");
+            Addressables.Register(LakeAddressableExtensions.LABEL_BUTTON_IMAGES, sprite);
+            Addressables.Register(label, sprite);
+        }
         Addressables.Register(ClassicDialogueKey, ScriptableObject.CreateInstance<DialogueDatabase>());
         Addressables.Register(SegrDialogueKey, ScriptableObject.CreateInstance<DialogueDatabase>());
+        Addressables.Register(GhostBlasterGameKey, GhostBlasterGamePrefab());
+        LocalizedFontSettings fonts = ScriptableObject.CreateInstance<LocalizedFontSettings>();
+        fonts.CountryCode = "en";
+        fonts.UIFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        fonts.DropShadowFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        fonts.OutlineFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        Addressables.Register(FontSettingsKey, fonts);
     }
 
     /// <summary>
@@ -355,7 +376,11 @@ public static class Scenes
     private static GameObject PlayerPrefab(string name)
     {
         GameObject player = Engine.NewPrefab(name);
+        player.tag = "Player";
+        // No solver holds the player up on the ground here, so its height is kept fixed.
+        player.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotation;
         player.AddComponent<CapsuleCollider>();
+        player.AddComponent<NavMeshAgent>();
         player.AddComponent<NavMeshObstacle>();
         GameObject model = Child(player.transform, "Model");
         Animator animator = model.AddComponent<Animator>();
@@ -370,7 +395,19 @@ public static class Scenes
         animation.PackageParent = Child(model.transform, "PackageParent");
         animation.MovieboxParent = Child(model.transform, "MovieboxParent");
         player.AddComponent<Character>();
+        // The head look, which the arcade turns to its screen.
+        model.AddComponent<HeadLookController>();
+        SetField(model.AddComponent<HeadLookControllerExtension>(), "unallowedAnimationStates", new string[0]);
+        // The photo camera's point of view, at eye height.
+        Child(model.transform, "Photo Camera POV").AddComponent<PhotoCameraPlayerPOV>().transform.localPosition = new Vector3(0f, 1.6f, 0f);
         return player;
+    }
+
+    private static Sprite NamedSprite(string name)
+    {
+        Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        sprite.name = name;
+        return sprite;
     }
 
     private static GameObject Child(Transform parent, string name)
@@ -393,7 +430,11 @@ public static class Scenes
         // The dialogue system first: CustomDialogueManager (order -11) assigns its database.
         GameObject dialogue = Object3D("Dialogue Manager");
         DialogueSystemController dialogueController = dialogue.AddComponent<DialogueSystemController>();
-        CustomDialogueManager customDialogue = dialogue.AddComponent<CustomDialogueManager>();
+        // The game's dialogue settings never force a menu for a single response.
+        dialogueController.displaySettings.inputSettings.alwaysForceResponseMenu = false;
+        dialogue.AddComponent<DialogueSystemEvents>();
+        // Interactables find the game's manager by this object's name.
+        CustomDialogueManager customDialogue = Object3D("Custom Dialogue Manager").AddComponent<CustomDialogueManager>();
         customDialogue.classicDialogueDatabase = new AssetReference(ClassicDialogueKey);
         customDialogue.dlcDialogueDatabase = new AssetReference(SegrDialogueKey);
         Canvas dialogueCanvas = Add<Canvas>("Dialogue Canvas");
@@ -412,6 +453,8 @@ public static class Scenes
         cameraObject.tag = "MainCamera";
         Camera mainCamera = cameraObject.AddComponent<Camera>();
         CinemachineBrain brain = cameraObject.AddComponent<CinemachineBrain>();
+        // The photo camera moves the main camera; the player's POV finds it when the player spawns.
+        PhotoCamera photoCamera = cameraObject.AddComponent<PhotoCamera>();
 
         GameObject fmodListener = Object3D("FMOD Listener", cameraObject.transform);
         fmodListener.SetActive(false);
@@ -534,7 +577,8 @@ public static class Scenes
         inventory.packagePositions = new[] { new Vector3(-200, 0, 0), new Vector3(-100, 0, 0), Vector3.zero, new Vector3(100, 0, 0), new Vector3(200, 0, 0) };
         inventory.MailtruckInteriorVisuals = new GameObject[0];
         inventory.UIInteractionObjects = new GameObject[0];
-        inventory.UIInteractionImages = new Image[0];
+        // The pickup, store and close prompts' button images.
+        inventory.UIInteractionImages = new[] { Add<Image>("Pickup Image", inventory.UserInterfaceRoot.transform), Add<Image>("Store Image", inventory.UserInterfaceRoot.transform), Add<Image>("Close Image", inventory.UserInterfaceRoot.transform) };
         player.worldSpaceMailTruckInventory = inventory;
         Engine.NewPrefab("ParcelContainer").transform.SetParent(inventory.InterfaceParcelPrefab.transform, false);
         GameObject parcelLabel = Engine.NewPrefab("Label");
@@ -565,14 +609,17 @@ public static class Scenes
         endDay.EveningEvent.BlackFadePanel = Add<Image>("Black Fade Panel", endDay.EveningEvent.transform);
         game.EndDayEventScript = endDay;
         Add<InputTypeBroadcaster>("InputTypeBroadcaster");
-        // The agenda, closed; its pages are not built here, so it stays disabled.
+        // The agenda, closed: its week pages fill once the dialogue database is ready.
         PlayerAgenda agenda = Add<PlayerAgenda>("Agenda", hud.transform);
         agenda.gameObject.AddComponent<Animator>();
-        agenda.enabled = false;
+        AgendaPages(agenda, dialogue.GetComponent<DialogueSystemEvents>());
         UserInterfaceManager prompts = Add<UserInterfaceManager>("Interaction Prompts", hud.transform);
         prompts.elementsGroup = prompts.gameObject.AddComponent<CanvasGroup>();
         prompts.OptionPositive = Prompt("Option Positive", prompts.transform);
         prompts.OptionNegative = Prompt("Option Negative", prompts.transform);
+        prompts.TutorialUI = Hidden("Tutorial", prompts.transform);
+        prompts.TutorialImage = Add<Image>("Image", prompts.TutorialUI.transform);
+        prompts.TutorialText = Add<TextMeshProUGUI>("Text", prompts.TutorialUI.transform);
 
         UILoadingStreamer loadingScreen = Add<UILoadingStreamer>("Loading Screen", hud.transform);
         loadingScreen.AddressableSceneList = SceneList();
@@ -639,6 +686,296 @@ public static class Scenes
         player.postoffice.Icon = postOffice.AddComponent<SpriteRenderer>();
         player.postoffice.Waypoint = postOffice;
         player.postoffice.scaling = postOffice.AddComponent<MinimapIconScaling>();
+        DayFlow(game, player, characters, endDay, postOffice, hud.transform);
+
+        PhotoCameraInterface(photoCamera, hud.transform);
+        PhotoSelection(dialogueCanvas.transform);
+        // The HUD's event system, which the arcade swaps for its own while it is played, and the
+        // interiors' doors.
+        Add<EventSystem>("EventSystem", hud.transform);
+        Object3D("DoorManager").AddComponent<DoorManager>();
+        DialogueInterface(customDialogue, characters, dialogueCanvas.transform);
+        Object3D("InteractableManager").AddComponent<InteractableManager>();
+        OnFootAndDriving(game, player, vehicle, truckStatic, world, hud.transform);
+        DeveloperAndAtmos(game, cameraObject, hud.transform);
+    }
+
+    /// <summary>
+    /// The sky (Atmos: clock, season, weather with its named keyframes, lights), the photo-mode
+    /// camera on the main camera (off until switched on), the intro's director (inactive until
+    /// the prologue ends), achievements, the developer window and the publisher menu (hidden).
+    /// </summary>
+    private static void DeveloperAndAtmos(GameManager game, GameObject cameraObject, Transform hud)
+    {
+        GameObject atmos = Object3D("Atmos");
+        atmos.AddComponent<Atmos.TimeController>();
+        Atmos.SeasonController season = atmos.AddComponent<Atmos.SeasonController>();
+        Atmos.WeatherController weather = atmos.AddComponent<Atmos.WeatherController>();
+        weather.seasonController = season;
+        weather.rainDropsFX = Object3D("Rain", atmos.transform).AddComponent<ParticleSystem>();
+        Sky(atmos);
+        weather.settings = ScriptableObject.CreateInstance<Atmos.WeatherSettings>();
+        string[] weathers = { "Sunny", "Cloudy", "Overcast", "Drizzle", "Rainy", "Heavy Rain", "Storm", "Thunderstorm" };
+        for (int i = 0; i < weathers.Length; i++)
+            weather.settings.keyframes.Add(new Atmos.WeatherSettings.Keyframe { name = weathers[i], position = i / 7f });
+        atmos.AddComponent<Atmos.LightController>().enableLights = true;
+
+        PhotoModeCamera photoMode = cameraObject.AddComponent<PhotoModeCamera>();
+        photoMode.cam = cameraObject.GetComponent<Camera>();
+        photoMode.enabled = false;
+
+        GameObject intro = Object3D("Intro Director");
+        intro.SetActive(false);
+        game.IntroDirector = intro.AddComponent<IntroSequenceDirector>();
+        game.IntroDirector.StartIntroDirector = intro.GetComponent<PlayableDirector>();
+
+        GameObject achievements = Object3D("Achievements");
+        achievements.AddComponent<Achievements>();
+        achievements.AddComponent<StatsHandler>();
+
+        // The truck's autopilot driver, off until the autopilot takes the wheel, and its engine
+        // sound (which turns itself off while the player is not in the truck).
+        game.VehicleController.gameObject.AddComponent<PlayerAutoPilot>().enabled = false;
+        Object3D("Truck Audio", game.VehicleController.transform).AddComponent<VehicleAudioControllerFMOD>();
+        Object3D("DeveloperTools").AddComponent<DeveloperTools>();
+        PublisherMenu publisher = Object3D("PublisherMenu").AddComponent<PublisherMenu>();
+        publisher.Container = Hidden("Publisher Menu", hud);
+        publisher.curtain = Hidden("Publisher Curtain", hud);
+    }
+
+    /// <summary>
+    /// The ground, the driven truck's input, the parked truck's door, the
+    /// autopilot and the map.
+    /// </summary>
+    private static void OnFootAndDriving(GameManager game, PlayerManager player, EVP.VehicleController vehicle, GameObject truckStatic, Transform world, Transform hud)
+    {
+        // The truck stands parked where the scene puts it, away from the origin (a truck at the
+        // origin counts as never placed).
+        vehicle.transform.position = truckStatic.transform.position = new Vector3(0f, 0f, 20f);
+        BoxCollider ground = Object3D("Ground", world).AddComponent<BoxCollider>();
+        ground.center = new Vector3(0f, -0.5f, 0f);
+        ground.size = new Vector3(400f, 1f, 400f);
+
+        VehicleInputHandler input = vehicle.gameObject.AddComponent<VehicleInputHandler>();
+        input.target = vehicle;
+        input.SteerInputCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        vehicle.gameObject.AddComponent<NavMeshObstacle>();
+
+        Transform door = Object3D("Door", truckStatic.transform).transform;
+        door.localPosition = new Vector3(-1.5f, 0f, 0f);
+        door.gameObject.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        SphereCollider doorTrigger = door.gameObject.AddComponent<SphereCollider>();
+        doorTrigger.isTrigger = true;
+        doorTrigger.radius = 1f;
+        door.gameObject.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", door).transform;
+        door.gameObject.AddComponent<VanTransitionTrigger>();
+        CargoDoorAtTheBack(player, truckStatic);
+
+        Object3D("AutoPilotManager").AddComponent<AutoPilotManager>();
+
+        // The map: its animator plays the show and hide clips, whose events AnimationEvents receives.
+        MapBehaviour map = Add<Animator>("Map", hud).gameObject.AddComponent<MapBehaviour>();
+        map.MapAnimator = map.GetComponent<Animator>();
+        map.LoadingObject = Add<RectTransform>("Loading", map.transform).gameObject;
+        map.MapController = Add<MapController>("MapController", map.transform);
+        map.MapController.Cursor = Add<Image>("Cursor", map.MapController.transform);
+        map.MapController.MapImage = Add<Image>("MapImage", Add<RectTransform>("Content", map.MapController.transform));
+        map.MapController.CanvasGroup = map.MapController.gameObject.AddComponent<CanvasGroup>();
+        SetField(map.gameObject.AddComponent<AnimationEvents>(), "mapController", map.MapController);
+        SetField(map, "blurPostProcessing", Object3D("Blur", map.transform));
+        SetField(map, "openDeliveryListUI", Add<RectTransform>("Open List", map.transform).gameObject);
+        SetField(map, "closeDeliveryListUI", Add<RectTransform>("Close List", map.transform).gameObject);
+        SetField(map, "closeMapUI", Add<RectTransform>("Close Map", map.transform).gameObject);
+        SetField(map, "openDeliveryListImage", Add<Image>("Open List Image", map.transform));
+        SetField(map, "closeDeliveryListImage", Add<Image>("Close List Image", map.transform));
+        SetField(map, "closeMapImage", Add<Image>("Close Map Image", map.transform));
+    }
+
+    /// <summary>
+    /// The parked truck's cargo door: its trigger, the door with its animator and the handler
+    /// that opens it. The door's OnOpen shows the truck's inventory (the carousel), as the scene
+    /// wires it.
+    /// </summary>
+    private static void CargoDoorAtTheBack(PlayerManager player, GameObject truckStatic)
+    {
+        GameObject cargo = Object3D("Cargo Door", truckStatic.transform);
+        cargo.SetActive(false);
+        cargo.transform.localPosition = new Vector3(0f, 0f, -3f);
+        cargo.layer = 2; // Ignore Raycast, as the side door
+        SphereCollider trigger = cargo.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        trigger.radius = 1f;
+        cargo.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", cargo.transform).transform;
+        CargoDoor door = cargo.AddComponent<CargoDoor>();
+        door.Animator = cargo.AddComponent<Animator>();
+        CargoDoorHandler handler = cargo.AddComponent<CargoDoorHandler>();
+        WorldSpaceMailTruckInventory inventory = player.worldSpaceMailTruckInventory;
+        handler.UserInterface = inventory;
+        inventory.CargoDoorInteractable = handler;
+        door.OnOpen.AddListener(inventory.ShowUI);
+        cargo.SetActive(true);
+    }
+
+    public const string FontSettingsKey = "Localized Font Settings en";
+
+    /// <summary>
+    /// The dialogue's fonts and settings (subtitle, names, responses), and the NPC portrait name
+    /// that conversation handlers restage.
+    /// </summary>
+    private static void DialogueInterface(CustomDialogueManager customDialogue, CharacterManager characters, Transform dialogueCanvas)
+    {
+        LocalizedFontManager fonts = Object3D("LocalizedFontManager").AddComponent<LocalizedFontManager>();
+        var references = typeof(LocalizedFontManager).GetField("fontSettingsAssetReferences", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        object english = System.Activator.CreateInstance(references.FieldType.GetGenericArguments()[0], true);
+        SetField(english, "localizedFontSettings", new AssetReference(FontSettingsKey));
+        ((System.Collections.IList)references.GetValue(fonts)).Add(english);
+
+        DialogueManagerSettingsManager settings = Object3D("DialogueManagerSettingsManager").AddComponent<DialogueManagerSettingsManager>();
+        SetField(settings, "subtitleText", new[] { customDialogue.DialogueText, customDialogue.PlayerSubtitleLine });
+        SetField(settings, "characterText", new[] { customDialogue.NPCPortraitName, customDialogue.PlayerPortraitName });
+        SetField(settings, "responsesParent", Add<RectTransform>("Responses", dialogueCanvas).transform);
+        SetField(settings, "tutorialButtonImage", Add<RectTransform>("Continue Button Image", dialogueCanvas));
+
+        characters.NpcPortraitName = customDialogue.NPCPortraitName;
+        characters.NpcPortraitNameLocalizer = customDialogue.NPCPortraitName.gameObject.AddComponent<LocalizeUI>();
+    }
+
+    /// <summary>The agenda's week page (hidden until opened): month and week texts and seven days.</summary>
+    private static void AgendaPages(PlayerAgenda agenda, DialogueSystemEvents events)
+    {
+        agenda.DialogueEvents = events;
+        agenda.Root = Hidden("Pages", agenda.transform).GetComponent<RectTransform>();
+        agenda.TextMonthLeft = Add<TextMeshProUGUI>("Month Left", agenda.Root);
+        agenda.TextMonthLeftLocalizer = agenda.TextMonthLeft.gameObject.AddComponent<LocalizeUI>();
+        agenda.TextMonthRight = Add<TextMeshProUGUI>("Month Right", agenda.Root);
+        agenda.TextMonthRightLocalizer = agenda.TextMonthRight.gameObject.AddComponent<LocalizeUI>();
+        agenda.TextWeekNumber = Add<TextMeshProUGUI>("Week Number", agenda.Root);
+        agenda.TextWeekNumberLocalizer = agenda.TextWeekNumber.gameObject.AddComponent<LocalizeUI>();
+        agenda.AdditionalNotesText = Add<TextMeshProUGUI>("Additional Notes", agenda.Root);
+        agenda.UIDays = new UIAgendaDay[7];
+        for (int i = 0; i < 7; i++)
+        {
+            Transform day = Add<RectTransform>("Day " + (i + 1), agenda.Root);
+            agenda.UIDays[i] = new UIAgendaDay
+            {
+                HighlightImage = Add<Image>("Highlight", day),
+                TextDayOfTheMonthNumber = Add<TextMeshProUGUI>("Number", day),
+                NotesText = Add<TextMeshProUGUI>("Notes", day)
+            };
+        }
+    }
+
+    /// <summary>
+    /// The photo camera's depth-of-field volume (off until the camera is taken out), its counter,
+    /// focus frame, control tips, shutter and first-use tutorial.
+    /// </summary>
+    private static void PhotoCameraInterface(PhotoCamera photoCamera, Transform hud)
+    {
+        PostProcessVolume volume = Object3D("Photo Camera Volume", photoCamera.transform).AddComponent<PostProcessVolume>();
+        volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
+        volume.gameObject.SetActive(false);
+        SetField(photoCamera, "postProcessing", volume);
+        GameObject ui = Add<RectTransform>("Photo Camera UI", hud).gameObject;
+        SetField(photoCamera, "photoCounter", Add<TextMeshProUGUI>("Photo Counter", ui.transform));
+        SetField(photoCamera, "focusArea", Add<Image>("Focus Area", ui.transform).gameObject);
+        SetField(photoCamera, "ControlTips", new[] { Hidden("Take Photo Tip", ui.transform), Hidden("Put Away Tip", ui.transform) });
+        SetField(photoCamera, "shutterCanvasGroup", Add<CanvasGroup>("Shutter", ui.transform));
+        photoCamera.photoCameraText = "Press to take out the photo camera";
+        photoCamera.tutorialCanvas = Hidden("Photo Camera Tutorial", hud);
+        photoCamera.canvasText = Add<TextMeshProUGUI>("Text", photoCamera.tutorialCanvas.transform);
+        photoCamera.canvasTextLocalizer = photoCamera.canvasText.gameObject.AddComponent<LocalizeUI>();
+        photoCamera.canvasImage = Add<Image>("Image", photoCamera.tutorialCanvas.transform);
+    }
+
+    /// <summary>The dialogue's photo picker (Lua ShowPhotos, PickPhoto), closed.</summary>
+    private static void PhotoSelection(Transform dialogueCanvas)
+    {
+        GameObject root = Hidden("Select Photo", dialogueCanvas);
+        SelectPhotoDialogue selection = root.AddComponent<SelectPhotoDialogue>();
+        GameObject photo = Engine.NewPrefab("Interface Photo");
+        photo.AddComponent<RectTransform>();
+        Add<Image>("Photo", photo.transform);
+        SetField(selection, "interfaceParcelPrefab", photo);
+        GameObject photos = Hidden("Photos", root.transform);
+        SetField(selection, "uiHolder", photos);
+        SetField(selection, "contentParent", Add<RectTransform>("Content", photos.transform));
+        SetField(selection, "selectTooltip", Hidden("Select Tooltip", root.transform));
+        SetField(selection, "continueTooltip", Hidden("Continue Tooltip", root.transform));
+        SetField(selection, "blurPostProcessing", Hidden("Blur Volume", root.transform));
+        SetField(selection, "arrowLeft", Hidden("Arrow Left", root.transform));
+        SetField(selection, "arrowRight", Hidden("Arrow Right", root.transform));
+        SetField(selection, "positionOffset", new Vector3(300f, 0f, 0f));
+        root.SetActive(true);
+    }
+
+    /// <summary>
+    /// The day's flow: the skip-intro button, the next-day transition, the special events
+    /// (morning, afternoon, evening hub), the truck's radio and music, the start-of-day spot and
+    /// world transition at Bear Creek, the end-of-workday zone at the post office and the
+    /// button glyph library its prompt reads.
+    /// </summary>
+    private static void DayFlow(GameManager game, PlayerManager player, CharacterManager characters, EndDayEvent endDay, GameObject postOffice, Transform hud)
+    {
+        game.SkipIntroButton.onClick.AddListener(game.SkipIntroToDayTwo);
+        Object3D("New Day Transition").AddComponent<NewDayTransition>();
+
+        GameObject events = Object3D("Special Event Handler");
+        events.SetActive(false);
+        SpecialEventHandler handler = events.AddComponent<SpecialEventHandler>();
+        EventMenu menu = Hidden("Event Menu", hud).AddComponent<EventMenu>();
+        menu.gameObject.AddComponent<CanvasGroup>().alpha = 0f;
+        // The menu's choice cards: a card prefab (text, button, fade group) laid out in a row.
+        SetField(menu, "rootTransform", Add<RectTransform>("Root", menu.transform));
+        SetField(menu, "eventRootTransform", Add<HorizontalLayoutGroup>("Cards", menu.transform).GetComponent<RectTransform>());
+        SetField(menu, "fadePanel", Add<Image>("Fade Panel", menu.transform));
+        SetField(menu, "title", Add<Text>("Title", menu.transform));
+        GameObject card = Engine.NewPrefab("Event Card");
+        card.AddComponent<RectTransform>();
+        EventDisplayScript display = card.AddComponent<EventDisplayScript>();
+        display.EventCanvas = card.AddComponent<CanvasGroup>();
+        display.Description = Add<Text>("Description", card.transform);
+        display.SelectionButton = Add<Button>("Button", card.transform);
+        display.SelectionButton.image = display.SelectionButton.gameObject.AddComponent<Image>();
+        SetField(menu, "eventPrefab", card);
+        EventDialogueReader reader = events.AddComponent<EventDialogueReader>();
+        SetField(reader, "eventMenu", menu);
+        SetField(handler, "eventReader", reader);
+        handler.fadeCanvas = Add<UI.UIFader>("Event Fade", hud);
+        handler.fadeCanvas.uiElement = handler.fadeCanvas.gameObject.AddComponent<CanvasGroup>();
+        handler.fadeCanvas.uiElement.alpha = 0f;
+        handler.InteractionTextAgenda = Hidden("Agenda Prompt", hud);
+        events.SetActive(true);
+        player.specialEventHandler = handler;
+
+        GameObject listener = game.FMODListenerObject;
+        VehicleRadioController radio = listener.AddComponent<VehicleRadioController>();
+        radio.radioText = "Toggle the radio";
+        radio.tutorialCanvas = Hidden("Radio Tutorial", hud);
+        radio.canvasText = Add<TextMeshProUGUI>("Text", radio.tutorialCanvas.transform);
+        radio.canvasText.gameObject.AddComponent<LocalizeTextMeshPro>();
+        radio.canvasImage = Add<Image>("Image", radio.tutorialCanvas.transform);
+        AudioControllerFMOD audio = listener.AddComponent<AudioControllerFMOD>();
+        audio.Vehicle = game.VehicleController;
+        audio.transform = listener.transform;
+        audio.AmbienceEventReference.SetValue(RuntimeManager.PathToEventReference("event:/ambience/ambience"), Campaign.Classic);
+        audio.MusicEventReference.SetValue(RuntimeManager.PathToEventReference("event:/music/radio"), Campaign.Classic);
+        // The interiors' ambience: one event whose parameter the doors set inside (1) or out (0).
+        game.InteriorAmbienceController = Object3D("Interior Ambience").AddComponent<InteriorAmbienceControllerFMOD>();
+        game.InteriorAmbienceController.AmbienceEventReference = RuntimeManager.PathToEventReference("event:/ambience/interior");
+        game.InteriorAmbienceController.ParameterName = "inside";
+
+        Transform bearCreek = Object3D("Bear Creek").transform;
+        bearCreek.position = new Vector3(-200f, 0f, 120f);
+        characters.mailtruckStartOfDaySpot = Object3D("Mail Truck Start Of Day Spot", bearCreek).transform;
+        WorldTransition transition = Object3D("Bear Creek - WorldTransition", bearCreek).AddComponent<WorldTransition>();
+        transition.boxCasts = new WorldTransition.BoxCastGizmo[2];
+
+        GameObject zone = Object3D("Complete Day Zone", postOffice.transform);
+        zone.SetActive(false);
+        zone.AddComponent<BoxCollider>().size = new Vector3(12f, 6f, 12f);
+        zone.AddComponent<Lake.CompleteDayInteractable>().EndDayEventScript = endDay;
+        zone.SetActive(true);
+        Object3D("Controller Image Library").AddComponent<ControllerImageLibrary>();
     }
 
     private static List<TMProImageCombo> DeliveryLines(string name, Transform parent, int count)
@@ -687,6 +1024,352 @@ public static class Scenes
             foreach (AddressableSceneIdentifier scene in campaign.AdditionalScenes)
                 scene.sceneAsset = new AssetReference(scene.sceneName);
         return list;
+    }
+
+    // ---------------------------------------------------------------- the world's life
+
+    public const string AudioScene = "Audio";
+    public const string AIScene = "AI";
+    public static readonly Vector3 LakeRegionPosition = new Vector3(-60f, 0f, 0f);
+    public static readonly Vector3 TunnelPosition = new Vector3(-60f, 0f, 60f);
+
+    /// <summary>
+    /// The sky: the day's lighting profiles (night, morning, noon, evening) that the environment
+    /// blends over the clock, the sun, and the weather schedule (by gameplay day; none listed).
+    /// </summary>
+    private static void Sky(GameObject atmos)
+    {
+        Atmos.DayProfile day = ScriptableObject.CreateInstance<Atmos.DayProfile>();
+        day.lightingProfiles = new[] { Lit("Night", 0f, 0.1f, 0f), Lit("Morning", 0.1f, 0.25f, 0.5f), Lit("Noon", 0.3f, 0.5f, 1.5f), Lit("Evening", 0.6f, 0.8f, 0.4f) };
+        Atmos.EnvironmentController environment = atmos.AddComponent<Atmos.EnvironmentController>();
+        environment.dayProfiles = new[] { day };
+        environment.settings = ScriptableObject.CreateInstance<Atmos.AtmosSettings>();
+        GameObject sun = Object3D("Sun", atmos.transform);
+        Atmos.DirectionalLightController sunController = sun.AddComponent<Atmos.DirectionalLightController>();
+        sunController.Light = sun.AddComponent<Light>();
+        sunController.type = Atmos.DirectionalLightController.Type.Sun;
+        Object3D("WeatherControllerManager").AddComponent<WeatherControllerManager>();
+    }
+
+    private static Atmos.LightingProfile Lit(string name, float start, float end, float sun)
+    {
+        Atmos.LightingProfile profile = ScriptableObject.CreateInstance<Atmos.LightingProfile>();
+        profile.name = name;
+        profile.blendStart = start;
+        profile.blendEnd = end;
+        profile.sunIntensity = sun;
+        return profile;
+    }
+
+    /// <summary>
+    /// The ambience: the crickets' time-of-day curve, the lake's ambience region and a tunnel's
+    /// reverb trigger.
+    /// </summary>
+    private static void BuildAudioScene()
+    {
+        TimeAudioCurves curves = Object3D("TimeAudioCurves").AddComponent<TimeAudioCurves>();
+        curves.parameterCurves = new[] { new TimeAudioCurves.FMODTimeOfDayCurve { name = "Crickets", audioEvent = "event:/ambience/crickets", parameterName = "night", curve = AnimationCurve.Linear(0f, 0f, 24f, 1f) } };
+        AudioTrigger<AudioTriggerSetAmbienceRegion>("AudioRegion Lake", LakeRegionPosition).Region = AmbienceRegion.Lake;
+        AudioTrigger<TunnelTrigger>("Tunnel", TunnelPosition).UseTriggerExit = true;
+    }
+
+    private static T AudioTrigger<T>(string name, Vector3 position) where T : Component
+    {
+        GameObject trigger = Object3D(name);
+        trigger.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        trigger.transform.position = position;
+        BoxCollider box = trigger.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(20f, 10f, 20f);
+        return trigger.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// The AI: a straight road east of town (a spawn node, two road nodes, a destination and a
+    /// parking spot joining it) with its traffic manager (one car at a time, parked at the start
+    /// of the day); the pedestrians (one walker out on day 2, from a spawn point to two stops); and
+    /// a wildlife event whose deer comes out as the player nears.
+    /// </summary>
+    private static void BuildAIScene()
+    {
+        NodeManager nodes = Object3D("NodeManager").AddComponent<NodeManager>();
+        SpawnCarNode spawn = RoadNode<SpawnCarNode>(nodes, "Spawn", 0f);
+        spawn.SpawnPriority = PathPrio.HIGH;
+        spawn.SpawnableWhenVisible = true;
+        AINode first = RoadNode<AINode>(nodes, "Road 1", 20f);
+        AINode second = RoadNode<AINode>(nodes, "Road 2", 40f);
+        DestinationNode end = RoadNode<DestinationNode>(nodes, "End", 60f);
+        end.DestinationPriority = PathPrio.HIGH;
+        ParkingNode parking = RoadNode<ParkingNode>(nodes, "Parking", 30f);
+        parking.transform.position += new Vector3(8f, 0f, 0f);
+        parking.TimeRange = new Vector2(30f, 50f);
+        parking.SpawnableWhenVisible = true;
+        parking.DestinationPriority = PathPrio.LOW;
+        Link(spawn, first);
+        Link(first, second);
+        Link(second, end);
+        Link(parking, second);
+        nodes.StartNodes.Add(spawn);
+        nodes.Destinations.Add(end);
+        nodes.Destinations.Add(parking);
+        nodes.SpecialNodes.Add(end);
+        nodes.SpecialNodes.Add(parking);
+        nodes.ParkingNodes.Add(parking);
+
+        GameObject car = Engine.NewPrefab("Sedan");
+        car.SetActive(false);
+        car.AddComponent<CarScript>().EngineEventReference = RuntimeManager.PathToEventReference("event:/vehicles/car_engine");
+        GameObject traffic = Object3D("AICarManager");
+        traffic.SetActive(false);
+        AICarManager cars = traffic.AddComponent<AICarManager>();
+        cars.CarPrefabs.Add(car);
+        cars.SpawnRates.Add(1);
+        cars.AmountOfCars = 1;
+        cars.MaxSpawnTime = 0f;
+        cars.TrafficAmountDensity = AnimationCurve.Constant(0f, 24f, 1f);
+        cars.TrafficSpawnTimer = AnimationCurve.Constant(0f, 24f, 0f);
+        SetField(cars, "StartOfDayPopulation", 0);
+        cars.AmountHighPrioSpawns = 1;
+        cars.AmountHighPrioDestination = 1;
+        // The parking spot is for the start of the day's parked cars only: no road leads into it.
+        cars.AmountLowPrioDestination = 0;
+        traffic.SetActive(true);
+
+        Pedestrians();
+        Wildlife();
+    }
+
+    private static T RoadNode<T>(NodeManager nodes, string name, float z) where T : AINode
+    {
+        GameObject node = Object3D(name, nodes.transform);
+        node.transform.position = new Vector3(100f, 0f, z);
+        return node.AddComponent<T>();
+    }
+
+    private static void Link(AINode from, AINode to)
+    {
+        from.NextNode = to;
+        to.PreviousNodes.Add(from);
+        to.DirectionVectorIn = (to.transform.position - from.transform.position).normalized;
+    }
+
+    public static readonly Vector3 PedestrianSpawn = new Vector3(-80f, 0f, -80f);
+    public static readonly Vector3[] PedestrianStops = { new Vector3(-76f, 0f, -80f), new Vector3(-80f, 0f, -76f) };
+
+    private static void Pedestrians()
+    {
+        GameObject prefab = Engine.NewPrefab("Pedestrian");
+        prefab.SetActive(false);
+        prefab.AddComponent<CapsuleCollider>();
+        prefab.AddComponent<NavMeshAgent>();
+        prefab.AddComponent<Character>();
+        CharacterAudioCollisionHandler footsteps = prefab.AddComponent<CharacterAudioCollisionHandler>();
+        GameObject model = Child(prefab.transform, "Model");
+        model.AddComponent<Animator>();
+        footsteps.AudioController = model.AddComponent<CharacterAudioControllerFMOD>();
+        prefab.AddComponent<AICharacter>().CharacterModel = model.transform;
+
+        GameObject manager = Object3D("AICharacterManager");
+        manager.SetActive(false);
+        AICharacterManager people = manager.AddComponent<AICharacterManager>();
+        people.CharacterPrefabs.Add(prefab);
+        people.AmountOfCharacters = 1;
+        people.PopulationAmountDensity = AnimationCurve.Constant(0f, 24f, 1f);
+        System.Type spawnableDay = typeof(AICharacterManager).GetNestedType("SpawnableDay", System.Reflection.BindingFlags.NonPublic);
+        object dayTwo = System.Activator.CreateInstance(spawnableDay);
+        spawnableDay.GetField("day").SetValue(dayTwo, 2);
+        ((System.Collections.IList)typeof(AICharacterManager).GetField("spawnableDays", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(people)).Add(dayTwo);
+        Transform spawn = Object3D("Pedestrian Spawn").transform;
+        spawn.position = PedestrianSpawn;
+        SetField(people, "spawnRegions", new List<SpawnPointWrapper> { new SpawnPointWrapper { spawnPoints = { spawn } } });
+        SetField(people, "spawnRates", new List<float> { 1f });
+        DestinationRegion region = new DestinationRegion();
+        foreach (Vector3 position in PedestrianStops)
+        {
+            Transform stop = Object3D("Pedestrian Stop").transform;
+            stop.position = position;
+            DestinationDictionary destination = new DestinationDictionary();
+            SetField(destination, "point", stop);
+            region.Destinations.Add(destination);
+        }
+        SetField(people, "destinationRegions", new List<DestinationRegion> { region });
+        SetField(people, "destinationSpawnrates", new List<float> { 1f });
+        manager.SetActive(true);
+    }
+
+    private static void Wildlife()
+    {
+        Object3D("AIWildlifeManager").AddComponent<AIWildlifeManager>();
+        GameObject deer = Engine.NewPrefab("Deer");
+        deer.AddComponent<NavMeshAgent>();
+        GameObject model = Child(deer.transform, "Model");
+        model.AddComponent<BoxCollider>();
+        model.AddComponent<Animator>();
+        model.AddComponent<SkinnedMeshRenderer>();
+        model.AddComponent<AnimalAnimationController>();
+        deer.AddComponent<AIAnimal>();
+
+        GameObject area = Object3D("Wildlife Event");
+        area.SetActive(false);
+        area.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        area.transform.position = new Vector3(60f, 0f, -60f);
+        area.AddComponent<SphereCollider>().isTrigger = true;
+        WildlifeEvent wildlife = area.AddComponent<WildlifeEvent>();
+        wildlife.Animals = new[] { deer };
+        Transform spawn = Object3D("Deer Spawn", area.transform).transform;
+        spawn.position = new Vector3(70f, 0f, -60f);
+        Transform destination = Object3D("Deer Destination", area.transform).transform;
+        destination.position = new Vector3(70f, 0f, -90f);
+        wildlife.spawnPoints = new[] { spawn };
+        wildlife.destinationPoints = new[] { destination };
+        SetField(wildlife, "daysActive", new int[0]);
+        wildlife.IsEventEnabled = true;
+        area.SetActive(true);
+    }
+
+    // ---------------------------------------------------------------- the arcade
+
+    /// <summary>The additive scene with the post office's arcade cabinet (Ghost Blasters).</summary>
+    public const string GhostBlasterScene = "GhostBlasterGame";
+    /// <summary>The Addressables key of the 2D game that the cabinet spawns when played.</summary>
+    public const string GhostBlasterGameKey = "GhostBlasters Game";
+    public static readonly Vector3 ArcadePosition = new Vector3(-30f, 0f, 10f);
+
+    /// <summary>
+    /// The cabinet: its interaction trigger with the spot to stand at, the camera on its screen,
+    /// the screen's render texture, its own event system and the loader of the 2D game.
+    /// </summary>
+    private static void BuildGhostBlasterScene()
+    {
+        GameObject cabinet = Object3D("Arcade Cabinet");
+        cabinet.SetActive(false);
+        cabinet.transform.position = ArcadePosition;
+        cabinet.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        BoxCollider trigger = cabinet.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(3f, 2f, 3f);
+        PlayerInteractable interactable = cabinet.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = Object3D("PlayerTarget", cabinet.transform).transform;
+        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1f);
+        ArcadeInteractable arcade = cabinet.AddComponent<ArcadeInteractable>();
+        arcade.Interactable = interactable;
+        arcade.PlayerLookAtPoint = Object3D("Screen", cabinet.transform).transform;
+        arcade.Camera = Object3D("Arcade Camera", cabinet.transform).AddComponent<CinemachineVirtualCamera>();
+        arcade.Camera.Priority = 0;
+        arcade.RenderTexture = new RenderTexture(320, 240, 0);
+        arcade.RenderTextureMaterial = new Material(Shader.Find("Unlit/Texture"));
+        arcade.EventSystem = Object3D("GhostBlasters EventSystem", cabinet.transform).AddComponent<EventSystem>();
+        arcade.SceneLoader = Object3D("GhostBlasters", cabinet.transform).AddComponent<GhostBlasterSceneLoader>();
+        SetField(arcade.SceneLoader, "GamePrefab", new AssetReference(GhostBlasterGameKey));
+        cabinet.SetActive(true);
+    }
+
+    /// <summary>
+    /// The 2D game: its camera (drawn into the cabinet's screen), the scene the ship and ghosts
+    /// move in (about two units each way), the menu and gameplay texts, the ghosts, the ship with
+    /// its shots and shockwave, and the upgrade pickups.
+    /// </summary>
+    private static GameObject GhostBlasterGamePrefab()
+    {
+        GameObject root = Engine.NewPrefab("2D Scene");
+        GhostBlasters.GhostBlasterGame game = root.AddComponent<GhostBlasters.GhostBlasterGame>();
+        game.SceneParent = Child(root.transform, "Scene").transform;
+        // At most three ghosts at once, so the first wave ends after thirteen.
+        game.maxAmountOfEnemies = 3;
+        game.Camera2DGameObject = Child(root.transform, "2D Camera");
+        Camera camera = game.Camera2DGameObject.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 2.5f;
+        game.Camera2DGameObject.transform.localPosition = new Vector3(0f, 0f, -10f);
+        game.Camera2DGameObject.SetActive(false);
+
+        Transform canvas = Add<Canvas>("Canvas", root.transform).transform;
+        game.Menu = Add<RectTransform>("Menu", canvas).gameObject;
+        GameObject gameplay = Hidden("Gameplay UI", canvas);
+        SetField(game, "gameplayUI", gameplay);
+        SetField(game, "scoreText", Add<TextMeshProUGUI>("Score", gameplay.transform));
+        game.livesText = Add<TextMeshProUGUI>("Lives", gameplay.transform);
+        game.healthText = Add<TextMeshProUGUI>("Health", gameplay.transform);
+        game.chargesText = Add<TextMeshProUGUI>("Charges", gameplay.transform);
+        TextMeshProUGUI notification = Add<TextMeshProUGUI>("Notification", gameplay.transform);
+        notification.gameObject.SetActive(false);
+        SetField(game, "notificationText", notification);
+        for (int i = 0; i < 5; i++)
+        {
+            Transform row = Add<RectTransform>("Highscore " + (i + 1), game.Menu.transform);
+            game.UIHighscores.Add(new GhostBlasters.GhostBlasterGame.UIKeyValuePair
+            {
+                NameField = Add<TextMeshProUGUI>("Name", row),
+                ScoreField = Add<TextMeshProUGUI>("Score", row)
+            });
+        }
+
+        game.ExplosionObject = Sprite2D("Explosion", 0.3f);
+
+        GameObject ghost = Sprite2D("Ghost", 0.3f);
+        ghost.layer = LayerMask.NameToLayer("Obstacle");
+        ghost.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        ghost.AddComponent<Collider2D>();
+        ghost.AddComponent<GhostBlasters.Enemy>().Speed = 0.5f;
+        System.Type spawnable = typeof(GhostBlasters.GhostBlasterGame).GetNestedType("SpawnableGhost", System.Reflection.BindingFlags.NonPublic);
+        System.Array ghosts = System.Array.CreateInstance(spawnable, 1);
+        object spawnableGhost = System.Activator.CreateInstance(spawnable);
+        SetField(spawnableGhost, "prefab", ghost);
+        SetField(spawnableGhost, "startingWaves", new[] { 1 });
+        ghosts.SetValue(spawnableGhost, 0);
+        SetField(game, "GhostPrefabs", ghosts);
+
+        GameObject ship = Sprite2D("Ghost Blaster", 0.3f);
+        ship.layer = LayerMask.NameToLayer("Player");
+        ship.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        ship.AddComponent<Collider2D>();
+        GhostBlasters.Player player = ship.AddComponent<GhostBlasters.Player>();
+        player.acceleration = 1f;
+        player.friction = 0.5f;
+        player.FireDelaySeconds = 0.25f;
+        player.Input = new GhostBlasters.Player.GhostBlasterInput { StickPrecision = AnimationCurve.Linear(-1f, -1f, 1f, 1f) };
+        player.FMODEventReferenceShockwave = RuntimeManager.PathToEventReference("event:/various/ghostblasters/ghostblasters_shockwave");
+        // The shot's collider sits at its tip, ahead of the ship it leaves.
+        GameObject shot = Sprite2D("Shot", 0.3f);
+        Collider2D shotCollider = shot.AddComponent<Collider2D>();
+        shotCollider.isTrigger = true;
+        shotCollider.offset = new Vector2(0f, 3f);
+        GhostBlasters.Projectile projectile = shot.AddComponent<GhostBlasters.Projectile>();
+        projectile.Speed = 4f;
+        projectile.hitWallPrefab = game.ExplosionObject;
+        SetField(projectile, "_renderer", shot.GetComponent<SpriteRenderer>());
+        player.ProjectilePrefab = shot;
+        GameObject wave = Sprite2D("Spectral Shockwave", 1f);
+        GhostBlasters.SpectralShockwave shockwave = wave.AddComponent<GhostBlasters.SpectralShockwave>();
+        shockwave.ColorPhaseGradient = new Gradient();
+        shockwave.MaxSize = 0.1f;
+        shockwave.layerMask = LayerMask.GetMask("Obstacle");
+        player.ShockwavePrefab = wave;
+        game.PlayerPrefab = ship;
+
+        game.PickupPrefabs = new List<GhostBlasters.GhostBlasterGame.PickupPrefab>
+        {
+            Pickup<PickupBlasterPowerUpgrade>("Blaster Power Pickup"),
+            Pickup<PickupBlasterSpeedUpgrade>("Blaster Speed Pickup"),
+            Pickup<PickupScoreMultiplier>("Score Multiplier Pickup")
+        };
+        return root;
+    }
+
+    private static GhostBlasters.GhostBlasterGame.PickupPrefab Pickup<T>(string name) where T : BasePickup
+    {
+        GameObject pickup = Sprite2D(name, 0.3f);
+        pickup.AddComponent<Collider2D>().isTrigger = true;
+        pickup.AddComponent<PickupTrigger>().pickupData = ScriptableObject.CreateInstance<T>();
+        return new GhostBlasters.GhostBlasterGame.PickupPrefab { prefab = pickup, weight = 1f };
+    }
+
+    private static GameObject Sprite2D(string name, float size)
+    {
+        GameObject sprite = Engine.NewPrefab(name);
+        sprite.transform.localScale = new Vector3(size, size, size);
+        sprite.AddComponent<SpriteRenderer>();
+        return sprite;
     }
 
     private static GameObject Hidden(string name, Transform parent)

@@ -5,11 +5,17 @@ using UnityEngine;
 /// <summary>
 /// Moves the active player, on foot or in the truck, to this transform: optionally behind a fade
 /// to black, then waits for the world around the new position to stream in, then fades back.
-/// PreloadTeleport streams the target area in ahead of time.
+/// PreloadTeleport streams the target area in ahead of time. Teleports sort by name (the
+/// developer window lists them in that order).
 /// </summary>
-public class PlayerTeleport : MonoBehaviour
+public class PlayerTeleport : MonoBehaviour, System.IComparable<PlayerTeleport>
 {
     public bool wasTeleportPreloaded;
+
+    public int CompareTo(PlayerTeleport other)
+    {
+        return other == null ? 1 : string.CompareOrdinal(name, other.name);
+    }
 
     private Coroutine routine;
 

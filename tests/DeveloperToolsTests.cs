@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class DeveloperToolsTests : GameTest, System.IDisposable
@@ -18,7 +19,6 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void ShiftBackquoteOpensTheDeveloperWindowAndItsTimeButtonsMoveTheClock()
     {
         Assert.True(Scenes.LoadWorld());
-        new GameObject("DeveloperTools").AddComponent<DeveloperTools>();
         int hour = TimeManager.Instance.Timer.GameTime.Hour;
 
         Input.SetKey(KeyCode.LeftShift, true);
@@ -49,6 +49,202 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Input.SetKey(KeyCode.LeftControl, false);
 
         Assert.True(Scenes.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Scenes.MainMenu, 600));
+    }
+
+    [Fact]
+    public void DeliverAllMailButtonDeliversEveryMailOfTheDay()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Assert.Contains(PlayerManager.Instance.DeliveryData.Deliveries, mail => !mail.IsDelivered);
+
+        OpenWindow("Time");
+        Click("Deliver All Mail");
+
+        Assert.All(PlayerManager.Instance.DeliveryData.Deliveries, mail => Assert.True(mail.IsDelivered));
+    }
+
+    [Fact]
+    public void TimeBackButtonsTurnTheClockBackButNeverBeforeTheIntroDay()
+    {
+        Assert.True(Scenes.LoadWorld());
+        TimeManager.Instance.Timer.SetCurrentTime(3, 10, 0, null);
+
+        OpenWindow("Time");
+        Click("-01 hr");
+        Assert.Equal((3, 9), (TimeManager.Instance.Timer.GameTime.Day, TimeManager.Instance.Timer.GameTime.Hour));
+
+        TimeManager.Instance.Timer.SetCurrentTime(TimeManager.INTRO_DAY, 10, 0, null);
+        Click("-01 day");
+        Assert.Equal((TimeManager.INTRO_DAY, 6), (TimeManager.Instance.Timer.GameTime.Day, TimeManager.Instance.Timer.GameTime.Hour));
+    }
+
+    [Fact]
+    public void EndWorkdayButtonDeliversTheMailAndEndsTheDayUnderTheFade()
+    {
+        StartWorkday();
+        OpenWindow("Time");
+        Click("End Workday");
+
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.EveningCall, 600));
+        Assert.All(PlayerManager.Instance.DeliveryData.Deliveries, mail => Assert.True(mail.IsDelivered));
+        Assert.True(TimeManager.EndingDay);
+        Assert.True(Lake.CompleteDayInteractable.WrapUpDay);
+    }
+
+    [Fact]
+    public void JumpToNextDayButtonStartsTheNextDay()
+    {
+        StartWorkday();
+        OpenWindow("Time");
+        Click("Jump to next Day");
+        MailForTheDay();
+
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
+    }
+
+    [Fact]
+    public void SkipPrologueButtonStartsTheIntroSequence()
+    {
+        Assert.True(Scenes.LoadWorld());
+        OpenWindow("Time");
+        Click("Skip prologue");
+
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.IntroDirector.gameObject.activeSelf, 300));
+        Assert.Same(GameManager.Instance.IntroDirector.StartIntroDirector, PixelCrushers.DialogueSystem.SequencerCommands.SequencerCommandTimeline.ActivePlayableDirector);
+        Assert.False(AudioControllerFMOD.IsInside);
+    }
+
+    [Fact]
+    public void PhotoModeButtonFreesTheCameraAndHidesTheUiUntilToggledBack()
+    {
+        Assert.True(Scenes.LoadWorld());
+        OpenWindow("Graphics");
+        Click("Toggle photo mode [OFF]");
+
+        Assert.True(PhotoModeCamera.Instance.enabled);
+        Assert.False(GameManager.Instance.cinemachineBrain.enabled);
+        Assert.False(GameManager.Instance.pauseMenuCanvas.enabled);
+
+        Click("Toggle photo mode [ON]");
+        Assert.False(PhotoModeCamera.Instance.enabled);
+        Assert.True(GameManager.Instance.cinemachineBrain.enabled);
+        Assert.True(GameManager.Instance.pauseMenuCanvas.enabled);
+    }
+
+    [Fact]
+    public void WeatherButtonsBlendToTheChosenWeatherAndWinterBringsSnowAndFrost()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Atmos.WeatherController weather = Atmos.WeatherController.Instance;
+        OpenWindow("Graphics");
+        Click("Rainy");
+        Click("Winter");
+
+        Assert.Equal(Atmos.SeasonController.Season.Winter, Atmos.SeasonController.Instance.season);
+        Assert.Equal((1f, -1), (weather.snowAccumulation, weather.temperature));
+        Assert.True(Scenes.RunUntil(() => !weather.transitioning, 600));
+        Assert.Equal(4 / 7f, weather.timeline, 3);
+    }
+
+    [Fact]
+    public void AchievementButtonsSetTheTestAchievementAndClearAllAchievements()
+    {
+        var logs = new List<string>();
+        Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+        Assert.True(Scenes.LoadWorld());
+        OpenWindow("Graphics");
+
+        Click("Get Test Achievement");
+        Click("Get Test Achievement");
+        Assert.Single(logs, "PlatformFunc: achievement ACH_FINDCHURCH");
+
+        Click("Clear All Steam Stats & Achievements");
+        Click("Get Test Achievement");
+        Assert.Equal(2, logs.FindAll(l => l == "PlatformFunc: achievement ACH_FINDCHURCH").Count);
+    }
+
+    [Fact]
+    public void TeleportButtonsListTheLoadedScenesTeleportsAndMoveThePlayerThere()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            new GameObject("DinerParking (teleport)").AddComponent<PlayerTeleport>().transform.position = new Vector3(60f, 0f, 40f);
+        };
+        StartWorkday();
+        OpenWindow("Locations");
+        Click("Diner Parking");
+
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.ActivePlayer.transform.position == new Vector3(60f, 0f, 40f), 300));
+    }
+
+    [Fact]
+    public void PublisherMenuTeleportJumpsToTheConversationsDayAndPlace()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            GameObject beth = new GameObject("Beth Parker");
+            ConversationHandler handler = beth.AddComponent<ConversationHandler>();
+            handler.DialogueKey = "Beth Parker Chat";
+            handler.CharacterName = "Beth Parker";
+            handler.CharacterModel = new GameObject("Model").transform;
+            handler.CharacterModel.SetParent(beth.transform, false);
+            ConversationTeleport teleport = beth.AddComponent<ConversationTeleport>();
+            teleport.playerInteractableLocation = new GameObject("Beth Talk Spot").transform;
+            teleport.playerInteractableLocation.position = new Vector3(30f, 0f, 28f);
+            teleport.vehicleParkedLocation = new GameObject("Diner Parking").transform;
+            teleport.vehicleParkedLocation.position = new Vector3(40f, 0f, 20f);
+        };
+        StartWorkday();
+        PublisherMenu publisher = Object.FindObjectOfType<PublisherMenu>();
+        Button button = new GameObject("Beth Parker Chat, 5").AddComponent<Button>();
+        button.transform.SetParent(publisher.Container.transform, false);
+        button.gameObject.AddComponent<ConversationTeleportButtonID>().input = "Beth Parker Chat, 5";
+        publisher.Buttons.Add(button.GetComponent<ConversationTeleportButtonID>());
+        button.onClick.AddListener(() => publisher.TeleportToConversation("Beth Parker Chat, 5"));
+
+        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 900));
+        Tap(KeyCode.P);
+        Assert.True(publisher.Container.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        button.onClick.Invoke();
+
+        Assert.False(publisher.Container.activeSelf);
+        Assert.True(Scenes.RunUntil(() => !publisher.curtain.activeSelf, 600));
+        Assert.Equal(5, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.Equal(new Vector3(30f, 0f, 28f), PlayerManager.Instance.PlayerController.transform.position);
+        Assert.Equal(new Vector3(40f, 0f, 20f), PlayerManager.Instance.MailTruckStatic.transform.position);
+    }
+
+    /// <summary>
+    /// A new game taken by the skip-intro button to the workday of day 2, with the day's mail
+    /// that its dialogue would set.
+    /// </summary>
+    private static void StartWorkday()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(200);
+        GameManager.Instance.SkipIntroButton.onClick.Invoke();
+        MailForTheDay();
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+    }
+
+    /// <summary>The day's mail, which the day's dialogue would set: with none the workday ends at once.</summary>
+    private static void MailForTheDay()
+    {
+        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
+    }
+
+    /// <summary>Shift+backquote opens the developer window; the tab is then chosen.</summary>
+    private static void OpenWindow(string tab)
+    {
+        Input.SetKey(KeyCode.LeftShift, true);
+        Tap(KeyCode.BackQuote);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.True(DeveloperTools.DisplayWindow);
+        Click(tab);
     }
 
     private static void Tap(KeyCode key)

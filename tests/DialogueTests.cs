@@ -7,6 +7,28 @@ using Xunit;
 
 public class DialogueTests : GameTest
 {
+    // ---- I1: talk to an NPC
+
+    [Fact]
+    public void InteractingWithAnNpcStartsItsConversationOffersTheChoicesAndFollowsTheChosenOne()
+    {
+        Engine.SceneBuilders["Diner"] = BuildBethParker;
+        StartOnFoot();
+        ConversationHandler beth = Object.FindObjectOfType<ConversationHandler>();
+        PlayerManager.Instance.PlayerController.transform.position = beth.transform.position + new Vector3(0f, 0f, 1f);
+        Engine.Run(5);
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
+        Assert.Same(beth, ConversationManager.Instance.ActiveConversation);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState.subtitle.formattedText.text == "Morning! Anything for me today?", 60));
+        Assert.True(Scenes.RunUntil(() => DialogueManager.conversationView.isShowingResponseMenu, 600));
+        ChooseResponse("Ask about her eyes");
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
+
+        Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
+    }
+
     // ---- I3: dialogue-script functions
 
     [Fact]
@@ -82,7 +104,188 @@ public class DialogueTests : GameTest
         Assert.False(DialogueManager.isConversationActive);
     }
 
+    // ---- I4: story NPCs
+
+    [Fact]
+    public void ADialogueScriptRoutesAStoryNpcAndItWalksToTheNamedPlace()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            BuildBethParker();
+            GameObject beth = GameObject.Find("Beth Parker");
+            beth.transform.Find("Model").gameObject.AddComponent<Animator>();
+            beth.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            beth.AddComponent<NPCBehaviour>();
+            beth.AddComponent<Lake.CharacterMonitor>();
+            new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
+        };
+        Assert.True(Scenes.LoadWorld());
+        Transform beth = GameObject.Find("Beth Parker").transform;
+
+        Lua.Run("RouteCharacter(\"Beth Parker\", \"Diner Counter\")");
+
+        Assert.True(Scenes.RunUntil(() => Vector3.Distance(beth.position, new Vector3(36f, 0f, 30f)) < 0.2f, 900));
+    }
+
+    [Fact]
+    public void DialogueScriptsPutAHeldObjectInAStoryNpcsHandAndTakeItAway()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            BuildBethParker();
+            Transform beth = GameObject.Find("Beth Parker").transform;
+            GameObject hand = new GameObject("Hand");
+            hand.transform.SetParent(beth, false);
+            hand.AddComponent<CharacterObjectHolder>().boneIndex = 0;
+            beth.gameObject.AddComponent<Character>().bones.Add(hand.GetComponent<CharacterObjectHolder>());
+        };
+        Assert.True(Scenes.LoadWorld());
+        GameObject cup = Engine.NewPrefab("Coffee Cup");
+        cup.AddComponent<CharacterObject>().objectName = "Coffee Cup";
+        CharacterManager.Instance.ObjectManager.ItemPrefabs.Add(cup.GetComponent<CharacterObject>());
+        CharacterObjectHolder hand = GameObject.Find("Hand").GetComponent<CharacterObjectHolder>();
+
+        Lua.Run("AddObjectToCharacter(\"Coffee Cup\", \"Beth Parker\", 0)");
+        Assert.NotNull(hand.Object);
+        Assert.Same(hand.transform, hand.Object.transform.parent);
+        Assert.True(hand.Object.gameObject.activeInHierarchy);
+        CharacterObject held = hand.Object;
+
+        Lua.Run("RemoveObjectFromCharacter(\"Coffee Cup\", \"Beth Parker\")");
+        Assert.Null(hand.Object);
+        // Back in the object pool: hidden and off her hand.
+        Assert.False(held.gameObject.activeSelf);
+        Assert.NotSame(hand.transform, held.transform.parent);
+    }
+
+    // ---- I5: special and evening events
+
+    [Fact]
+    public void TheMorningEventMenuOffersTheDaysEventsAsCardsAndStartsTheChosenOne()
+    {
+        SpecialEvent diner = null, lake = null;
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            diner = SpecialEventObject("Event Diner Breakfast");
+            lake = SpecialEventObject("Event Lake Fishing");
+        };
+        Assert.True(Scenes.LoadWorld());
+        DialogueLua.SetVariable("GameState.CurrentDay", 9);
+        GameManager.Instance.FlowHandler.Continue(FlowHandler.State.MorningEvent);
+
+        Assert.True(Scenes.RunUntil(() => Object.FindObjectsOfType<EventDisplayScript>().Length == 2, 300));
+        EventDisplayScript fishing = System.Array.Find(Object.FindObjectsOfType<EventDisplayScript>(), card => card.Description.text == "Fishing at the lake");
+        fishing.SelectionButton.onClick.Invoke();
+
+        Assert.True(Scenes.RunUntil(() => lake.EventParts[0].activeSelf, 600));
+        Assert.False(diner.gameObject.activeSelf);
+        Assert.Equal(SpecialEventHandler.EventTypes.MorningEvent, SpecialEventHandler.CurrentEventType);
+    }
+
+    [Fact]
+    public void AMorningWithoutAValidEventGoesOnToTheWorkday()
+    {
+        Assert.True(Scenes.LoadWorld());
+        GameManager.Instance.FlowHandler.Continue(FlowHandler.State.MorningEvent);
+
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday, 300));
+        Assert.Empty(Object.FindObjectsOfType<EventDisplayScript>());
+        Assert.Equal(SpecialEventHandler.EventTypes.None, SpecialEventHandler.CurrentEventType);
+    }
+
+    [Fact]
+    public void TheEveningHubOffersItsChoicesAndStartsTheChosenEveningEvent()
+    {
+        SpecialEvent movie = null;
+        Engine.SceneBuilders["Diner"] = () => movie = SpecialEventObject("Event Movie Night");
+        Assert.True(Scenes.LoadWorld());
+        TimeManager.Instance.Timer.SetCurrentTime(3, 19, 0, null);
+        GameManager.Instance.FlowHandler.Continue(FlowHandler.State.EveningEvent);
+
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 600));
+        Assert.True(EveningMenu.EveningEventHubActive);
+        ChooseResponse("Watch a movie");
+
+        Assert.True(Scenes.RunUntil(() => movie.EventParts[0].activeSelf, 600));
+        Assert.False(EveningMenu.EveningEventHubActive);
+        Assert.Equal(SpecialEventHandler.EventTypes.EveningEvent, SpecialEventHandler.CurrentEventType);
+    }
+
+    [Fact]
+    public void GoingToBedFromTheEveningHubStartsTheNextDay()
+    {
+        Assert.True(Scenes.LoadWorld());
+        TimeManager.Instance.Timer.SetCurrentTime(3, 19, 0, null);
+        GameManager.Instance.FlowHandler.Continue(FlowHandler.State.EveningEvent);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 600));
+
+        ChooseResponse("Go to bed");
+
+        Assert.True(Scenes.RunUntil(() => TimeManager.Instance.Timer.GameTime.Day == 4, 900));
+        Assert.False(EveningMenu.EveningEventActive);
+    }
+
     // ---- helpers
+
+    /// <summary>
+    /// A special event as its scene holds it: named by its conversation, one part (hidden until
+    /// the event starts); it registers with the handler and hides on its first enable.
+    /// </summary>
+    private static SpecialEvent SpecialEventObject(string conversation)
+    {
+        GameObject root = new GameObject(conversation);
+        GameObject part = new GameObject("Part 1");
+        part.transform.SetParent(root.transform, false);
+        part.SetActive(false);
+        SpecialEvent specialEvent = root.AddComponent<SpecialEvent>();
+        specialEvent.EventParts = new[] { part };
+        return specialEvent;
+    }
+
+    /// <summary>The diner's scene: Beth Parker, who talks on Interact.</summary>
+    private static void BuildBethParker()
+    {
+        GameObject beth = new GameObject("Beth Parker");
+        beth.transform.position = new Vector3(30f, 0f, 30f);
+        beth.AddComponent<BoxCollider>().size = new Vector3(3f, 2f, 3f);
+        beth.GetComponent<BoxCollider>().isTrigger = true;
+        PlayerInteractable interactable = beth.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = new GameObject("PlayerTarget").transform;
+        interactable.PlayerTarget.SetParent(beth.transform, false);
+        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1.5f);
+        ConversationHandler handler = beth.AddComponent<ConversationHandler>();
+        handler.DialogueKey = "Beth Parker Chat";
+        handler.CharacterName = "Beth Parker";
+        handler.CharacterModel = new GameObject("Model").transform;
+        handler.CharacterModel.SetParent(beth.transform, false);
+    }
+
+    /// <summary>
+    /// A new game past its prologue: the workday of day 2, the player put out beside the truck as
+    /// the day's start does, and the fades over.
+    /// </summary>
+    private static void StartOnFoot()
+    {
+        Assert.True(Scenes.LoadWorld());
+        GameManager game = GameManager.Instance;
+        game.EnablePlayerPostIntro();
+        game.FlowHandler.Continue(FlowHandler.State.Workday);
+        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
+        GameManager.IsIntroActive = false;
+        Object.FindObjectOfType<WorldTransition>().TransitionToPlayer(true, false, true, true, true);
+        Assert.True(Scenes.RunUntil(() => !CameraManager.Instance.IsFadeActive, 600));
+        // The day's start (NewDayTransition) hands the player's look-at back once it is done.
+        PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
+        Engine.Run(15);
+    }
+
+    private static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Step();
+    }
 
     /// <summary>Builds objects as one scene load would: Awake and OnEnable run once all are built.</summary>
     private static T Scene<T>(System.Func<T> build)

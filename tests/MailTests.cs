@@ -196,4 +196,45 @@ public class MailTests : GameTest
         Engine.Run(2);
         Assert.Equal(Street.Main_Street, PlayerManager.Instance.LastStreet);
     }
+
+    // ---- H2: cargo and inventory
+
+    private static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Step();
+    }
+
+    /// <summary>Puts the player on foot beside the parked truck's cargo door.</summary>
+    private static CargoDoorHandler StandAtCargoDoor()
+    {
+        GameManager.Instance.EnablePlayerPostIntro();
+        Lua.Run("FadeFromBlack(0.1)");
+        CargoDoorHandler cargo = Object.FindObjectOfType<CargoDoorHandler>();
+        PlayerManager.Instance.PlayerController.transform.position = cargo.GetComponent<PlayerInteractable>().PlayerTarget.position;
+        Engine.Run(20);
+        return cargo;
+    }
+
+    [Fact]
+    public void DraftCargo()
+    {
+        Assert.True(Scenes.LoadWorld());
+        PlayerManager player = PlayerManager.Instance;
+        CargoDoorHandler cargo = StandAtCargoDoor();
+        PlayerAnimationController animation = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
+        System.Console.WriteLine("inrange " + cargo.GetComponent<PlayerInteractable>().InRange + " state " + cargo.currentActionState);
+        Press(KeyCode.E);
+        Engine.Run(60);
+        System.Console.WriteLine("open " + CargoDoorHandler.InventoryOpen);
+        animation.AnimateCargoOpen();
+        animation.AnimateCargoOpenDone();
+        Engine.Run(5);
+        System.Console.WriteLine("ui " + player.worldSpaceMailTruckInventory.IsShowingUI() + " truck " + player.DeliveryData.MailInTruck.Count + " hands " + player.DeliveryData.MailInventory.Count);
+        Press(KeyCode.E);
+        Engine.Run(5);
+        System.Console.WriteLine("ui " + player.worldSpaceMailTruckInventory.IsShowingUI() + " truck " + player.DeliveryData.MailInTruck.Count + " hands " + player.IsHoldingPackage);
+    }
 }

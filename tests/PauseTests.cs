@@ -73,6 +73,40 @@ public class PauseTests : GameTest
         Assert.True(Engine.QuitRequested);
     }
 
+    [Fact]
+    public void QuitToMenuFromThePauseMenuAutosavesAndLoadsTheMainMenu()
+    {
+        GameManager game = LoadWorkday();
+        TimeManager.Instance.Timer.SetCurrentTime(2, 11, 30, null);
+        Engine.Step();
+        PressEscape();
+        // The pause took the screenshot that the quit's autosave writes at once.
+        Assert.True(game.PauseMenu.activeSelf);
+
+        QuitButton(game).onClick.Invoke();
+        Assert.Equal("Are you sure? Your progress will be saved automatically.", game.ConfirmQuitText.text);
+        ConfirmQuitButton(game).onClick.Invoke();
+
+        Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
+        Assert.Equal(1f, Time.timeScale);
+        SaveData autosave = Assert.Single(Autosaves());
+        Assert.Equal((2, 11, 30), (autosave.Time.Day, autosave.Time.Hour, autosave.Time.Minute));
+    }
+
+    [Fact]
+    public void QuittingDuringThePrologueWarnsThatNothingIsSavedAndSavesNothing()
+    {
+        GameManager game = LoadWorld();
+        PressEscape();
+
+        QuitButton(game).onClick.Invoke();
+        Assert.Equal("Are you sure? Progress won't be saved in conversations.", game.ConfirmQuitText.text);
+        ConfirmQuitButton(game).onClick.Invoke();
+
+        Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
+        Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DataPath, "lake", "saves")));
+    }
+
     // ---------- E3 credits ----------
 
     [Fact]
@@ -81,48 +115,106 @@ public class PauseTests : GameTest
         Assert.True(Scenes.ReachMainMenu());
         MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
         CreditsManager credits = menu.CreditsClassic;
+        Engine.FrameDelta = 0.25f;
+
         GameObject.Find("CreditsButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        Engine.FrameDelta = 1f;
-        Time.maximumDeltaTime = 1f;
-        for (int i = 0; i < 270; i++)
-        {
-            Engine.Step();
-            if (i < 3 || i % 50 == 0 || i > 262) System.Console.WriteLine($"{i} t={credits.Timer} y={credits.CreditsPanel.anchoredPosition.y} playing={CreditsManager.AreCreditsPlaying} music={credits.CreditsMusicEmitter.IsPlaying()} active={credits.gameObject.activeSelf} menu={menu.Menu.activeSelf} mm={credits.MainMenuMusicEventEmitter.activeSelf}");
-        }
-        System.Console.WriteLine("ms " + sw.ElapsedMilliseconds);
+        Engine.Step();
+
+        Assert.False(menu.Menu.activeSelf);
+        Assert.True(CreditsManager.AreCreditsPlaying);
+        Assert.True(credits.CreditsMusicEmitter.IsPlaying());
+        Assert.Equal("event:/Music/Credits", credits.CreditsMusicEmitter.EventReference.Path);
+        Assert.False(credits.MainMenuMusicEventEmitter.activeSelf);
+
+        // Halfway along the curve (5 s to 260 s) the 5100-high panel has risen by half of 4000.
+        Engine.Run(529);
+        Assert.Equal(132.5f, credits.Timer);
+        Assert.Equal(2000f, credits.CreditsPanel.anchoredPosition.y, 2);
+
+        // At 265 s the credits stop and the menu and its music come back.
+        Engine.Run(530);
+        Assert.False(credits.gameObject.activeSelf);
+        Assert.False(credits.CreditsMusicEmitter.IsPlaying());
+        Assert.True(menu.Menu.activeSelf);
+        Assert.True(credits.MainMenuMusicEventEmitter.activeSelf);
+        Assert.False(CreditsManager.AreCreditsPlaying);
     }
 
     [Fact]
-    public void ExploreEndGame()
+    public void EndGameWithCreditsRollsTheEndGameCreditsWhichReturnToTheMenu()
     {
         GameManager game = LoadWorld();
         CreditsManager credits = EndGameCredits(game);
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        var logs = new System.Collections.Generic.List<string>();
-        Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m); };
-        System.Console.WriteLine("V " + (game.AudioController.Vehicle == null) + " " + (game.VehicleController == null) + " " + game.FMODListenerObject.GetComponents<AudioControllerFMOD>().Length);
-        Engine.Step();
-        Lua.Run("EndGameWithCredits()");
         Engine.FrameDelta = 0.25f;
-        for (int i = 0; i < 1200; i++)
-        {
-            Engine.Step();
-            if (i < 3 || i % 100 == 0 || (i > 1070 && i < 1100)) System.Console.WriteLine($"{i} t={credits.Timer} y={credits.CreditsPanel.anchoredPosition.y} playing={CreditsManager.AreCreditsPlaying} music={credits.CreditsMusicEmitter.IsPlaying()} {credits.CreditsMusicEmitter.EventReference.Path} back={credits.BackButton.gameObject.activeSelf} scene={SceneManager.GetActiveScene().name} day={TimeManager.Instance?.Timer.GameTime.Day} h={TimeManager.Instance?.Timer.GameTime.Hour}");
-        }
-        System.Console.WriteLine("ms " + sw.ElapsedMilliseconds);
-        foreach (var l in logs.Distinct()) System.Console.WriteLine(l);
+
+        Lua.Run("EndGameWithCredits()");
+        Engine.Step();
+
+        Assert.True(credits.gameObject.activeSelf);
+        Assert.True(credits.CreditsMusicEmitter.IsPlaying());
+        Assert.Equal("event:/Music/Credits End Game", credits.CreditsMusicEmitter.EventReference.Path);
+        Assert.False(credits.BackButton.gameObject.activeSelf);
+        PressEscape();
+        Assert.Equal(1f, Time.timeScale);
+
+        // The back button shows after 30 s.
+        Engine.Run(118);
+        Assert.True(credits.BackButton.gameObject.activeSelf);
+
+        // At 270 s the game fades to black and quits to the menu, which shows its buttons.
+        Assert.True(Scenes.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.MainMenu, 1200));
+        Engine.Step();
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        Assert.True(menu.Menu.activeSelf);
+        Assert.False(menu.CreditsClassic.gameObject.activeSelf);
     }
 
+    [Fact]
+    public void EndGameQuitsToTheMenuWhichOpensOnItsCredits()
+    {
+        LoadWorld();
+
+        Lua.Run("EndGame()");
+        Engine.Step();
+
+        Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        Assert.True(menu.CreditsClassic.gameObject.activeSelf);
+        Assert.False(menu.Menu.activeSelf);
+        Assert.True(menu.CreditsClassic.CreditsMusicEmitter.IsPlaying());
+    }
+
+    [Fact]
+    public void CreditsDuringAConversationMoveTheDialogueAsideUntilHidden()
+    {
+        GameManager game = LoadWorld();
+        CreditsManager credits = EndGameCredits(game);
+        RectTransform dialogue = DialogueUI(new Vector2(2560f, 1440f));
+
+        Lua.Run("ShowCreditsDuringConversation()");
+
+        Assert.True(credits.gameObject.activeSelf);
+        // A sixth of the canvas width, the width counted up to 1920.
+        Assert.Equal(-320f, dialogue.anchoredPosition.x, 3);
+        Assert.Equal(-640f, dialogue.sizeDelta.x, 3);
+
+        Lua.Run("HideCreditsDuringConversation()");
+
+        Assert.False(credits.gameObject.activeSelf);
+        Assert.Equal(0f, dialogue.anchoredPosition.x);
+        Assert.Equal(0f, dialogue.sizeDelta.x);
+    }
+
+    // ---------- scene pieces ----------
+
+    /// <summary>
+    /// The world's end-game credits (GameManager.Credits), hidden until shown, and the diner's
+    /// radio that their start stops (the Diner scene is empty here).
+    /// </summary>
     private static CreditsManager EndGameCredits(GameManager game)
     {
-        GameObject listener = game.FMODListenerObject;
-        if (listener.GetComponent<AudioControllerFMOD>() == null)
-            listener.AddComponent<AudioControllerFMOD>().Vehicle = game.VehicleController;
         new GameObject("Diner Radio").AddComponent<DinerRadio>();
-        GameObject root = new GameObject("Credits", typeof(RectTransform));
-        root.SetActive(false);
-        root.transform.SetParent(game.pauseMenuCanvas.transform, false);
+        GameObject root = Hidden("Credits", game.pauseMenuCanvas.transform);
         CreditsManager credits = root.AddComponent<CreditsManager>();
         credits.EndGameVersion = true;
         credits.CreditsMusicEmitter = root.AddComponent<FMODUnity.StudioEventEmitter>();
@@ -141,6 +233,58 @@ public class PauseTests : GameTest
         return credits;
     }
 
+    /// <summary>The dialogue UI on the world's dialogue canvas, of the given size.</summary>
+    private static RectTransform DialogueUI(Vector2 canvasSize)
+    {
+        Transform canvas = GameObject.Find("Dialogue Canvas").transform;
+        ((RectTransform)canvas).sizeDelta = canvasSize;
+        RectTransform ui = UI<RectTransform>("Dialogue UI", canvas);
+        ui.gameObject.AddComponent<StandardDialogueUI>();
+        DialogueManager.Instance.displaySettings.dialogueUI = ui.gameObject;
+        return ui;
+    }
+
+    /// <summary>The pause menu's quit button, which asks for confirmation first.</summary>
+    private static UnityEngine.UI.Button QuitButton(GameManager game)
+    {
+        UnityEngine.UI.Button button = UI<UnityEngine.UI.Button>("Quit To Menu Button", game.PauseMenu.transform);
+        button.onClick.AddListener(game.OpenConfirmQuitPopup);
+        return button;
+    }
+
+    private static UnityEngine.UI.Button ConfirmQuitButton(GameManager game)
+    {
+        UnityEngine.UI.Button button = UI<UnityEngine.UI.Button>("Confirm Quit Button", game.PopupConfirmQuit.transform);
+        button.onClick.AddListener(game.QuitToMenu);
+        return button;
+    }
+
+    private static SaveData[] Autosaves() => DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
+        .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; })
+        .Where(data => data.IsAutosave).ToArray();
+
+    /// <summary>
+    /// A workday: a new game saved on day 2, quit and continued from the menu, once its loading
+    /// screen and transition are over.
+    /// </summary>
+    private GameManager LoadWorkday()
+    {
+        LoadWorld();
+        GameManager.Instance.EnablePlayerPostIntro();
+        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
+        Engine.Step();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        GameManager.Instance.QuitToMenu();
+        Assert.True(Scenes.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.MainMenu && DataManager.savesReady, 300));
+        Engine.Run(3);
+        Object.FindObjectOfType<MainMenuController>().ContinueGameButton.onClick.Invoke();
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && !GameManager.IsGameLoading && UILoadingStreamer.Instance != null
+            && !UILoadingStreamer.Instance.IsShowing && GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 3000));
+        Assert.Empty(Autosaves());
+        return GameManager.Instance;
+    }
+
     private static T UI<T>(string name, Transform parent) where T : Component
     {
         GameObject gameObject = new GameObject(name, typeof(RectTransform));
@@ -150,26 +294,17 @@ public class PauseTests : GameTest
 
     // ---------- helpers ----------
 
-    private PlayerAgenda Agenda;
+    private static PlayerAgenda Agenda => PlayerAgenda.Instance;
 
     /// <summary>
-    /// Loads the world through the start program, gives the agenda its (closed) page root and
-    /// wires the pause menu to the pause events, as its PauseListener does in the scene; then
-    /// waits for the opening fade, during which pausing is refused.
+    /// Loads the world through the start program and waits for the opening fade, during which
+    /// pausing is refused.
     /// </summary>
     private GameManager LoadWorld()
     {
         Assert.True(Scenes.LoadWorld());
-        GameManager game = GameManager.Instance;
-        Agenda = PlayerAgenda.Instance;
-        Agenda.Root = Hidden("Agenda Root", Agenda.transform).GetComponent<RectTransform>();
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 600));
-        PauseListener listener = game.PauseMenu.transform.parent.gameObject.AddComponent<PauseListener>();
-        listener.OnPause = new PauseEvent();
-        listener.OnResume = new PauseEvent();
-        listener.OnPause.AddListener(_ => game.PauseMenu.SetActive(true));
-        listener.OnResume.AddListener(_ => game.PauseMenu.SetActive(false));
-        return game;
+        return GameManager.Instance;
     }
 
     private static GameObject Hidden(string name, Transform parent)

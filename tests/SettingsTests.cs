@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using FMODUnity;
 using PixelCrushers.DialogueSystem;
@@ -182,6 +183,125 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal(0.5f, Volume("vca:/MUSIC"));
     }
 
+    // ---------- D4 rebind controls ----------
+
+    [Fact]
+    public void RebindButtonTakesTheNextKeySavesTheBindingsAndTheyLoadOnTheNextStart()
+    {
+        Controls controls = BuildControls();
+        controls.Open();
+        RebindActionButton interact = controls.Row("Interact");
+        Assert.Equal("E", interact.RebindButtons[0].Image.sprite.name);
+
+        interact.RebindButtons[0].Button.onClick.Invoke();
+        Assert.True(controls.Window.PopupRebind.gameObject.activeSelf);
+        Assert.True(interact.Action.IsListeningForBinding);
+        Engine.Step(); // listening takes a key pressed after it began
+        Press(KeyCode.F);
+
+        Assert.False(controls.Window.PopupRebind.gameObject.activeSelf);
+        Assert.Equal("F", interact.RebindButtons[0].Image.sprite.name);
+        controls.Back.onClick.Invoke();
+        Assert.True(controls.Window.PopupConfirmSave.gameObject.activeSelf);
+        controls.Save.onClick.Invoke();
+        Assert.Contains("A\tInteract\nK\tF\nD\tAction1\n", PlayerPrefs.GetString("Bindings Player Actions"));
+        Assert.Equal(1, PlayerPrefs.GetInt(ControlsRebindWindow.KEY_CUSTOM_BINDINGS));
+
+        Restart();
+        BuildControls();
+        Engine.Step();
+        Input.SetKey(KeyCode.F, true);
+        Engine.Step();
+        Assert.True(InputManager.Instance.PlayerInput.Interact.IsPressed);
+    }
+
+    [Fact]
+    public void AKeyTheActionHasIsRefusedAKeyOfAnotherActionIsTakenAndDiscardUndoesIt()
+    {
+        Controls controls = BuildControls();
+        controls.Open();
+        RebindActionButton walk = controls.Row("Walk Forward");
+        walk.RebindButtons[0].Button.onClick.Invoke();
+        Engine.Step();
+
+        Press(KeyCode.UpArrow);
+
+        Assert.True(walk.Action.IsListeningForBinding);
+        Assert.Equal("Input: UpArrow is already reserved by actions: \nWalk Forward\n", controls.Window.PopupRebindRejectedText.text);
+        Assert.Equal(new[] { "W", "UpArrow" }, KeyNames(walk.Action));
+
+        Press(KeyCode.E);
+
+        Assert.False(controls.Window.PopupRebind.gameObject.activeSelf);
+        Assert.Equal(new[] { "E", "UpArrow" }, KeyNames(walk.Action));
+        Assert.Equal(new[] { "E" }, KeyNames(InputManager.Instance.PlayerInput.Interact));
+
+        controls.Back.onClick.Invoke();
+        controls.Discard.onClick.Invoke();
+
+        Assert.False(controls.Window.gameObject.activeSelf);
+        Assert.Equal(new[] { "W", "UpArrow" }, KeyNames(InputManager.Instance.PlayerInput.WalkForward));
+        Assert.False(PlayerPrefs.HasKey("Bindings Player Actions"));
+    }
+
+    [Fact]
+    public void ClearingTheOnlyKeyOfAnActionRefusesToCloseAndPointsAtTheAction()
+    {
+        Controls controls = BuildControls();
+        controls.Open();
+        RebindActionButton interact = controls.Row("Interact");
+        interact.RebindButtons[0].Button.onClick.Invoke();
+        Engine.Step();
+
+        // Holding the clear key for a second removes the binding being rebound.
+        Input.SetKey(KeyCode.Delete, true);
+        Engine.Run(65);
+        Input.SetKey(KeyCode.Delete, false);
+        Assert.Empty(KeyNames(interact.Action));
+        controls.Back.onClick.Invoke();
+
+        Assert.True(controls.Window.PopupConfirmMinBindings.gameObject.activeSelf);
+        Assert.True(controls.Window.gameObject.activeSelf);
+        Assert.False(controls.Window.PopupConfirmSave.gameObject.activeSelf);
+
+        controls.MinBindingsOk.onClick.Invoke();
+
+        Assert.Same(interact.gameObject, EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
+    public void ResetRestoresTheDefaultBindingsAndStoresThemAsDefault()
+    {
+        Controls controls = BuildControls();
+        controls.Open();
+        controls.Row("Interact").RebindButtons[0].Button.onClick.Invoke();
+        Engine.Step();
+        Press(KeyCode.F);
+        controls.Back.onClick.Invoke();
+        controls.Save.onClick.Invoke();
+
+        controls.Open();
+        controls.Reset.onClick.Invoke();
+        controls.Back.onClick.Invoke();
+        controls.Save.onClick.Invoke();
+
+        Assert.Equal("E", InputManager.Instance.PlayerInput.Interact.Bindings[0].Name);
+        Assert.Contains("A\tInteract\nK\tE\n", PlayerPrefs.GetString("Bindings Player Actions"));
+        Assert.Equal(0, PlayerPrefs.GetInt(ControlsRebindWindow.KEY_CUSTOM_BINDINGS));
+    }
+
+    /// <summary>The names of the action's keyboard bindings, in order.</summary>
+    private static string[] KeyNames(InControl.PlayerAction action) =>
+        action.Bindings.Where(b => b.BindingSourceType == InControl.BindingSourceType.KeyBindingSource).Select(b => b.Name).ToArray();
+
+    private static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Step();
+    }
+
     // ---------- D5 language ----------
 
     [Fact]
@@ -218,6 +338,114 @@ public class SettingsTests : GameTest, IDisposable
     }
 
     // ---------- scene pieces ----------
+
+    private class Controls
+    {
+        public ControlsRebindWindow Window;
+        public Button Back, Reset, Save, Discard, MinBindingsOk;
+
+        /// <summary>Opens the controls tab with its rebind window, as the settings menu does.</summary>
+        public void Open()
+        {
+            Window.transform.parent.gameObject.SetActive(true);
+            Window.gameObject.SetActive(true);
+            Engine.Step();
+        }
+
+        public RebindActionButton Row(string action)
+        {
+            foreach (RebindActionButton[] rows in Window.rebindButtons.Values)
+                foreach (RebindActionButton row in rows)
+                    if (row.Action.Name == action)
+                        return row;
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The input manager with its bindings manager, and the settings menu's controls tab: the
+    /// rebind window (closed) with its row prefabs, rebind popup and confirm popups.
+    /// </summary>
+    private Controls BuildControls()
+    {
+        Add<EventSystem>("EventSystem");
+        Add<InputTypeBroadcaster>("InputTypeBroadcaster");
+        GameObject input = new GameObject("InputManager");
+        input.AddComponent<InputManager>();
+        input.AddComponent<BindingsManager>();
+        input.AddComponent<InControl.InputModuleActionAdapter>();
+        Glyph("F", LakeAddressableExtensions.LABEL_BUTTON_IMAGES);
+        Add<ControllerImageLibrary>("ControllerImageLibrary");
+
+        Transform tab = Add<Canvas>("ControlsTab").transform;
+        ControlsRebindWindow window = Inactive<ControlsRebindWindow>("ControlsRebindWindow", tab);
+        window.prefabControlBlock = Engine.NewPrefab("ControlBlock");
+        window.prefabControlBlock.AddComponent<RectTransform>();
+        window.prefabTitle = Engine.NewPrefab("ControlTitle");
+        window.prefabTitle.AddComponent<TextMeshProUGUI>();
+        window.prefabTitle.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
+        window.prefabControlButton = ControlButtonPrefab();
+        window.ColorConflict = Color.red;
+        window.ContainerControls = Add<RectTransform>("Controls", window.transform);
+        window.ScrollRect = Add<ScrollRect>("ScrollView", window.transform);
+        window.PopupRebind = Hidden("PopupRebind", window.transform);
+        window.PopupRebindText = Add<TextMeshProUGUI>("PopupRebindText", window.PopupRebind);
+        window.PopupRebindRejectedText = Add<TextMeshProUGUI>("PopupRebindRejectedText", window.PopupRebind);
+        window.CancelImagePopupRebind = Add<Image>("Cancel", Add<RectTransform>("CancelHold", window.PopupRebind));
+        window.ClearImagePopupRebind = Add<Image>("Clear", Add<RectTransform>("ClearHold", window.PopupRebind));
+        window.ResetImagePopupRebind = Add<Image>("Reset", Add<RectTransform>("ResetHold", window.PopupRebind));
+        window.ImageInputToRebind = Add<Image>("InputImage", window.PopupRebind);
+        window.TextInputToRebind = Add<TextMeshProUGUI>("InputText", window.PopupRebind);
+        window.PopupConfirmSave = Hidden("PopupConfirmSave", tab);
+        window.PopupConfirmConflicts = Hidden("PopupConfirmConflicts", tab);
+        window.PopupConfirmMinBindings = Hidden("PopupConfirmMinBindings", tab);
+        window.ButtonsBottom = Add<RectTransform>("ButtonsBottom", window.transform);
+        window.EnableOnClose = new GameObject[0];
+        Controls controls = new Controls
+        {
+            Window = window,
+            Back = Add<Button>("Back", window.ButtonsBottom),
+            Reset = Add<Button>("ResetToDefault", window.ButtonsBottom),
+            Save = Add<Button>("Save", window.PopupConfirmSave),
+            Discard = Add<Button>("Discard", window.PopupConfirmSave),
+            MinBindingsOk = Add<Button>("Ok", window.PopupConfirmMinBindings)
+        };
+        controls.Back.onClick.AddListener(window.CloseMenu);
+        controls.Reset.onClick.AddListener(window.ResetBindingsToDefault);
+        controls.Save.onClick.AddListener(window.ConfirmSave);
+        controls.Discard.onClick.AddListener(window.DiscardChanges);
+        controls.MinBindingsOk.onClick.AddListener(window.ConfirmMinBindings);
+        return controls;
+    }
+
+    /// <summary>A button sprite filed under the glyph library's labels.</summary>
+    private static void Glyph(string name, params string[] labels)
+    {
+        Sprite sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+        sprite.name = name;
+        foreach (string label in labels)
+            Addressables.Register(label, sprite);
+    }
+
+    /// <summary>A row: the action's label and two slots (an image and a label each).</summary>
+    private static GameObject ControlButtonPrefab()
+    {
+        GameObject prefab = Engine.NewPrefab("ControlButton");
+        prefab.AddComponent<RectTransform>();
+        prefab.AddComponent<Button>();
+        RebindActionButton row = prefab.AddComponent<RebindActionButton>();
+        row.LabelName = Add<TextMeshProUGUI>("Label", prefab.transform);
+        row.LabelName.gameObject.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
+        row.RebindButtons = new RebindSourceButton[2];
+        for (int i = 0; i < 2; i++)
+        {
+            RebindSourceButton slot = Add<Button>("Slot" + (i + 1), prefab.transform).gameObject.AddComponent<RebindSourceButton>();
+            slot.Image = Add<Image>("Image", slot.transform);
+            Add<TextMeshProUGUI>("Text", slot.transform).gameObject.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
+            row.RebindButtons[i] = slot;
+        }
+        return prefab;
+    }
 
     private class Graphics
     {
@@ -474,6 +702,13 @@ public class SettingsTests : GameTest, IDisposable
         if (parent != null)
             gameObject.transform.SetParent(parent, false);
         return gameObject.GetComponent<T>() ?? gameObject.AddComponent<T>();
+    }
+
+    private static RectTransform Hidden(string name, Transform parent)
+    {
+        RectTransform panel = Add<RectTransform>(name, parent);
+        panel.gameObject.SetActive(false);
+        return panel;
     }
 
     /// <summary>Adds the component on an inactive object, so its fields are set before it wakes.</summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Lanmevia;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
@@ -76,5 +77,122 @@ public class TimeTests : GameTest
             Assert.Equal((9, 1, 6, 0), (time.Month, time.Day, time.Hour, time.Minute));
         }
         finally { GameTimer.OnNextDay -= onNextDay; }
+    }
+
+    // ---- J2, J4, C2: the day's flow, skipping the intro, the autosaves
+
+    private static FlowHandler Flow => GameManager.Instance.FlowHandler;
+    private static TMPro.TMP_Text FlowText => GameObject.Find("Flow Text").GetComponent<TMPro.TMP_Text>();
+    private string[] Saves => Directory.Exists(Path.Combine(DataPath, "lake", "saves")) ? Directory.GetFiles(Path.Combine(DataPath, "lake", "saves"), "*-meta.lake") : new string[0];
+
+    /// <summary>Runs frames until the flow is in the state and its fade has lifted.</summary>
+    private static void RunUntilShown(FlowHandler.State state)
+    {
+        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == state && !Flow.TransitionShown, 1500));
+    }
+
+    /// <summary>The day's mail, which the day's dialogue would set: with none the workday ends at once.</summary>
+    private static void MailForTheDay()
+    {
+        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
+    }
+
+    /// <summary>A new Classic game; once the opening fade is over, the skip-intro button.</summary>
+    private static void SkipToDayTwo()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(200);
+        GameManager.Instance.SkipIntroButton.onClick.Invoke();
+        MailForTheDay();
+        RunUntilShown(FlowHandler.State.Workday);
+    }
+
+    [Fact]
+    public void SkipIntroButtonStartsTheWorkdayOfDayTwoWithItsDateTextAndAnAutosave()
+    {
+        SkipToDayTwo();
+
+        Assert.Equal(2, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.Equal("Tuesday September 2 morning", FlowText.text);
+        Assert.False(GameManager.IsIntroActive);
+        Assert.True(DialogueLua.GetVariable("FrankColeman.Meeting2Done").asBool);
+        Assert.True(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
+        Assert.Single(PlayerManager.Instance.DeliveryData.Deliveries);
+        Assert.Single(Saves);
+    }
+
+    [Fact]
+    public void EndWorkdayGoesThroughTheEveningToTheNextDayWithItsDateTextAndAutosave()
+    {
+        SkipToDayTwo();
+        string dayTwoSave = Assert.Single(Saves);
+
+        Lua.Run("EndWorkday()");
+        RunUntilShown(FlowHandler.State.EveningCall);
+        Assert.Equal("Weiss Residence, Tuesday morning", FlowText.text);
+        // The evening call's closing script, then the evening hub's choice to end the evening.
+        Lua.Run("EndDayEvent()");
+        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == FlowHandler.State.EveningEvent, 300));
+        MailForTheDay();
+        Lua.Run("EndEveningEvent()");
+        RunUntilShown(FlowHandler.State.Workday);
+
+        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.Equal("Wednesday September 3 morning", FlowText.text);
+        Assert.NotEqual(dayTwoSave, Assert.Single(Saves));
+    }
+
+    private static void PressInteract()
+    {
+        Input.SetKey(KeyCode.E, true);
+        Engine.Step();
+        Input.SetKey(KeyCode.E, false);
+        Engine.Run(5);
+    }
+
+    [Fact]
+    public void InteractWhileParkedAtThePostOfficeEndsTheWorkdayOnlyOnceTheMailIsDelivered()
+    {
+        SkipToDayTwo();
+        // Takes the truck at the day's start spot and parks it in the post office's end-of-day zone.
+        GameManager.Instance.ActiveWorldTransition.GetComponent<WorldTransition>().TransitionToVehicle(null, false);
+        Engine.Run(60);
+        GameManager.Instance.VehicleController.transform.position = GameObject.Find("Complete Day Zone").transform.position;
+        Engine.Run(5);
+        PressInteract();
+        Assert.Equal(FlowHandler.State.Workday, Flow.CurrentState);
+
+        Lua.Run("DeliverAllMail()");
+        Engine.Run(5);
+        PressInteract();
+        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == FlowHandler.State.EveningCall, 300));
+        Assert.False(PlayerManager.Instance.IsInVehicle);
+    }
+
+    [Fact]
+    public void EndWorkdayOutsideTheWorkdayIsIgnored()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Lua.Run("EndWorkday()");
+        Engine.Run(120);
+
+        Assert.Equal(FlowHandler.State.Intro, Flow.CurrentState);
+        Assert.False(Flow.TransitionShown);
+    }
+
+    [Fact]
+    public void AStartOfDayAutosaveWithinTheCooldownIsSkippedAndAfterItReplacesTheOldOne()
+    {
+        SkipToDayTwo();
+        string first = Assert.Single(Saves);
+
+        TimeManager.Instance.UpdateAutosave();
+        Engine.Run(10);
+        Assert.Equal(first, Assert.Single(Saves));
+
+        Engine.Run(300);
+        TimeManager.Instance.UpdateAutosave();
+        Engine.Run(10);
+        Assert.NotEqual(first, Assert.Single(Saves));
     }
 }

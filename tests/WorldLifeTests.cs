@@ -1,19 +1,21 @@
-// Ambience, weather, sky, traffic and pedestrians (issue 21, M1–M5).
+// Ambience, weather, sky, traffic and pedestrians (issue 21, M1–M5), in the start program's world.
 using System;
 using System.Collections.Generic;
 using Atmos;
-using ObjectPooling;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-public class WorldLifeTests : WorldTest, IDisposable
+public class WorldLifeTests : GameTest
 {
-    public new void Dispose()
+    private static WeatherController Sky => WeatherController.Instance;
+    private static TimeManager Clock => TimeManager.Instance;
+    private static Transform Player => PlayerManager.Instance.PlayerController.transform;
+
+    /// <summary>Uninstalls the add-on again (its set lives on the platform object, not in a static).</summary>
+    public override void Dispose()
     {
-        GameManager.EndlessMode = false;
-        WeatherControllerManager.CurrentWeather = WeatherType.None;
-        GameManager.CurrentCampaign = Campaign.Classic;
         PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Clear();
         base.Dispose();
     }
@@ -21,28 +23,27 @@ public class WorldLifeTests : WorldTest, IDisposable
     [Fact]
     public void NextDayAppliesTheDaysScheduledWeatherAndTheWeatherControllerRains()
     {
-        Sky sky = new Sky(new Weather { StartWeather = WeatherType.Sunny },
-            new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.Sunny, Time = 13 });
-        Engine.Run(5);
-        Assert.False(sky.Weather.isRaining);
+        StartWorkday();
+        Assert.False(Sky.isRaining);
+        ScheduleTomorrow(new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.Sunny, Time = 13 });
 
-        sky.Time.IncrementDay();
+        Clock.IncrementDay();
         Engine.Run(5);
 
         Assert.Equal(WeatherType.HeavyRain, WeatherControllerManager.CurrentWeather);
-        Assert.Equal(5 / 7f, sky.Weather.timeline, 3);
-        Assert.True(sky.Weather.isRaining);
-        Assert.True(sky.Weather.rainDropsFX.isPlaying);
-        Assert.Equal(22, sky.Weather.temperature);
-        Assert.Equal(SeasonController.Season.Summer, sky.Season.season);
+        Assert.Equal(5 / 7f, Sky.timeline, 3);
+        Assert.True(Sky.isRaining);
+        Assert.True(Sky.rainDropsFX.isPlaying);
+        Assert.Equal(22, Sky.temperature);
+        Assert.Equal(SeasonController.Season.Summer, SeasonController.Instance.season);
     }
 
     [Fact]
     public void ScheduledWeatherTurnsToItsEndWeatherOnceAnHourPassesOne()
     {
-        Sky sky = new Sky(null, new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
-        Engine.Run(3);
-        sky.Time.IncrementDay();
+        StartWorkday();
+        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
+        Clock.IncrementDay();
         Engine.Run(3);
         Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
 
@@ -50,15 +51,15 @@ public class WorldLifeTests : WorldTest, IDisposable
         Engine.Step();
 
         Assert.Equal(WeatherType.Rainy, WeatherControllerManager.CurrentWeather);
-        Assert.True(sky.Weather.transitioning);
+        Assert.True(Sky.transitioning);
     }
 
     [Fact]
     public void DialogueSetWeatherHoldsOffTheScheduleForTheRestOfTheDay()
     {
-        Sky sky = new Sky(null, new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
-        Engine.Run(3);
-        sky.Time.IncrementDay();
+        StartWorkday();
+        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
+        Clock.IncrementDay();
         Engine.Run(3);
 
         Lua.Run("SetWeather(7, 0.0001)");
@@ -66,252 +67,286 @@ public class WorldLifeTests : WorldTest, IDisposable
         Lua.Run("AddTime(0, 7, 0)");
         Engine.Run(3);
 
-        Assert.Equal(1f, sky.Weather.timeline, 3);
+        Assert.Equal(1f, Sky.timeline, 3);
         Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
     }
 
     [Fact]
     public void EndlessModeDrawsEachDaysWeatherFromItsWeightedListAndIgnoresSetWeather()
     {
-        GameManager.EndlessMode = true;
-        Sky sky = new Sky();
+        StartOnFoot();
+        // Past the session's first weather, which the clock blends in over 100 s.
         Engine.FrameDelta = 1f;
-        Engine.Run(120);
+        Assert.True(Scenes.RunUntil(() => !Sky.transitioning, 150));
 
-        sky.Time.IncrementDay();
+        Clock.IncrementDay();
         Engine.Run(3);
         Weather drawn = TimeManager.DailyRandomWeather;
-        float timeline = sky.Weather.timeline;
+        float timeline = Sky.timeline;
         Lua.Run("SetWeather(7, 0.0001)");
         Engine.Run(3);
 
         Assert.Contains(drawn.StartWeather, new[] { WeatherType.Sunny, WeatherType.Cloudy, WeatherType.HeavyRain });
         Assert.Equal((int)drawn.StartWeather / 7f, timeline, 3);
-        Assert.Equal(timeline, sky.Weather.timeline);
+        Assert.Equal(timeline, Sky.timeline);
     }
 
     [Fact]
     public void AddOnCampaignDaysAreWinterBelowFreezingWithSnowInsteadOfRain()
     {
+        // The add-on installed: the menu's first opening with it switches to its campaign.
         PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Add(0);
-        GameManager.CurrentCampaign = Campaign.SeasonsGreetings;
-        Sky sky = new Sky(new Weather { StartWeather = WeatherType.Sunny }, new Weather { StartWeather = WeatherType.Drizzle });
+        StartWorkday();
+        Assert.Equal(Campaign.SeasonsGreetings, GameManager.CurrentCampaign);
+        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Drizzle });
+
+        Clock.IncrementDay();
         Engine.Run(3);
 
-        sky.Time.IncrementDay();
-        Engine.Run(3);
-
-        Assert.Equal(SeasonController.Season.Winter, sky.Season.season);
-        Assert.Equal(-1, sky.Weather.temperature);
-        Assert.Equal(1f, sky.Weather.snowAccumulation);
-        Assert.True(sky.Weather.isSnowing);
-        Assert.False(sky.Weather.isRaining);
+        Assert.Equal(SeasonController.Season.Winter, SeasonController.Instance.season);
+        Assert.Equal(-1, Sky.temperature);
+        Assert.Equal(1f, Sky.snowAccumulation);
+        Assert.True(Sky.isSnowing);
+        Assert.False(Sky.isRaining);
     }
 
     [Fact]
     public void SkyBlendsTheTimeOfDayProfilesAndRaisesTheSunTowardsNoon()
     {
-        Sky sky = new Sky();
-        sky.Time.Timer.SetCurrentTime(1, 6, 0);
+        StartOnFoot();
+        Light sun = DirectionalLightController.Sun.Light;
+        Clock.Timer.SetCurrentTime(Clock.Timer.GameTime.Day, 6, 0);
         Engine.Run(3);
-        float morningHeight = sky.Sun.Light.transform.position.y;
-        Assert.Equal(0.5f, sky.Sun.Light.intensity, 3);
+        float morningHeight = sun.transform.position.y;
+        Assert.Equal(0.5f, sun.intensity, 3);
 
-        sky.Time.Timer.SetCurrentTime(1, 12, 0);
+        Clock.Timer.SetCurrentTime(Clock.Timer.GameTime.Day, 12, 0);
         Engine.Run(3);
 
-        Assert.Equal(1.5f, sky.Sun.Light.intensity, 3);
-        Assert.True(sky.Sun.Light.transform.position.y > morningHeight);
+        Assert.Equal(1.5f, sun.intensity, 3);
+        Assert.True(sun.transform.position.y > morningHeight);
+    }
+
+    [Fact]
+    public void WalkingIntoTheLakeRegionAndATunnelSetsTheAmbienceAndReverbParameters()
+    {
+        StartOnFoot();
+        Assert.Equal((float)AmbienceRegion.Town, Parameter(AmbienceEvent, "ambience_par"));
+        Assert.Equal(1f, Global("Reverb_Town"));
+
+        Player.position = Scenes.LakeRegionPosition;
+        Engine.Run(3);
+
+        Assert.Equal((float)AmbienceRegion.Lake, Parameter(AmbienceEvent, "ambience_par"));
+        Assert.Equal(0f, Global("Reverb_Town"));
+        Assert.Equal(1f, Global("Reverb_Plain"));
+        Assert.Equal(0f, Global("Reverb_Tunnel"));
+
+        Player.position = Scenes.TunnelPosition;
+        Engine.Run(3);
+        Assert.Equal(1f, Global("Reverb_Tunnel"));
+        Player.position = Vector3.zero;
+        Engine.Run(3);
+        Assert.Equal(0f, Global("Reverb_Tunnel"));
+    }
+
+    [Fact]
+    public void DialogueSetInteriorTakesTheAmbienceInsideAndSetExteriorBackOut()
+    {
+        StartOnFoot();
+        Lua.Run("SetInterior('Diner')");
+        Engine.Run(2);
+        Assert.Equal(1f, Parameter(InteriorEvent, "inside"));
+        Assert.Equal(1f, Global("Reverb_Inside"));
+        Assert.Equal(1f, Global("parameter:/VCP_Outside"));
+
+        Lua.Run("SetExterior()");
+        Engine.Run(2);
+
+        Assert.Equal(0f, Parameter(InteriorEvent, "inside"));
+        Assert.Equal(0f, Global("Reverb_Inside"));
+        Assert.Equal(0f, Global("parameter:/VCP_Outside"));
+    }
+
+    [Fact]
+    public void TimeOfDayCurvesSetTheirAmbienceParameterFromTheGameClock()
+    {
+        StartOnFoot();
+        Clock.Timer.SetCurrentTime(2, 6, 0);
+        Engine.Run(2);
+        Assert.Equal(0.25f, Parameter(CricketsEvent, "night"), 3);
+
+        Clock.Timer.SetCurrentTime(2, 21, 0);
+        Engine.Run(2);
+
+        Assert.Equal(0.875f, Parameter(CricketsEvent, "night"), 3);
     }
 
     [Fact]
     public void TrafficSpawnsACarOnTheSpawnNodeAndItDrivesTheRoadToItsDestination()
     {
-        Road road = null;
-        LoadWorld(() => road = new Road(1));
-        Engine.Run(2);
+        StartOnFoot();
+        NodeManager nodes = UnityEngine.Object.FindObjectOfType<NodeManager>();
+        SpawnCarNode spawn = nodes.StartNodes[0];
+        DestinationNode end = nodes.Destinations[0];
+        // The road holds one car at a time: the next one spawns once the first is back in the pool.
+        GameObject first = Assert.Single(AICarManager.Instance.Cars);
+        Assert.True(Scenes.RunUntil(() => !first.activeSelf, 600));
+        Engine.Step();
 
-        CarScript car = Assert.Single(road.Cars.Cars).GetComponent<CarScript>();
-        Assert.Same(road.Spawn, car.StartNode);
-        Assert.Same(road.End, car.EndNode);
+        CarScript car = Assert.Single(Cars());
+        Assert.Same(spawn, car.StartNode);
+        Assert.Same(end, car.EndNode);
         Engine.Run(60);
-        Assert.True(car.transform.position.z > road.Spawn.transform.position.z + 5f);
-        Assert.Equal(road.Spawn.transform.position.x, car.transform.position.x, 1);
+        Assert.True(car.transform.position.z > spawn.transform.position.z + 5f);
 
-        Engine.Run(300);
+        Assert.True(Scenes.RunUntil(() => !car.gameObject.activeSelf, 600));
 
-        Assert.Same(road.End, car.CurrentNode);
-        Assert.False(car.gameObject.activeSelf);
-        Assert.DoesNotContain(car.gameObject, road.Cars.Cars);
+        Assert.Same(end, car.CurrentNode);
+        Assert.DoesNotContain(car.gameObject, AICarManager.Instance.Cars);
     }
 
     [Fact]
     public void StartOfDayParksCarsOnTheParkingSpotsAndTheyStayUntilTheirWaitIsOver()
     {
-        Road road = null;
-        LoadWorld(() => road = new Road(0, parking: true));
+        StartOnFoot();
+        ParkingNode parking = UnityEngine.Object.FindObjectOfType<NodeManager>().ParkingNodes[0];
+        Clock.IncrementDay();
         Lua.Run("StartOfDayComplete()");
         Engine.Run(60);
 
-        CarScript car = Assert.Single(road.Cars.Cars).GetComponent<CarScript>();
-        Assert.True(car.isParked);
-        Assert.False(road.Parking.isAvailable);
+        CarScript car = Assert.Single(Cars(), c => c.isParked);
+        Assert.False(parking.isAvailable);
         Engine.Run(60);
-        Assert.Equal(road.Parking.transform.position, car.transform.position);
+        Assert.Equal(parking.transform.position, car.transform.position);
 
         Lua.Run("AddTime(0, 1, 0)");
         Engine.Run(30);
 
         Assert.False(car.isParked);
-        Assert.True(road.Parking.isAvailable);
-        Assert.NotEqual(road.Parking.transform.position, car.transform.position);
+        Assert.True(parking.isAvailable);
+        Assert.NotEqual(parking.transform.position, car.transform.position);
     }
+
+    [Fact]
+    public void PedestriansSpawnInTheirZoneWalkTheirStopsAndGoOutAgainFromThePool()
+    {
+        StartOnFoot();
+        AICharacterManager people = AICharacterManager.Instance;
+        AICharacter walker = Assert.Single(people.Characters);
+        // The walker set out while the day loaded: its next walk is followed from the spawn point.
+        Transform firstWalk = walker.SpawnPoint;
+        Assert.Equal(Scenes.PedestrianSpawn, firstWalk.position);
+        Assert.True(Scenes.RunUntil(() => walker.SpawnPoint != firstWalk, 400));
+        Assert.True(firstWalk == null);
+        Assert.Same(walker, Assert.Single(people.Characters));
+        Transform walk = walker.SpawnPoint;
+        Assert.Equal(Scenes.PedestrianSpawn, walk.position);
+
+        var reached = new HashSet<Vector3>();
+        for (int frame = 0; frame < 400 && walker.SpawnPoint == walk; frame++)
+        {
+            Engine.Step();
+            foreach (Vector3 stop in Scenes.PedestrianStops)
+                if (Vector3.Distance(walker.transform.position, stop) < 1f)
+                    reached.Add(stop);
+        }
+
+        Assert.Equal(Scenes.PedestrianStops, reached);
+        Assert.True(walk == null);
+    }
+
+    [Fact]
+    public void NoPedestrianSpawnsOnADayTheManagerHasNoEntryFor()
+    {
+        StartOnFoot();
+        Clock.IncrementDay();
+        Engine.Run(30);
+
+        Assert.Empty(AICharacterManager.Instance.Characters);
+    }
+
+    [Fact]
+    public void AnAnimalOfTheDaysWildlifeEventAppearsAsThePlayerComesNearAndWalksToItsDestination()
+    {
+        StartOnFoot();
+        WildlifeEvent wildlife = UnityEngine.Object.FindObjectOfType<WildlifeEvent>();
+        Transform destination = wildlife.destinationPoints[0];
+        Assert.Null(wildlife.GetComponentInChildren<AIAnimal>());
+
+        Player.position = wildlife.transform.position + new Vector3(0f, 0f, 8f);
+        Engine.Run(3);
+        AIAnimal deer = wildlife.GetComponentInChildren<AIAnimal>();
+        Assert.NotNull(deer);
+        Assert.False(wildlife.IsEventEnabled);
+        float start = Vector3.Distance(deer.transform.position, destination.position);
+        Engine.Run(60);
+
+        Assert.True(Vector3.Distance(deer.transform.position, destination.position) < start - 1f);
+        Assert.Single(wildlife.GetComponentsInChildren<AIAnimal>());
+    }
+
+    private static readonly FMODUnity.EventReference AmbienceEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/ambience");
+    private static readonly FMODUnity.EventReference InteriorEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/interior");
+    private static readonly FMODUnity.EventReference CricketsEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/crickets");
 
     /// <summary>
-    /// A straight road as the AI scene holds it, linked the way the editor's node tool leaves it
-    /// (a spawn node, two road nodes, a destination and, if asked, a parking spot joining the road),
-    /// with the traffic manager, its population curves and its car prefab.
+    /// An endless-mode game from the menu: the workday of day 2 starts with the player on foot.
     /// </summary>
-    private class Road
+    private static void StartOnFoot()
     {
-        public readonly NodeManager Nodes;
-        public readonly AICarManager Cars;
-        public readonly SpawnCarNode Spawn;
-        public readonly DestinationNode End;
-        public readonly ParkingNode Parking;
-
-        public Road(int cars, bool parking = false)
+        Assert.True(Scenes.LoadWorld(menu =>
         {
-            if (ObjectPoolManager.Instance == null)
-                new GameObject("ObjectPoolManager").AddComponent<ObjectPoolManager>();
-            Nodes = new GameObject("NodeManager").AddComponent<NodeManager>();
-            Spawn = Node<SpawnCarNode>("Spawn", 0f);
-            Spawn.SpawnPriority = PathPrio.HIGH;
-            Spawn.SpawnableWhenVisible = true;
-            AINode first = Node<AINode>("Road 1", 20f);
-            AINode second = Node<AINode>("Road 2", 40f);
-            End = Node<DestinationNode>("End", 60f);
-            End.DestinationPriority = PathPrio.HIGH;
-            Link(Spawn, first);
-            Link(first, second);
-            Link(second, End);
-            Nodes.StartNodes.Add(Spawn);
-            Nodes.Destinations.Add(End);
-            Nodes.SpecialNodes.Add(End);
-            if (parking)
-            {
-                Parking = Node<ParkingNode>("Parking", 30f);
-                Parking.transform.position += new Vector3(8f, 0f, 0f);
-                Parking.TimeRange = new Vector2(30f, 50f);
-                Parking.SpawnableWhenVisible = true;
-                Parking.DestinationPriority = PathPrio.LOW;
-                Link(Parking, second);
-                Nodes.ParkingNodes.Add(Parking);
-                Nodes.Destinations.Add(Parking);
-                Nodes.SpecialNodes.Add(Parking);
-            }
-
-            GameObject carPrefab = Engine.NewPrefab("Sedan");
-            carPrefab.SetActive(false);
-            carPrefab.AddComponent<CarScript>().EngineEventReference = FMODUnity.RuntimeManager.PathToEventReference("event:/vehicles/car_engine");
-
-            GameObject manager = new GameObject("AICarManager");
-            manager.SetActive(false);
-            Cars = manager.AddComponent<AICarManager>();
-            Cars.CarPrefabs.Add(carPrefab);
-            Cars.SpawnRates.Add(1);
-            Cars.AmountOfCars = cars;
-            Cars.MaxSpawnTime = 0f;
-            Cars.TrafficAmountDensity = AnimationCurve.Constant(0f, 24f, cars);
-            Cars.TrafficSpawnTimer = AnimationCurve.Constant(0f, 24f, 0f);
-            SetField(Cars, "StartOfDayPopulation", 0);
-            Cars.AmountHighPrioSpawns = 1;
-            Cars.AmountHighPrioDestination = 1;
-            Cars.AmountLowPrioDestination = parking ? 1 : 0;
-            manager.SetActive(true);
-        }
-
-        private T Node<T>(string name, float z) where T : AINode
-        {
-            GameObject node = new GameObject(name);
-            node.transform.SetParent(Nodes.transform, false);
-            node.transform.position = new Vector3(100f, 0f, z);
-            return node.AddComponent<T>();
-        }
-
-        private static void Link(AINode from, AINode to)
-        {
-            from.NextNode = to;
-            to.PreviousNodes.Add(from);
-            to.DirectionVectorIn = (to.transform.position - from.transform.position).normalized;
-        }
+            menu.InitEndlessMode();
+            menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.Invoke();
+        }));
+        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
+        Engine.Run(100);
     }
 
-    private class Sky
+    /// <summary>A new game of the menu's campaign, taken by the skip-intro button to the workday of day 2.</summary>
+    private static void StartWorkday()
     {
-        public readonly TimeManager Time;
-        public readonly WeatherControllerManager Manager;
-        public readonly WeatherController Weather;
-        public readonly SeasonController Season;
-        public readonly EnvironmentController Environment;
-        public readonly DirectionalLightController Sun;
-        public readonly LightingProfile[] Lighting;
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(200);
+        GameManager.Instance.SkipIntroButton.onClick.Invoke();
+        // The day's mail, which its dialogue would set: without it the workday ends at once.
+        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+    }
 
-        public Sky(params Weather[] schedule)
+    /// <summary>Puts the weather for tomorrow's gameplay day in the schedule (sunny days before it).</summary>
+    private static void ScheduleTomorrow(Weather weather)
+    {
+        List<Weather> schedule = UnityEngine.Object.FindObjectOfType<WeatherControllerManager>().Weather;
+        int index = TimeManager.GetGameplayDay(Clock.Timer.GameTime.Day + 1) - 1;
+        while (schedule.Count <= index)
+            schedule.Add(new Weather { StartWeather = WeatherType.Sunny });
+        schedule[index] = weather;
+    }
+
+    private static List<CarScript> Cars()
+    {
+        return AICarManager.Instance.Cars.ConvertAll(car => car.GetComponent<CarScript>());
+    }
+
+    private static float Global(string name)
+    {
+        FMODUnity.RuntimeManager.StudioSystem.getParameterByName(name, out float value);
+        return value;
+    }
+
+    private static float Parameter(FMODUnity.EventReference ambienceEvent, string name)
+    {
+        foreach (WeakReference<FMOD.Studio.InstanceState> live in FMOD.Studio.StudioState.Live)
         {
-            using (Engine.DeferLifecycle())
+            if (live.TryGetTarget(out FMOD.Studio.InstanceState state) && !state.destroyed && state.description.id == ambienceEvent.Guid)
             {
-                new GameObject("Dialogue Manager").AddComponent<DialogueSystemController>();
-                Time = new GameObject("TimeManager").AddComponent<TimeManager>();
-                Time.Timer = new GameTimer();
-
-                GameObject atmos = new GameObject("Atmos");
-                atmos.AddComponent<TimeController>();
-                Lighting = new[] { Lit("Night", 0f, 0.1f, 0f), Lit("Morning", 0.1f, 0.25f, 0.5f), Lit("Noon", 0.3f, 0.5f, 1.5f), Lit("Evening", 0.6f, 0.8f, 0.4f) };
-                DayProfile day = ScriptableObject.CreateInstance<DayProfile>();
-                day.lightingProfiles = Lighting;
-                Environment = atmos.AddComponent<EnvironmentController>();
-                Environment.dayProfiles = new[] { day };
-                Environment.settings = ScriptableObject.CreateInstance<AtmosSettings>();
-                Season = atmos.AddComponent<SeasonController>();
-                Weather = atmos.AddComponent<WeatherController>();
-                Weather.seasonController = Season;
-                Weather.settings = Settings();
-                Weather.rainDropsFX = new GameObject("Rain").AddComponent<ParticleSystem>();
-                GameObject sun = new GameObject("Sun");
-                Sun = sun.AddComponent<DirectionalLightController>();
-                Sun.Light = sun.AddComponent<Light>();
-                Sun.type = DirectionalLightController.Type.Sun;
-
-                Manager = new GameObject("WeatherControllerManager").AddComponent<WeatherControllerManager>();
-                Manager.Weather = new List<Weather>(schedule);
+                state.parameters.TryGetValue(name, out float value);
+                return value;
             }
         }
-
-        private static LightingProfile Lit(string name, float start, float end, float sun)
-        {
-            LightingProfile profile = ScriptableObject.CreateInstance<LightingProfile>();
-            profile.name = name;
-            profile.blendStart = start;
-            profile.blendEnd = end;
-            profile.sunIntensity = sun;
-            return profile;
-        }
-
-        private static WeatherSettings Settings()
-        {
-            WeatherSettings settings = ScriptableObject.CreateInstance<WeatherSettings>();
-            string[] names = { "Sunny", "Cloudy", "Overcast", "Drizzle", "Rainy", "Heavy Rain", "Storm", "Thunderstorm" };
-            for (int i = 0; i < names.Length; i++)
-                settings.keyframes.Add(new WeatherSettings.Keyframe { name = names[i], position = i / 7f });
-            WeatherProfile clear = ScriptableObject.CreateInstance<WeatherProfile>();
-            clear.blendEnd = 0f;
-            WeatherProfile storm = ScriptableObject.CreateInstance<WeatherProfile>();
-            storm.blendStart = 0.3f;
-            storm.blendEnd = 1f;
-            storm.directLightMultiplier = 0.25f;
-            settings.profiles = new[] { clear, storm };
-            return settings;
-        }
+        throw new InvalidOperationException("The event is not playing.");
     }
 }
