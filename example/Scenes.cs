@@ -16,6 +16,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
+using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -35,6 +36,7 @@ public static class Scenes
         Engine.SceneBuilders[GhostBlasterScene] = BuildGhostBlasterScene;
         Engine.SceneBuilders[AudioScene] = BuildAudioScene;
         Engine.SceneBuilders[AIScene] = BuildAIScene;
+        Engine.SceneBuilders["CityApartment"] = BuildCityApartment;
         foreach (string scene in AdditiveScenes)
             if (!Engine.SceneBuilders.ContainsKey(scene))
                 Engine.SceneBuilders[scene] = () => { };
@@ -561,8 +563,8 @@ public static class Scenes
         Object3D("AddressManager").AddComponent<AddressManager>();
         Object3D("ConversationManager").AddComponent<ConversationManager>().conversationUI = Hidden("Conversation UI", dialogueCanvas.transform);
 
-        // The truck's cargo inventory (its parcel carousel).
-        WorldSpaceMailTruckInventory inventory = Object3D("Mail Truck Inventory", truck.transform).AddComponent<WorldSpaceMailTruckInventory>();
+        // The truck's cargo inventory (its parcel carousel), on the parked truck whose cargo door shows it.
+        WorldSpaceMailTruckInventory inventory = Object3D("Mail Truck Inventory", truckStatic.transform).AddComponent<WorldSpaceMailTruckInventory>();
         inventory.UserInterfaceRoot = Hidden("Inventory UI", hud.transform);
         inventory.ContentParent = Add<RectTransform>("Inventory Content", hud.transform);
         inventory.Text = Add<TextMeshProUGUI>("Text", inventory.UserInterfaceRoot.transform);
@@ -671,7 +673,9 @@ public static class Scenes
         minimap.Panel = Add<RectTransform>("Minimap Panel", minimapCanvas.transform).gameObject;
         minimap.PanelCanvasGroup = minimap.Panel.AddComponent<CanvasGroup>();
         minimap.MinimapCompassBorder = Add<Image>("Compass Border", minimap.Panel.transform);
-        minimap.PlayerIcon = Add<Image>("Player Icon", minimap.Panel.transform).gameObject;
+        // The player's marker is a sprite at the centre of the minimap, which follows the player.
+        minimap.PlayerIcon = Object3D("Player Icon", minimap.transform);
+        minimap.PlayerIcon.AddComponent<SpriteRenderer>();
         minimap.ImageToggleRotation = Add<Image>("Toggle Rotation", minimap.Panel.transform);
         minimap.ImageZoomIn = Add<Image>("Zoom In", minimap.Panel.transform);
         minimap.ImageZoomOut = Add<Image>("Zoom Out", minimap.Panel.transform);
@@ -724,10 +728,7 @@ public static class Scenes
         photoMode.cam = cameraObject.GetComponent<Camera>();
         photoMode.enabled = false;
 
-        GameObject intro = Object3D("Intro Director");
-        intro.SetActive(false);
-        game.IntroDirector = intro.AddComponent<IntroSequenceDirector>();
-        game.IntroDirector.StartIntroDirector = intro.GetComponent<PlayableDirector>();
+        Intro(game, hud.transform);
 
         GameObject achievements = Object3D("Achievements");
         achievements.AddComponent<Achievements>();
@@ -770,6 +771,7 @@ public static class Scenes
         door.gameObject.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", door).transform;
         door.gameObject.AddComponent<VanTransitionTrigger>();
         CargoDoorAtTheBack(player, truckStatic);
+        BenchAndHazards(player, world);
 
         Object3D("AutoPilotManager").AddComponent<AutoPilotManager>();
 
@@ -789,6 +791,119 @@ public static class Scenes
         SetField(map, "openDeliveryListImage", Add<Image>("Open List Image", map.transform));
         SetField(map, "closeDeliveryListImage", Add<Image>("Close List Image", map.transform));
         SetField(map, "closeMapImage", Add<Image>("Close Map Image", map.transform));
+        MapView(map.MapController, world);
+    }
+
+    public static readonly Vector3 BenchPosition = new Vector3(10f, 0f, -10f);
+    public static readonly Vector3 WaterPosition = new Vector3(60f, 0f, -60f);
+    public static readonly Vector3 RespawnPosition = new Vector3(40f, 0f, -40f);
+    public static readonly Vector3 WorldEndPosition = new Vector3(0f, 0f, -190f);
+
+    /// <summary>
+    /// A bench to sit on; the lake's water, which puts a truck driven into it back at the
+    /// nearest respawn teleport; and the world's edge to the south: a musing trigger, then the
+    /// teleport trigger that puts the player back at the edge's teleport.
+    /// </summary>
+    private static void BenchAndHazards(PlayerManager player, Transform world)
+    {
+        GameObject bench = Object3D("Bench", world);
+        bench.SetActive(false);
+        bench.transform.position = BenchPosition;
+        bench.layer = 2; // Ignore Raycast, as the truck's doors
+        SphereCollider seat = bench.AddComponent<SphereCollider>();
+        seat.isTrigger = true;
+        seat.radius = 2f;
+        bench.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", bench.transform).transform;
+        bench.GetComponent<PlayerInteractable>().PlayerTarget.localPosition = new Vector3(0f, 0f, 1f);
+        bench.AddComponent<BenchHandler>();
+        bench.SetActive(true);
+
+        GameObject water = Object3D("Lake Water", world);
+        water.transform.position = WaterPosition;
+        water.layer = 4; // Water
+        water.AddComponent<BoxCollider>().size = new Vector3(10f, 4f, 10f);
+        water.AddComponent<WaterCollisionHandler>().mask = LayerMask.GetMask("Default");
+        PlayerTeleport respawn = Object3D("Respawn Lake", world).AddComponent<PlayerTeleport>();
+        respawn.transform.position = RespawnPosition;
+        player.RespawnTeleports = new List<PlayerTeleport> { respawn };
+
+        GameObject edge = Object3D("World End South", world);
+        edge.SetActive(false);
+        edge.transform.position = WorldEndPosition;
+        WorldEnd end = edge.AddComponent<WorldEnd>();
+        end.musing_key = "Musing Lake View";
+        end.Teleport = Object3D("World End Teleport", edge.transform).AddComponent<PlayerTeleport>();
+        end.Teleport.transform.localPosition = new Vector3(0f, 0f, 30f);
+        end.MusingTrigger = EdgeTrigger(edge.transform, WorldEndTrigger.Type.Musing, 10f);
+        end.TeleportColliders = new Collider[] { EdgeTrigger(edge.transform, WorldEndTrigger.Type.Teleport, 0f) };
+        end.TeleportTrigger = end.TeleportColliders[0].transform;
+        edge.SetActive(true);
+    }
+
+    private static Collider EdgeTrigger(Transform edge, WorldEndTrigger.Type type, float north)
+    {
+        GameObject trigger = Object3D("World End " + type, edge);
+        trigger.transform.localPosition = new Vector3(0f, 0f, north);
+        trigger.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        BoxCollider box = trigger.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(400f, 4f, 4f);
+        trigger.AddComponent<WorldEndTrigger>().type = type;
+        return box;
+    }
+
+    public static readonly Vector3 FastTravelPointPosition = new Vector3(300f, 0f, -250f);
+
+    /// <summary>
+    /// The map's view: a 1920×1080 scroll view over the map image, which zooms through three
+    /// levels; the icons and the cursor sit on the image, hit-tested by the view's raycaster; the
+    /// minimap's icons for points of interest; and the Diner, a fast-travel point that entering
+    /// discovers.
+    /// </summary>
+    private static void MapView(MapController view, Transform world)
+    {
+        view.gameObject.AddComponent<Canvas>();
+        view.AspectRatioFitter = view.gameObject.AddComponent<AspectRatioFitter>();
+        view.ScrollRectTransform = view.GetComponent<RectTransform>();
+        view.ScrollRectTransform.sizeDelta = new Vector2(1920f, 1080f);
+        view.Content = view.MapImage.transform.parent.GetComponent<RectTransform>();
+        view.ScrollRect = view.gameObject.AddComponent<MapScrollRect>();
+        view.ScrollRect.content = view.Content;
+        view.ScrollRect.normalizedPosition = new Vector2(0.5f, 0.5f);
+        System.Type lerpInfo = typeof(MapController).GetNestedType("MapLerpInfo", System.Reflection.BindingFlags.NonPublic);
+        System.Array levels = System.Array.CreateInstance(lerpInfo, 3);
+        for (int i = 0; i < levels.Length; i++)
+        {
+            object level = System.Activator.CreateInstance(lerpInfo, true);
+            SetField(level, "Scale", Vector3.one * (1 << i));
+            levels.SetValue(level, i);
+        }
+        SetField(view, "zoomLevels", levels);
+        SetField(view, "LerpZoomDuration", 0.25f);
+
+        MapIconManager icons = Object.FindObjectOfType<MapIconManager>();
+        icons.CanvasRaycaster = view.gameObject.AddComponent<GraphicRaycaster>();
+        icons.IconLayer = 1 << IconLayer;
+        icons.CanvasParent.SetParent(view.MapImage.transform, false);
+        icons.CanvasParent.GetComponent<RectTransform>().sizeDelta = Vector2.one * MapIconController.CANVAS_LENGTH;
+        icons.ScaleParent = view.Content;
+        foreach (MapIconController icon in icons.icons)
+            icon.ScaleParent = view.Content;
+        icons.Cursor = view.Cursor.rectTransform;
+        icons.Cursor.SetParent(icons.CanvasParent, false);
+        GameObject location = Engine.NewPrefab("Location Icon Minimap");
+        location.AddComponent<SpriteRenderer>();
+        location.AddComponent<MinimapIconScaling>();
+        icons.LocationIconMinimap = location;
+        MinimapWaypoint.Instance.Map = icons;
+
+        GameObject diner = Object3D("Diner", world);
+        diner.SetActive(false);
+        diner.transform.position = FastTravelPointPosition;
+        diner.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
+        diner.AddComponent<PlayerTeleport>();
+        diner.AddComponent<FastTravelPoint>().DatabaseTag = "Waypoints.Diner";
+        diner.SetActive(true);
     }
 
     /// <summary>
@@ -806,6 +921,7 @@ public static class Scenes
         trigger.isTrigger = true;
         trigger.radius = 1f;
         cargo.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", cargo.transform).transform;
+        cargo.GetComponent<PlayerInteractable>().PlayerTarget.localPosition = new Vector3(0f, 0f, -1f);
         CargoDoor door = cargo.AddComponent<CargoDoor>();
         door.Animator = cargo.AddComponent<Animator>();
         CargoDoorHandler handler = cargo.AddComponent<CargoDoorHandler>();
@@ -852,6 +968,8 @@ public static class Scenes
         agenda.TextWeekNumber = Add<TextMeshProUGUI>("Week Number", agenda.Root);
         agenda.TextWeekNumberLocalizer = agenda.TextWeekNumber.gameObject.AddComponent<LocalizeUI>();
         agenda.AdditionalNotesText = Add<TextMeshProUGUI>("Additional Notes", agenda.Root);
+        // The blur behind the open notebook.
+        SetField(agenda, "blurPostProcessing", Hidden("Agenda Blur", agenda.transform));
         agenda.UIDays = new UIAgendaDay[7];
         for (int i = 0; i < 7; i++)
         {
@@ -990,6 +1108,66 @@ public static class Scenes
         return lines;
     }
 
+    /// <summary>
+    /// The prologue's apartment (CityApartment, loaded additively for a Classic new game):
+    /// Meredith at home, and the prologue's director that PrologueSequenceDirector hands to the
+    /// GameManager; its timeline shows her while it plays. (The prologue's conversation, whose end
+    /// calls EndPrologue(), is not in the dialogue database.)
+    /// </summary>
+    private static void BuildCityApartment()
+    {
+        GameObject meredith = Object3D("Meredith Weiss Prologue");
+        meredith.SetActive(false);
+        GameObject sequence = Object3D("Prologue Sequence");
+        sequence.SetActive(false);
+        PlayableDirector director = sequence.AddComponent<PlayableDirector>();
+        director.playOnAwake = false;
+        TimelineAsset timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+        TimelineClip clip = timeline.CreateTrack<PlayableTrack>("Meredith").CreateClip<GameObjectPlayableAsset>();
+        clip.duration = 600.0;
+        GameObjectPlayableAsset shown = (GameObjectPlayableAsset)clip.asset;
+        shown.Object.defaultValue = meredith;
+        shown.StartState = true;
+        director.playableAsset = timeline;
+        sequence.AddComponent<PrologueSequenceDirector>().PrologueDirector = director;
+        sequence.SetActive(true);
+    }
+
+    /// <summary>
+    /// The day-1 intro: the director that EndPrologue() starts, whose timeline fades in from the
+    /// prologue's black and shows the first prompt while it plays, and the tutorial that StartTutorial() opens, whose steps (walk, then
+    /// look around) clear as their listeners see the player act.
+    /// </summary>
+    private static void Intro(GameManager game, Transform hud)
+    {
+        GameObject intro = Object3D("Intro Director");
+        intro.SetActive(false);
+        game.IntroDirector = intro.AddComponent<IntroSequenceDirector>();
+        game.IntroDirector.StartIntroDirector = intro.GetComponent<PlayableDirector>();
+        game.IntroDirector.StartIntroDirector.playOnAwake = false;
+        TimelineAsset timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+        TimelineClip clip = timeline.CreateTrack<PlayableTrack>("First Tutorial").CreateClip<IntroTransitionToPlayer>();
+        clip.duration = 120.0;
+        ((IntroTransitionToPlayer)clip.asset).FirstTutorial.defaultValue = Hidden("First Tutorial", hud);
+        // The fade from the prologue's black.
+        TimelineClip fade = timeline.CreateTrack<PlayableTrack>("Fade").CreateClip<UIFadePlayable>();
+        fade.duration = 120.0;
+        UIFadePlayable fromBlack = (UIFadePlayable)fade.asset;
+        fromBlack.Image.defaultValue = game.FadeImage;
+        fromBlack.Duration = 1f;
+        game.IntroDirector.StartIntroDirector.playableAsset = timeline;
+
+        game.Tutorial = Tutorial("Intro Tutorial", hud);
+        IntroTutorial tutorial = game.Tutorial.GetComponent<IntroTutorial>();
+        tutorial.Text.gameObject.AddComponent<LocalizeUI>();
+        GameObject walk = Hidden("Walk Listener", game.Tutorial.transform);
+        walk.AddComponent<IntroWalkListener>();
+        GameObject look = Hidden("Look Listener", game.Tutorial.transform);
+        look.AddComponent<IntroLookListener>();
+        tutorial.TutorialSteps.Add(new IntroTutorialStep { Text = "Walk", InputKey = ActionIdentifier.Action.Walk, Listener = walk });
+        tutorial.TutorialSteps.Add(new IntroTutorialStep { Text = "Look around", InputKey = ActionIdentifier.Action.Look, Listener = look });
+    }
+
     private static GameObject Tutorial(string name, Transform parent)
     {
         GameObject root = Hidden(name, parent);
@@ -1002,10 +1180,14 @@ public static class Scenes
         return root;
     }
 
+    /// <summary>The map icons' layer (UI), which the map's selection raycast looks for.</summary>
+    private const int IconLayer = 5;
+
     private static GameObject IconPrefab<T>(string name) where T : MapIconController
     {
         GameObject prefab = Engine.NewPrefab(name);
-        prefab.AddComponent<RectTransform>();
+        prefab.layer = IconLayer;
+        prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(15f, 15f);
         prefab.AddComponent<Image>();
         prefab.AddComponent<T>();
         return prefab;
@@ -1115,6 +1297,9 @@ public static class Scenes
         nodes.SpecialNodes.Add(end);
         nodes.SpecialNodes.Add(parking);
         nodes.ParkingNodes.Add(parking);
+        // The road nodes, as the node tools list them (special nodes only in their own lists).
+        nodes.AllNodes.AddRange(new[] { spawn, first, second });
+        AutoPilotPointAt(end);
 
         GameObject car = Engine.NewPrefab("Sedan");
         car.SetActive(false);
@@ -1139,6 +1324,23 @@ public static class Scenes
         Wildlife();
     }
 
+    /// <summary>
+    /// The road's end as an autopilot destination: a point of interest that entering discovers,
+    /// whose map icon sends the truck there on the autopilot.
+    /// </summary>
+    private static void AutoPilotPointAt(AINode destination)
+    {
+        GameObject point = Object3D("Road End");
+        point.SetActive(false);
+        point.transform.position = destination.transform.position;
+        point.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
+        AutoPilotPoint autoPilot = point.AddComponent<AutoPilotPoint>();
+        autoPilot.DatabaseTag = "Waypoints.RoadEnd";
+        autoPilot.Addresses = new Address[0];
+        autoPilot.destination = destination;
+        point.SetActive(true);
+    }
+
     private static T RoadNode<T>(NodeManager nodes, string name, float z) where T : AINode
     {
         GameObject node = Object3D(name, nodes.transform);
@@ -1150,7 +1352,10 @@ public static class Scenes
     {
         from.NextNode = to;
         to.PreviousNodes.Add(from);
-        to.DirectionVectorIn = (to.transform.position - from.transform.position).normalized;
+        // A node's incoming direction is its own road's (cars spawning head along it): a lane
+        // merging into it later (the parking spot's) leaves it as it is.
+        if (to.DirectionVectorIn == Vector3.zero)
+            to.DirectionVectorIn = (to.transform.position - from.transform.position).normalized;
     }
 
     public static readonly Vector3 PedestrianSpawn = new Vector3(-80f, 0f, -80f);

@@ -5,7 +5,9 @@ using UnityEngine;
 /// <summary>
 /// The door of an address on the delivery list. Holding a parcel for the address, the player
 /// rings or knocks; the animation's event raises PlayerManager.OnRingDoorbell, and the resident's
-/// conversation, or AttemptDelivery, hands the parcel over.
+/// conversation (a QuestDoor on the same door), or AttemptDelivery, hands the parcel over. Listed
+/// before the QuestDoor, the doorbell takes the press while a parcel is held; the QuestDoor rings
+/// for its quest otherwise.
 /// </summary>
 [RequireComponent(typeof(PlayerInteractable))]
 public class InteractableDoorbell : MonoBehaviour
@@ -44,15 +46,16 @@ public class InteractableDoorbell : MonoBehaviour
 		Interactable.OnEnterTrigger.RemoveListener(UpdateState);
 		Interactable.OnInput.RemoveListener(OnInput);
 		Interactable.OnInputTypeChanged.RemoveListener(OnInputTypeChanged);
+		PlayerManager.OnRingDoorbell -= OnRingDoorbell;
 	}
 
 	/// <summary>
-	/// The door can be rung while the player holds a parcel for this address.
+	/// The door can be rung while the player holds a parcel for this address. Only the hands are
+	/// read: GetMail would take a parcel left in the truck into the hands.
 	/// </summary>
 	public void UpdateState()
 	{
-		Mail mail = Singleton<PlayerManager>.Instance.GetMail(Address);
-		bool holdsParcel = mail != null && mail.IsPackage && Singleton<PlayerManager>.Instance.DeliveryData.MailInventory.Contains(mail);
+		bool holdsParcel = Singleton<PlayerManager>.Instance.HasMailForAddressEquipped(Address);
 		currentActionState = holdsParcel ? DoorBellAction.Ring : DoorBellAction.None;
 		InteractionText = !holdsParcel ? string.Empty : ActionType == DoorBellActionType.KnockOnDoor ? KNOCK_TEXT : RING_TEXT;
 		Interactable.UpdateUI(InteractionText, (int)currentActionState);
@@ -78,12 +81,32 @@ public class InteractableDoorbell : MonoBehaviour
 		animator.ResetTrigger(trigger);
 		animator.SetTrigger(trigger);
 
+		// The ring clip's closing event (PlayerManager.InvokeRingDoorbell) lets the resident answer.
+		PlayerManager.OnRingDoorbell -= OnRingDoorbell;
+		PlayerManager.OnRingDoorbell += OnRingDoorbell;
+
 		// The prompt clears so the door cannot be rung again while the resident answers.
 		currentActionState = DoorBellAction.None;
 		InteractionText = string.Empty;
 		Singleton<PlayerManager>.Instance.ActiveQuestDoorbell = null;
 		Singleton<PlayerManager>.Instance.ActiveDoorbell = this;
 		Singleton<PlayerManager>.Instance.ResetInteractionDelay();
+	}
+
+	/// <summary>
+	/// The resident answers: the door's conversation (its QuestDoor) hands the parcel over through
+	/// ConversationHandler.DeliverMailConversation; a door with no conversation takes it at once.
+	/// </summary>
+	private void OnRingDoorbell(Address address)
+	{
+		PlayerManager.OnRingDoorbell -= OnRingDoorbell;
+		if (address != Address)
+			return;
+		QuestDoor conversation = GetComponent<QuestDoor>();
+		if (conversation != null)
+			conversation.StartConversation(address);
+		else
+			AttemptDelivery();
 	}
 
 	/// <summary>

@@ -86,6 +86,8 @@ public class UserInterfaceManager : Singleton<UserInterfaceManager>
 
     private void Update()
     {
+        if (InputManager.HasInstance && InputManager.Instance.PlayerInput.HasInput)
+            ResetInactivityTimer();
         inactiveTime += Time.unscaledDeltaTime;
         if (!ElementsFaded && inactiveTime > inactivityTime)
             SetFaded(true);

@@ -208,33 +208,191 @@ public class MailTests : GameTest
     }
 
     /// <summary>Puts the player on foot beside the parked truck's cargo door.</summary>
-    private static CargoDoorHandler StandAtCargoDoor()
+    private static PlayerManager StandAtCargoDoor()
     {
+        Assert.True(Scenes.LoadWorld());
         GameManager.Instance.EnablePlayerPostIntro();
         Lua.Run("FadeFromBlack(0.1)");
+        // The day's start (NewDayTransition) hands the player's look-at back, which arriving at a spot waits for.
+        PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
         CargoDoorHandler cargo = Object.FindObjectOfType<CargoDoorHandler>();
-        PlayerManager.Instance.PlayerController.transform.position = cargo.GetComponent<PlayerInteractable>().PlayerTarget.position;
+        PlayerManager.Instance.PlayerController.transform.position = cargo.transform.position + new Vector3(0.5f, 0f, -0.8f);
         Engine.Run(20);
-        return cargo;
+        return PlayerManager.Instance;
+    }
+
+    /// <summary>
+    /// Interact at the cargo door: the player steps to its spot and pulls the door up. The pull-up
+    /// clip's events (which the Animator stand-in does not raise) are called as the clip would.
+    /// </summary>
+    private static void OpenCargoDoor(PlayerManager player)
+    {
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => CargoDoorHandler.InventoryOpen, 60));
+        PlayerAnimationController clip = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
+        clip.AnimateCargoOpen();
+        clip.AnimateCargoOpenDone();
+        Engine.Run(5);
     }
 
     [Fact]
-    public void DraftCargo()
+    public void CargoDoorShowsTheTruckInventoryPickingPutsTheParcelInHandsAndReopeningStoresIt()
     {
-        Assert.True(Scenes.LoadWorld());
-        PlayerManager player = PlayerManager.Instance;
-        CargoDoorHandler cargo = StandAtCargoDoor();
-        PlayerAnimationController animation = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
-        System.Console.WriteLine("inrange " + cargo.GetComponent<PlayerInteractable>().InRange + " state " + cargo.currentActionState);
+        PlayerManager player = StandAtCargoDoor();
+        WorldSpaceMailTruckInventory inventory = player.worldSpaceMailTruckInventory;
+
+        OpenCargoDoor(player);
+        Assert.True(inventory.IsShowingUI());
+        Assert.True(Object.FindObjectOfType<CargoDoor>().IsOpen);
         Press(KeyCode.E);
-        Engine.Run(60);
-        System.Console.WriteLine("open " + CargoDoorHandler.InventoryOpen);
-        animation.AnimateCargoOpen();
-        animation.AnimateCargoOpenDone();
-        Engine.Run(5);
-        System.Console.WriteLine("ui " + player.worldSpaceMailTruckInventory.IsShowingUI() + " truck " + player.DeliveryData.MailInTruck.Count + " hands " + player.DeliveryData.MailInventory.Count);
+
+        Assert.Equal(HeronCircle201, player.PackageHeld.Address);
+        Assert.Empty(player.DeliveryData.MailInTruck);
+        Assert.False(inventory.IsShowingUI());
+        Assert.False(CargoDoorHandler.InventoryOpen);
+        // The pull-down clip's event closes the door.
+        player.PlayerController.GetComponentInChildren<PlayerAnimationController>().AnimateCargoClose();
+        Engine.Run(30);
+        Assert.False(Object.FindObjectOfType<CargoDoor>().IsOpen);
+
+        OpenCargoDoor(player);
+        Assert.False(player.IsHoldingPackage);
+        Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailInTruck).Address);
+    }
+
+    [Fact]
+    public void ClosingTheInventoryLeavesTheParcelAndAnEmptyTruckOffersNothing()
+    {
+        PlayerManager player = StandAtCargoDoor();
+        WorldSpaceMailTruckInventory inventory = player.worldSpaceMailTruckInventory;
+        OpenCargoDoor(player);
+        Press(KeyCode.F);
+        Assert.False(inventory.IsShowingUI());
+        Assert.False(CargoDoorHandler.InventoryOpen);
+        Assert.Single(player.DeliveryData.MailInTruck);
+        Assert.False(player.IsHoldingPackage);
+
+        player.PlayerController.GetComponentInChildren<PlayerAnimationController>().AnimateCargoClose();
+        Lua.Run("DeliverAllMail()");
+        Engine.Run(30);
+        OpenCargoDoor(player);
+        Assert.Equal("Empty", inventory.Text.text);
         Press(KeyCode.E);
-        Engine.Run(5);
-        System.Console.WriteLine("ui " + player.worldSpaceMailTruckInventory.IsShowingUI() + " truck " + player.DeliveryData.MailInTruck.Count + " hands " + player.IsHoldingPackage);
+        Assert.False(player.IsHoldingPackage);
+        Assert.True(inventory.IsShowingUI());
+    }
+
+    // ---- H4: parcel at a door
+
+    /// <summary>
+    /// The street scene with Beth Parker's house at Heron Circle 201: Beth, her front door (ring
+    /// for her quest's conversation, doorbell for the parcel, its minimap marker) and the doorstep
+    /// whose musing plays when the player comes without the parcel.
+    /// </summary>
+    private static void BuildBethsHouse()
+    {
+        BuildStreet();
+        GameObject beth = new GameObject("Beth Parker");
+        beth.SetActive(false);
+        beth.transform.position = new Vector3(60, 0, 66);
+        beth.AddComponent<BoxCollider>().isTrigger = true;
+        beth.AddComponent<PlayerInteractable>();
+        ConversationHandler resident = beth.AddComponent<ConversationHandler>();
+        resident.DialogueKey = "Beth Parker Chat";
+        resident.CharacterName = "Beth Parker";
+        resident.CharacterModel = new GameObject("Model").transform;
+        resident.CharacterModel.SetParent(beth.transform, false);
+        beth.SetActive(true);
+
+        GameObject door = new GameObject("Front Door Heron Circle 201");
+        door.SetActive(false);
+        door.transform.position = new Vector3(60, 0, 60);
+        SphereCollider trigger = door.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        PlayerInteractable interactable = door.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = new GameObject("PlayerTarget").transform;
+        interactable.PlayerTarget.SetParent(door.transform, false);
+        interactable.PlayerTarget.localPosition = new Vector3(0, 0, -1);
+        InteractableDoorbell bell = door.AddComponent<InteractableDoorbell>();
+        bell.Address = HeronCircle201;
+        bell.ActionType = DoorBellActionType.RingDoorBell;
+        bell.mailWaypoint = new GameObject("Marker").AddComponent<SpriteRenderer>();
+        bell.mailWaypoint.transform.SetParent(door.transform, false);
+        QuestDoor questDoor = door.AddComponent<QuestDoor>();
+        questDoor.QuestKey = "Beth Parcel";
+        questDoor.ConversationKey = "Beth Parker Chat";
+        questDoor.ConversationHandlerNPC = resident;
+        questDoor.ConversationSpotPlayer = interactable.PlayerTarget;
+        questDoor.Address = HeronCircle201;
+        door.SetActive(true);
+
+        GameObject doorstep = new GameObject("Doorstep Heron Circle 201");
+        doorstep.SetActive(false);
+        doorstep.transform.position = new Vector3(60, 0, 58);
+        doorstep.AddComponent<BoxCollider>();
+        BoxCollider step = doorstep.AddComponent<BoxCollider>();
+        step.size = new Vector3(4, 4, 4);
+        step.isTrigger = true;
+        DoorDeliveryMusing musing = doorstep.AddComponent<DoorDeliveryMusing>();
+        musing.ReferenceMode = DoorDeliveryMusing.Mode.Door;
+        musing.Door = bell;
+        musing.MUSING_KEY = "Musing Lake View";
+        doorstep.SetActive(true);
+    }
+
+    /// <summary>A new game with Beth's house; her parcel quest is active, as the day's dialogue sets it.</summary>
+    private static PlayerManager StartAtBethsStreet()
+    {
+        Engine.SceneBuilders["Residentials"] = BuildBethsHouse;
+        PlayerManager player = StandAtCargoDoor();
+        QuestLog.SetQuestState("Beth Parcel", QuestState.Active);
+        return player;
+    }
+
+    private static InteractableDoorbell WalkToBethsDoor(PlayerManager player)
+    {
+        InteractableDoorbell bell = Object.FindObjectOfType<InteractableDoorbell>();
+        player.PlayerController.transform.position = bell.transform.position + new Vector3(0.5f, 0f, -0.8f);
+        Engine.Run(20);
+        return bell;
+    }
+
+    [Fact]
+    public void RingingWithTheParcelStartsTheResidentsConversationWhichHandsItOver()
+    {
+        PlayerManager player = StartAtBethsStreet();
+        OpenCargoDoor(player);
+        Press(KeyCode.E);
+        PlayerAnimationController clip = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
+        clip.AnimateCargoClose();
+        InteractableDoorbell bell = WalkToBethsDoor(player);
+        Assert.Equal(DoorBellAction.Ring, bell.currentActionState);
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => player.ActiveDoorbell == bell, 60));
+        // The ring clip's closing event.
+        clip.AnimateRingDoorbellDone();
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
+        Assert.Same(bell.GetComponent<QuestDoor>().ConversationHandlerNPC, ConversationManager.Instance.ActiveConversation);
+        // The conversation's sequence (SendMessage, which the dialogue stand-in does not run) hands the parcel over.
+        ConversationManager.Instance.ActiveConversation.DeliverMailConversation("201." + (int)Street.Heron_Circle);
+
+        Assert.False(player.IsHoldingPackage);
+        Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailDelivered).Address);
+        Assert.Equal(0, DialogueLua.GetVariable("Addresses.Heron_Circle_201").AsInt);
+        Assert.Equal(DoorBellAction.None, bell.currentActionState);
+    }
+
+    [Fact]
+    public void ComingToTheDoorWithoutTheParcelOffersNoRingLeavesItInTheTruckAndMuses()
+    {
+        PlayerManager player = StartAtBethsStreet();
+        InteractableDoorbell bell = WalkToBethsDoor(player);
+
+        Assert.Equal(DoorBellAction.None, bell.currentActionState);
+        Assert.False(player.IsHoldingPackage);
+        Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailInTruck).Address);
+        Assert.True(CustomDialogueManager.IsPlayingMusing);
+        Assert.True(DialogueManager.isConversationActive);
     }
 }

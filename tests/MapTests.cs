@@ -1,3 +1,4 @@
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -48,17 +49,190 @@ public class MapTests : GameTest
     }
 
 
+    /// <summary>K1: on the open map the zoom key (=) scales the map up a level, the arrow keys pan it, and the cursor follows the mouse.</summary>
     [Fact]
-    public void Probe()
+    public void ZoomKeyScalesTheMapArrowKeysPanItAndTheCursorFollowsTheMouse()
+    {
+        MapController view = OpenMap(StartOnFoot());
+
+        Press(KeyCode.Equals);
+        Engine.Run(30);
+        Assert.Equal(Vector3.one * 2, view.Content.localScale);
+
+        float left = view.ScrollRect.horizontalNormalizedPosition;
+        Input.SetKey(KeyCode.RightArrow, true);
+        Engine.Run(30);
+        Input.SetKey(KeyCode.RightArrow, false);
+        Assert.True(view.ScrollRect.horizontalNormalizedPosition > left);
+
+        Input.SetMousePosition(new Vector3(120f, -80f, 0f));
+        Engine.Run(3);
+        Assert.Equal(new Vector3(120f, -80f, 0f), view.Cursor.transform.position);
+    }
+
+    /// <summary>
+    /// K1: the Place Waypoint key (X) drops a waypoint icon under the cursor and its tracker at the
+    /// matching world point; with the cursor on the waypoint the same key removes both.
+    /// </summary>
+    [Fact]
+    public void WaypointKeyPlacesAWaypointUnderTheCursorAndRemovesItWhenOnIt()
+    {
+        OpenMap(StartOnFoot());
+        MapIconManager icons = MapIconManager.Instance;
+        Input.SetMousePosition(new Vector3(135f, 0f, 0f));
+        Engine.Run(3);
+
+        Press(KeyCode.X);
+        MapIconController waypoint = icons.WaypointIcon;
+        Assert.True(waypoint.gameObject.activeInHierarchy);
+        Assert.Contains(waypoint, icons.icons);
+        // The map is 1080 canvas units across for 4096 world units: 135 units right is 512 east.
+        Assert.Equal(new Vector3(512f, 0f, 0f), icons.Tracker.transform.position);
+
+        Engine.Run(2);
+        Press(KeyCode.X);
+        Assert.Null(icons.WaypointIcon);
+        Assert.True(waypoint == null);
+        Assert.Null(GameObject.Find("Waypoint World Object"));
+    }
+
+    /// <summary>K1: walking into a point of interest discovers it: the Lua flag is set and its map icon shows.</summary>
+    [Fact]
+    public void EnteringAPointOfInterestDiscoversItAndShowsItsMapIcon()
+    {
+        StartOnFoot();
+        FastTravelPoint diner = Object.FindObjectOfType<FastTravelPoint>();
+        TravelIcon icon = MapIconManager.Instance.GetResidenceIcon(diner.transform);
+        Assert.False(icon.gameObject.activeSelf);
+
+        Discover(diner);
+
+        Assert.True(diner.IsDiscovered);
+        Assert.True(DialogueLua.GetVariable("Waypoints.Diner").asBool);
+        Assert.True(icon.gameObject.activeSelf);
+        Assert.True(icon.AllowTravel);
+    }
+
+    /// <summary>
+    /// K2: in the truck, the Interact key (E) on a discovered point's map icon advances the clock by
+    /// the distance and moves the truck there behind the loading screen.
+    /// </summary>
+    [Fact]
+    public void InteractOnADiscoveredPointsIconFastTravelsTheTruckAndAdvancesTheClock()
+    {
+        StartOnFoot();
+        FastTravelPoint diner = Object.FindObjectOfType<FastTravelPoint>();
+        Discover(diner);
+        DriveOff();
+        Transform truck = PlayerManager.Instance.Vehicle.transform;
+        int ticks = (int)Vector3.Distance(truck.position, diner.transform.position) / 20;
+        int minutes = ticks * (int)TimeManager.Instance.Timer.GameTime.GeneralTimeSpeed / 60;
+        int before = ClockMinutes();
+
+        OpenMap(MapBehaviour.Instance);
+        PointAt(diner.transform);
+        Press(KeyCode.E);
+
+        Assert.True(minutes > 0);
+        Assert.Equal(before + minutes, ClockMinutes());
+        Assert.True(MapBehaviour.IsTeleporting);
+        Assert.True(Scenes.RunUntil(() => !MapBehaviour.IsTeleporting, 300));
+        Assert.Equal(diner.transform.position, truck.position);
+        Assert.True(PlayerManager.Instance.IsInVehicle);
+        Assert.False(MapBehaviour.Instance.IsOpening);
+    }
+
+    /// <summary>K2: an undiscovered point's icon stays hidden, so Interact there neither moves the truck nor the clock.</summary>
+    [Fact]
+    public void InteractWhereAnUndiscoveredPointIsDoesNotTravel()
+    {
+        StartOnFoot();
+        FastTravelPoint diner = Object.FindObjectOfType<FastTravelPoint>();
+        DriveOff();
+        Vector3 truck = PlayerManager.Instance.Vehicle.transform.position;
+        int before = ClockMinutes();
+
+        OpenMap(MapBehaviour.Instance);
+        PointAt(diner.transform);
+        Press(KeyCode.E);
+        Engine.Run(30);
+
+        Assert.Equal(before, ClockMinutes());
+        Assert.Equal(truck, PlayerManager.Instance.Vehicle.transform.position);
+        Assert.False(MapBehaviour.IsTeleporting);
+    }
+
+    /// <summary>
+    /// K3: the minimap follows the player; the Show Minimap setting hides and shows it, the Map
+    /// Rotation setting turns it with the player's heading.
+    /// </summary>
+    [Fact]
+    public void MinimapSettingsShowAndRotateTheMinimap()
+    {
+        StartOnFoot();
+        MinimapBehaviour minimap = TimeManager.Instance.Minimap;
+        Transform player = PlayerManager.Instance.PlayerController.transform;
+        player.rotation = Quaternion.Euler(0f, 30f, 0f);
+        Toggle rotation = Setting("MapRotation");
+        rotation.isOn = false;
+        Engine.Step();
+        Assert.True(minimap.Panel.activeSelf);
+        Assert.Equal(90f, minimap.transform.eulerAngles.y, 2);
+
+        Toggle show = Setting("ShowMinimap");
+        show.isOn = false;
+        Engine.Step();
+        Assert.False(minimap.Panel.activeSelf);
+
+        show.isOn = true;
+        rotation.isOn = true;
+        Engine.Step();
+        Assert.True(minimap.Panel.activeSelf);
+        Assert.Equal(120f, minimap.transform.eulerAngles.y, 2);
+        Assert.Equal(new Vector2(player.position.x, player.position.z), new Vector2(minimap.transform.position.x, minimap.transform.position.z));
+    }
+
+    /// <summary>K3: driving zooms the minimap out with the truck's speed.</summary>
+    [Fact]
+    public void DrivingZoomsTheMinimapOut()
+    {
+        StartOnFoot();
+        DriveOff();
+        MinimapBehaviour minimap = TimeManager.Instance.Minimap;
+        float parked = minimap.MinimapCamera.orthographicSize;
+
+        Input.SetKey(KeyCode.W, true);
+        Engine.Run(60);
+        Input.SetKey(KeyCode.W, false);
+
+        Assert.True(PlayerManager.Instance.Vehicle.SpeedKMPH > 1f);
+        Assert.True(minimap.MinimapCamera.orthographicSize > parked + 50f);
+    }
+
+    /// <summary>K3: a waypoint beyond the minimap's range shows at the minimap's edge, in its direction.</summary>
+    [Fact]
+    public void AFarWaypointShowsAtTheMinimapsEdge()
     {
         MapBehaviour map = StartOnFoot();
-        System.Console.WriteLine("PROBE minimap panel " + MinimapWaypoint.Instance.Minimap.Panel.activeSelf + " alpha " + MinimapWaypoint.Instance.Minimap.PanelCanvasGroup.alpha+ " allow " + MinimapBehaviour.AllowShowMinimap);
-        Press(KeyCode.M);
-        map.SendMessage("OnStartMapShow");
-        map.SendMessage("OnMapShown");
-        System.Console.WriteLine("PROBE open frames");
+        OpenMap(map);
+        Input.SetMousePosition(new Vector3(135f, 0f, 0f));
         Engine.Run(3);
-        System.Console.WriteLine("PROBE end");
+        Press(KeyCode.X);
+        Press(KeyCode.M);
+        // The hide clip's events, sent as the clip would.
+        map.SendMessage("OnStartHidding");
+        map.SendMessage("OnMapHidden");
+        Engine.Run(2);
+
+        MinimapWaypoint minimap = MinimapWaypoint.Instance;
+        SpriteRenderer icon = minimap.minimapWaypoint;
+        Vector3 centre = minimap.Minimap.PlayerIcon.transform.position;
+        Vector3 toIcon = icon.transform.position - centre;
+        Vector3 toWaypoint = MapIconManager.Instance.Tracker.transform.position - centre;
+        toIcon.y = toWaypoint.y = 0f;
+        Assert.True(icon.gameObject.activeInHierarchy);
+        Assert.Equal(minimap.radius, toIcon.magnitude, 2);
+        Assert.InRange(Vector3.Angle(toIcon, toWaypoint), 0f, 0.5f);
     }
 
     /// <summary>An endless-mode game from the menu: the workday of day 2, the player on foot.</summary>
@@ -72,6 +246,58 @@ public class MapTests : GameTest
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
         Engine.Run(100);
         return MapBehaviour.Instance;
+    }
+
+    /// <summary>Opens the map with its key and sends the show clip's events, as the clip would (no animator controller is built here).</summary>
+    private static MapController OpenMap(MapBehaviour map)
+    {
+        Press(KeyCode.M);
+        map.SendMessage("OnStartMapShow");
+        map.SendMessage("OnMapShown");
+        Engine.Step();
+        return map.MapController;
+    }
+
+    /// <summary>Moves the mouse, and with it the map cursor, onto the map icon of a world point.</summary>
+    private static void PointAt(Transform target)
+    {
+        Vector3 local = target.position / MapIconController.RelativeScalar * (MapIconController.CANVAS_LENGTH / 2f);
+        Input.SetMousePosition(MapIconManager.Instance.CanvasParent.TransformPoint(new Vector3(local.x, local.z, 0f)));
+        Engine.Run(3);
+    }
+
+    /// <summary>Walks the player into a point of interest's trigger.</summary>
+    private static void Discover(PointOfInterest point)
+    {
+        PlayerManager.Instance.PlayerController.transform.position = point.transform.position;
+        Engine.Run(5);
+    }
+
+    /// <summary>Puts the player at the parked truck's door and gets in with the Enter Vehicle key (E).</summary>
+    private static void DriveOff()
+    {
+        PlayerManager players = PlayerManager.Instance;
+        players.PlayerController.transform.position = players.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
+        Engine.Run(5);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => players.IsInVehicle && !CameraManager.Instance.IsFadeActive, 900));
+    }
+
+    private static int ClockMinutes()
+    {
+        var time = TimeManager.Instance.Timer.GameTime;
+        return time.Hour * 60 + time.Minute;
+    }
+
+    /// <summary>An options-menu toggle for a player preference.</summary>
+    private static Toggle Setting(string key)
+    {
+        GameObject toggle = new GameObject(key, typeof(RectTransform));
+        toggle.SetActive(false);
+        toggle.AddComponent<Toggle>();
+        toggle.AddComponent<SetPlayerPrefs>().Key = key;
+        toggle.SetActive(true);
+        return toggle.GetComponent<Toggle>();
     }
 
     private static void Press(KeyCode key)

@@ -112,6 +112,147 @@ public class MovementTests : GameTest
         Assert.True(Vector3.Dot(driven, truck.transform.forward) > 0.5f, driven.ToString());
     }
 
+    /// <summary>
+    /// F3: in the bench's trigger InteractableManager's pass shows "Sit on bench" through
+    /// UserInterfaceManager; the Interact key (E) walks the player to the seat and sits the player
+    /// down.
+    /// </summary>
+    [Fact]
+    public void InteractAtABenchShowsItsPromptAndSitsThePlayerDown()
+    {
+        StartOnFoot();
+        BenchHandler bench = StandAtBench();
+        UserInterfaceManager prompts = UserInterfaceManager.Instance;
+        Assert.True(prompts.OptionPositive.IsShown);
+        Assert.Equal("Sit on bench", prompts.OptionPositive.text.text);
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => bench.IsSatOn, 300));
+        // The Sit trigger starts the player's sitting state (its clips don't play here).
+        Assert.True(Player.PlayerAnimator.GetBool("Sit"));
+        Assert.InRange(Vector3.Distance(Player.transform.position, Scenes.BenchPosition), 0.9f, 1.1f);
+    }
+
+    /// <summary>
+    /// F3: prompts fade out after 5 s without input, and none shows while faded; any input
+    /// brings the bench's prompt back.
+    /// </summary>
+    [Fact]
+    public void PromptsFadeWithoutInputAndComeBackWithIt()
+    {
+        StartOnFoot();
+        Engine.Run(310);
+        StandAtBench();
+        UserInterfaceManager prompts = UserInterfaceManager.Instance;
+        Assert.True(prompts.ElementsFaded);
+        Assert.False(prompts.OptionPositive.IsShown);
+
+        Press(KeyCode.Space);
+        Engine.Step();
+        Assert.False(prompts.ElementsFaded);
+        Assert.True(prompts.OptionPositive.IsShown);
+    }
+
+    /// <summary>F3: with a parcel in hand the bench refuses the Interact key.</summary>
+    [Fact]
+    public void BenchRefusesToSeatAPlayerHoldingAParcel()
+    {
+        StartOnFoot();
+        BenchHandler bench = StandAtBench();
+        Players.DeliveryData.MailInventory.Add(new Mail { Type = Mail.MailType.SmallParcel });
+
+        Press(KeyCode.E);
+        Engine.Run(120);
+        Assert.False(bench.IsSatOn);
+    }
+
+    /// <summary>
+    /// F4: the truck driven into the lake's water is put back at the nearest respawn teleport
+    /// (PlayerTeleport, behind a fade).
+    /// </summary>
+    [Fact]
+    public void TruckInTheWaterIsPutBackAtTheRespawnTeleport()
+    {
+        StartOnFoot();
+        EnterTruck();
+        Game.VehicleController.transform.position = Scenes.WaterPosition;
+        Assert.True(Scenes.RunUntil(() => Game.VehicleController.transform.position == Scenes.RespawnPosition, 300));
+        Assert.True(Players.IsInVehicle);
+    }
+
+    /// <summary>F4: a player on foot who walks into the water is put back into the truck instead.</summary>
+    [Fact]
+    public void PlayerOnFootInTheWaterIsPutBackInTheTruck()
+    {
+        StartOnFoot();
+        Player.transform.position = Scenes.WaterPosition;
+        Assert.True(Scenes.RunUntil(() => Players.IsInVehicle, 600));
+        Assert.False(Game.playerIsOnFoot);
+    }
+
+    /// <summary>
+    /// F4: at the world's edge the musing trigger starts the remark, and the teleport trigger
+    /// beyond it puts the player back at the edge's teleport.
+    /// </summary>
+    [Fact]
+    public void WorldEdgeRemarksAndPutsThePlayerBack()
+    {
+        StartOnFoot();
+        Player.transform.position = Scenes.WorldEndPosition + new Vector3(0f, 0f, 10f);
+        Engine.Run(3);
+        Assert.True(CustomDialogueManager.IsPlayingMusing);
+
+        Player.transform.position = Scenes.WorldEndPosition;
+        Vector3 back = Scenes.WorldEndPosition + new Vector3(0f, 0f, 30f);
+        Assert.True(Scenes.RunUntil(() => Player.transform.position == back, 300));
+    }
+
+    /// <summary>
+    /// G3: an endless game turns the radio on as the player gets in; the Toggle Radio key (R)
+    /// turns it off: the dialogue variable and the music's radio parameter follow.
+    /// </summary>
+    [Fact]
+    public void RadioKeyTurnsTheTruckRadioOff()
+    {
+        StartOnFoot();
+        EnterTruck();
+        Assert.True(DialogueLua.GetVariable("GameState.RadioAudio").asBool);
+        Assert.Equal(1f, AudioManager.GetGlobalParameter("Radio_param"));
+
+        Press(KeyCode.R);
+        Assert.False(DialogueLua.GetVariable("GameState.RadioAudio").asBool);
+        Assert.Equal(0f, AudioManager.GetGlobalParameter("Radio_param"));
+    }
+
+    /// <summary>
+    /// G4: Interact (E) on a discovered autopilot point's map icon builds a path over the road
+    /// nodes and the truck drives itself along it; Back (F) hands the wheel back.
+    /// </summary>
+    [Fact]
+    public void AutopilotIconDrivesTheTruckAlongTheRoadUntilBack()
+    {
+        StartOnFoot();
+        AutoPilotPoint point = Object.FindObjectOfType<AutoPilotPoint>();
+        Player.transform.position = point.transform.position;
+        Engine.Run(5);
+        EnterTruck();
+        EVP.VehicleController truck = Game.VehicleController;
+
+        OpenMap();
+        PointAt(point.transform);
+        Press(KeyCode.E);
+        AutoPilotManager autopilot = AutoPilotManager.Instance;
+        Assert.True(Scenes.RunUntil(() => autopilot.AutoPilotActive && !MapBehaviour.IsTeleporting, 300));
+        Assert.Same(point.destination, System.Linq.Enumerable.Last(autopilot.AutoPilotScript.Path.Path));
+        Vector3 start = truck.transform.position;
+        Engine.Run(60);
+        Assert.True(Vector3.Distance(truck.transform.position, start) > 1f);
+
+        Press(KeyCode.F);
+        Assert.False(autopilot.AutoPilotActive);
+        Assert.False(autopilot.AutoPilotScript.enabled);
+    }
+
     private CinemachineBrain Brain => Cameras.MainCamera.GetComponent<CinemachineBrain>();
 
     /// <summary>
@@ -134,6 +275,39 @@ public class MovementTests : GameTest
     {
         Player.transform.position = Players.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
         Engine.Run(5);
+    }
+
+    /// <summary>Puts the player by the world's bench, inside its trigger.</summary>
+    private BenchHandler StandAtBench()
+    {
+        Player.transform.position = Scenes.BenchPosition + new Vector3(1.5f, 0f, 0f);
+        Engine.Run(5);
+        return Object.FindObjectOfType<BenchHandler>();
+    }
+
+    /// <summary>Gets into the parked truck and waits until the screen has faded back in.</summary>
+    private void EnterTruck()
+    {
+        StandAtTruckDoor();
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => Players.IsInVehicle && !Cameras.IsFadeActive && Cameras.CameraFade.alpha == 0f, 900));
+    }
+
+    /// <summary>Opens the map with its key and sends the show clip's events, as the clip would.</summary>
+    private static void OpenMap()
+    {
+        Press(KeyCode.M);
+        MapBehaviour.Instance.SendMessage("OnStartMapShow");
+        MapBehaviour.Instance.SendMessage("OnMapShown");
+        Engine.Step();
+    }
+
+    /// <summary>Moves the mouse, and with it the map cursor, onto the map icon of a world point.</summary>
+    private static void PointAt(Transform target)
+    {
+        Vector3 local = target.position / MapIconController.RelativeScalar * (MapIconController.CANVAS_LENGTH / 2f);
+        Input.SetMousePosition(MapIconManager.Instance.CanvasParent.TransformPoint(new Vector3(local.x, local.z, 0f)));
+        Engine.Run(3);
     }
 
     /// <summary>Presses and releases a key over two frames.</summary>

@@ -1,25 +1,40 @@
-using System;
+// The prologue and the day-1 intro tutorial of a new Classic game (issue 18, J4).
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.Playables;
 using Xunit;
-using Xunit.Abstractions;
 
-public class ProbeTests : GameTest
+public class PrologueTests : GameTest
 {
-    private readonly ITestOutputHelper o;
-    public ProbeTests(ITestOutputHelper o) { this.o = o; }
+    private static GameManager Game => GameManager.Instance;
 
     [Fact]
-    public void Probe()
+    public void NewClassicGamePlaysThePrologueThenTheIntroAndTheTutorialStepsClearAsThePlayerActs()
     {
-        Assert.True(Scenes.LoadWorld(menu => { menu.InitEndlessMode(); menu.ButtonEndlessNewGame.GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); }));
-        for (int i = 0; i < 900; i++)
-        {
-            Engine.Step();
-            foreach (var c in AICarManager.Instance.Cars)
-            {
-                var cs = c.GetComponent<CarScript>();
-                o.WriteLine($"{i} {c.GetInstanceID()} pos={c.transform.position} rot={c.transform.eulerAngles.y:F1} dir={cs.CurrentDirectionVector} node={cs.CurrentNode?.name} speed={cs.FollowSpeed}");
-            }
-        }
+        Assert.True(Scenes.LoadWorld());
+        PlayableDirector prologue = Game.PrologueDirector;
+        Assert.Equal("Prologue Sequence", prologue.name);
+        Assert.Equal(PlayState.Playing, prologue.state);
+        Assert.True(GameObject.Find("Meredith Weiss Prologue").activeSelf);
+        Assert.False(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
+
+        // The prologue conversation's last line.
+        Lua.Run("EndPrologue()");
+        PlayableDirector intro = Game.IntroDirector.StartIntroDirector;
+        Assert.True(Scenes.RunUntil(() => intro.state == PlayState.Playing, 300));
+        Assert.Null(GameObject.Find("Meredith Weiss Prologue"));
+        Assert.True(GameObject.Find("First Tutorial").activeSelf);
+
+        Lua.Run("StartTutorial()");
+        IntroTutorial tutorial = Game.Tutorial.GetComponent<IntroTutorial>();
+        // The first prompt shows once the intro has faded in from black.
+        Assert.True(Scenes.RunUntil(() => tutorial.Text.text == "Walk", 200));
+        Assert.True(tutorial.TutorialUI.activeSelf);
+        Input.SetKey(KeyCode.W, true);
+        Engine.Run(5);
+        Input.SetKey(KeyCode.W, false);
+        Assert.True(Scenes.RunUntil(() => tutorial.currentTutorialStep == 1, 300));
+        Assert.False(tutorial.TutorialSteps[0].Listener.activeSelf);
+        Assert.True(tutorial.TutorialSteps[1].Listener.activeSelf);
     }
 }

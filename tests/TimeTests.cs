@@ -85,6 +85,12 @@ public class TimeTests : GameTest
     private static TMPro.TMP_Text FlowText => GameObject.Find("Flow Text").GetComponent<TMPro.TMP_Text>();
     private string[] Saves => Directory.Exists(Path.Combine(DataPath, "lake", "saves")) ? Directory.GetFiles(Path.Combine(DataPath, "lake", "saves"), "*-meta.lake") : new string[0];
 
+    /// <summary>
+    /// When the one save there is was written. Saves are named by the wall clock's second, so a
+    /// newer save made within the same second keeps the old name.
+    /// </summary>
+    private System.DateTime SaveWritten() => File.GetLastWriteTimeUtc(Assert.Single(Saves));
+
     /// <summary>Runs frames until the flow is in the state and its fade has lifted.</summary>
     private static void RunUntilShown(FlowHandler.State state)
     {
@@ -125,7 +131,7 @@ public class TimeTests : GameTest
     public void EndWorkdayGoesThroughTheEveningToTheNextDayWithItsDateTextAndAutosave()
     {
         SkipToDayTwo();
-        string dayTwoSave = Assert.Single(Saves);
+        System.DateTime dayTwoSave = SaveWritten();
 
         Lua.Run("EndWorkday()");
         RunUntilShown(FlowHandler.State.EveningCall);
@@ -139,7 +145,7 @@ public class TimeTests : GameTest
 
         Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
         Assert.Equal("Wednesday September 3 morning", FlowText.text);
-        Assert.NotEqual(dayTwoSave, Assert.Single(Saves));
+        Assert.True(SaveWritten() > dayTwoSave);
     }
 
     private static void PressInteract()
@@ -184,15 +190,71 @@ public class TimeTests : GameTest
     public void AStartOfDayAutosaveWithinTheCooldownIsSkippedAndAfterItReplacesTheOldOne()
     {
         SkipToDayTwo();
-        string first = Assert.Single(Saves);
+        System.DateTime first = SaveWritten();
 
         TimeManager.Instance.UpdateAutosave();
         Engine.Run(10);
-        Assert.Equal(first, Assert.Single(Saves));
+        Assert.Equal(first, SaveWritten());
 
         Engine.Run(300);
         TimeManager.Instance.UpdateAutosave();
         Engine.Run(10);
-        Assert.NotEqual(first, Assert.Single(Saves));
+        Assert.True(SaveWritten() > first);
+    }
+
+    // ---- J3: the agenda
+
+    private static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Run(3);
+    }
+
+    private static string Notes(int weekday) => PlayerAgenda.Instance.UIDays[weekday].NotesText.text;
+
+    [Fact]
+    public void TabOpensTheAgendaWithActiveQuestsOnTheirDatesAndWalkingRightTurnsThePage()
+    {
+        SkipToDayTwo();
+        // The day's dialogue starts Beth's quest and dates it a week on.
+        QuestLog.SetQuestState("Beth Parcel", QuestState.Active);
+        Lua.Run("SetQuestDate(\"Beth Parcel\", \"1986/09/09\")");
+
+        Press(KeyCode.Tab);
+        PlayerAgenda agenda = PlayerAgenda.Instance;
+        Assert.True(agenda.IsOpen);
+        Assert.Equal("Week 36", agenda.TextWeekNumber.text);
+        Assert.Equal("2", agenda.UIDays[1].TextDayOfTheMonthNumber.text);
+        Assert.True(agenda.UIDays[1].HighlightImage.enabled);
+        Assert.Equal(string.Empty, Notes(1));
+
+        Press(KeyCode.D);
+        Assert.Equal("9", agenda.UIDays[1].TextDayOfTheMonthNumber.text);
+        Assert.Equal("- Bring Beth her parcel.", Notes(1));
+
+        Press(KeyCode.Tab);
+        Assert.False(agenda.IsOpen);
+    }
+
+    [Fact]
+    public void TheAgendaStaysShutOnTheIntroDayAndLeavesOutQuestsNotStartedAndPagesStopAtTheFirstWeek()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(200);
+        Press(KeyCode.Tab);
+        Assert.False(PlayerAgenda.Instance.IsOpen);
+
+        GameManager.Instance.SkipIntroButton.onClick.Invoke();
+        MailForTheDay();
+        RunUntilShown(FlowHandler.State.Workday);
+        Lua.Run("SetQuestDate(\"Beth Parcel\", \"1986/09/02\")");
+        Press(KeyCode.Tab);
+        Press(KeyCode.A);
+
+        Assert.True(PlayerAgenda.Instance.IsOpen);
+        Assert.Equal("1", PlayerAgenda.Instance.UIDays[0].TextDayOfTheMonthNumber.text);
+        Assert.Equal(string.Empty, Notes(1));
     }
 }

@@ -199,6 +199,7 @@ public class WorldLifeTests : GameTest
         Assert.Same(end, car.EndNode);
         Engine.Run(60);
         Assert.True(car.transform.position.z > spawn.transform.position.z + 5f);
+        Assert.Equal(100f, car.transform.position.x, 2);
 
         Assert.True(Scenes.RunUntil(() => !car.gameObject.activeSelf, 600));
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's uGUI graphics and canvas (UnityEngine.UI Graphic, Image, RawImage, Text,
 // GraphicRaycaster, layout components; UnityEngine Canvas and CanvasGroup from the UI module).
-// They hold their values; nothing is drawn, laid out or raycast.
+// They hold their values; nothing is drawn or laid out; the raycaster hit-tests rects.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -112,8 +112,20 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : UIBehaviour
     {
-        /// <summary>No graphics are hit-tested here, so no results are added.</summary>
-        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        /// <summary>
+        /// Hit-tests the active graphics below this raycaster against the pointer's point (a
+        /// screen-space overlay canvas: world units are pixels), the last drawn first; nothing
+        /// masks or blocks.
+        /// </summary>
+        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var hits = new List<RaycastResult>();
+            foreach (Graphic graphic in GetComponentsInChildren<Graphic>())
+                if (graphic.isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position))
+                    hits.Add(new RaycastResult { gameObject = graphic.gameObject });
+            hits.Reverse();
+            resultAppendList.AddRange(hits);
+        }
     }
 
     public class HorizontalLayoutGroup : UIBehaviour { }
