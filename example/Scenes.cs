@@ -463,6 +463,9 @@ public static class Scenes
 
         // The truck: the driven vehicle and the static one parked while on foot.
         GameObject truck = Object3D("MailTruck", world);
+        // Tagged as the player: while driving, the truck is what enters the speed areas and the
+        // dialogue and autopilot triggers, which all check the Player tag.
+        truck.tag = "Player";
         truck.AddComponent<BoxCollider>();
         truck.AddComponent<Rigidbody>();
         EVP.VehicleController vehicle = truck.AddComponent<EVP.VehicleController>();
@@ -478,6 +481,9 @@ public static class Scenes
         time.ShouldSaveStartOfDay = true;
         time.ShouldSaveEndOfDialogue = true;
         time.ShouldSaveQuitGame = true;
+        // The scene holds the clock unpaused: no script lifts the forced pause on a game's first
+        // day (the intro day, an endless game's first workday), only after a day has ended.
+        time.ForcedPause = false;
         PlayerManager player = Object3D("PlayerManager").AddComponent<PlayerManager>();
         CameraManager cameras = cameraObject.AddComponent<CameraManager>();
         CharacterManager characters = Object3D("CharacterManager").AddComponent<CharacterManager>();
@@ -772,6 +778,7 @@ public static class Scenes
         door.gameObject.AddComponent<VanTransitionTrigger>();
         CargoDoorAtTheBack(player, truckStatic);
         BenchAndHazards(player, world);
+        HouseAndMailbox(world);
 
         Object3D("AutoPilotManager").AddComponent<AutoPilotManager>();
 
@@ -838,6 +845,47 @@ public static class Scenes
         end.TeleportColliders = new Collider[] { EdgeTrigger(edge.transform, WorldEndTrigger.Type.Teleport, 0f) };
         end.TeleportTrigger = end.TeleportColliders[0].transform;
         edge.SetActive(true);
+    }
+
+    public static readonly Vector3 HouseDoorPosition = new Vector3(-20f, 0f, 0f);
+    public static readonly Vector3 InteriorDoorPosition = new Vector3(-150f, 0f, 150f);
+    public static readonly Vector3 MailboxPosition = new Vector3(20f, 0f, 0f);
+
+    /// <summary>
+    /// A house whose front door leads into its interior (the pair of doors DoorManager joins by
+    /// the interior's name, each with the spot the player is put at coming through the other),
+    /// and an old mailbox to inspect.
+    /// </summary>
+    private static void HouseAndMailbox(Transform world)
+    {
+        foreach (bool inside in new[] { false, true })
+        {
+            GameObject door = Object3D(inside ? "House Interior Door" : "House Door", world);
+            door.SetActive(false);
+            door.transform.position = inside ? InteriorDoorPosition : HouseDoorPosition;
+            door.layer = 2; // Ignore Raycast, as the truck's doors
+            door.AddComponent<SphereCollider>().isTrigger = true;
+            InteractableDoor doorway = door.AddComponent<InteractableDoor>();
+            doorway.inside = inside;
+            doorway.interiorName = "Parker House";
+            doorway.teleportLocation = Object3D("Arrival", door.transform);
+            doorway.teleportLocation.transform.localPosition = new Vector3(0f, 0f, inside ? 3f : -3f);
+            door.SetActive(true);
+        }
+
+        GameObject mailbox = Object3D("Old Mailbox", world);
+        mailbox.SetActive(false);
+        mailbox.transform.position = MailboxPosition;
+        mailbox.layer = 2;
+        SphereCollider range = mailbox.AddComponent<SphereCollider>();
+        range.isTrigger = true;
+        range.radius = 2f;
+        mailbox.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", mailbox.transform).transform;
+        mailbox.AddComponent<ItemInteractable>().Key = "Item Old Mailbox";
+        ItemHandler item = mailbox.AddComponent<ItemHandler>();
+        item.currentActionState = ItemHandler.ItemAction.Inspect;
+        item.InteractionText = "Look at mailbox";
+        mailbox.SetActive(true);
     }
 
     private static Collider EdgeTrigger(Transform edge, WorldEndTrigger.Type type, float north)

@@ -104,6 +104,40 @@ public class DialogueTests : GameTest
         Assert.False(DialogueManager.isConversationActive);
     }
 
+    /// <summary>
+    /// The on-foot DialogueTrigger holds its musings for the road: walking into it stays silent,
+    /// driving the truck into it starts the musing as a bark.
+    /// </summary>
+    [Fact]
+    public void AMusingDialogueTriggerStaysSilentOnFootAndBarksWhenTheTruckDrivesIn()
+    {
+        StartOnFoot();
+        Transform player = PlayerManager.Instance.PlayerController.transform;
+        GameObject zone = new GameObject("Lake View Musing");
+        zone.transform.position = player.position + new Vector3(30f, 0f, 0f);
+        zone.AddComponent<BoxCollider>().isTrigger = true;
+        DialogueTrigger trigger = zone.AddComponent<DialogueTrigger>();
+        trigger.Key = "Musing Lake View";
+        trigger.Mode = DialogueTrigger.DialogueTriggerType.OnTriggerEnter;
+        trigger.conversationType = DialogueTrigger.ConversationType.Musing;
+        trigger.DatabaseConditions = new List<LuaBase> { NoPhotoCamera() };
+        Engine.Step();
+
+        player.position = zone.transform.position;
+        Engine.Run(5);
+        Assert.False(DialogueManager.isConversationActive);
+
+        player.position = zone.transform.position + new Vector3(30f, 0f, 0f);
+        Engine.Run(5);
+        Object.FindObjectOfType<WorldTransition>().TransitionToVehicle(null, false);
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive, 600));
+        GameManager.Instance.VehicleController.transform.position = zone.transform.position;
+        Engine.Run(5);
+
+        Assert.True(CustomDialogueManager.IsPlayingMusing);
+        Assert.Equal("What a view.", DialogueManager.currentConversationState.subtitle.formattedText.text);
+    }
+
     // ---- I4: story NPCs
 
     [Fact]
@@ -320,12 +354,18 @@ public class DialogueTests : GameTest
             trigger.Key = "Musing Lake View";
             trigger.Mode = DialogueTriggerVehicle.DialogueTriggerType.OnTriggerEnter;
             trigger.conversationType = DialogueTriggerVehicle.ConversationType.Musing;
-            LuaBool noCamera = ScriptableObject.CreateInstance<LuaBool>();
-            noCamera.Name = "MeredithWeiss.HasPhotoCamera";
-            noCamera.Value = false;
-            trigger.DatabaseConditions = new List<LuaBase> { noCamera };
+            trigger.DatabaseConditions = new List<LuaBase> { NoPhotoCamera() };
             return trigger;
         });
+    }
+
+    /// <summary>The lake-view musing's condition: Meredith has no photo camera yet.</summary>
+    private static LuaBool NoPhotoCamera()
+    {
+        LuaBool noCamera = ScriptableObject.CreateInstance<LuaBool>();
+        noCamera.Name = "MeredithWeiss.HasPhotoCamera";
+        noCamera.Value = false;
+        return noCamera;
     }
 
     private static Rigidbody Truck()

@@ -320,7 +320,7 @@ public class MailTests : GameTest
         bell.mailWaypoint.transform.SetParent(door.transform, false);
         QuestDoor questDoor = door.AddComponent<QuestDoor>();
         questDoor.QuestKey = "Beth Parcel";
-        questDoor.ConversationKey = "Beth Parker Chat";
+        questDoor.ConversationKey = "Beth Parker Parcel";
         questDoor.ConversationHandlerNPC = resident;
         questDoor.ConversationSpotPlayer = interactable.PlayerTarget;
         questDoor.Address = HeronCircle201;
@@ -374,8 +374,8 @@ public class MailTests : GameTest
         clip.AnimateRingDoorbellDone();
         Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
         Assert.Same(bell.GetComponent<QuestDoor>().ConversationHandlerNPC, ConversationManager.Instance.ActiveConversation);
-        // The conversation's sequence (SendMessage, which the dialogue stand-in does not run) hands the parcel over.
-        ConversationManager.Instance.ActiveConversation.DeliverMailConversation("201." + (int)Street.Heron_Circle);
+        // Beth's line's sequence sends DeliverMailConversation("201.<Heron Circle>") to her, which hands the parcel over.
+        Assert.True(Scenes.RunUntil(() => !player.IsHoldingPackage, 120));
 
         Assert.False(player.IsHoldingPackage);
         Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailDelivered).Address);

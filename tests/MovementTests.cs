@@ -253,6 +253,128 @@ public class MovementTests : GameTest
         Assert.False(autopilot.AutoPilotScript.enabled);
     }
 
+    /// <summary>
+    /// G2: the steer-right key (D) held with the throttle turns the truck right; the brake key (S)
+    /// then stops it far sooner than coasting would.
+    /// </summary>
+    [Fact]
+    public void SteerKeyTurnsTheTruckAndBrakeKeyStopsIt()
+    {
+        StartOnFoot();
+        EnterTruck();
+        EVP.VehicleController truck = Game.VehicleController;
+        Vector3 right = truck.transform.right;
+
+        Input.SetKey(KeyCode.W, true);
+        Input.SetKey(KeyCode.D, true);
+        Engine.Run(60);
+        Input.SetKey(KeyCode.W, false);
+        Input.SetKey(KeyCode.D, false);
+        Assert.True(Vector3.Dot(truck.transform.forward, right) > 0.1f, truck.transform.forward.ToString());
+        Assert.True(truck.Speed > 2f);
+
+        Input.SetKey(KeyCode.S, true);
+        Engine.Step();
+        Assert.Equal(1f, truck.brakeInput);
+        Assert.True(Scenes.RunUntil(() => truck.Speed <= 0.1f, 60), truck.Speed.ToString());
+        Input.SetKey(KeyCode.S, false);
+    }
+
+    /// <summary>
+    /// F3: by the old mailbox its prompt "Look at mailbox" shows; the Interact key (E) opens the
+    /// item's description (its conversation).
+    /// </summary>
+    [Fact]
+    public void InteractAtAnItemShowsItsPromptAndOpensItsDescription()
+    {
+        StartOnFoot();
+        Player.transform.position = Scenes.MailboxPosition + new Vector3(1.5f, 0f, 0f);
+        Engine.Run(5);
+        Assert.Equal("Look at mailbox", UserInterfaceManager.Instance.OptionPositive.text.text);
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState?.subtitle.formattedText.text == "An old mailbox, its flag rusted down.", 300));
+    }
+
+    /// <summary>
+    /// F3: at the house's door the Interact key (E) fades out and puts the player inside, at the
+    /// interior door's arrival spot.
+    /// </summary>
+    [Fact]
+    public void InteractAtAHouseDoorTakesThePlayerIntoItsInterior()
+    {
+        StartOnFoot();
+        Player.transform.position = Scenes.HouseDoorPosition + new Vector3(0.5f, 0f, 0f);
+        Engine.Run(5);
+        Assert.Equal("Enter Parker House", UserInterfaceManager.Instance.OptionPositive.text.text);
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => InteractableDoor.IsInsideInterior, 300));
+        Assert.Equal(Scenes.InteriorDoorPosition + new Vector3(0f, 0f, 3f), Player.transform.position);
+    }
+
+    /// <summary>
+    /// F2: the mouse's camera actions orbit the player camera, scaled by the stored mouse
+    /// sensitivity and turned round by the stored axis inversion.
+    /// </summary>
+    [Fact]
+    public void MouseOrbitsThePlayerCameraByTheStoredSensitivityAndInversion()
+    {
+        PlayerPrefs.SetInt("ResetInversion", 1);
+        PlayerPrefs.SetFloat(SettingKeys.CameraSensitivityMouse, 2f);
+        PlayerPrefs.SetInt(SettingKeys.InvertXAxis, 1);
+        StartOnFoot();
+        PlayerCameraMouseOrbit orbit = Game.PlayerCameraController.mouseOrbit;
+        float yaw = orbit.OrbitX, pitch = orbit.OrbitY;
+
+        MoveMouse("Mouse X", 0.5f);
+        // Vertical mouse deltas under the input manager's dead zone of 1 are dropped.
+        MoveMouse("Mouse Y", -0.5f);
+        Assert.Equal(pitch, orbit.OrbitY);
+        MoveMouse("Mouse Y", -1f);
+
+        // 0.5 * 40 (horizontal speed) * 2, inverted; 1 * 20 (vertical speed) * 2, not inverted.
+        Assert.Equal(Lanmevia.Extensions.WrapAngle(yaw - 40f), orbit.OrbitX, 3);
+        Assert.Equal(pitch + 40f, orbit.OrbitY, 3);
+    }
+
+    /// <summary>
+    /// F2: walking into an enter-exit camera trigger makes its camera live; walking out gives the
+    /// player camera back.
+    /// </summary>
+    [Fact]
+    public void CameraTransitionTriggerSwitchesToItsCameraAndBackWhenThePlayerLeaves()
+    {
+        StartOnFoot();
+        CinemachineVirtualCamera zoneCamera = new GameObject("Zone Camera").AddComponent<CinemachineVirtualCamera>();
+        zoneCamera.Priority = 5;
+        GameObject zone = new GameObject("Camera Zone");
+        zone.transform.position = Player.transform.position + new Vector3(20f, 0f, 0f);
+        zone.AddComponent<BoxCollider>().isTrigger = true;
+        CameraTransitionTrigger trigger = zone.AddComponent<CameraTransitionTrigger>();
+        trigger.Camera = zoneCamera;
+        trigger.Behaviour = TriggerBehaviour.EnterExit;
+        Vector3 outside = Player.transform.position;
+        Engine.Step();
+
+        Player.transform.position = zone.transform.position;
+        Engine.Run(5);
+        Assert.Same(zoneCamera, Brain.ActiveVirtualCamera);
+
+        Player.transform.position = outside;
+        Engine.Run(5);
+        Assert.Same(Game.PlayerCamera, Brain.ActiveVirtualCamera);
+        Assert.Equal(5, zoneCamera.Priority);
+    }
+
+    /// <summary>Moves the mouse along the axis for one frame.</summary>
+    private static void MoveMouse(string axis, float delta)
+    {
+        Input.SetAxis(axis, delta);
+        Engine.Step();
+        Input.SetAxis(axis, 0f);
+    }
+
     private CinemachineBrain Brain => Cameras.MainCamera.GetComponent<CinemachineBrain>();
 
     /// <summary>

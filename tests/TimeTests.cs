@@ -79,6 +79,24 @@ public class TimeTests : GameTest
         finally { GameTimer.OnNextDay -= onNextDay; }
     }
 
+    [Fact]
+    public void TheClockRunsThroughTheWorkdayOfANewEndlessGame()
+    {
+        Assert.True(Scenes.LoadWorld(menu =>
+        {
+            menu.InitEndlessMode();
+            menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.Invoke();
+        }));
+        GameTime time = TimeManager.Instance.Timer.GameTime;
+        Assert.Equal(FlowHandler.State.Workday, GameManager.Instance.FlowHandler.CurrentState);
+        Assert.Equal((2, 8, 0), (time.Day, time.Hour, time.Minute));
+
+        // At the endless speed of 10 a game minute takes six seconds.
+        Engine.FrameDelta = 0.25f;
+        Engine.Run(100);
+        Assert.Equal((2, 8, 4), (time.Day, time.Hour, time.Minute));
+    }
+
     // ---- J2, J4, C2: the day's flow, skipping the intro, the autosaves
 
     private static FlowHandler Flow => GameManager.Instance.FlowHandler;

@@ -1,6 +1,7 @@
 // Stand-in for the PixelCrushers Dialogue System conversation runtime (ConversationModel, ConversationState,
 // ConversationController, ConversationView, Subtitle, Response, CharacterInfo): shows each entry, runs its userScript,
 // offers the responses whose Conditions are true, follows the chosen link, and tells participants via SendMessage.
+// Of an entry's Sequence only the SendMessage command is run (when the line starts).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -293,11 +294,34 @@ namespace PixelCrushers.DialogueSystem
             subtitleTimeStarted = Time.realtimeSinceStartup;
             var show = subtitle.speakerInfo.isPlayer ? settings.showPCSubtitlesDuringLine : settings.showNPCSubtitlesDuringLine;
             if (show && !string.IsNullOrEmpty(text)) owner.dialogueUI?.ShowSubtitle(subtitle);
+            RunSequence(subtitle);
             Inform("OnConversationLine", subtitle);
             if (waitForContinue && currentSubtitle == subtitle)
             {
                 if (owner.standardDialogueUI != null) owner.standardDialogueUI.IsShowingContinueButton = true;
                 Inform("OnConversationLineShowContinueButton", subtitle);
+            }
+        }
+
+        /// <summary>
+        /// Runs the sequence's SendMessage(methodName, [arg], [subject]) commands at once (subject: speaker by default,
+        /// listener, or an object's name); its other sequencer commands are not run.
+        /// </summary>
+        private static void RunSequence(Subtitle subtitle)
+        {
+            foreach (var command in subtitle.sequence.Split(';'))
+            {
+                var text = command.Trim();
+                if (!text.StartsWith("SendMessage(") || !text.EndsWith(")")) continue;
+                var args = text.Substring(12, text.Length - 13).Split(',');
+                string Arg(int i) => i < args.Length ? args[i].Trim() : string.Empty;
+                var subjectName = Arg(2);
+                Transform subject = subjectName == "" || subjectName == "speaker" ? subtitle.speakerInfo.transform
+                    : subjectName == "listener" ? subtitle.listenerInfo.transform
+                    : GameObject.Find(subjectName)?.transform;
+                if (subject == null) continue;
+                if (Arg(1) == "") subject.SendMessage(Arg(0), SendMessageOptions.DontRequireReceiver);
+                else subject.SendMessage(Arg(0), Arg(1), SendMessageOptions.DontRequireReceiver);
             }
         }
 
