@@ -104,8 +104,28 @@ public static class Scenes
 
         Add<InputTypeBroadcaster>("InputTypeBroadcaster");
 
+        Add<EventSystem>("EventSystem");
         Canvas canvas = Add<Canvas>("MenuCanvas");
         MainMenuController menu = canvas.gameObject.AddComponent<MainMenuController>();
+        // The moving background: the campaign's clip (StreamingAssets/<name>.mp4) on the image, or
+        // the campaign's still where video isn't supported.
+        // It fades under campaign switches, holding the menu's EventSystem meanwhile.
+        MainMenuVideoBackground background = Add<MainMenuVideoBackground>("VideoBackground", canvas.transform);
+        background.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>().source = UnityEngine.Video.VideoSource.Url;
+        RawImage backgroundImage = Add<RawImage>("VideoBackgroundImage", background.transform);
+        backgroundImage.gameObject.AddComponent<AspectRatioFitter>();
+        background.targets = new[] { backgroundImage };
+        background.firstFrameClassic = new Texture2D(16, 9) { name = "FirstFrameClassic" };
+        background.firstFrameSegr = new Texture2D(16, 9) { name = "FirstFrameSegr" };
+        background.fallbackTextureClassic = new Texture2D(16, 9) { name = "StillClassic" };
+        background.fallbackTextureSegr = new Texture2D(16, 9) { name = "StillSegr" };
+        foreach ((string field, string clip) in new[] { ("classicClipInfo", "MainMenuClassic"), ("segrClipInfo", "MainMenuSegr") })
+        {
+            object info = typeof(MainMenuVideoBackground).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(background);
+            SetField(info, "name", clip);
+            SetField(info, "width", 1920u);
+            SetField(info, "height", 1080u);
+        }
         menu.Menu = Add<RectTransform>("Menu", canvas.transform).gameObject;
         Transform buttons = menu.Menu.transform;
         menu.NewGameButton = Add<Button>("NewGameButton", buttons);
@@ -389,8 +409,11 @@ public static class Scenes
         PlayerMovementController movement = player.AddComponent<PlayerMovementController>();
         movement.PlayerModel = model.transform;
         movement.PlayerAnimator = animator;
-        movement.ConversationCameras = new CinemachineVirtualCamera[0];
         PlayerAnimationController animation = model.AddComponent<PlayerAnimationController>();
+        // The player's conversation cameras (over the shoulder and close-up), idle at priority 0.
+        animation.CameraPlayerOTS = ConversationCamera(model.transform, "Player OTS Camera");
+        animation.CameraPlayerCloseup = ConversationCamera(model.transform, "Player Closeup Camera");
+        movement.ConversationCameras = new[] { animation.CameraPlayerOTS, animation.CameraPlayerCloseup };
         animation.CameraLookTarget = Child(model.transform, "CameraLookTarget");
         animation.MailBag = Child(model.transform, "MailBag");
         animation.LetterParent = Child(model.transform, "LetterParent");
@@ -410,6 +433,15 @@ public static class Scenes
         Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         sprite.name = name;
         return sprite;
+    }
+
+    private static CinemachineVirtualCamera ConversationCamera(Transform parent, string name)
+    {
+        CinemachineVirtualCamera camera = Child(parent, name).AddComponent<CinemachineVirtualCamera>();
+        camera.Priority = 0;
+        camera.gameObject.AddComponent<CinemachineTransposer>();
+        camera.gameObject.AddComponent<CinemachineComposer>();
+        return camera;
     }
 
     private static GameObject Child(Transform parent, string name)
@@ -1129,6 +1161,8 @@ public static class Scenes
         game.InteriorAmbienceController = Object3D("Interior Ambience").AddComponent<InteriorAmbienceControllerFMOD>();
         game.InteriorAmbienceController.AmbienceEventReference = RuntimeManager.PathToEventReference("event:/ambience/interior");
         game.InteriorAmbienceController.ParameterName = "inside";
+        AmbienceEmitters<BirdAmbienceController>("Bird Ambience");
+        AmbienceEmitters<InsectAmbienceController>("Insect Ambience");
 
         Transform bearCreek = Object3D("Bear Creek").transform;
         bearCreek.position = new Vector3(-200f, 0f, 120f);
@@ -1448,6 +1482,23 @@ public static class Scenes
         SetField(people, "destinationRegions", new List<DestinationRegion> { region });
         SetField(people, "destinationSpawnrates", new List<float> { 1f });
         manager.SetActive(true);
+    }
+
+    /// <summary>
+    /// A bird or insect ambience spawner: the pooled emitter prefab and the event lists its
+    /// "Populate Events" context menu fills in the inspector.
+    /// </summary>
+    private static void AmbienceEmitters<T>(string name) where T : AmbienceController
+    {
+        GameObject spawner = Object3D(name);
+        spawner.SetActive(false);
+        GameObject prefab = Engine.NewPrefab(name + " Emitter");
+        prefab.AddComponent<StudioEventEmitter>();
+        prefab.AddComponent<PersistentAudioEmitter>();
+        T ambience = spawner.AddComponent<T>();
+        typeof(T).GetField("Prefab").SetValue(ambience, prefab);
+        typeof(T).GetMethod("PopulateEvents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(ambience, null);
+        spawner.SetActive(true);
     }
 
     private static void Wildlife()

@@ -22,11 +22,15 @@ public class DialogueTests : GameTest
         Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
         Assert.Same(beth, ConversationManager.Instance.ActiveConversation);
         Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState.subtitle.formattedText.text == "Morning! Anything for me today?", 60));
+        // Her conversation cameras have taken over from the player's, opening on the medium shot.
+        Assert.Same(beth.ConversationCameraController.Clearshot, Brain.ActiveVirtualCamera);
+        Assert.Same(beth.ConversationCameraController.Mediumshot, beth.ConversationCameraController.Clearshot.LiveChild);
         Assert.True(Scenes.RunUntil(() => DialogueManager.conversationView.isShowingResponseMenu, 600));
         ChooseResponse("Ask about her eyes");
         Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
 
         Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
+        Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == GameManager.Instance.PlayerCamera && !CameraManager.Instance.IsFadeActive, 300));
     }
 
     // ---- I3: dialogue-script functions
@@ -162,6 +166,27 @@ public class DialogueTests : GameTest
     }
 
     [Fact]
+    public void ADialogueScriptTeleportsACharacterToTheNamedPlace()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            BuildBethParker();
+            GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
+            GameObject counter = new GameObject("Diner Counter");
+            counter.transform.position = new Vector3(36f, 0f, 30f);
+            counter.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            counter.AddComponent<ArticyTeleport>();
+        };
+        Assert.True(Scenes.LoadWorld());
+        Transform beth = GameObject.Find("Beth Parker").transform;
+
+        Lua.Run("TeleportCharacter(\"Beth Parker\", \"Diner Counter\")");
+
+        Assert.Equal(new Vector3(36f, 0f, 30f), beth.position);
+        Assert.Equal(90f, beth.eulerAngles.y, 2);
+    }
+
+    [Fact]
     public void DialogueScriptsPutAHeldObjectInAStoryNpcsHandAndTakeItAway()
     {
         Engine.SceneBuilders["Diner"] = () =>
@@ -292,7 +317,23 @@ public class DialogueTests : GameTest
         handler.CharacterName = "Beth Parker";
         handler.CharacterModel = new GameObject("Model").transform;
         handler.CharacterModel.SetParent(beth.transform, false);
+        // Her conversation cameras: the controller makes its shots around the head, eye and shoulder targets.
+        ConversationCameraController cameras = beth.AddComponent<ConversationCameraController>();
+        cameras.CameraTargetEyes = CameraTarget("Eyes", handler.CharacterModel, 1.7f);
+        cameras.CameraTargetHead = CameraTarget("Head", handler.CharacterModel, 1.6f);
+        cameras.CameraTargetShoulders = CameraTarget("Shoulders", handler.CharacterModel, 1.4f);
+        handler.ConversationCameraController = cameras;
     }
+
+    private static Transform CameraTarget(string name, Transform model, float height)
+    {
+        Transform target = new GameObject("CameraTarget" + name).transform;
+        target.SetParent(model, false);
+        target.localPosition = new Vector3(0f, height, 0f);
+        return target;
+    }
+
+    private static Cinemachine.CinemachineBrain Brain => Object.FindObjectOfType<Cinemachine.CinemachineBrain>();
 
     /// <summary>
     /// A new game past its prologue: the workday of day 2, the player put out beside the truck as

@@ -183,6 +183,40 @@ public class MenuTests : GameTest
         Assert.Contains("Application.OpenURL: https://store.steampowered.com/app/2450860/Lake__Seasons_Greetings/", logs);
     }
 
+    [Fact]
+    public void OnASupportedSystemTheMenuBackgroundPlaysTheCampaignClip()
+    {
+        string clip = Path.Combine(Application.streamingAssetsPath, "MainMenuClassic.mp4");
+        Directory.CreateDirectory(Application.streamingAssetsPath);
+        File.WriteAllBytes(clip, new byte[] { 0 });
+        try
+        {
+            Assert.True(Scenes.ReachMainMenu());
+            MainMenuVideoBackground background = Object.FindObjectOfType<MainMenuVideoBackground>();
+            RawImage image = GameObject.Find("VideoBackgroundImage").GetComponent<RawImage>();
+
+            Assert.True(Scenes.RunUntil(() => image.texture == background.VideoPlayer.targetTexture, 120));
+            Assert.True(background.VideoPlayer.isPlaying);
+            Assert.Equal("file://" + clip.Replace('\\', '/'), background.VideoPlayer.url.Replace('\\', '/'));
+        }
+        finally { File.Delete(clip); }
+    }
+
+    [Theory]
+    [InlineData("Windows 8.1 (6.3.9600) 64bit", "PC")]
+    [InlineData("Linux", "STEAMDECK")]
+    public void OnOlderWindowsOrTheSteamDeckTheMenuShowsTheCampaignStillInstead(string system, string device)
+    {
+        SystemInfo.operatingSystemOverride = system;
+        SystemInfo.deviceNameOverride = device;
+
+        Assert.True(Scenes.ReachMainMenu());
+
+        RawImage image = GameObject.Find("VideoBackgroundImage").GetComponent<RawImage>();
+        Assert.Equal("StillClassic", image.texture.name);
+        Assert.Null(GameObject.Find("VideoBackground"));
+    }
+
     private static void Click(string button)
     {
         GameObject.Find(button).GetComponent<Button>().onClick.Invoke();

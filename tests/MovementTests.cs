@@ -440,4 +440,28 @@ public class MovementTests : GameTest
         Input.SetKey(key, false);
         Engine.Step();
     }
+
+    /// <summary>
+    /// G3 in Classic: on mail day (Lori met, day 2) the first ride shows the radio tutorial once
+    /// the weather forecast is over; the Toggle Radio key (R) switches the radio and clears it.
+    /// </summary>
+    [Fact]
+    public void ClassicRadioTutorialShowsOnMailDayAndTheRadioKeyClearsIt()
+    {
+        Assert.True(Scenes.LoadWorld());
+        GameManager.Instance.EnablePlayerPostIntro();
+        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
+        DialogueLua.SetVariable("LoriYoung.Meeting1Done", true);
+        Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600);
+        Engine.Run(100);
+        EnterTruck();
+        GameObject tutorial = Object.FindObjectOfType<VehicleRadioController>().tutorialCanvas.gameObject;
+
+        Assert.True(Scenes.RunUntil(() => !CustomDialogueManager.IsConversationActive && tutorial.activeSelf, 900));
+        bool radioOn = DialogueLua.GetVariable("GameState.RadioAudio").asBool;
+        Press(KeyCode.R);
+
+        Assert.False(tutorial.activeSelf);
+        Assert.NotEqual(radioOn, DialogueLua.GetVariable("GameState.RadioAudio").asBool);
+    }
 }

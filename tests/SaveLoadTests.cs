@@ -83,6 +83,31 @@ public class SaveLoadTests : GameTest
     }
 
     [Fact]
+    public void AStartOfDayAutosavePutOffByAConversationIsMadeWhenTheScreenFadesBackAfterIt()
+    {
+        StartOnFootOnDayTwo();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        QuitToMenuAndContinue();
+        Scenes.RunUntil(() => !GameManager.Instance.FlowHandler.TransitionShown, 1000);
+        DialogueManager.StartConversation("Beth Parker Chat", PlayerManager.Instance.PlayerController.transform, new GameObject("Beth Parker").transform);
+        Engine.Step();
+
+        Lua.Run("AddTime(1, 0, 0)");
+        Engine.Run(200);
+        Assert.DoesNotContain(Metas(), m => m.IsAutosave);
+
+        System.DateTime before = System.DateTime.Now.AddSeconds(-1);
+        DialogueManager.StopConversation();
+        Lua.Run("FadeFromBlack(0.5)");
+        Engine.Run(60);
+
+        SaveData autosave = Assert.Single(Metas(), m => m.IsAutosave);
+        Assert.Equal(TimeManager.Instance.Timer.GameTime.Day, autosave.Time.Day);
+        Assert.True(File.GetLastWriteTime(Path.Combine(SavesFolder, autosave.Name + "-meta.lake")) >= before);
+    }
+
+    [Fact]
     public void ContinueWithAMissingDataFileStaysInTheMenuAndLogsAnError()
     {
         StartOnFootOnDayTwo();
@@ -99,6 +124,9 @@ public class SaveLoadTests : GameTest
         Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
         Assert.Contains(errors, e => e.StartsWith("Save data is null"));
     }
+
+    private static SaveData[] Metas() => DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
+        .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; }).ToArray();
 
     /// <summary>A new game whose prologue is over: the player walks on day 2 of Classic.</summary>
     private static void StartOnFootOnDayTwo()

@@ -287,6 +287,77 @@ public class WorldLifeTests : GameTest
         Assert.Single(wildlife.GetComponentsInChildren<AIAnimal>());
     }
 
+    [Fact]
+    public void BirdAndInsectEmittersPlayAroundThePlayerOnceTheWorldHasLoaded()
+    {
+        StartWorkday();
+        Assert.Equal(1f, PersistentLoadingManager.Instance.SceneLoadingProgress);
+        Engine.Run(60);
+
+        foreach (AmbienceController ambience in new AmbienceController[] { Birds, Insects })
+        {
+            string prefix = ambience is BirdAmbienceController ? "event:/ambience/birds/" : "event:/ambience/insects/";
+            GameObject emitter = Assert.Single(ambience.objectsAlive.GetRange(0, 1));
+            PersistentAudioEmitter audio = emitter.GetComponent<PersistentAudioEmitter>();
+            Assert.True(audio.Emitter.IsPlaying());
+            Assert.StartsWith(prefix, audio.Emitter.EventReference.Guid.GUIDToPath());
+            Assert.InRange(audio.Distance, ambience.MinKillDistance, ambience.MaxKillDistance);
+        }
+        Assert.Equal(1f, Global("parameter:/Bird_Intensity"));
+    }
+
+    [Fact]
+    public void RainSilencesTheInsectsAndLowersTheBirds()
+    {
+        StartWorkday();
+        ScheduleTomorrow(new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.HeavyRain, Time = 13 });
+        Clock.IncrementDay();
+        Engine.Run(60);
+
+        Assert.True(Sky.isRaining);
+        Assert.Empty(Insects.objectsAlive);
+        Assert.NotEmpty(Birds.objectsAlive);
+        Assert.Equal(0.5f, Global("parameter:/Bird_Intensity"));
+    }
+
+    [Fact]
+    public void EmittersOfAnEarlierTimeOfDayStopAndTheNextOnesPlayTheNewTime()
+    {
+        StartWorkday();
+        Engine.Run(60);
+        GameObject morning = Birds.objectsAlive[0];
+        Lua.Run("AddTime(0, 6, 0)");
+        Engine.Step();
+        Assert.False(morning.activeSelf);
+        Assert.DoesNotContain(morning, Birds.objectsAlive);
+        Engine.Run(60);
+
+        Assert.Contains(Birds.objectsAlive, bird => bird.GetComponent<PersistentAudioEmitter>().TimeOfDay == AmbienceController.TimeOfDay.Afternoon);
+    }
+
+    [Fact]
+    public void ANewDaySwitchesTheWildlifeEventBackOnOnlyOnItsActiveDays()
+    {
+        StartOnFoot();
+        WildlifeEvent wildlife = UnityEngine.Object.FindObjectOfType<WildlifeEvent>();
+        Player.position = wildlife.transform.position + new Vector3(0f, 0f, 8f);
+        Engine.Run(3);
+        Assert.False(wildlife.IsEventEnabled);
+
+        Clock.IncrementDay();
+        Engine.Step();
+        Assert.True(wildlife.IsEventEnabled);
+
+        int tomorrow = Clock.Timer.GameTime.Day + 1;
+        typeof(WildlifeEvent).GetField("daysActive", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(wildlife, new[] { tomorrow + 1 });
+        Clock.IncrementDay();
+        Engine.Step();
+        Assert.False(wildlife.IsEventEnabled);
+    }
+
+    private static BirdAmbienceController Birds => UnityEngine.Object.FindObjectOfType<BirdAmbienceController>();
+    private static InsectAmbienceController Insects => UnityEngine.Object.FindObjectOfType<InsectAmbienceController>();
+
     private static readonly FMODUnity.EventReference AmbienceEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/ambience");
     private static readonly FMODUnity.EventReference InteriorEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/interior");
     private static readonly FMODUnity.EventReference CricketsEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/crickets");

@@ -62,6 +62,8 @@ namespace UnityEngine
                 foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "Update");
                 RunInvokes();
                 RunCoroutines(Phase.Update);
+                // As in Unity, a script enabled during Update starts before its first LateUpdate, that frame.
+                CallStarts();
                 foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "LateUpdate");
                 foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "OnGUI");
                 RunCoroutines(Phase.EndOfFrame);

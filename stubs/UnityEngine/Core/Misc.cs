@@ -70,8 +70,10 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static string deviceName { get { return Environment.MachineName; } }
+        // Host/test hook: the system the engine would report (null: this machine's own).
+        internal static string operatingSystemOverride, deviceNameOverride;
+        public static string operatingSystem { get { return operatingSystemOverride ?? Environment.OSVersion.ToString(); } }
+        public static string deviceName { get { return deviceNameOverride ?? Environment.MachineName; } }
         public static string deviceModel { get { return "PC"; } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
     }
