@@ -722,6 +722,9 @@ public static class Scenes
         MinimapWaypoint waypoints = Object3D("Minimap Waypoint").AddComponent<MinimapWaypoint>();
         waypoints.Minimap = minimap;
         waypoints.minimapWaypoint = Object3D("Waypoint Icon", waypoints.transform).AddComponent<SpriteRenderer>();
+        // The shared pin sprites: on the minimap, and pinned to its edge when out of range.
+        waypoints.IconInRange = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        waypoints.IconOutOfRange = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 
         GameObject postOffice = Object3D("Post Office Waypoint", world);
         player.postoffice = postOffice.AddComponent<PostOfficeWaypoint>();

@@ -149,12 +149,7 @@ public class DialogueTests : GameTest
     {
         Engine.SceneBuilders["Diner"] = () =>
         {
-            BuildBethParker();
-            GameObject beth = GameObject.Find("Beth Parker");
-            beth.transform.Find("Model").gameObject.AddComponent<Animator>();
-            beth.AddComponent<UnityEngine.AI.NavMeshAgent>();
-            beth.AddComponent<NPCBehaviour>();
-            beth.AddComponent<Lake.CharacterMonitor>();
+            NpcBeth();
             new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
         };
         Assert.True(Scenes.LoadWorld());
@@ -215,6 +210,128 @@ public class DialogueTests : GameTest
         // Back in the object pool: hidden and off her hand.
         Assert.False(held.gameObject.activeSelf);
         Assert.NotSame(hand.transform, held.transform.parent);
+    }
+
+    [Fact]
+    public void AStoryNpcWalksItsCycleAndTakesThePoseOfTheWalkPointItStopsAt()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            NpcBeth();
+            WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
+            cycle.WalkPoints.Add(Point("Door", new Vector3(34f, 0f, 30f), "", 0f));
+            cycle.WalkPoints.Add(Point("Booth", new Vector3(34f, 0f, 34f), "Sitting", 60f));
+            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+        };
+        Assert.True(Scenes.LoadWorld());
+        Transform beth = GameObject.Find("Beth Parker").transform;
+        Animator animator = beth.Find("Model").GetComponent<Animator>();
+
+        Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
+
+        // Through the door (no stop there) to the booth, where she sits.
+        Assert.True(Scenes.RunUntil(() => animator.GetBool("Sitting"), 900));
+        Assert.True(Vector3.Distance(beth.position, new Vector3(34f, 0f, 34f)) < 0.2f);
+        Assert.Equal(NewNPCState.OnWalkPoint, beth.GetComponent<NPCBehaviour>().State);
+        Assert.False(animator.GetBool("Walking"));
+    }
+
+    [Fact]
+    public void WhenHerTimeAtAWalkPointIsUpTheNpcLeavesItsPoseAndWalksOnRoundTheCycle()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            NpcBeth();
+            WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
+            cycle.WalkPoints.Add(Point("Booth", new Vector3(34f, 0f, 30f), "Sitting", 1f));
+            cycle.WalkPoints.Add(Point("Counter", new Vector3(30f, 0f, 30f), "Checking", 60f));
+            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+        };
+        Assert.True(Scenes.LoadWorld());
+        Animator animator = BethsModel.GetComponent<Animator>();
+        Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
+        Assert.True(Scenes.RunUntil(() => animator.GetBool("Sitting"), 900));
+
+        Assert.True(Scenes.RunUntil(() => animator.GetBool("Checking"), 900));
+        Assert.False(animator.GetBool("Sitting"));
+        Assert.True(Vector3.Distance(GameObject.Find("Beth Parker").transform.position, new Vector3(30f, 0f, 30f)) < 0.2f);
+    }
+
+    [Fact]
+    public void ADialogueScriptDressesAStoryNpcInTheOutfitOfTheGivenIndex()
+    {
+        Material[] outfits = BethInOutfits();
+        Assert.True(Scenes.LoadWorld());
+        SkinnedMeshRenderer body = BethsModel.GetComponent<SkinnedMeshRenderer>();
+        Material skin = body.sharedMaterials[0];
+
+        Lua.Run("SetCharacterOutfit(\"Beth Parker\", 1)");
+
+        Assert.Same(skin, body.sharedMaterials[0]);
+        Assert.Same(outfits[1], body.sharedMaterials[1]);
+    }
+
+    [Fact]
+    public void AnOutfitIndexPastTheClothesFallsBackToTheFirstOutfit()
+    {
+        Material[] outfits = BethInOutfits();
+        Assert.True(Scenes.LoadWorld());
+        SkinnedMeshRenderer body = BethsModel.GetComponent<SkinnedMeshRenderer>();
+
+        Lua.Run("SetCharacterOutfit(\"Beth Parker\", 5)");
+
+        Assert.Same(outfits[0], body.sharedMaterials[1]);
+    }
+
+    [Fact]
+    public void ADialogueScriptSwitchesAStoryNpcsAnimatorController()
+    {
+        RuntimeAnimatorController[] controllers = { new RuntimeAnimatorController(), new RuntimeAnimatorController() };
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            BuildBethParker();
+            GameObject model = BethsModel;
+            model.AddComponent<Animator>().runtimeAnimatorController = controllers[0];
+            CharacterAnimatorController animators = model.AddComponent<CharacterAnimatorController>();
+            Serialized(animators, "characterName", "Beth Parker");
+            animators.AnimatorControllers = controllers;
+        };
+        Assert.True(Scenes.LoadWorld());
+
+        Lua.Run("SetAnimator(\"Beth Parker\", 1)");
+
+        Assert.Same(controllers[1], BethsModel.GetComponent<Animator>().runtimeAnimatorController);
+    }
+
+    [Fact]
+    public void ADialogueScriptTurnsAStoryNpcsHeadLookOffAndOnAgain()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            BuildBethParker();
+            GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
+            GameObject model = BethsModel;
+            model.AddComponent<Animator>();
+            model.AddComponent<HeadLookController>();
+            Serialized(model.AddComponent<HeadLookControllerExtension>(), "unallowedAnimationStates", new string[0]);
+            GameObject menu = new GameObject("Menu Board");
+            menu.tag = "EyeControllerTarget";
+            menu.transform.position = new Vector3(30f, 1.8f, 33f);
+            // A scene object the scripts can switch on and off.
+            menu.AddComponent<GameObjectMonitor>();
+        };
+        Assert.True(Scenes.LoadWorld());
+        HeadLookController head = BethsModel.GetComponent<HeadLookController>();
+        Engine.Run(3);
+        Assert.Equal(new Vector3(30f, 1.8f, 33f), head.target);
+
+        Lua.Run("SetHeadLookAt(\"Beth Parker\", false)");
+        Engine.Run(3);
+        Assert.Equal(Vector3.zero, head.target);
+
+        Lua.Run("SetHeadLookAt(\"Beth Parker\", true)");
+        Engine.Run(3);
+        Assert.Equal(new Vector3(30f, 1.8f, 33f), head.target);
     }
 
     // ---- I5: special and evening events
@@ -323,6 +440,55 @@ public class DialogueTests : GameTest
         cameras.CameraTargetHead = CameraTarget("Head", handler.CharacterModel, 1.6f);
         cameras.CameraTargetShoulders = CameraTarget("Shoulders", handler.CharacterModel, 1.4f);
         handler.ConversationCameraController = cameras;
+    }
+
+    /// <summary>Beth Parker as a story NPC: her model animated, a NavMesh agent and her NPC behaviour.</summary>
+    private static void NpcBeth()
+    {
+        BuildBethParker();
+        GameObject beth = GameObject.Find("Beth Parker");
+        beth.transform.Find("Model").gameObject.AddComponent<Animator>();
+        beth.AddComponent<UnityEngine.AI.NavMeshAgent>();
+        beth.AddComponent<NPCBehaviour>();
+        beth.AddComponent<Lake.CharacterMonitor>();
+    }
+
+    private static GameObject BethsModel => GameObject.Find("Beth Parker").transform.Find("Model").gameObject;
+
+    /// <summary>
+    /// Beth's diner scene with her body renderer (a skin and a cloth material) and her two
+    /// outfits for the base game; returns the outfits.
+    /// </summary>
+    private static Material[] BethInOutfits()
+    {
+        Material[] clothes = { new Material((Shader)null) { name = "Beth_Cloth_Apron" }, new Material((Shader)null) { name = "Beth_Cloth_Coat" } };
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            BuildBethParker();
+            Lake.CharacterMonitor monitor = GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
+            SkinnedMeshRenderer body = BethsModel.AddComponent<SkinnedMeshRenderer>();
+            body.sharedMaterials = new[] { new Material((Shader)null) { name = "Beth_Skin" }, new Material((Shader)null) { name = "Beth_Cloth_Old" } };
+            monitor.SkinnedMeshRendererArray = new[] { body };
+            monitor.CampaignDependentClothesArray = new CampaignDependentReference<Material[]>();
+            monitor.CampaignDependentClothesArray.SetValue(clothes, Campaign.Classic);
+        };
+        return clothes;
+    }
+
+    private static WalkPoint Point(string name, Vector3 position, string pose, float duration)
+    {
+        WalkPoint point = new GameObject(name).AddComponent<WalkPoint>();
+        point.transform.position = position;
+        point.AnimatorBool = pose;
+        point.AnimatorTrigger = "";
+        point.Duration = duration;
+        return point;
+    }
+
+    /// <summary>Sets a private serialized field as the scene's saved data holds it.</summary>
+    private static void Serialized(object component, string field, object value)
+    {
+        component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(component, value);
     }
 
     private static Transform CameraTarget(string name, Transform model, float height)

@@ -6,6 +6,13 @@ using Xunit;
 /// <summary>Map, minimap and fast travel (issue 19, K1–K3), in the start program's world.</summary>
 public class MapTests : GameTest
 {
+    /// <summary>Uninstalls the add-on again (its set lives on the platform object, not in a static).</summary>
+    public override void Dispose()
+    {
+        PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Clear();
+        base.Dispose();
+    }
+
     /// <summary>K1: the Toggle Map key (M) opens the map over the frozen player and closes it again.</summary>
     [Fact]
     public void ToggleMapKeyOpensTheMapAndFreezesThePlayerThenClosesIt()
@@ -163,6 +170,43 @@ public class MapTests : GameTest
     }
 
     /// <summary>
+    /// K2: in the add-on's campaign fast travel is story-locked once the crew's fourth meeting is
+    /// done and Gabe's fourth meeting is not: Interact on a discovered point refuses until Gabe's
+    /// meeting is done.
+    /// </summary>
+    [Fact]
+    public void AddOnCampaignStoryLockRefusesFastTravelUntilGabesFourthMeeting()
+    {
+        // The add-on installed: the menu's first opening with it switches to its campaign.
+        PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Add(0);
+        StartOnFoot();
+        Assert.Equal(Campaign.SeasonsGreetings, GameManager.CurrentCampaign);
+        FastTravelPoint diner = Object.FindObjectOfType<FastTravelPoint>();
+        Discover(diner);
+        DriveOff();
+        DialogueLua.SetVariable("ConnorPrice.CrewMeeting4Done", true);
+        int before = ClockMinutes();
+        MapBehaviour map = MapBehaviour.Instance;
+
+        OpenMap(map);
+        PointAt(diner.transform);
+        Press(KeyCode.E);
+        Assert.Equal(before, ClockMinutes());
+        Assert.False(MapBehaviour.IsTeleporting);
+        Assert.False(map.IsOpening);
+
+        DialogueLua.SetVariable("GabeSerrano.Meeting4Done", true);
+        // The refused press closed the map as any press on a travel icon does; it is opened again.
+        map.SendMessage("OnStartHidding");
+        map.SendMessage("OnMapHidden");
+        OpenMap(map);
+        PointAt(diner.transform);
+        Press(KeyCode.E);
+        Assert.True(MapBehaviour.IsTeleporting);
+        Assert.True(ClockMinutes() > before);
+    }
+
+    /// <summary>
     /// K3: the minimap follows the player; the Show Minimap setting hides and shows it, the Map
     /// Rotation setting turns it with the player's heading.
     /// </summary>
@@ -233,6 +277,43 @@ public class MapTests : GameTest
         Assert.True(icon.gameObject.activeInHierarchy);
         Assert.Equal(minimap.radius, toIcon.magnitude, 2);
         Assert.InRange(Vector3.Angle(toIcon, toWaypoint), 0f, 0.5f);
+    }
+
+    /// <summary>
+    /// K3: the day's mail registers the mailbox of a letter's address on the minimap; beyond the
+    /// minimap's range its icon sits on the edge, in its direction, with the out-of-range sprite.
+    /// </summary>
+    [Fact]
+    public void AFarMailboxForTheDaysMailShowsAtTheMinimapsEdge()
+    {
+        Engine.SceneBuilders["Residentials"] = () =>
+        {
+            GameObject box = new GameObject("Mailbox E First Street 103");
+            box.SetActive(false);
+            box.transform.position = new Vector3(2000f, 0f, 0f);
+            Mailbox mailbox = box.AddComponent<Mailbox>();
+            mailbox.Address = new Address(103, Street.E_First_Street);
+            mailbox.mailboxIcon = new GameObject("Icon").AddComponent<SpriteRenderer>();
+            mailbox.mailboxIcon.transform.SetParent(box.transform, false);
+            box.SetActive(true);
+        };
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(5);
+
+        MinimapWaypoint minimap = MinimapWaypoint.Instance;
+        Mailbox box = Object.FindObjectOfType<Mailbox>();
+        MailBoxObject entry = Assert.Single(minimap.mailboxObjects);
+        Assert.Same(box.gameObject, entry.owner);
+        SpriteRenderer icon = box.mailboxIcon;
+        Vector3 centre = minimap.Minimap.PlayerIcon.transform.position;
+        Vector3 toIcon = icon.transform.position - centre;
+        Vector3 toBox = box.transform.position - centre;
+        toIcon.y = toBox.y = 0f;
+        Assert.True(icon.gameObject.activeInHierarchy);
+        Assert.Equal(minimap.radius, toIcon.magnitude, 2);
+        Assert.InRange(Vector3.Angle(toIcon, toBox), 0f, 0.5f);
+        Assert.NotNull(icon.sprite);
+        Assert.Same(minimap.IconOutOfRange, icon.sprite);
     }
 
     /// <summary>An endless-mode game from the menu: the workday of day 2, the player on foot.</summary>
