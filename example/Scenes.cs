@@ -43,7 +43,7 @@ public static class Scenes
         RegisterAssets();
     }
 
-    private static T Add<T>(string name, Transform parent = null) where T : Component
+    public static T Add<T>(string name, Transform parent = null) where T : Component
     {
         GameObject gameObject = new GameObject(name, typeof(RectTransform));
         if (parent != null)
@@ -1689,7 +1689,7 @@ public static class Scenes
     /// <summary>
     /// Sets a [SerializeField] private field, as the scene file would.
     /// </summary>
-    private static void SetField(object target, string field, object value)
+    public static void SetField(object target, string field, object value)
     {
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
     }

@@ -293,7 +293,7 @@ public class DialogueTests : GameTest
             GameObject model = BethsModel;
             model.AddComponent<Animator>().runtimeAnimatorController = controllers[0];
             CharacterAnimatorController animators = model.AddComponent<CharacterAnimatorController>();
-            Serialized(animators, "characterName", "Beth Parker");
+            Scenes.SetField(animators, "characterName", "Beth Parker");
             animators.AnimatorControllers = controllers;
         };
         Assert.True(Scenes.LoadWorld());
@@ -313,7 +313,7 @@ public class DialogueTests : GameTest
             GameObject model = BethsModel;
             model.AddComponent<Animator>();
             model.AddComponent<HeadLookController>();
-            Serialized(model.AddComponent<HeadLookControllerExtension>(), "unallowedAnimationStates", new string[0]);
+            Scenes.SetField(model.AddComponent<HeadLookControllerExtension>(), "unallowedAnimationStates", new string[0]);
             GameObject menu = new GameObject("Menu Board");
             menu.tag = "EyeControllerTarget";
             menu.transform.position = new Vector3(30f, 1.8f, 33f);
@@ -485,12 +485,6 @@ public class DialogueTests : GameTest
         return point;
     }
 
-    /// <summary>Sets a private serialized field as the scene's saved data holds it.</summary>
-    private static void Serialized(object component, string field, object value)
-    {
-        component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(component, value);
-    }
-
     private static Transform CameraTarget(string name, Transform model, float height)
     {
         Transform target = new GameObject("CameraTarget" + name).transform;
@@ -518,14 +512,6 @@ public class DialogueTests : GameTest
         // The day's start (NewDayTransition) hands the player's look-at back once it is done.
         PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
         Engine.Run(15);
-    }
-
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Step();
     }
 
     /// <summary>Builds objects as one scene load would: Awake and OnEnable run once all are built.</summary>

@@ -26,6 +26,15 @@ public abstract class GameTest : IDisposable
         Scenes.Register();
     }
 
+    /// <summary>Presses and releases a key over two frames.</summary>
+    protected static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Step();
+    }
+
     public virtual void Dispose()
     {
         Engine.Reset();

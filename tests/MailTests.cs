@@ -199,14 +199,6 @@ public class MailTests : GameTest
 
     // ---- H2: cargo and inventory
 
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Step();
-    }
-
     /// <summary>Puts the player on foot beside the parked truck's cargo door.</summary>
     private static PlayerManager StandAtCargoDoor()
     {

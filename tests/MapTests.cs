@@ -55,7 +55,6 @@ public class MapTests : GameTest
         Assert.True(PlayerMovementController.AllowInput);
     }
 
-
     /// <summary>K1: on the open map the zoom key (=) scales the map up a level, the arrow keys pan it, and the cursor follows the mouse.</summary>
     [Fact]
     public void ZoomKeyScalesTheMapArrowKeysPanItAndTheCursorFollowsTheMouse()
@@ -379,13 +378,5 @@ public class MapTests : GameTest
         toggle.AddComponent<SetPlayerPrefs>().Key = key;
         toggle.SetActive(true);
         return toggle.GetComponent<Toggle>();
-    }
-
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Step();
     }
 }

@@ -432,15 +432,6 @@ public class MovementTests : GameTest
         Engine.Run(3);
     }
 
-    /// <summary>Presses and releases a key over two frames.</summary>
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Step();
-    }
-
     /// <summary>
     /// G3 in Classic: on mail day (Lori met, day 2) the first ride shows the radio tutorial once
     /// the weather forecast is over; the Toggle Radio key (R) switches the radio and clears it.

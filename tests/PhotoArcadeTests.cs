@@ -373,10 +373,10 @@ public class PhotoArcadeTests : GameTest
         gameObject.transform.position = position;
         gameObject.AddComponent<BoxCollider>().isTrigger = true;
         AchievementTrigger trigger = gameObject.AddComponent<AchievementTrigger>();
-        SetField(trigger, "_isTriggerAchievement", isTrigger);
-        SetField(trigger, isTrigger ? "_triggerAchievement" : "_statAchievement", achievement);
-        SetField(trigger, "_triggerLayerName", "Player");
-        SetField(trigger, "_dontTriggerInRow", true);
+        Scenes.SetField(trigger, "_isTriggerAchievement", isTrigger);
+        Scenes.SetField(trigger, isTrigger ? "_triggerAchievement" : "_statAchievement", achievement);
+        Scenes.SetField(trigger, "_triggerLayerName", "Player");
+        Scenes.SetField(trigger, "_dontTriggerInRow", true);
         gameObject.SetActive(true);
         return trigger;
     }
@@ -402,10 +402,5 @@ public class PhotoArcadeTests : GameTest
         int value = -1;
         PlatformFunctionality.Instance.ActivePlatform.UserStats.GetStat(id, v => value = v);
         return value;
-    }
-
-    private static void SetField(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
     }
 }

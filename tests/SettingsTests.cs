@@ -67,7 +67,7 @@ public class SettingsTests : GameTest, IDisposable
         PlayerPrefs.SetInt(SettingKeys.SkipDialogueButton, skip);
         PlayerPrefs.SetInt(SettingKeys.ContinueButton, continueButton);
 
-        Add<InvalidOptionsResetter>("InvalidOptionsResetter");
+        Scenes.Add<InvalidOptionsResetter>("InvalidOptionsResetter");
         Engine.Step();
 
         Assert.Equal(expectedSkip, PlayerPrefs.GetInt(SettingKeys.SkipDialogueButton));
@@ -144,9 +144,9 @@ public class SettingsTests : GameTest, IDisposable
     [Fact]
     public void ResolutionAndFrameRateListsFillFromTheWindowManager()
     {
-        Add<EventSystem>("EventSystem");
-        Add<WindowManager>("WindowManager");
-        Transform tab = Add<Canvas>("GraphicsTab").transform;
+        Scenes.Add<EventSystem>("EventSystem");
+        Scenes.Add<WindowManager>("WindowManager");
+        Transform tab = Scenes.Add<Canvas>("GraphicsTab").transform;
         StandardOptionSelector resolution = FilledSelector(SettingKeys.ResolutionKey, FillDropdownMenu.FillTypes.Resolutions, tab);
         StandardOptionSelector fps = FilledSelector(SettingKeys.TargetFps, FillDropdownMenu.FillTypes.Fps, tab);
         Engine.Step();
@@ -164,7 +164,7 @@ public class SettingsTests : GameTest, IDisposable
     [Fact]
     public void VolumeSlidersSetTheVcasAndTheMenuAppliesStoredVolumesOnTheNextStart()
     {
-        Canvas canvas = Add<Canvas>("AudioSettings");
+        Canvas canvas = Scenes.Add<Canvas>("AudioSettings");
         Slider master = VolumeSlider("Master", SettingKeys.MasterVolumeKey, AudioSettingsListener.VCAPath.Master, canvas.transform);
         Slider music = VolumeSlider("Music", SettingKeys.MusicVolumeKey, AudioSettingsListener.VCAPath.Music, canvas.transform);
         Engine.Step();
@@ -294,21 +294,13 @@ public class SettingsTests : GameTest, IDisposable
     private static string[] KeyNames(InControl.PlayerAction action) =>
         action.Bindings.Where(b => b.BindingSourceType == InControl.BindingSourceType.KeyBindingSource).Select(b => b.Name).ToArray();
 
-    private static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Step();
-    }
-
     // ---------- D5 language ----------
 
     [Fact]
     public void FirstStartDetectsTheSystemLanguageAndChoosingOneRelocalisesTextAndFonts()
     {
         Localisation loc = BuildLocalisation();
-        Add<DetectSystemLanguage>("DetectSystemLanguage");
+        Scenes.Add<DetectSystemLanguage>("DetectSystemLanguage");
         Engine.Step();
 
         Assert.Equal("en", PlayerPrefs.GetString(SettingKeys.LanguageKey));
@@ -330,7 +322,7 @@ public class SettingsTests : GameTest, IDisposable
     public void AStoredLanguageWinsOverTheSystemLanguageOnStart()
     {
         PlayerPrefs.SetString(SettingKeys.LanguageKey, "de");
-        Add<DetectSystemLanguage>("DetectSystemLanguage");
+        Scenes.Add<DetectSystemLanguage>("DetectSystemLanguage");
         Engine.Step();
 
         Assert.Equal("de", Localization.language);
@@ -368,16 +360,16 @@ public class SettingsTests : GameTest, IDisposable
     /// </summary>
     private Controls BuildControls()
     {
-        Add<EventSystem>("EventSystem");
-        Add<InputTypeBroadcaster>("InputTypeBroadcaster");
+        Scenes.Add<EventSystem>("EventSystem");
+        Scenes.Add<InputTypeBroadcaster>("InputTypeBroadcaster");
         GameObject input = new GameObject("InputManager");
         input.AddComponent<InputManager>();
         input.AddComponent<BindingsManager>();
         input.AddComponent<InControl.InputModuleActionAdapter>();
         Glyph("F", LakeAddressableExtensions.LABEL_BUTTON_IMAGES);
-        Add<ControllerImageLibrary>("ControllerImageLibrary");
+        Scenes.Add<ControllerImageLibrary>("ControllerImageLibrary");
 
-        Transform tab = Add<Canvas>("ControlsTab").transform;
+        Transform tab = Scenes.Add<Canvas>("ControlsTab").transform;
         ControlsRebindWindow window = Inactive<ControlsRebindWindow>("ControlsRebindWindow", tab);
         window.prefabControlBlock = Engine.NewPrefab("ControlBlock");
         window.prefabControlBlock.AddComponent<RectTransform>();
@@ -386,29 +378,29 @@ public class SettingsTests : GameTest, IDisposable
         window.prefabTitle.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
         window.prefabControlButton = ControlButtonPrefab();
         window.ColorConflict = Color.red;
-        window.ContainerControls = Add<RectTransform>("Controls", window.transform);
-        window.ScrollRect = Add<ScrollRect>("ScrollView", window.transform);
+        window.ContainerControls = Scenes.Add<RectTransform>("Controls", window.transform);
+        window.ScrollRect = Scenes.Add<ScrollRect>("ScrollView", window.transform);
         window.PopupRebind = Hidden("PopupRebind", window.transform);
-        window.PopupRebindText = Add<TextMeshProUGUI>("PopupRebindText", window.PopupRebind);
-        window.PopupRebindRejectedText = Add<TextMeshProUGUI>("PopupRebindRejectedText", window.PopupRebind);
-        window.CancelImagePopupRebind = Add<Image>("Cancel", Add<RectTransform>("CancelHold", window.PopupRebind));
-        window.ClearImagePopupRebind = Add<Image>("Clear", Add<RectTransform>("ClearHold", window.PopupRebind));
-        window.ResetImagePopupRebind = Add<Image>("Reset", Add<RectTransform>("ResetHold", window.PopupRebind));
-        window.ImageInputToRebind = Add<Image>("InputImage", window.PopupRebind);
-        window.TextInputToRebind = Add<TextMeshProUGUI>("InputText", window.PopupRebind);
+        window.PopupRebindText = Scenes.Add<TextMeshProUGUI>("PopupRebindText", window.PopupRebind);
+        window.PopupRebindRejectedText = Scenes.Add<TextMeshProUGUI>("PopupRebindRejectedText", window.PopupRebind);
+        window.CancelImagePopupRebind = Scenes.Add<Image>("Cancel", Scenes.Add<RectTransform>("CancelHold", window.PopupRebind));
+        window.ClearImagePopupRebind = Scenes.Add<Image>("Clear", Scenes.Add<RectTransform>("ClearHold", window.PopupRebind));
+        window.ResetImagePopupRebind = Scenes.Add<Image>("Reset", Scenes.Add<RectTransform>("ResetHold", window.PopupRebind));
+        window.ImageInputToRebind = Scenes.Add<Image>("InputImage", window.PopupRebind);
+        window.TextInputToRebind = Scenes.Add<TextMeshProUGUI>("InputText", window.PopupRebind);
         window.PopupConfirmSave = Hidden("PopupConfirmSave", tab);
         window.PopupConfirmConflicts = Hidden("PopupConfirmConflicts", tab);
         window.PopupConfirmMinBindings = Hidden("PopupConfirmMinBindings", tab);
-        window.ButtonsBottom = Add<RectTransform>("ButtonsBottom", window.transform);
+        window.ButtonsBottom = Scenes.Add<RectTransform>("ButtonsBottom", window.transform);
         window.EnableOnClose = new GameObject[0];
         Controls controls = new Controls
         {
             Window = window,
-            Back = Add<Button>("Back", window.ButtonsBottom),
-            Reset = Add<Button>("ResetToDefault", window.ButtonsBottom),
-            Save = Add<Button>("Save", window.PopupConfirmSave),
-            Discard = Add<Button>("Discard", window.PopupConfirmSave),
-            MinBindingsOk = Add<Button>("Ok", window.PopupConfirmMinBindings)
+            Back = Scenes.Add<Button>("Back", window.ButtonsBottom),
+            Reset = Scenes.Add<Button>("ResetToDefault", window.ButtonsBottom),
+            Save = Scenes.Add<Button>("Save", window.PopupConfirmSave),
+            Discard = Scenes.Add<Button>("Discard", window.PopupConfirmSave),
+            MinBindingsOk = Scenes.Add<Button>("Ok", window.PopupConfirmMinBindings)
         };
         controls.Back.onClick.AddListener(window.CloseMenu);
         controls.Reset.onClick.AddListener(window.ResetBindingsToDefault);
@@ -434,14 +426,14 @@ public class SettingsTests : GameTest, IDisposable
         prefab.AddComponent<RectTransform>();
         prefab.AddComponent<Button>();
         RebindActionButton row = prefab.AddComponent<RebindActionButton>();
-        row.LabelName = Add<TextMeshProUGUI>("Label", prefab.transform);
+        row.LabelName = Scenes.Add<TextMeshProUGUI>("Label", prefab.transform);
         row.LabelName.gameObject.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
         row.RebindButtons = new RebindSourceButton[2];
         for (int i = 0; i < 2; i++)
         {
-            RebindSourceButton slot = Add<Button>("Slot" + (i + 1), prefab.transform).gameObject.AddComponent<RebindSourceButton>();
-            slot.Image = Add<Image>("Image", slot.transform);
-            Add<TextMeshProUGUI>("Text", slot.transform).gameObject.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
+            RebindSourceButton slot = Scenes.Add<Button>("Slot" + (i + 1), prefab.transform).gameObject.AddComponent<RebindSourceButton>();
+            slot.Image = Scenes.Add<Image>("Image", slot.transform);
+            Scenes.Add<TextMeshProUGUI>("Text", slot.transform).gameObject.AddComponent<PixelCrushers.DialogueSystem.TextMeshProSupport.LocalizeTextMeshPro>();
             row.RebindButtons[i] = slot;
         }
         return prefab;
@@ -462,7 +454,7 @@ public class SettingsTests : GameTest, IDisposable
     /// </summary>
     private Graphics BuildGraphics()
     {
-        Add<EventSystem>("EventSystem");
+        Scenes.Add<EventSystem>("EventSystem");
         var steps = (GraphicsProfile.Quality4Steps[])Enum.GetValues(typeof(GraphicsProfile.Quality4Steps));
         GraphicsManager manager = Inactive<GraphicsManager>("GraphicsManager");
         string key = "Graphics Desktop " + Guid.NewGuid().ToString("N");
@@ -482,10 +474,10 @@ public class SettingsTests : GameTest, IDisposable
         }
         manager.gameObject.SetActive(true);
 
-        Terrain terrain = Add<Terrain>("Terrain");
-        Add<TerrainQuality>("TerrainQuality").terrain = terrain;
+        Terrain terrain = Scenes.Add<Terrain>("Terrain");
+        Scenes.Add<TerrainQuality>("TerrainQuality").terrain = terrain;
 
-        var volume = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>("PostProcessing");
+        var volume = Scenes.Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>("PostProcessing");
         volume.sharedProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
         volume.sharedProfile.AddSettings<UnityEngine.Rendering.PostProcessing.Bloom>();
         volume.gameObject.AddComponent<PostProcessingQuality>();
@@ -501,7 +493,7 @@ public class SettingsTests : GameTest, IDisposable
         volume.profile.TryGetSettings(out UnityEngine.Rendering.PostProcessing.Bloom bloom);
         return new Graphics
         {
-            Canvas = Add<Canvas>("SettingsCanvas"), Terrain = terrain, Bloom = bloom,
+            Canvas = Scenes.Add<Canvas>("SettingsCanvas"), Terrain = terrain, Bloom = bloom,
             Layer = cameraQuality.postProcessLayer, ContactShadows = cameraQuality.contactShadows
         };
     }
@@ -511,8 +503,8 @@ public class SettingsTests : GameTest, IDisposable
         StandardOptionSelector selector = Selector(key + "Selector", key, parent);
         selector.gameObject.SetActive(false);
         FillSettingOptions fill = selector.gameObject.AddComponent<FillSettingOptions>();
-        SetField(fill, "optionSelector", selector);
-        SetField(fill, "fillType", type);
+        Scenes.SetField(fill, "optionSelector", selector);
+        Scenes.SetField(fill, "fillType", type);
         selector.gameObject.SetActive(true);
         return selector;
     }
@@ -541,14 +533,14 @@ public class SettingsTests : GameTest, IDisposable
         StandardOptionSelector timeDisplay = Selector("TimeDisplaySelector", "TimeDisplay", tab,
             new StandardOptionSelectorOption("off", 0), new StandardOptionSelectorOption("on", 1));
 
-        Slider sensitivity = Add<Slider>("SensitivitySlider", tab);
+        Slider sensitivity = Scenes.Add<Slider>("SensitivitySlider", tab);
         sensitivity.maxValue = 1f;
         sensitivity.value = 0.5f;
         Slider(sensitivity, SettingKeys.CameraSensitivityMouse, option => option.useCurve = true);
 
         PlayerPrefShowElement show = Inactive<PlayerPrefShowElement>("Clock", tab);
-        SetField(show, "settingsString", "TimeDisplay");
-        SetField(show, "defaultValue", 0);
+        Scenes.SetField(show, "settingsString", "TimeDisplay");
+        Scenes.SetField(show, "defaultValue", 0);
         GameObject clock = show.gameObject;
         clock.SetActive(true);
 
@@ -570,30 +562,30 @@ public class SettingsTests : GameTest, IDisposable
     /// </summary>
     private Localisation BuildLocalisation()
     {
-        Add<EventSystem>("EventSystem");
-        Add<InputTypeBroadcaster>("InputTypeBroadcaster");
-        Add<DialogueSystemController>("Dialogue Manager");
+        Scenes.Add<EventSystem>("EventSystem");
+        Scenes.Add<InputTypeBroadcaster>("InputTypeBroadcaster");
+        Scenes.Add<DialogueSystemController>("Dialogue Manager");
 
         LocalizedFontSettings english = FontSettings("en", null);
         LocalizedFontSettings french = FontSettings("fr", "fr-FR");
         LocalizedFontManager fonts = Inactive<LocalizedFontManager>("LocalizedFontManager");
-        SetField(fonts, "fontSettingsAssetReferences", FontReferences(fonts, ("en", english), ("fr", french)));
+        Scenes.SetField(fonts, "fontSettingsAssetReferences", FontReferences(fonts, ("en", english), ("fr", french)));
         fonts.gameObject.SetActive(true);
 
-        Canvas canvas = Add<Canvas>("SettingsCanvas");
-        TextMeshProUGUI subtitle = Add<TextMeshProUGUI>("Subtitle", canvas.transform);
+        Canvas canvas = Scenes.Add<Canvas>("SettingsCanvas");
+        TextMeshProUGUI subtitle = Scenes.Add<TextMeshProUGUI>("Subtitle", canvas.transform);
         DialogueManagerSettingsManager dialogueSettings = Inactive<DialogueManagerSettingsManager>("DialogueManagerSettingsManager");
-        SetField(dialogueSettings, "subtitleText", new[] { subtitle });
-        SetField(dialogueSettings, "characterText", new TextMeshProUGUI[0]);
-        SetField(dialogueSettings, "responsesParent", Add<RectTransform>("Responses", canvas.transform).transform);
-        SetField(dialogueSettings, "tutorialButtonImage", Add<RectTransform>("TutorialImage", canvas.transform));
+        Scenes.SetField(dialogueSettings, "subtitleText", new[] { subtitle });
+        Scenes.SetField(dialogueSettings, "characterText", new TextMeshProUGUI[0]);
+        Scenes.SetField(dialogueSettings, "responsesParent", Scenes.Add<RectTransform>("Responses", canvas.transform).transform);
+        Scenes.SetField(dialogueSettings, "tutorialButtonImage", Scenes.Add<RectTransform>("TutorialImage", canvas.transform));
         dialogueSettings.gameObject.SetActive(true);
 
         StandardOptionSelector option = Selector("ContinueSelector", SettingKeys.ContinueButton, canvas.transform,
             new StandardOptionSelectorOption("Continue", 0));
         option.optionTextLocalizer = option.optionText.gameObject.AddComponent<PixelCrushers.LocalizeUI>();
 
-        TextMeshProUGUI fontText = Add<TextMeshProUGUI>("Title", canvas.transform);
+        TextMeshProUGUI fontText = Scenes.Add<TextMeshProUGUI>("Title", canvas.transform);
         fontText.font = ScriptableObject.CreateInstance<TMP_FontAsset>();
         fontText.gameObject.AddComponent<TMProLocalizedFontChanger>();
 
@@ -622,8 +614,8 @@ public class SettingsTests : GameTest, IDisposable
             string key = "Fonts " + language + " " + Guid.NewGuid().ToString("N");
             Addressables.Register(key, settings);
             object entry = Activator.CreateInstance(entryType, true);
-            SetField(entry, "language", language);
-            SetField(entry, "localizedFontSettings", new AssetReference(key));
+            Scenes.SetField(entry, "language", language);
+            Scenes.SetField(entry, "localizedFontSettings", new AssetReference(key));
             list.Add(entry);
         }
         return list;
@@ -634,8 +626,8 @@ public class SettingsTests : GameTest, IDisposable
         Button button = Inactive<Button>("Language " + code, parent);
         button.gameObject.AddComponent<SetSelectedObject>();
         LanguageSelectButton language = button.gameObject.AddComponent<LanguageSelectButton>();
-        SetField(language, "languageCode", code);
-        SetField(language, "selectedLanguageHighlight", Add<RectTransform>("Highlight", button.transform).gameObject);
+        Scenes.SetField(language, "languageCode", code);
+        Scenes.SetField(language, "selectedLanguageHighlight", Scenes.Add<RectTransform>("Highlight", button.transform).gameObject);
         button.gameObject.SetActive(true);
         return button;
     }
@@ -646,7 +638,7 @@ public class SettingsTests : GameTest, IDisposable
         StandardOptionSelector selector = button.gameObject.AddComponent<StandardOptionSelector>();
         selector.settingKey = key;
         selector.options = options;
-        selector.optionText = Add<TextMeshProUGUI>("OptionText", button.transform);
+        selector.optionText = Scenes.Add<TextMeshProUGUI>("OptionText", button.transform);
         button.gameObject.SetActive(true);
         return selector;
     }
@@ -668,10 +660,10 @@ public class SettingsTests : GameTest, IDisposable
 
     private Slider VolumeSlider(string name, string key, AudioSettingsListener.VCAPath vca, Transform parent)
     {
-        Slider slider = Add<Slider>(name + "Slider", parent);
+        Slider slider = Scenes.Add<Slider>(name + "Slider", parent);
         slider.value = 1f;
         Slider(slider, key);
-        AudioSettingsListener listener = Add<AudioSettingsListener>(name + "Listener");
+        AudioSettingsListener listener = Scenes.Add<AudioSettingsListener>(name + "Listener");
         listener.VCA = vca;
         listener.Key = key;
         return slider;
@@ -696,17 +688,9 @@ public class SettingsTests : GameTest, IDisposable
         Scenes.Register();
     }
 
-    private static T Add<T>(string name, Transform parent = null) where T : Component
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        if (parent != null)
-            gameObject.transform.SetParent(parent, false);
-        return gameObject.GetComponent<T>() ?? gameObject.AddComponent<T>();
-    }
-
     private static RectTransform Hidden(string name, Transform parent)
     {
-        RectTransform panel = Add<RectTransform>(name, parent);
+        RectTransform panel = Scenes.Add<RectTransform>(name, parent);
         panel.gameObject.SetActive(false);
         return panel;
     }
@@ -719,10 +703,5 @@ public class SettingsTests : GameTest, IDisposable
         if (parent != null)
             gameObject.transform.SetParent(parent, false);
         return gameObject.AddComponent<T>();
-    }
-
-    private static void SetField(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
     }
 }

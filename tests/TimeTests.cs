@@ -8,24 +8,19 @@ using Xunit;
 
 public class TimeTests : GameTest
 {
-    private static T Add<T>(string name) where T : Component
-    {
-        return new GameObject(name, typeof(RectTransform)).AddComponent<T>();
-    }
-
     /// <summary>The dialogue manager, the camera manager and the clock, as the world scene holds them.</summary>
     private static TimeManager BuildClock()
     {
-        Add<DialogueSystemController>("Dialogue Manager");
-        CameraManager cameras = Add<CameraManager>("CameraManager");
+        Scenes.Add<DialogueSystemController>("Dialogue Manager");
+        CameraManager cameras = Scenes.Add<CameraManager>("CameraManager");
         cameras.CameraFade = cameras.gameObject.AddComponent<CanvasGroup>();
         GameObject clock = new GameObject("TimeManager");
         clock.SetActive(false);
         TimeManager time = clock.AddComponent<TimeManager>();
         time.Timer = new GameTimer();
-        time.DateUIText = Add<Text>("DateText");
-        time.LargeTimeUIText = Add<Text>("LargeTimeText");
-        time.LoadingIndicatorGroup = Add<CanvasGroup>("LoadingIndicator");
+        time.DateUIText = Scenes.Add<Text>("DateText");
+        time.LargeTimeUIText = Scenes.Add<Text>("LargeTimeText");
+        time.LoadingIndicatorGroup = Scenes.Add<CanvasGroup>("LoadingIndicator");
         clock.SetActive(true);
         Engine.Step();
         return time;
