@@ -127,7 +127,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             return new AsyncOperationHandle<T>(op);
         }
 
-        private void Check()
+        internal void Check()
         {
             if (op == null)
                 throw new Exception("Attempting to use an invalid operation handle");
@@ -148,34 +148,22 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             this.op = op;
         }
 
-        public bool IsValid()
-        {
-            return op != null && !op.Released;
-        }
+        // The untyped handle over the same operation holds the shared behaviour.
+        private AsyncOperationHandle Untyped => new AsyncOperationHandle(op);
 
-        public bool IsDone
-        {
-            get { return !IsValid() || op.Poll(); }
-        }
+        public bool IsValid() => Untyped.IsValid();
 
-        public AsyncOperationStatus Status
-        {
-            get { Check(); op.Poll(); return op.Status; }
-        }
+        public bool IsDone => Untyped.IsDone;
 
-        public TObject Result
-        {
-            get { Check(); return op.Result is TObject result ? result : default(TObject); }
-        }
+        public AsyncOperationStatus Status => Untyped.Status;
 
-        public Exception OperationException
-        {
-            get { Check(); return op.OperationException; }
-        }
+        public TObject Result => Untyped.Result is TObject result ? result : default(TObject);
+
+        public Exception OperationException => Untyped.OperationException;
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
-            add { Check(); op.AddCompleted(value, o => value(new AsyncOperationHandle<TObject>(o))); }
+            add { Untyped.Check(); op.AddCompleted(value, o => value(new AsyncOperationHandle<TObject>(o))); }
             remove { if (op != null) op.RemoveCompleted(value); }
         }
 
@@ -183,20 +171,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             if (!IsValid())
                 return default(TObject);
-            Addressables.Drive(op);
+            Untyped.WaitForCompletion();
             return Result;
         }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
         {
-            return new AsyncOperationHandle(handle.op);
-        }
-
-        private void Check()
-        {
-            if (op == null)
-                throw new Exception("Attempting to use an invalid operation handle");
-            op.CheckValid();
+            return handle.Untyped;
         }
 
         object IEnumerator.Current { get { return null; } }
