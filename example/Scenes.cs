@@ -346,42 +346,11 @@ public static class Scenes
     /// <summary>Loads the boot scene and runs frames until the main menu's buttons are wired.</summary>
     public static bool ReachMainMenu(int maxFrames = 3000)
     {
-        ResetSession();
         SceneManager.LoadScene(Boot);
         if (!RunUntil(() => SceneManager.GetActiveScene().name == MainMenu && DataManager.savesReady, maxFrames))
             return false;
         Engine.Run(3);
         return true;
-    }
-
-    /// <summary>
-    /// Puts the game's static session state back to what a freshly started program has, so a
-    /// host that starts the game again in the same process (a test) starts from a clean session.
-    /// </summary>
-    public static void ResetSession()
-    {
-        GameManager.CurrentCampaign = Campaign.Classic;
-        GameManager.IsGameLoading = false;
-        GameManager.IsGameStarted = false;
-        GameManager.EndlessMode = false;
-        GameManager.IsGameLoadingEndlessMode = false;
-        GameManager.IsIntroActive = true;
-        GameManager.IsQuittingToMenu = false;
-        GameManager.DayLoadedSave = 0;
-        MainMenuController.SkipIntro = false;
-        PlayerManager.TrackIntroPlayer = true;
-        UILoadingStreamer.LoadedInitialScenes = false;
-        DataManager.CurrentSave = new SaveFile();
-        DataManager.CurrentLoad = new SaveFile();
-        DataManager.SaveToLoad = string.Empty;
-        DataManager.SaveSlot = new int[2];
-        DataManager.saveIsAutosave = false;
-        DataManager.Dirty = false;
-        DataManager.cachedSaves.Clear();
-        var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-        typeof(DataManager).GetField("AmountSaveSlots", flags).SetValue(null, new int[2]);
-        ((List<string>)typeof(DataManager).GetField("cachedFilenames", flags).GetValue(null)).Clear();
-        UILoadingManager.CurrentSlot = new int[2];
     }
 
     public static bool RunUntil(System.Func<bool> done, int maxFrames)

@@ -300,6 +300,13 @@ public class NPCBehaviour : MonoBehaviour
 
                 FireAnimatorVariables();
 
+                // A queued action plays on arrival at a custom destination, for its queued time.
+                if (useCustomDestination && queuedCustomState != NPCState.Idle)
+                {
+                    ForcedSetAnimator(NPCState.Idle, queuedCustomState);
+                    endQueuedStateRoutine = StartCoroutine(EndQueuedState(queuedCustomStateDuration));
+                }
+
                 // A Duration of zero or less means the point is a pass-through and the next point
                 // is picked at once.
                 if (CurrentDuration > 0)
@@ -897,6 +904,8 @@ public class NPCBehaviour : MonoBehaviour
     {
         yield return new WaitForSeconds(time);
 
+        ForcedSetAnimator(queuedCustomState, NPCState.Idle);
+        queuedCustomState = NPCState.Idle;
         ResetStateQueue();
     }
 

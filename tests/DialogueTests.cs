@@ -258,6 +258,32 @@ public class DialogueTests : GameTest
     }
 
     [Fact]
+    public void ARoutedStoryNpcPlaysHerQueuedActionOnArrivalForItsTime()
+    {
+        Engine.SceneBuilders["Diner"] = () =>
+        {
+            NpcBeth();
+            WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
+            cycle.WalkPoints.Add(Point("Booth", new Vector3(30f, 0f, 40f), "Sitting", 60f));
+            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+            new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
+        };
+        Assert.True(Scenes.LoadWorld());
+        Transform beth = GameObject.Find("Beth Parker").transform;
+        Animator animator = BethsModel.GetComponent<Animator>();
+        Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
+        Assert.Equal(NewNPCState.Walking, beth.GetComponent<NPCBehaviour>().State);
+
+        Lua.Run("RouteCharacterWithAction(\"Beth Parker\", \"Diner Counter\", \"Cleaning\", 2)");
+
+        Assert.True(Scenes.RunUntil(() => animator.GetBool("Cleaning"), 900));
+        Assert.True(Vector3.Distance(beth.position, new Vector3(36f, 0f, 30f)) < 0.2f);
+        Assert.False(animator.GetBool("Sitting"));
+        // Two seconds on, the action ends.
+        Assert.True(Scenes.RunUntil(() => !animator.GetBool("Cleaning"), 300));
+    }
+
+    [Fact]
     public void ADialogueScriptDressesAStoryNpcInTheOutfitOfTheGivenIndex()
     {
         Material[] outfits = BethInOutfits();

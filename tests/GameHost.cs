@@ -20,6 +20,9 @@ public abstract class GameTest : IDisposable
     {
         Engine.Reset();
         StaticState.Restore();
+        // The snapshot keeps these objects, not their contents, which a test's game changes.
+        DataManager.CurrentSave = new SaveFile();
+        DataManager.CurrentLoad = new SaveFile();
         DataPath = Path.Combine(Path.GetTempPath(), "lake-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
         PlayerPrefs.Reload();
@@ -103,6 +106,8 @@ internal static class StaticState
 
     private static object Copy(object value)
     {
+        if (value is Array array)
+            return array.Clone();
         if (value is IList list && !(value is Array) && value.GetType().GetConstructor(Type.EmptyTypes) != null)
         {
             IList copy = (IList)Activator.CreateInstance(value.GetType());
