@@ -38,6 +38,25 @@ public abstract class GameTest : IDisposable
         Engine.Step();
     }
 
+    /// <summary>
+    /// An endless-mode game from the menu: the workday of day 2 starts with the player on foot
+    /// and the player camera live.
+    /// </summary>
+    protected static void StartEndlessOnFoot()
+    {
+        Assert.True(Scenes.LoadWorld(menu =>
+        {
+            menu.InitEndlessMode();
+            menu.ButtonEndlessNewGame.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }));
+        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
+        Engine.Run(100);
+    }
+
+    /// <summary>The meta data of every Classic save, newest first.</summary>
+    protected static SaveData[] Metas() => DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
+        .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; }).ToArray();
+
     public virtual void Dispose()
     {
         Engine.Reset();

@@ -318,13 +318,7 @@ public class MapTests : GameTest
     /// <summary>An endless-mode game from the menu: the workday of day 2, the player on foot.</summary>
     private static MapBehaviour StartOnFoot()
     {
-        Assert.True(Scenes.LoadWorld(menu =>
-        {
-            menu.InitEndlessMode();
-            menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.Invoke();
-        }));
-        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
-        Engine.Run(100);
+        StartEndlessOnFoot();
         return MapBehaviour.Instance;
     }
 

@@ -16,7 +16,7 @@ public class MovementTests : GameTest
     [Fact]
     public void WalkKeyMovesPlayerAwayFromCameraAndSprintMovesFaster()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Vector3 start = Player.transform.position;
         Vector3 away = Vector3.ProjectOnPlane(Cameras.MainCamera.transform.forward, Vector3.up).normalized;
 
@@ -42,7 +42,7 @@ public class MovementTests : GameTest
     [Fact]
     public void EnterAtVanDoorPutsPlayerInTruckAndExitPutsPlayerOutBeside()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         StandAtTruckDoor();
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == (ICinemachineCamera)Game.VehicleCamera, 600));
@@ -69,7 +69,7 @@ public class MovementTests : GameTest
     [Fact]
     public void DialogueFadeCommandsCoverAndUncoverTheScreenAndSwitchToPlayerCameraGoesLive()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Lua.Run("FadeToBlack(0.5)");
         Engine.Run(15);
         Assert.True(Cameras.IsFadeActive);
@@ -96,7 +96,7 @@ public class MovementTests : GameTest
     [Fact]
     public void ThrottleKeyDrivesTheTruckForward()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         StandAtTruckDoor();
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => Players.IsInVehicle && !Cameras.IsFadeActive, 900));
@@ -120,7 +120,7 @@ public class MovementTests : GameTest
     [Fact]
     public void InteractAtABenchShowsItsPromptAndSitsThePlayerDown()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         BenchHandler bench = StandAtBench();
         UserInterfaceManager prompts = UserInterfaceManager.Instance;
         Assert.True(prompts.OptionPositive.IsShown);
@@ -140,7 +140,7 @@ public class MovementTests : GameTest
     [Fact]
     public void PromptsFadeWithoutInputAndComeBackWithIt()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Engine.Run(310);
         StandAtBench();
         UserInterfaceManager prompts = UserInterfaceManager.Instance;
@@ -157,7 +157,7 @@ public class MovementTests : GameTest
     [Fact]
     public void BenchRefusesToSeatAPlayerHoldingAParcel()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         BenchHandler bench = StandAtBench();
         Players.DeliveryData.MailInventory.Add(new Mail { Type = Mail.MailType.SmallParcel });
 
@@ -173,7 +173,7 @@ public class MovementTests : GameTest
     [Fact]
     public void TruckInTheWaterIsPutBackAtTheRespawnTeleport()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         EnterTruck();
         Game.VehicleController.transform.position = Scenes.WaterPosition;
         Assert.True(Scenes.RunUntil(() => Game.VehicleController.transform.position == Scenes.RespawnPosition, 300));
@@ -184,7 +184,7 @@ public class MovementTests : GameTest
     [Fact]
     public void PlayerOnFootInTheWaterIsPutBackInTheTruck()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Player.transform.position = Scenes.WaterPosition;
         Assert.True(Scenes.RunUntil(() => Players.IsInVehicle, 600));
         Assert.False(Game.playerIsOnFoot);
@@ -197,7 +197,7 @@ public class MovementTests : GameTest
     [Fact]
     public void WorldEdgeRemarksAndPutsThePlayerBack()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Player.transform.position = Scenes.WorldEndPosition + new Vector3(0f, 0f, 10f);
         Engine.Run(3);
         Assert.True(CustomDialogueManager.IsPlayingMusing);
@@ -214,7 +214,7 @@ public class MovementTests : GameTest
     [Fact]
     public void RadioKeyTurnsTheTruckRadioOff()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         EnterTruck();
         Assert.True(DialogueLua.GetVariable("GameState.RadioAudio").asBool);
         Assert.Equal(1f, AudioManager.GetGlobalParameter("Radio_param"));
@@ -231,7 +231,7 @@ public class MovementTests : GameTest
     [Fact]
     public void AutopilotIconDrivesTheTruckAlongTheRoadUntilBack()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         AutoPilotPoint point = Object.FindObjectOfType<AutoPilotPoint>();
         Player.transform.position = point.transform.position;
         Engine.Run(5);
@@ -260,7 +260,7 @@ public class MovementTests : GameTest
     [Fact]
     public void SteerKeyTurnsTheTruckAndBrakeKeyStopsIt()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         EnterTruck();
         EVP.VehicleController truck = Game.VehicleController;
         Vector3 right = truck.transform.right;
@@ -287,7 +287,7 @@ public class MovementTests : GameTest
     [Fact]
     public void InteractAtAnItemShowsItsPromptAndOpensItsDescription()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Player.transform.position = Scenes.MailboxPosition + new Vector3(1.5f, 0f, 0f);
         Engine.Run(5);
         Assert.Equal("Look at mailbox", UserInterfaceManager.Instance.OptionPositive.text.text);
@@ -303,7 +303,7 @@ public class MovementTests : GameTest
     [Fact]
     public void InteractAtAHouseDoorTakesThePlayerIntoItsInterior()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Player.transform.position = Scenes.HouseDoorPosition + new Vector3(0.5f, 0f, 0f);
         Engine.Run(5);
         Assert.Equal("Enter Parker House", UserInterfaceManager.Instance.OptionPositive.text.text);
@@ -323,7 +323,7 @@ public class MovementTests : GameTest
         PlayerPrefs.SetInt("ResetInversion", 1);
         PlayerPrefs.SetFloat(SettingKeys.CameraSensitivityMouse, 2f);
         PlayerPrefs.SetInt(SettingKeys.InvertXAxis, 1);
-        StartOnFoot();
+        StartEndlessOnFoot();
         PlayerCameraMouseOrbit orbit = Game.PlayerCameraController.mouseOrbit;
         float yaw = orbit.OrbitX, pitch = orbit.OrbitY;
 
@@ -345,7 +345,7 @@ public class MovementTests : GameTest
     [Fact]
     public void CameraTransitionTriggerSwitchesToItsCameraAndBackWhenThePlayerLeaves()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         CinemachineVirtualCamera zoneCamera = new GameObject("Zone Camera").AddComponent<CinemachineVirtualCamera>();
         zoneCamera.Priority = 5;
         GameObject zone = new GameObject("Camera Zone");
@@ -377,20 +377,6 @@ public class MovementTests : GameTest
 
     private CinemachineBrain Brain => Cameras.MainCamera.GetComponent<CinemachineBrain>();
 
-    /// <summary>
-    /// An endless-mode game from the menu: the workday of day 2 starts with the player on foot
-    /// and the player camera live.
-    /// </summary>
-    private static void StartOnFoot()
-    {
-        Assert.True(Scenes.LoadWorld(menu =>
-        {
-            menu.InitEndlessMode();
-            menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.Invoke();
-        }));
-        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
-        Engine.Run(100);
-    }
 
     /// <summary>Puts the player at the parked truck's door, where the truck stands on foot.</summary>
     private void StandAtTruckDoor()

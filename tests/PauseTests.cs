@@ -259,9 +259,7 @@ public class PauseTests : GameTest
         return button;
     }
 
-    private static SaveData[] Autosaves() => DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
-        .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; })
-        .Where(data => data.IsAutosave).ToArray();
+    private static SaveData[] Autosaves() => Metas().Where(data => data.IsAutosave).ToArray();
 
     /// <summary>
     /// A workday: a new game saved on day 2, quit and continued from the menu, once its loading

@@ -77,9 +77,7 @@ public class SaveLoadTests : GameTest
         QuitToMenuAndContinue();
         QuitToMenu();
 
-        SaveData[] metas = DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
-            .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; }).ToArray();
-        Assert.Single(metas, m => m.IsAutosave);
+        Assert.Single(Metas(), m => m.IsAutosave);
     }
 
     [Fact]
@@ -124,9 +122,6 @@ public class SaveLoadTests : GameTest
         Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
         Assert.Contains(errors, e => e.StartsWith("Save data is null"));
     }
-
-    private static SaveData[] Metas() => DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
-        .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; }).ToArray();
 
     /// <summary>A new game whose prologue is over: the player walks on day 2 of Classic.</summary>
     private static void StartOnFootOnDayTwo()

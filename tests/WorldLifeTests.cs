@@ -74,7 +74,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void EndlessModeDrawsEachDaysWeatherFromItsWeightedListAndIgnoresSetWeather()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         // Past the session's first weather, which the clock blends in over 100 s.
         Engine.FrameDelta = 1f;
         Assert.True(Scenes.RunUntil(() => !Sky.transitioning, 150));
@@ -113,7 +113,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void SkyBlendsTheTimeOfDayProfilesAndRaisesTheSunTowardsNoon()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Light sun = DirectionalLightController.Sun.Light;
         Clock.Timer.SetCurrentTime(Clock.Timer.GameTime.Day, 6, 0);
         Engine.Run(3);
@@ -130,7 +130,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void WalkingIntoTheLakeRegionAndATunnelSetsTheAmbienceAndReverbParameters()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Assert.Equal((float)AmbienceRegion.Town, Parameter(AmbienceEvent, "ambience_par"));
         Assert.Equal(1f, Global("Reverb_Town"));
 
@@ -153,7 +153,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void DialogueSetInteriorTakesTheAmbienceInsideAndSetExteriorBackOut()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Lua.Run("SetInterior('Diner')");
         Engine.Run(2);
         Assert.Equal(1f, Parameter(InteriorEvent, "inside"));
@@ -171,7 +171,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void TimeOfDayCurvesSetTheirAmbienceParameterFromTheGameClock()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Clock.Timer.SetCurrentTime(2, 6, 0);
         Engine.Run(2);
         Assert.Equal(0.25f, Parameter(CricketsEvent, "night"), 3);
@@ -185,7 +185,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void TrafficSpawnsACarOnTheSpawnNodeAndItDrivesTheRoadToItsDestination()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         NodeManager nodes = UnityEngine.Object.FindObjectOfType<NodeManager>();
         SpawnCarNode spawn = nodes.StartNodes[0];
         DestinationNode end = nodes.Destinations[0];
@@ -210,7 +210,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void StartOfDayParksCarsOnTheParkingSpotsAndTheyStayUntilTheirWaitIsOver()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         ParkingNode parking = UnityEngine.Object.FindObjectOfType<NodeManager>().ParkingNodes[0];
         Clock.IncrementDay();
         Lua.Run("StartOfDayComplete()");
@@ -232,7 +232,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void PedestriansSpawnInTheirZoneWalkTheirStopsAndGoOutAgainFromThePool()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         AICharacterManager people = AICharacterManager.Instance;
         AICharacter walker = Assert.Single(people.Characters);
         // The walker set out while the day loaded: its next walk is followed from the spawn point.
@@ -260,7 +260,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void NoPedestrianSpawnsOnADayTheManagerHasNoEntryFor()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         Clock.IncrementDay();
         Engine.Run(30);
 
@@ -270,7 +270,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void AnAnimalOfTheDaysWildlifeEventAppearsAsThePlayerComesNearAndWalksToItsDestination()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         WildlifeEvent wildlife = UnityEngine.Object.FindObjectOfType<WildlifeEvent>();
         Transform destination = wildlife.destinationPoints[0];
         Assert.Null(wildlife.GetComponentInChildren<AIAnimal>());
@@ -338,7 +338,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void ANewDaySwitchesTheWildlifeEventBackOnOnlyOnItsActiveDays()
     {
-        StartOnFoot();
+        StartEndlessOnFoot();
         WildlifeEvent wildlife = UnityEngine.Object.FindObjectOfType<WildlifeEvent>();
         Player.position = wildlife.transform.position + new Vector3(0f, 0f, 8f);
         Engine.Run(3);
@@ -362,19 +362,6 @@ public class WorldLifeTests : GameTest
     private static readonly FMODUnity.EventReference InteriorEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/interior");
     private static readonly FMODUnity.EventReference CricketsEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/crickets");
 
-    /// <summary>
-    /// An endless-mode game from the menu: the workday of day 2 starts with the player on foot.
-    /// </summary>
-    private static void StartOnFoot()
-    {
-        Assert.True(Scenes.LoadWorld(menu =>
-        {
-            menu.InitEndlessMode();
-            menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.Invoke();
-        }));
-        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
-        Engine.Run(100);
-    }
 
     /// <summary>A new game of the menu's campaign, taken by the skip-intro button to the workday of day 2.</summary>
     private static void StartWorkday()
