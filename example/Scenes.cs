@@ -376,6 +376,9 @@ public static class Scenes
         GameObject model = Child(player.transform, "Model");
         Animator animator = model.AddComponent<Animator>();
         PlayerMovementController movement = player.AddComponent<PlayerMovementController>();
+        // The prefab's pace: walking settles at about 1.4 m/s, sprinting (1.4 times the push) at 2.
+        movement.Acceleration = 18f;
+        movement.Friction = 10f;
         movement.PlayerModel = model.transform;
         movement.PlayerAnimator = animator;
         PlayerAnimationController animation = model.AddComponent<PlayerAnimationController>();
@@ -744,14 +747,47 @@ public static class Scenes
         achievements.AddComponent<Achievements>();
         achievements.AddComponent<StatsHandler>();
 
-        // The truck's autopilot driver, off until the autopilot takes the wheel, and its engine
-        // sound (which turns itself off while the player is not in the truck).
+        // The truck's autopilot driver, off until the autopilot takes the wheel.
         game.VehicleController.gameObject.AddComponent<PlayerAutoPilot>().enabled = false;
-        Object3D("Truck Audio", game.VehicleController.transform).AddComponent<VehicleAudioControllerFMOD>();
+        TruckWheelsAndAudio(game.VehicleController, cameraObject.GetComponent<Camera>());
         Object3D("DeveloperTools").AddComponent<DeveloperTools>();
         PublisherMenu publisher = Object3D("PublisherMenu").AddComponent<PublisherMenu>();
         publisher.Container = Hidden("Publisher Menu", hud);
         publisher.curtain = Hidden("Publisher Curtain", hud);
+    }
+
+    /// <summary>
+    /// The driven truck's wheels, the rear pair driven, on which DetectStuckTruck sees the truck
+    /// stand; and its sound (engine, road surface, start, stop and horn), on the truck itself:
+    /// before the game has started and with the player out, it switches the truck off, and getting
+    /// in switches it on.
+    /// </summary>
+    private static void TruckWheelsAndAudio(EVP.VehicleController vehicle, Camera camera)
+    {
+        var wheels = new List<EVP.Wheel>();
+        foreach (Vector3 position in new[] { new Vector3(-0.9f, 0.5f, 1.6f), new Vector3(0.9f, 0.5f, 1.6f), new Vector3(-0.9f, 0.5f, -1.6f), new Vector3(0.9f, 0.5f, -1.6f) })
+        {
+            GameObject wheel = Object3D("Wheel", vehicle.transform);
+            wheel.transform.localPosition = position;
+            wheels.Add(new EVP.Wheel { wheelCollider = wheel.AddComponent<WheelCollider>(), wheelTransform = wheel.transform, steer = position.z > 0f, drive = position.z < 0f });
+        }
+        vehicle.wheels = wheels.ToArray();
+
+        VehicleAudioControllerFMOD audio = vehicle.gameObject.AddComponent<VehicleAudioControllerFMOD>();
+        audio.VehicleAudioEventReference = RuntimeManager.PathToEventReference("event:/vehicles/truck_engine");
+        audio.VehicleSurfaceEventReference = new CampaignDependentReference<EventReference>();
+        audio.VehicleSurfaceEventReference.SetValue(RuntimeManager.PathToEventReference("event:/vehicles/truck_surface"), Campaign.Classic);
+        audio.VehicleSurfaceEventReference.SetValue(RuntimeManager.PathToEventReference("event:/vehicles/truck_surface"), Campaign.SeasonsGreetings);
+        audio.EngineStartEventReference = RuntimeManager.PathToEventReference("event:/vehicles/truck_start");
+        audio.EngineStopEventReference = RuntimeManager.PathToEventReference("event:/vehicles/truck_stop");
+        audio.HornEventReference = RuntimeManager.PathToEventReference("event:/vehicles/truck_horn");
+        audio.OldHornEventReference = RuntimeManager.PathToEventReference("event:/vehicles/truck_horn_old");
+        audio.LoadFadeTime = 0.5f;
+        audio.LoadCurveDown = AnimationCurve.Linear(0f, -1f, 1f, 0f);
+        audio.LoadCurveUp = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+        audio.ShiftClutchCurve = AnimationCurve.Linear(0f, 100f, 1f, 0f);
+        // The engine's filter follows the angle between the truck and the camera.
+        audio.Camera = camera;
     }
 
     /// <summary>
@@ -761,11 +797,14 @@ public static class Scenes
     private static void OnFootAndDriving(GameManager game, PlayerManager player, EVP.VehicleController vehicle, GameObject truckStatic, Transform world, Transform hud)
     {
         // The truck stands parked where the scene puts it, away from the origin (a truck at the
-        // origin counts as never placed).
-        vehicle.transform.position = truckStatic.transform.position = new Vector3(0f, 0f, 20f);
+        // origin counts as never placed): on Main Street, where an endless game starts.
+        vehicle.transform.position = truckStatic.transform.position = TruckPosition;
         BoxCollider ground = Object3D("Ground", world).AddComponent<BoxCollider>();
         ground.center = new Vector3(0f, -0.5f, 0f);
         ground.size = new Vector3(400f, 1f, 400f);
+        BoxCollider street = Object3D("Ground Main Street", world).AddComponent<BoxCollider>();
+        street.center = EndlessStartPosition + new Vector3(0f, -0.5f, 0f);
+        street.size = new Vector3(60f, 1f, 60f);
 
         VehicleInputHandler input = vehicle.gameObject.AddComponent<VehicleInputHandler>();
         input.target = vehicle;
@@ -805,6 +844,9 @@ public static class Scenes
         MapView(map.MapController, world);
     }
 
+    /// <summary>Where an endless game puts the player (GameManager's ENDLESS_MODE_PLAYER_START_POSITION).</summary>
+    public static readonly Vector3 EndlessStartPosition = new Vector3(-5.083526f, 25.65f, 644.2092f);
+    public static readonly Vector3 TruckPosition = new Vector3(0f, 25.65f, 650f);
     public static readonly Vector3 BenchPosition = new Vector3(10f, 0f, -10f);
     public static readonly Vector3 WaterPosition = new Vector3(60f, 0f, -60f);
     public static readonly Vector3 RespawnPosition = new Vector3(40f, 0f, -40f);

@@ -73,6 +73,9 @@ public class VehicleInputHandler : MonoBehaviour
     {
         if (target == null)
             target = GameManager.Instance.VehicleController;
+        // The truck stood switched off while the player was on foot, so the stuck timer starts
+        // again here rather than counting that time as throttling to no effect.
+        timeStampBeforeInput = Time.realtimeSinceStartup;
     }
 
     private void OnDisable()

@@ -32,10 +32,24 @@ public class MovementTests : GameTest
         Input.SetKey(KeyCode.LeftShift, false);
 
         // Each fixed step adds Acceleration * dt and then takes Friction * dt of the velocity away:
-        // with the defaults the walk settles at 0.2 units a second.
-        Assert.InRange(walked.magnitude, 0.2f, 0.25f);
+        // with the prefab's values the walk settles at a walking pace.
+        Assert.InRange(walked.magnitude, 1.2f, 1.8f);
         Assert.InRange(Vector3.Angle(walked, away), 0f, 1f);
         Assert.InRange(sprinted.magnitude / walked.magnitude, 1.3f, 1.5f);
+    }
+
+    /// <summary>
+    /// An endless game starts on Main Street's ground, a few steps from the parked truck, with no
+    /// prompt on screen.
+    /// </summary>
+    [Fact]
+    public void EndlessGameStartsOnTheStreetBesideTheTruckWithNoPrompt()
+    {
+        StartEndlessOnFoot();
+
+        Assert.False(UserInterfaceManager.Instance.OptionPositive.IsShown);
+        Assert.True(Physics.Raycast(Player.transform.position + Vector3.up, Vector3.down, 2f));
+        Assert.InRange(Vector3.Distance(Player.transform.position, Players.MailTruckStatic.transform.position), 3f, 10f);
     }
 
     /// <summary>G1: the Enter Vehicle key at the parked truck's door, then the Exit Vehicle key.</summary>
@@ -110,6 +124,51 @@ public class MovementTests : GameTest
         Assert.True(truck.throttleInput > 0f);
         Vector3 driven = truck.transform.position - start;
         Assert.True(Vector3.Dot(driven, truck.transform.forward) > 0.5f, driven.ToString());
+    }
+
+    /// <summary>G2: the horn key (Q) sounds the truck's horn while it is held.</summary>
+    [Fact]
+    public void HornKeySoundsTheHornWhileHeld()
+    {
+        StartEndlessOnFoot();
+        EnterTruck();
+        VehicleAudioControllerFMOD audio = Game.VehicleController.GetComponent<VehicleAudioControllerFMOD>();
+        Engine.Run(2);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, audio.state);
+
+        Input.SetKey(KeyCode.Q, true);
+        Engine.Run(3);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, audio.state);
+        Input.SetKey(KeyCode.Q, false);
+    }
+
+    /// <summary>
+    /// G2: a truck standing on its wheels offers no Reset; one stopped with its wheels off the
+    /// street's end is stuck: Reset shows, and its key (X) puts the truck back on the nearest road.
+    /// </summary>
+    [Fact]
+    public void ResetIsOfferedOnlyForATruckStuckOffTheGround()
+    {
+        StartEndlessOnFoot();
+        EnterTruck();
+        EVP.VehicleController truck = Game.VehicleController;
+        UserInterfaceManager prompts = UserInterfaceManager.Instance;
+        Engine.Run(10);
+        Assert.False(prompts.OptionNegative.IsShown);
+
+        Input.SetKey(KeyCode.W, true);
+        Assert.True(Scenes.RunUntil(() => truck.transform.position.z > Scenes.EndlessStartPosition.z + 33f, 600));
+        Input.SetKey(KeyCode.W, false);
+        Input.SetKey(KeyCode.S, true);
+        Assert.True(Scenes.RunUntil(() => EVP.VehicleController.IsStopped, 300));
+        Input.SetKey(KeyCode.S, false);
+        Engine.Run(3);
+        Assert.True(prompts.OptionNegative.IsShown);
+        Assert.Equal("Reset", prompts.OptionNegative.text.text);
+
+        Press(KeyCode.X);
+        Assert.True(Scenes.RunUntil(() => truck.transform.position.y == 0f && !Cameras.IsFadeActive, 600));
+        Assert.All(truck.wheels, wheel => Assert.True(wheel.wheelCollider.isGrounded));
     }
 
     /// <summary>
@@ -235,6 +294,8 @@ public class MovementTests : GameTest
         AutoPilotPoint point = Object.FindObjectOfType<AutoPilotPoint>();
         Player.transform.position = point.transform.position;
         Engine.Run(5);
+        // The truck parked west of the road, nearest its first stretch.
+        Players.MailTruckStatic.transform.position = new Vector3(20f, 0f, 20f);
         EnterTruck();
         EVP.VehicleController truck = Game.VehicleController;
 
