@@ -37,6 +37,10 @@ public static class Scenes
         Engine.SceneBuilders[AudioScene] = BuildAudioScene;
         Engine.SceneBuilders[AIScene] = BuildAIScene;
         Engine.SceneBuilders["CityApartment"] = BuildCityApartment;
+        Engine.SceneBuilders["Diner"] = BuildDiner;
+        Engine.SceneBuilders["LakeviewBlvd"] = BuildLakeviewBlvd;
+        Engine.SceneBuilders["VideoRentalStore"] = BuildVideoRentalStore;
+        Engine.SceneBuilders["MainStreet"] = BuildMainStreet;
         foreach (string scene in AdditiveScenes)
             if (!Engine.SceneBuilders.ContainsKey(scene))
                 Engine.SceneBuilders[scene] = () => { };
@@ -291,6 +295,7 @@ public static class Scenes
 
     public const string ClassicPlayerKey = "Player Classic";
     public const string SegrPlayerKey = "Player Segr";
+    public const string QuestIconKey = "Quest Icons/Quest.png";
     public const string ClassicDialogueKey = "Dialogue Database Classic";
     public const string SegrDialogueKey = "Dialogue Database Segr";
 
@@ -316,6 +321,8 @@ public static class Scenes
         Addressables.Register(ClassicDialogueKey, ScriptableObject.CreateInstance<DialogueDatabase>());
         Addressables.Register(SegrDialogueKey, ScriptableObject.CreateInstance<DialogueDatabase>());
         Addressables.Register(GhostBlasterGameKey, GhostBlasterGamePrefab());
+        // The quest icons that dialogue scripts and the day's quests put on the map.
+        Addressables.Register(QuestIconKey, new Texture2D(32, 32) { name = "Quest" });
         LocalizedFontSettings fonts = ScriptableObject.CreateInstance<LocalizedFontSettings>();
         fonts.CountryCode = "en";
         fonts.UIFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
@@ -492,6 +499,10 @@ public static class Scenes
         CameraManager cameras = cameraObject.AddComponent<CameraManager>();
         CharacterManager characters = Object3D("CharacterManager").AddComponent<CharacterManager>();
         characters.ObjectManager = characters.gameObject.AddComponent<Lake.CharacterObjectManager>();
+        // The props that dialogue scripts put in characters' hands.
+        GameObject cup = Engine.NewPrefab("Coffee Cup");
+        cup.AddComponent<CharacterObject>().objectName = "Coffee Cup";
+        characters.ObjectManager.ItemPrefabs.Add(cup.GetComponent<CharacterObject>());
         FlowHandler flow = Object3D("FlowHandler").AddComponent<FlowHandler>();
         Object3D("ObjectPoolManager").AddComponent<ObjectPoolManager>();
 
@@ -672,6 +683,7 @@ public static class Scenes
         map.TravelIconPrefab = IconPrefab<TravelIcon>("Travel Icon");
         map.WaypointPrefab = IconPrefab<MapIconController>("Waypoint Icon");
         map.QuestIconPrefab = IconPrefab<MapIconController>("Quest Icon");
+        map.QuestMinimapIconPrefab = MinimapIconPrefab("Quest Icon Minimap");
 
         // The minimap, which follows the player spawned above.
         Canvas minimapCanvas = Add<Canvas>("Minimap Canvas");
@@ -985,10 +997,7 @@ public static class Scenes
             icon.ScaleParent = view.Content;
         icons.Cursor = view.Cursor.rectTransform;
         icons.Cursor.SetParent(icons.CanvasParent, false);
-        GameObject location = Engine.NewPrefab("Location Icon Minimap");
-        location.AddComponent<SpriteRenderer>();
-        location.AddComponent<MinimapIconScaling>();
-        icons.LocationIconMinimap = location;
+        icons.LocationIconMinimap = MinimapIconPrefab("Location Icon Minimap");
         MinimapWaypoint.Instance.Map = icons;
 
         GameObject diner = Object3D("Diner", world);
@@ -1029,8 +1038,9 @@ public static class Scenes
     public const string FontSettingsKey = "Localized Font Settings en";
 
     /// <summary>
-    /// The dialogue's fonts and settings (subtitle, names, responses), and the NPC portrait name
-    /// that conversation handlers restage.
+    /// The dialogue's fonts and settings (subtitle, names, responses), the NPC portrait name
+    /// that conversation handlers restage, and the date text that scripts show over black
+    /// (ShowDateTimeText).
     /// </summary>
     private static void DialogueInterface(CustomDialogueManager customDialogue, CharacterManager characters, Transform dialogueCanvas)
     {
@@ -1048,6 +1058,12 @@ public static class Scenes
 
         characters.NpcPortraitName = customDialogue.NPCPortraitName;
         characters.NpcPortraitNameLocalizer = customDialogue.NPCPortraitName.gameObject.AddComponent<LocalizeUI>();
+
+        DialogueFadeText dateText = Add<DialogueFadeText>("Date Time Text", dialogueCanvas);
+        dateText.Image = Add<Image>("Black", dateText.transform);
+        dateText.Image.color = Color.clear;
+        dateText.Text = Add<Text>("Text", dateText.transform);
+        dateText.Text.color = Color.clear;
     }
 
     /// <summary>The agenda's week page (hidden until opened): month and week texts and seven days.</summary>
@@ -1227,6 +1243,32 @@ public static class Scenes
         director.playableAsset = timeline;
         sequence.AddComponent<PrologueSequenceDirector>().PrologueDirector = director;
         sequence.SetActive(true);
+        ApartmentLaptop();
+    }
+
+    /// <summary>
+    /// Meredith's laptop: its screens (the prompt, the logo screen, the text screen), the prompt's
+    /// text and the text the other two share, the rising logo, and each screen's lines, which
+    /// dialogue scripts pick (SetLaptopScreenText) and type out one by one (AddLaptopScreenText).
+    /// </summary>
+    private static void ApartmentLaptop()
+    {
+        GameObject laptop = Object3D("Laptop");
+        laptop.SetActive(false);
+        Laptop screen = laptop.AddComponent<Laptop>();
+        Transform canvas = Add<Canvas>("Laptop Screen", laptop.transform).transform;
+        screen.ScreenPanel = new[] { Hidden("Prompt Panel", canvas), Hidden("Logo Panel", canvas), Hidden("Text Panel", canvas) };
+        screen.OnScreenText = new[] { Add<TextMeshProUGUI>("Prompt Text", screen.ScreenPanel[0].transform), Add<TextMeshProUGUI>("Screen Text", canvas) };
+        screen.AdditLogo = Add<RectTransform>("Logo", screen.ScreenPanel[1].transform);
+        screen.LogoAnimationCurve = AnimationCurve.Linear(0f, -100f, 3f, 0f);
+        screen.DOSPromptText = new List<string> { "C:\\>", "addit" };
+        screen.PrologueText = new List<string> { "ADDIT", "\nConnecting..." };
+        screen.Day7Text = new List<string> { "1 new message", "\nAre you coming home?" };
+        screen.Day14Text = new List<string> { "2 new messages", "\nCall me." };
+        screen.TextToAdd = string.Empty;
+        screen.ONESHOT_LAPTOPKEYPRESS_EventRef = RuntimeManager.PathToEventReference("event:/various/laptop_keypress");
+        screen.ONESHOT_ADDITSTARTUPSOUND_EventRef = RuntimeManager.PathToEventReference("event:/various/laptop_startup");
+        laptop.SetActive(true);
     }
 
     /// <summary>
@@ -1286,6 +1328,14 @@ public static class Scenes
         prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(15f, 15f);
         prefab.AddComponent<Image>();
         prefab.AddComponent<T>();
+        return prefab;
+    }
+
+    private static GameObject MinimapIconPrefab(string name)
+    {
+        GameObject prefab = Engine.NewPrefab(name);
+        prefab.AddComponent<SpriteRenderer>();
+        prefab.AddComponent<MinimapIconScaling>();
         return prefab;
     }
 
@@ -1349,6 +1399,8 @@ public static class Scenes
         curves.parameterCurves = new[] { new TimeAudioCurves.FMODTimeOfDayCurve { name = "Crickets", audioEvent = "event:/ambience/crickets", parameterName = "night", curve = AnimationCurve.Linear(0f, 0f, 24f, 1f) } };
         AudioTrigger<AudioTriggerSetAmbienceRegion>("AudioRegion Lake", LakeRegionPosition).Region = AmbienceRegion.Lake;
         AudioTrigger<TunnelTrigger>("Tunnel", TunnelPosition).UseTriggerExit = true;
+        // The rain's sound, and the parameters dialogue scripts set (SetGlobalParameter, SetParameter).
+        Object3D("AudioManager").AddComponent<AudioManager>().EventReferenceRain = RuntimeManager.PathToEventReference("event:/ambience/rain");
     }
 
     private static T AudioTrigger<T>(string name, Vector3 position) where T : Component
@@ -1543,6 +1595,183 @@ public static class Scenes
         SetField(wildlife, "daysActive", new int[0]);
         wildlife.IsEventEnabled = true;
         area.SetActive(true);
+    }
+
+    // ---------------------------------------------------------------- the town's places
+
+    public static readonly Vector3 KayEvansPosition = new Vector3(30f, 0f, 30f);
+    public static readonly Vector3 DinerBarSpotPosition = new Vector3(36f, 0f, 30f);
+    public static readonly Vector3 MenuBoardPosition = new Vector3(30f, 1.8f, 33f);
+
+    /// <summary>
+    /// The Diner: Kay Evans, its story NPC; the place behind the bar that the day's scripts send
+    /// her to; the menu board she looks at (an object scripts can switch on and off); and the
+    /// breakfast event.
+    /// </summary>
+    private static void BuildDiner()
+    {
+        KayEvans();
+        GameObject bar = Object3D("Diner - Maureen Behind Bar Spot");
+        bar.transform.position = DinerBarSpotPosition;
+        bar.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        bar.AddComponent<ArticyTeleport>();
+        GameObject menu = Object3D("Menu Board");
+        menu.tag = "EyeControllerTarget";
+        menu.transform.position = MenuBoardPosition;
+        menu.AddComponent<GameObjectMonitor>();
+        SpecialEventObject("Event Diner Breakfast");
+    }
+
+    public static readonly Vector3 DinerDoorPosition = new Vector3(34f, 0f, 30f);
+    public static readonly Vector3 DinerBoothPosition = new Vector3(34f, 0f, 34f);
+
+    /// <summary>
+    /// Kay Evans: her trigger and the spot to talk to her from, her conversation handler (no
+    /// conversation of her own until a script gives her one), the NavMesh agent and NPC behaviour
+    /// that walk her cycle (in at the door, five seconds in the booth, then the counter), her
+    /// monitor with her two outfits, the hand that holds props, and her model: animator with its
+    /// two controllers, head look and body renderer (skin and clothes).
+    /// </summary>
+    private static void KayEvans()
+    {
+        GameObject kay = Object3D("Kay Evans");
+        kay.SetActive(false);
+        kay.transform.position = KayEvansPosition;
+        BoxCollider range = kay.AddComponent<BoxCollider>();
+        range.isTrigger = true;
+        range.size = new Vector3(3f, 2f, 3f);
+        PlayerInteractable interactable = kay.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = Object3D("PlayerTarget", kay.transform).transform;
+        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1.5f);
+        ConversationHandler handler = kay.AddComponent<ConversationHandler>();
+        handler.CharacterName = "Kay Evans";
+        GameObject model = Object3D("Model", kay.transform);
+        handler.CharacterModel = model.transform;
+        model.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+        CharacterAnimatorController animators = model.AddComponent<CharacterAnimatorController>();
+        SetField(animators, "characterName", "Kay Evans");
+        animators.AnimatorControllers = new[] { model.GetComponent<Animator>().runtimeAnimatorController, new RuntimeAnimatorController() };
+        model.AddComponent<HeadLookController>();
+        SetField(model.AddComponent<HeadLookControllerExtension>(), "unallowedAnimationStates", new string[0]);
+        SkinnedMeshRenderer body = model.AddComponent<SkinnedMeshRenderer>();
+        body.sharedMaterials = new[] { new Material((Shader)null) { name = "Kay_Skin" }, new Material((Shader)null) { name = "Kay_Cloth_Apron" } };
+
+        kay.AddComponent<NavMeshAgent>();
+        WalkCycle cycle = Object3D("Kay Evans Walk Cycle").AddComponent<WalkCycle>();
+        cycle.WalkPoints.Add(CyclePoint("Diner Door", DinerDoorPosition, "", 0f));
+        cycle.WalkPoints.Add(CyclePoint("Diner Booth", DinerBoothPosition, "Sitting", 5f));
+        cycle.WalkPoints.Add(CyclePoint("Diner Counter", KayEvansPosition, "Checking", 60f));
+        kay.AddComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+
+        Lake.CharacterMonitor monitor = kay.AddComponent<Lake.CharacterMonitor>();
+        monitor.SkinnedMeshRendererArray = new[] { body };
+        monitor.CampaignDependentClothesArray = new CampaignDependentReference<Material[]>();
+        monitor.CampaignDependentClothesArray.SetValue(new[] { body.sharedMaterials[1], new Material((Shader)null) { name = "Kay_Cloth_Coat" } }, Campaign.Classic);
+        CharacterObjectHolder hand = Object3D("Hand", kay.transform).AddComponent<CharacterObjectHolder>();
+        kay.AddComponent<Character>().bones.Add(hand);
+        kay.SetActive(true);
+    }
+
+    private static WalkPoint CyclePoint(string name, Vector3 position, string pose, float duration)
+    {
+        WalkPoint point = Object3D(name).AddComponent<WalkPoint>();
+        point.transform.position = position;
+        point.AnimatorBool = pose;
+        point.AnimatorTrigger = "";
+        point.Duration = duration;
+        return point;
+    }
+
+    /// <summary>
+    /// A special event as its scene holds it: named by its conversation, one part (hidden until
+    /// the event starts); it registers with the handler and hides on its first enable.
+    /// </summary>
+    private static void SpecialEventObject(string conversation)
+    {
+        GameObject root = Object3D(conversation);
+        Hidden("Part 1", root.transform);
+        root.AddComponent<SpecialEvent>().EventParts = new[] { root.transform.GetChild(0).gameObject };
+    }
+
+    public static readonly Vector3 LakeViewPosition = new Vector3(30f, 0f, -60f);
+    public static readonly Vector3 IcePosition = new Vector3(-130f, 0f, -40f);
+
+    /// <summary>
+    /// Lakeview Boulevard: the lake-view musing, which a driver passing by hears while Meredith
+    /// has no photo camera yet; the fishing event; and the frozen part of the lake, whose
+    /// respawn trigger (on while the dialogue scripts leave it on) puts the player back in the
+    /// truck and the truck back at the nearest respawn teleport.
+    /// </summary>
+    private static void BuildLakeviewBlvd()
+    {
+        GameObject zone = Object3D("Lake View Musing");
+        zone.SetActive(false);
+        zone.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        zone.transform.position = LakeViewPosition;
+        BoxCollider box = zone.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(10f, 4f, 10f);
+        DialogueTrigger musing = zone.AddComponent<DialogueTrigger>();
+        musing.Key = "Musing Lake View";
+        musing.Mode = DialogueTrigger.DialogueTriggerType.OnTriggerEnter;
+        musing.conversationType = DialogueTrigger.ConversationType.Musing;
+        LuaBool noCamera = ScriptableObject.CreateInstance<LuaBool>();
+        noCamera.Name = "MeredithWeiss.HasPhotoCamera";
+        noCamera.Value = false;
+        musing.DatabaseConditions.Add(noCamera);
+        zone.SetActive(true);
+
+        SpecialEventObject("Event Lake Fishing");
+
+        GameObject ice = Object3D("Lake Ice");
+        ice.SetActive(false);
+        ice.layer = 4; // Water, as the lake's water
+        ice.transform.position = IcePosition;
+        BoxCollider iceTrigger = ice.AddComponent<BoxCollider>();
+        iceTrigger.isTrigger = true;
+        iceTrigger.size = new Vector3(10f, 4f, 10f);
+        ice.AddComponent<IceCollisionHandler>().mask = LayerMask.GetMask("Default", "Vehicle");
+        ice.SetActive(true);
+    }
+
+    /// <summary>The video rental store, with the movie-night event.</summary>
+    private static void BuildVideoRentalStore()
+    {
+        SpecialEventObject("Event Movie Night");
+    }
+
+    /// <summary>Up Main Street, straight ahead of the endless start: the church, then the bridge.</summary>
+    public static readonly Vector3 ChurchPosition = EndlessStartPosition + Quaternion.Euler(0f, -15.788f, 0f) * new Vector3(0f, 0f, 8f);
+    public static readonly Vector3 BridgeSouthEndPosition = EndlessStartPosition + Quaternion.Euler(0f, -15.788f, 0f) * new Vector3(0f, 0f, 13f);
+    public static readonly Vector3 BridgeNorthEndPosition = EndlessStartPosition + Quaternion.Euler(0f, -15.788f, 0f) * new Vector3(0f, 0f, 19f);
+
+    /// <summary>
+    /// Main Street: the church, whose grounds set the achievement for finding it, and the
+    /// footbridge over the creek, a trigger at each end counting a crossing towards its stat (an
+    /// end counts only after the other one).
+    /// </summary>
+    private static void BuildMainStreet()
+    {
+        AchievementArea(Object3D("Church"), ChurchPosition, true, Achievements.TriggerAchievement.FindChurch);
+        AchievementArea(Object3D("Bridge South End"), BridgeSouthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
+        AchievementArea(Object3D("Bridge North End"), BridgeNorthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
+    }
+
+    /// <summary>An achievement trigger for the player (its tag, on its layer).</summary>
+    private static void AchievementArea(GameObject trigger, Vector3 position, bool isTrigger, object achievement)
+    {
+        trigger.SetActive(false);
+        trigger.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        trigger.transform.position = position;
+        BoxCollider box = trigger.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(6f, 4f, 4f);
+        AchievementTrigger achievementTrigger = trigger.AddComponent<AchievementTrigger>();
+        SetField(achievementTrigger, "_isTriggerAchievement", isTrigger);
+        SetField(achievementTrigger, isTrigger ? "_triggerAchievement" : "_statAchievement", achievement);
+        SetField(achievementTrigger, "_triggerLayerName", "Default");
+        SetField(achievementTrigger, "_dontTriggerInRow", true);
+        trigger.SetActive(true);
     }
 
     // ---------------------------------------------------------------- the arcade

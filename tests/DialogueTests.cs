@@ -109,175 +109,134 @@ public class DialogueTests : GameTest
     }
 
     /// <summary>
-    /// The on-foot DialogueTrigger holds its musings for the road: walking into it stays silent,
-    /// driving the truck into it starts the musing as a bark.
+    /// The lake view's DialogueTrigger holds its musing for the road: walking into it stays
+    /// silent, driving the truck into it on a story day starts the musing as a bark.
     /// </summary>
     [Fact]
-    public void AMusingDialogueTriggerStaysSilentOnFootAndBarksWhenTheTruckDrivesIn()
+    public void TheLakeViewMusingStaysSilentOnFootAndBarksWhenTheTruckDrivesIn()
     {
         StartOnFoot();
         Transform player = PlayerManager.Instance.PlayerController.transform;
-        GameObject zone = new GameObject("Lake View Musing");
-        zone.transform.position = player.position + new Vector3(30f, 0f, 0f);
-        zone.AddComponent<BoxCollider>().isTrigger = true;
-        DialogueTrigger trigger = zone.AddComponent<DialogueTrigger>();
-        trigger.Key = "Musing Lake View";
-        trigger.Mode = DialogueTrigger.DialogueTriggerType.OnTriggerEnter;
-        trigger.conversationType = DialogueTrigger.ConversationType.Musing;
-        trigger.DatabaseConditions = new List<LuaBase> { NoPhotoCamera() };
-        Engine.Step();
 
-        player.position = zone.transform.position;
+        player.position = Scenes.LakeViewPosition;
         Engine.Run(5);
         Assert.False(DialogueManager.isConversationActive);
 
-        player.position = zone.transform.position + new Vector3(30f, 0f, 0f);
+        player.position = Scenes.LakeViewPosition - new Vector3(30f, 0f, 0f);
         Engine.Run(5);
         Object.FindObjectOfType<WorldTransition>().TransitionToVehicle(null, false);
         Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive, 600));
-        GameManager.Instance.VehicleController.transform.position = zone.transform.position;
+        GameManager.Instance.VehicleController.transform.position = Scenes.LakeViewPosition;
         Engine.Run(5);
 
         Assert.True(CustomDialogueManager.IsPlayingMusing);
         Assert.Equal("What a view.", DialogueManager.currentConversationState.subtitle.formattedText.text);
     }
 
+    /// <summary>
+    /// I3: the world's sound manager and date text answer their script functions: a global sound
+    /// parameter is set, and the date shows over black, then fades away.
+    /// </summary>
+    [Fact]
+    public void DialogueScriptsSetASoundParameterAndShowTheDateOverBlack()
+    {
+        Assert.True(Scenes.LoadWorld());
+        DialogueFadeText date = Object.FindObjectOfType<DialogueFadeText>();
+
+        Lua.Run("SetGlobalParameter(\"Music Intensity\", 0.5)");
+        Lua.Run("ShowDateTimeText(\"Tuesday, 7:00\")");
+
+        Assert.Equal(0.5f, AudioManager.GetGlobalParameter("Music Intensity"));
+        Assert.Equal("Tuesday, 7:00", date.Text.text);
+        Assert.True(Scenes.RunUntil(() => date.Image.color.a > 0.99f && date.Text.color.a > 0.99f, 300));
+        Assert.True(Scenes.RunUntil(() => date.Image.color.a < 0.01f, 600));
+    }
+
     // ---- I4: story NPCs
 
+    /// <summary>
+    /// Scripts route the Diner's story NPC to the place behind the bar, where she walks, and mark
+    /// her on the map and minimap with a quest icon.
+    /// </summary>
     [Fact]
-    public void ADialogueScriptRoutesAStoryNpcAndItWalksToTheNamedPlace()
+    public void DialogueScriptsRouteAStoryNpcToTheNamedPlaceAndMarkHerWithAQuestIcon()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            NpcBeth();
-            new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
-        };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
+        Transform kay = Kay.transform;
 
-        Lua.Run("RouteCharacter(\"Beth Parker\", \"Diner Counter\")");
+        Lua.Run("RouteCharacter(\"Kay Evans\", \"Diner - Maureen Behind Bar Spot\")");
+        Assert.True(Scenes.RunUntil(() => Vector3.Distance(kay.position, Scenes.DinerBarSpotPosition) < 0.2f, 900));
 
-        Assert.True(Scenes.RunUntil(() => Vector3.Distance(beth.position, new Vector3(36f, 0f, 30f)) < 0.2f, 900));
+        Lua.Run("AddQuestIcon(\"Breakfast\", \"Kay Evans\", \"Quest\")");
+        GameObject icon = GameObject.Find("Quest Icon Minimap - Breakfast");
+        Assert.Equal(new Vector3(kay.position.x, 500f, kay.position.z), icon.transform.position);
+        Assert.Equal("Quest", icon.GetComponent<SpriteRenderer>().sprite.texture.name);
     }
 
     [Fact]
     public void ADialogueScriptTeleportsACharacterToTheNamedPlace()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            BuildBethParker();
-            GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
-            GameObject counter = new GameObject("Diner Counter");
-            counter.transform.position = new Vector3(36f, 0f, 30f);
-            counter.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-            counter.AddComponent<ArticyTeleport>();
-        };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
 
-        Lua.Run("TeleportCharacter(\"Beth Parker\", \"Diner Counter\")");
+        Lua.Run("TeleportCharacter(\"Kay Evans\", \"Diner - Maureen Behind Bar Spot\")");
 
-        Assert.Equal(new Vector3(36f, 0f, 30f), beth.position);
-        Assert.Equal(90f, beth.eulerAngles.y, 2);
+        Assert.Equal(Scenes.DinerBarSpotPosition, Kay.transform.position);
+        Assert.Equal(90f, Kay.transform.eulerAngles.y, 2);
     }
 
     [Fact]
     public void DialogueScriptsPutAHeldObjectInAStoryNpcsHandAndTakeItAway()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            BuildBethParker();
-            Transform beth = GameObject.Find("Beth Parker").transform;
-            GameObject hand = new GameObject("Hand");
-            hand.transform.SetParent(beth, false);
-            hand.AddComponent<CharacterObjectHolder>().boneIndex = 0;
-            beth.gameObject.AddComponent<Character>().bones.Add(hand.GetComponent<CharacterObjectHolder>());
-        };
         Assert.True(Scenes.LoadWorld());
-        GameObject cup = Engine.NewPrefab("Coffee Cup");
-        cup.AddComponent<CharacterObject>().objectName = "Coffee Cup";
-        CharacterManager.Instance.ObjectManager.ItemPrefabs.Add(cup.GetComponent<CharacterObject>());
-        CharacterObjectHolder hand = GameObject.Find("Hand").GetComponent<CharacterObjectHolder>();
+        CharacterObjectHolder hand = Kay.transform.Find("Hand").GetComponent<CharacterObjectHolder>();
 
-        Lua.Run("AddObjectToCharacter(\"Coffee Cup\", \"Beth Parker\", 0)");
+        Lua.Run("AddObjectToCharacter(\"Coffee Cup\", \"Kay Evans\", 0)");
         Assert.NotNull(hand.Object);
         Assert.Same(hand.transform, hand.Object.transform.parent);
         Assert.True(hand.Object.gameObject.activeInHierarchy);
         CharacterObject held = hand.Object;
 
-        Lua.Run("RemoveObjectFromCharacter(\"Coffee Cup\", \"Beth Parker\")");
+        Lua.Run("RemoveObjectFromCharacter(\"Coffee Cup\", \"Kay Evans\")");
         Assert.Null(hand.Object);
         // Back in the object pool: hidden and off her hand.
         Assert.False(held.gameObject.activeSelf);
         Assert.NotSame(hand.transform, held.transform.parent);
     }
 
+    /// <summary>
+    /// Her walk cycle: through the door (no stop there) to the booth, where she sits; when her
+    /// time there is up she leaves the pose and walks on to the counter and its pose.
+    /// </summary>
     [Fact]
-    public void AStoryNpcWalksItsCycleAndTakesThePoseOfTheWalkPointItStopsAt()
+    public void AStoryNpcWalksItsCycleAndTakesThePoseOfEachWalkPointForItsTime()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            NpcBeth();
-            WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
-            cycle.WalkPoints.Add(Point("Door", new Vector3(34f, 0f, 30f), "", 0f));
-            cycle.WalkPoints.Add(Point("Booth", new Vector3(34f, 0f, 34f), "Sitting", 60f));
-            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
-        };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
-        Animator animator = beth.Find("Model").GetComponent<Animator>();
+        Animator animator = KaysModel.GetComponent<Animator>();
 
-        Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
+        Lua.Run("EnableNPCBehaviour(\"Kay Evans\")");
 
-        // Through the door (no stop there) to the booth, where she sits.
         Assert.True(Scenes.RunUntil(() => animator.GetBool("Sitting"), 900));
-        Assert.True(Vector3.Distance(beth.position, new Vector3(34f, 0f, 34f)) < 0.2f);
-        Assert.Equal(NewNPCState.OnWalkPoint, beth.GetComponent<NPCBehaviour>().State);
+        Assert.True(Vector3.Distance(Kay.transform.position, Scenes.DinerBoothPosition) < 0.2f);
+        Assert.Equal(NewNPCState.OnWalkPoint, Kay.GetComponent<NPCBehaviour>().State);
         Assert.False(animator.GetBool("Walking"));
-    }
-
-    [Fact]
-    public void WhenHerTimeAtAWalkPointIsUpTheNpcLeavesItsPoseAndWalksOnRoundTheCycle()
-    {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            NpcBeth();
-            WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
-            cycle.WalkPoints.Add(Point("Booth", new Vector3(34f, 0f, 30f), "Sitting", 1f));
-            cycle.WalkPoints.Add(Point("Counter", new Vector3(30f, 0f, 30f), "Checking", 60f));
-            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
-        };
-        Assert.True(Scenes.LoadWorld());
-        Animator animator = BethsModel.GetComponent<Animator>();
-        Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
-        Assert.True(Scenes.RunUntil(() => animator.GetBool("Sitting"), 900));
 
         Assert.True(Scenes.RunUntil(() => animator.GetBool("Checking"), 900));
         Assert.False(animator.GetBool("Sitting"));
-        Assert.True(Vector3.Distance(GameObject.Find("Beth Parker").transform.position, new Vector3(30f, 0f, 30f)) < 0.2f);
+        Assert.True(Vector3.Distance(Kay.transform.position, Scenes.KayEvansPosition) < 0.2f);
     }
 
     [Fact]
     public void ARoutedStoryNpcPlaysHerQueuedActionOnArrivalForItsTime()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            NpcBeth();
-            WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
-            cycle.WalkPoints.Add(Point("Booth", new Vector3(30f, 0f, 40f), "Sitting", 60f));
-            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
-            new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
-        };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
-        Animator animator = BethsModel.GetComponent<Animator>();
-        Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
-        Assert.Equal(NewNPCState.Walking, beth.GetComponent<NPCBehaviour>().State);
+        Animator animator = KaysModel.GetComponent<Animator>();
+        Lua.Run("EnableNPCBehaviour(\"Kay Evans\")");
+        Assert.Equal(NewNPCState.Walking, Kay.GetComponent<NPCBehaviour>().State);
 
-        Lua.Run("RouteCharacterWithAction(\"Beth Parker\", \"Diner Counter\", \"Cleaning\", 2)");
+        Lua.Run("RouteCharacterWithAction(\"Kay Evans\", \"Diner - Maureen Behind Bar Spot\", \"Cleaning\", 2)");
 
         Assert.True(Scenes.RunUntil(() => animator.GetBool("Cleaning"), 900));
-        Assert.True(Vector3.Distance(beth.position, new Vector3(36f, 0f, 30f)) < 0.2f);
+        Assert.True(Vector3.Distance(Kay.transform.position, Scenes.DinerBarSpotPosition) < 0.2f);
         Assert.False(animator.GetBool("Sitting"));
         // Two seconds on, the action ends.
         Assert.True(Scenes.RunUntil(() => !animator.GetBool("Cleaning"), 300));
@@ -286,78 +245,53 @@ public class DialogueTests : GameTest
     [Fact]
     public void ADialogueScriptDressesAStoryNpcInTheOutfitOfTheGivenIndex()
     {
-        Material[] outfits = BethInOutfits();
         Assert.True(Scenes.LoadWorld());
-        SkinnedMeshRenderer body = BethsModel.GetComponent<SkinnedMeshRenderer>();
+        SkinnedMeshRenderer body = KaysModel.GetComponent<SkinnedMeshRenderer>();
         Material skin = body.sharedMaterials[0];
 
-        Lua.Run("SetCharacterOutfit(\"Beth Parker\", 1)");
+        Lua.Run("SetCharacterOutfit(\"Kay Evans\", 1)");
 
         Assert.Same(skin, body.sharedMaterials[0]);
-        Assert.Same(outfits[1], body.sharedMaterials[1]);
+        Assert.Same(Outfits[1], body.sharedMaterials[1]);
     }
 
     [Fact]
     public void AnOutfitIndexPastTheClothesFallsBackToTheFirstOutfit()
     {
-        Material[] outfits = BethInOutfits();
         Assert.True(Scenes.LoadWorld());
-        SkinnedMeshRenderer body = BethsModel.GetComponent<SkinnedMeshRenderer>();
+        SkinnedMeshRenderer body = KaysModel.GetComponent<SkinnedMeshRenderer>();
 
-        Lua.Run("SetCharacterOutfit(\"Beth Parker\", 5)");
+        Lua.Run("SetCharacterOutfit(\"Kay Evans\", 5)");
 
-        Assert.Same(outfits[0], body.sharedMaterials[1]);
+        Assert.Same(Outfits[0], body.sharedMaterials[1]);
     }
 
     [Fact]
     public void ADialogueScriptSwitchesAStoryNpcsAnimatorController()
     {
-        RuntimeAnimatorController[] controllers = { new RuntimeAnimatorController(), new RuntimeAnimatorController() };
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            BuildBethParker();
-            GameObject model = BethsModel;
-            model.AddComponent<Animator>().runtimeAnimatorController = controllers[0];
-            CharacterAnimatorController animators = model.AddComponent<CharacterAnimatorController>();
-            Scenes.SetField(animators, "characterName", "Beth Parker");
-            animators.AnimatorControllers = controllers;
-        };
         Assert.True(Scenes.LoadWorld());
+        RuntimeAnimatorController[] controllers = KaysModel.GetComponent<CharacterAnimatorController>().AnimatorControllers;
 
-        Lua.Run("SetAnimator(\"Beth Parker\", 1)");
+        Lua.Run("SetAnimator(\"Kay Evans\", 1)");
 
-        Assert.Same(controllers[1], BethsModel.GetComponent<Animator>().runtimeAnimatorController);
+        Assert.Same(controllers[1], KaysModel.GetComponent<Animator>().runtimeAnimatorController);
     }
 
     [Fact]
     public void ADialogueScriptTurnsAStoryNpcsHeadLookOffAndOnAgain()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            BuildBethParker();
-            GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
-            GameObject model = BethsModel;
-            model.AddComponent<Animator>();
-            model.AddComponent<HeadLookController>();
-            Scenes.SetField(model.AddComponent<HeadLookControllerExtension>(), "unallowedAnimationStates", new string[0]);
-            GameObject menu = new GameObject("Menu Board");
-            menu.tag = "EyeControllerTarget";
-            menu.transform.position = new Vector3(30f, 1.8f, 33f);
-            // A scene object the scripts can switch on and off.
-            menu.AddComponent<GameObjectMonitor>();
-        };
         Assert.True(Scenes.LoadWorld());
-        HeadLookController head = BethsModel.GetComponent<HeadLookController>();
+        HeadLookController head = KaysModel.GetComponent<HeadLookController>();
         Engine.Run(3);
-        Assert.Equal(new Vector3(30f, 1.8f, 33f), head.target);
+        Assert.Equal(Scenes.MenuBoardPosition, head.target);
 
-        Lua.Run("SetHeadLookAt(\"Beth Parker\", false)");
+        Lua.Run("SetHeadLookAt(\"Kay Evans\", false)");
         Engine.Run(3);
         Assert.Equal(Vector3.zero, head.target);
 
-        Lua.Run("SetHeadLookAt(\"Beth Parker\", true)");
+        Lua.Run("SetHeadLookAt(\"Kay Evans\", true)");
         Engine.Run(3);
-        Assert.Equal(new Vector3(30f, 1.8f, 33f), head.target);
+        Assert.Equal(Scenes.MenuBoardPosition, head.target);
     }
 
     // ---- I5: special and evening events
@@ -365,13 +299,8 @@ public class DialogueTests : GameTest
     [Fact]
     public void TheMorningEventMenuOffersTheDaysEventsAsCardsAndStartsTheChosenOne()
     {
-        SpecialEvent diner = null, lake = null;
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            diner = SpecialEventObject("Event Diner Breakfast");
-            lake = SpecialEventObject("Event Lake Fishing");
-        };
         Assert.True(Scenes.LoadWorld());
+        SpecialEvent diner = SpecialEventNamed("Event Diner Breakfast"), lake = SpecialEventNamed("Event Lake Fishing");
         DialogueLua.SetVariable("GameState.CurrentDay", 9);
         GameManager.Instance.FlowHandler.Continue(FlowHandler.State.MorningEvent);
 
@@ -398,9 +327,8 @@ public class DialogueTests : GameTest
     [Fact]
     public void TheEveningHubOffersItsChoicesAndStartsTheChosenEveningEvent()
     {
-        SpecialEvent movie = null;
-        Engine.SceneBuilders["Diner"] = () => movie = SpecialEventObject("Event Movie Night");
         Assert.True(Scenes.LoadWorld());
+        SpecialEvent movie = SpecialEventNamed("Event Movie Night");
         TimeManager.Instance.Timer.SetCurrentTime(3, 19, 0, null);
         GameManager.Instance.FlowHandler.Continue(FlowHandler.State.EveningEvent);
 
@@ -429,20 +357,9 @@ public class DialogueTests : GameTest
 
     // ---- helpers
 
-    /// <summary>
-    /// A special event as its scene holds it: named by its conversation, one part (hidden until
-    /// the event starts); it registers with the handler and hides on its first enable.
-    /// </summary>
-    private static SpecialEvent SpecialEventObject(string conversation)
-    {
-        GameObject root = new GameObject(conversation);
-        GameObject part = new GameObject("Part 1");
-        part.transform.SetParent(root.transform, false);
-        part.SetActive(false);
-        SpecialEvent specialEvent = root.AddComponent<SpecialEvent>();
-        specialEvent.EventParts = new[] { part };
-        return specialEvent;
-    }
+    /// <summary>The world's special event of that name (hidden until it starts).</summary>
+    private static SpecialEvent SpecialEventNamed(string name) =>
+        System.Linq.Enumerable.First(PlayerManager.Instance.specialEventHandler.SpecialEvents, registered => registered.specialEvent.name == name).specialEvent;
 
     /// <summary>The diner's scene: Beth Parker, who talks on Interact.</summary>
     private static void BuildBethParker()
@@ -468,48 +385,12 @@ public class DialogueTests : GameTest
         handler.ConversationCameraController = cameras;
     }
 
-    /// <summary>Beth Parker as a story NPC: her model animated, a NavMesh agent and her NPC behaviour.</summary>
-    private static void NpcBeth()
-    {
-        BuildBethParker();
-        GameObject beth = GameObject.Find("Beth Parker");
-        beth.transform.Find("Model").gameObject.AddComponent<Animator>();
-        beth.AddComponent<UnityEngine.AI.NavMeshAgent>();
-        beth.AddComponent<NPCBehaviour>();
-        beth.AddComponent<Lake.CharacterMonitor>();
-    }
+    private static GameObject Kay => GameObject.Find("Kay Evans");
 
-    private static GameObject BethsModel => GameObject.Find("Beth Parker").transform.Find("Model").gameObject;
+    private static GameObject KaysModel => Kay.transform.Find("Model").gameObject;
 
-    /// <summary>
-    /// Beth's diner scene with her body renderer (a skin and a cloth material) and her two
-    /// outfits for the base game; returns the outfits.
-    /// </summary>
-    private static Material[] BethInOutfits()
-    {
-        Material[] clothes = { new Material((Shader)null) { name = "Beth_Cloth_Apron" }, new Material((Shader)null) { name = "Beth_Cloth_Coat" } };
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            BuildBethParker();
-            Lake.CharacterMonitor monitor = GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
-            SkinnedMeshRenderer body = BethsModel.AddComponent<SkinnedMeshRenderer>();
-            body.sharedMaterials = new[] { new Material((Shader)null) { name = "Beth_Skin" }, new Material((Shader)null) { name = "Beth_Cloth_Old" } };
-            monitor.SkinnedMeshRendererArray = new[] { body };
-            monitor.CampaignDependentClothesArray = new CampaignDependentReference<Material[]>();
-            monitor.CampaignDependentClothesArray.SetValue(clothes, Campaign.Classic);
-        };
-        return clothes;
-    }
-
-    private static WalkPoint Point(string name, Vector3 position, string pose, float duration)
-    {
-        WalkPoint point = new GameObject(name).AddComponent<WalkPoint>();
-        point.transform.position = position;
-        point.AnimatorBool = pose;
-        point.AnimatorTrigger = "";
-        point.Duration = duration;
-        return point;
-    }
+    /// <summary>Her two outfits in the base game.</summary>
+    private static Material[] Outfits => Kay.GetComponent<Lake.CharacterMonitor>().CampaignDependentClothesArray.GetValue();
 
     private static Transform CameraTarget(string name, Transform model, float height)
     {

@@ -250,6 +250,23 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
+    /// F4: the lake's ice puts a player who walks onto it back in the truck, unless a dialogue
+    /// script has switched its respawning off.
+    /// </summary>
+    [Fact]
+    public void TheIcePutsThePlayerBackInTheTruckUnlessADialogueScriptSwitchedItOff()
+    {
+        StartEndlessOnFoot();
+        Lua.Run("DisableIceRespawning()");
+        Player.transform.position = Scenes.IcePosition;
+        Engine.Run(60);
+        Assert.False(Players.IsInVehicle);
+
+        Lua.Run("EnableIceRespawning()");
+        Assert.True(Scenes.RunUntil(() => Players.IsInVehicle, 600));
+    }
+
+    /// <summary>
     /// F4: at the world's edge the musing trigger starts the remark, and the teleport trigger
     /// beyond it puts the player back at the edge's teleport.
     /// </summary>

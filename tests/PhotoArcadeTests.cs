@@ -21,30 +21,30 @@ public class PhotoArcadeTests : GameTest
         Application.logMessageReceived += (message, stack, type) => logs.Add(message);
     }
 
+    /// <summary>
+    /// From the endless start, walking up Main Street (W, with sprint) passes the church, which
+    /// sets its achievement, and crosses the bridge, whose two ends count one crossing each.
+    /// </summary>
     [Fact]
-    public void WalkingIntoAnAchievementTriggerSetsItsAchievementOnce()
+    public void WalkingPastTheChurchAndAcrossTheBridgeSetsItsAchievementAndCountsTheCrossing()
     {
-        BuildAchievements();
-        AchievementTrigger church = Trigger("Church", new Vector3(10, 0, 0), true, Achievements.TriggerAchievement.FindChurch);
-        Transform player = Player();
-        Engine.Step();
+        StartEndlessOnFoot();
+        Transform player = PlayerManager.Instance.PlayerController.transform;
 
-        for (int i = 0; i < 2; i++)
-        {
-            player.position = church.transform.position;
-            Engine.Run(2);
-            player.position = Vector3.zero;
-            Engine.Run(2);
-        }
+        Input.SetKey(KeyCode.W, true);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Assert.True(Scenes.RunUntil(() => Vector3.Distance(player.position, Scenes.BridgeNorthEndPosition) < 1f, 900));
+        Input.SetKey(KeyCode.W, false);
+        Input.SetKey(KeyCode.LeftShift, false);
 
         Assert.Single(logs, "PlatformFunc: achievement ACH_FINDCHURCH");
+        Assert.Equal(2, Stat("stat_ach_cross_bridge_5"));
     }
 
     [Fact]
     public void DialogueScriptSetAchievementSetsTriggerOrStatAchievementAndIgnoresUnknownKeys()
     {
-        BuildAchievements();
-        Engine.Run(2);
+        Assert.True(Scenes.LoadWorld());
 
         Lua.Run("SetAchievement(\"catquest\")");
         Lua.Run("SetAchievement(\"BRIDGE_CROSS\")");
@@ -56,24 +56,25 @@ public class PhotoArcadeTests : GameTest
         Assert.Equal(2, logs.Count(l => l.StartsWith("PlatformFunc: achievement ")));
     }
 
+    /// <summary>
+    /// The bridge's stat counts only alternating ends: going back through the same end is not a
+    /// crossing; the fifth crossing unlocks the achievement.
+    /// </summary>
     [Fact]
     public void StatTriggerCountsOnlyAlternatingCrossingsAndUnlocksAtItsMaximum()
     {
-        BuildAchievements();
-        AchievementTrigger north = Trigger("BridgeNorth", new Vector3(10, 0, 0), false, Achievements.StatAchievement.BRIDGE_CROSS);
-        AchievementTrigger south = Trigger("BridgeSouth", new Vector3(-10, 0, 0), false, Achievements.StatAchievement.BRIDGE_CROSS);
-        Transform player = Player();
-        Engine.Step();
+        StartEndlessOnFoot();
+        Transform player = PlayerManager.Instance.PlayerController.transform;
 
-        Visit(player, north);
-        Visit(player, north);
+        Visit(player, Scenes.BridgeNorthEndPosition);
+        Visit(player, Scenes.BridgeNorthEndPosition);
         Assert.Equal(1, Stat("stat_ach_cross_bridge_5"));
 
-        Visit(player, south);
-        Visit(player, north);
-        Visit(player, south);
+        Visit(player, Scenes.BridgeSouthEndPosition);
+        Visit(player, Scenes.BridgeNorthEndPosition);
+        Visit(player, Scenes.BridgeSouthEndPosition);
         Assert.DoesNotContain("PlatformFunc: achievement ACH_BRIDGE_CROSS", logs);
-        Visit(player, north);
+        Visit(player, Scenes.BridgeNorthEndPosition);
 
         Assert.Equal(5, Stat("stat_ach_cross_bridge_5"));
         Assert.Contains("PlatformFunc: achievement ACH_BRIDGE_CROSS", logs);
@@ -355,45 +356,12 @@ public class PhotoArcadeTests : GameTest
             Input.SetKey(key, false);
     }
 
-    private static void BuildAchievements()
+    /// <summary>Steps onto a spot and back off it to the endless start.</summary>
+    private static void Visit(Transform player, Vector3 spot)
     {
-        using (Engine.DeferLifecycle())
-        {
-            new GameObject("Dialogue Manager").AddComponent<DialogueSystemController>();
-            GameObject achievements = new GameObject("Achievements");
-            achievements.AddComponent<Achievements>();
-            achievements.AddComponent<StatsHandler>();
-        }
-    }
-
-    private static AchievementTrigger Trigger(string name, Vector3 position, bool isTrigger, object achievement)
-    {
-        GameObject gameObject = new GameObject(name);
-        gameObject.SetActive(false);
-        gameObject.transform.position = position;
-        gameObject.AddComponent<BoxCollider>().isTrigger = true;
-        AchievementTrigger trigger = gameObject.AddComponent<AchievementTrigger>();
-        Scenes.SetField(trigger, "_isTriggerAchievement", isTrigger);
-        Scenes.SetField(trigger, isTrigger ? "_triggerAchievement" : "_statAchievement", achievement);
-        Scenes.SetField(trigger, "_triggerLayerName", "Player");
-        Scenes.SetField(trigger, "_dontTriggerInRow", true);
-        gameObject.SetActive(true);
-        return trigger;
-    }
-
-    private static Transform Player()
-    {
-        GameObject player = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
-        player.AddComponent<BoxCollider>();
-        player.AddComponent<Rigidbody>().isKinematic = true;
-        return player.transform;
-    }
-
-    private static void Visit(Transform player, AchievementTrigger trigger)
-    {
-        player.position = trigger.transform.position;
+        player.position = spot;
         Engine.Run(2);
-        player.position = Vector3.zero;
+        player.position = Scenes.EndlessStartPosition;
         Engine.Run(2);
     }
 

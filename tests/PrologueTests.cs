@@ -37,4 +37,23 @@ public class PrologueTests : GameTest
         Assert.False(tutorial.TutorialSteps[0].Listener.activeSelf);
         Assert.True(tutorial.TutorialSteps[1].Listener.activeSelf);
     }
+
+    /// <summary>
+    /// F3: dialogue scripts pick the apartment laptop's screen, which shows its first line, and
+    /// type its next line out.
+    /// </summary>
+    [Fact]
+    public void DialogueScriptsShowAndTypeTextOnTheApartmentLaptop()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Laptop laptop = Object.FindObjectOfType<Laptop>();
+
+        Lua.Run("SetLaptopScreenText(3)");
+        Engine.Step();
+        Assert.True(laptop.ScreenPanel[2].activeSelf);
+        Assert.StartsWith("1 new message", laptop.OnScreenText[1].text);
+
+        Lua.Run("AddLaptopScreenText()");
+        Assert.True(Scenes.RunUntil(() => laptop.OnScreenText[1].text.StartsWith("1 new message\nAre you coming home?"), 600));
+    }
 }
