@@ -54,6 +54,8 @@ public static class Scenes
     private static void BuildBoot()
     {
         Add<PlatformHandler>("PlatformHandler");
+        // The convention build's hotkeys (restart to the menu, toggle), kept across scene loads.
+        Add<ConventionModeManager>("ConventionModeManager");
 
         Add<AddressablePreloader>("AddressablePreloader").assetsToPreload = new List<AssetReference>();
 
@@ -62,6 +64,9 @@ public static class Scenes
         startup.MainMenuScene = new AssetReference(MainMenu);
         startup.lanmeviaLogo = Add<Image>("Logo", canvas.transform);
         startup.lanmeviaDot = Add<Image>("Dot", canvas.transform);
+        // The logo's two stings: as it slides in, and as its dot turns.
+        startup.SlideInAudioEventReference = RuntimeManager.PathToEventReference("event:/UI/splash_slide_in");
+        startup.DotAnimateAudioEventReference = RuntimeManager.PathToEventReference("event:/UI/splash_dot");
         startup.splashScreens = new[]
         {
             Splash("Splash FMOD", canvas.transform),
@@ -177,6 +182,19 @@ public static class Scenes
     /// </summary>
     private static CreditsManager Credits(string name, Transform parent, MainMenuController menu, GameObject menuMusic)
     {
+        CreditsManager manager = Credits(name, parent);
+        manager.BackButton.onClick.AddListener(menu.CloseCredits);
+        manager.MenuController = menu;
+        manager.MainMenuMusicEventEmitter = menuMusic;
+        return manager;
+    }
+
+    /// <summary>
+    /// Credits, hidden until shown: the logo and background fades, the panel that scrolls up along
+    /// its curve, the music of both campaigns' credits and end-game credits, and a Back button.
+    /// </summary>
+    private static CreditsManager Credits(string name, Transform parent)
+    {
         GameObject credits = Hidden(name, parent);
         CreditsManager manager = credits.AddComponent<CreditsManager>();
         manager.CreditsMusicEmitter = credits.AddComponent<StudioEventEmitter>();
@@ -195,34 +213,15 @@ public static class Scenes
         manager.CreditsPanel.sizeDelta = new Vector2(800f, 5100f);
         manager.CreditsYPosition = AnimationCurve.Linear(5f, 0f, 260f, 1f);
         manager.BackButton = Add<Button>("CreditsBackButton", credits.transform);
-        manager.BackButton.onClick.AddListener(menu.CloseCredits);
-        manager.MenuController = menu;
-        manager.MainMenuMusicEventEmitter = menuMusic;
         return manager;
     }
 
-    /// <summary>The save-slot browser of the menu (and of the pause menu), hidden until opened.</summary>
+    /// <summary>The save-slot browser of the menu, hidden until opened, and the new game's slots.</summary>
     private static UILoadingManager LoadingManager(MainMenuController menu, Transform parent)
     {
-        GameObject root = Hidden("LoadGameMenu", parent);
-        UILoadingManager loading = root.AddComponent<UILoadingManager>();
+        UILoadingManager loading = SaveBrowser(Hidden("LoadGameMenu", parent), menu.PopupConfirmLoad, menu.LoadGameButtonsButtom);
+        GameObject root = loading.gameObject;
         loading.MainMenuController = menu;
-        loading.Parent = Add<RectTransform>("Saves", root.transform);
-        loading.SavePreviewImage = Add<Image>("SavePreviewImage", root.transform);
-        loading.LastSaveIndicator = Add<RectTransform>("LastSaveIndicator", root.transform);
-        loading.SlotIndicatorText = Add<TextMeshProUGUI>("SlotIndicatorText", root.transform);
-        loading.SlotIndicatorTextLocalizer = loading.SlotIndicatorText.gameObject.AddComponent<LocalizeUI>();
-        loading.PolaroidText = Add<TextMeshProUGUI>("PolaroidText", root.transform);
-        loading.ConfirmButton = Add<Button>("ConfirmButton", root.transform);
-        loading.ConfirmButtonText = Add<TextMeshProUGUI>("ConfirmButtonText", loading.ConfirmButton.transform);
-        loading.ShowAllSlotsButton = Add<Button>("ShowAllSlotsButton", root.transform);
-        loading.polaroidMain = Add<Image>("PolaroidMain", root.transform).gameObject;
-        loading.stackEffectImages = new[] { Add<Image>("Stack1", root.transform), Add<Image>("Stack2", root.transform) };
-        loading.polaroidFilterImage = Add<Image>("PolaroidFilter", root.transform);
-        loading.polaroidBackgroundColors = new Gradient();
-        loading.polaroidFilterSprites = new List<Sprite> { Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) };
-        loading.PopupConfirmLoad = menu.PopupConfirmLoad;
-        loading.LoadGameButtonsButtom = menu.LoadGameButtonsButtom;
         loading.lastPlayedSlotIndicators = new GameObject[3];
         loading.lastPlayedSlotIndicatorsNewGame = new GameObject[3];
         loading.slotHoursPlayedTextElements = new TextMeshProUGUI[3];
@@ -256,6 +255,34 @@ public static class Scenes
             loading.slotHoursPlayedTextElementsNewGame[i] = Add<TextMeshProUGUI>("Hours", button.transform);
             loading.slotTimeIndicationTextElementsNewGame[i] = Add<TextMeshProUGUI>("HoursLabel", button.transform);
         }
+        return loading;
+    }
+
+    /// <summary>
+    /// A save browser on its hidden root (the menu's and the pause menu's): the cards of the
+    /// current slot's saves with the selected one's polaroid, the button that shows one card per
+    /// slot instead (the game's ShowAllSlots), and the popup that confirms the chosen save.
+    /// </summary>
+    private static UILoadingManager SaveBrowser(GameObject root, GameObject popupConfirmLoad, GameObject buttonsBottom)
+    {
+        UILoadingManager loading = root.AddComponent<UILoadingManager>();
+        loading.Parent = Add<RectTransform>("Saves", root.transform);
+        loading.SavePreviewImage = Add<Image>("SavePreviewImage", root.transform);
+        loading.LastSaveIndicator = Add<RectTransform>("LastSaveIndicator", root.transform);
+        loading.SlotIndicatorText = Add<TextMeshProUGUI>("SlotIndicatorText", root.transform);
+        loading.SlotIndicatorTextLocalizer = loading.SlotIndicatorText.gameObject.AddComponent<LocalizeUI>();
+        loading.PolaroidText = Add<TextMeshProUGUI>("PolaroidText", root.transform);
+        loading.ConfirmButton = Add<Button>("ConfirmButton", root.transform);
+        loading.ConfirmButtonText = Add<TextMeshProUGUI>("ConfirmButtonText", loading.ConfirmButton.transform);
+        loading.ShowAllSlotsButton = Add<Button>("ShowAllSlotsButton", root.transform);
+        loading.ShowAllSlotsButton.onClick.AddListener(() => loading.ShowAllSlots = true);
+        loading.polaroidMain = Add<Image>("PolaroidMain", root.transform).gameObject;
+        loading.stackEffectImages = new[] { Add<Image>("Stack1", root.transform), Add<Image>("Stack2", root.transform) };
+        loading.polaroidFilterImage = Add<Image>("PolaroidFilter", root.transform);
+        loading.polaroidBackgroundColors = new Gradient();
+        loading.polaroidFilterSprites = new List<Sprite> { Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) };
+        loading.PopupConfirmLoad = popupConfirmLoad;
+        loading.LoadGameButtonsButtom = buttonsBottom;
         loading.UISaveGameEntryPrefab = SaveGameEntryPrefab();
         return loading;
     }
@@ -631,6 +658,8 @@ public static class Scenes
         prompts.TutorialText = Add<TextMeshProUGUI>("Text", prompts.TutorialUI.transform);
 
         UILoadingStreamer loadingScreen = Add<UILoadingStreamer>("Loading Screen", hud.transform);
+        // The VCAs are muted while the loading screen shows and fade back as it hides.
+        loadingScreen.gameObject.AddComponent<LoadingVCAMute>();
         loadingScreen.AddressableSceneList = SceneList();
         loadingScreen.progressImg = Add<Image>("Progress", loadingScreen.transform);
         loadingScreen.loadingText = Add<TextMeshProUGUI>("Hint", loadingScreen.transform);
@@ -712,6 +741,41 @@ public static class Scenes
         Object3D("InteractableManager").AddComponent<InteractableManager>();
         OnFootAndDriving(game, player, vehicle, truckStatic, world, hud.transform);
         DeveloperAndAtmos(game, cameraObject, hud.transform);
+        PauseMenuButtons(game, hud.transform);
+        EndGameCredits(game, hud.transform);
+    }
+
+    /// <summary>
+    /// The pause menu's Load Game browser (a save browser like the menu's on "Load Game Menu",
+    /// whose chosen save "Popup Load Game" confirms), and its quit buttons: Quit To Menu opens the
+    /// confirm popup, whose confirm quits to the menu, and Quit To Desktop ends the run.
+    /// </summary>
+    private static void PauseMenuButtons(GameManager game, Transform hud)
+    {
+        UILoadingManager loading = SaveBrowser(game.LoadGameMenu, game.PopupLoadGame, Add<RectTransform>("Load Game Buttons Bottom", game.LoadGameMenu.transform).gameObject);
+        game.LoadGameButton.onClick.AddListener(() => game.LoadGameMenu.SetActive(true));
+        Add<Button>("Confirm Load Button", game.PopupLoadGame.transform).onClick.AddListener(loading.ConfirmLoad);
+
+        Add<Button>("Quit To Menu Button", game.PauseMenu.transform).onClick.AddListener(game.OpenConfirmQuitPopup);
+        Add<Button>("Confirm Quit Button", game.PopupConfirmQuit.transform).onClick.AddListener(game.QuitToMenu);
+        Add<Button>("Quit To Desktop Button", game.PauseMenu.transform).onClick.AddListener(game.QuitToDesktop);
+    }
+
+    /// <summary>
+    /// The end-game credits (GameManager.Credits of both campaigns), hidden until the story's end
+    /// shows them: their Back button, shown after 30 s, fades out to the menu. Their start stops
+    /// the diner's radio.
+    /// </summary>
+    private static void EndGameCredits(GameManager game, Transform hud)
+    {
+        CreditsManager credits = Credits("End Game Credits", hud);
+        credits.EndGameVersion = true;
+        credits.BackButton.onClick.AddListener(game.QuitToMenuCredits);
+        game.Credits.SetValue(credits, Campaign.Classic);
+        game.Credits.SetValue(credits, Campaign.SeasonsGreetings);
+        GameObject radio = Object3D("Diner Radio");
+        radio.AddComponent<StudioEventEmitter>().EventReference = RuntimeManager.PathToEventReference("event:/music/diner_radio");
+        radio.AddComponent<DinerRadio>();
     }
 
     /// <summary>
@@ -1277,13 +1341,14 @@ public static class Scenes
     {
         Atmos.DayProfile day = ScriptableObject.CreateInstance<Atmos.DayProfile>();
         day.lightingProfiles = new[] { Lit("Night", 0f, 0.1f, 0f), Lit("Morning", 0.1f, 0.25f, 0.5f), Lit("Noon", 0.3f, 0.5f, 1.5f), Lit("Evening", 0.6f, 0.8f, 0.4f) };
-        Atmos.EnvironmentController environment = atmos.AddComponent<Atmos.EnvironmentController>();
-        environment.dayProfiles = new[] { day };
-        environment.settings = ScriptableObject.CreateInstance<Atmos.AtmosSettings>();
+        // The sun first: the environment blends the lighting onto it as it is enabled.
         GameObject sun = Object3D("Sun", atmos.transform);
         Atmos.DirectionalLightController sunController = sun.AddComponent<Atmos.DirectionalLightController>();
         sunController.Light = sun.AddComponent<Light>();
         sunController.type = Atmos.DirectionalLightController.Type.Sun;
+        Atmos.EnvironmentController environment = atmos.AddComponent<Atmos.EnvironmentController>();
+        environment.dayProfiles = new[] { day };
+        environment.settings = ScriptableObject.CreateInstance<Atmos.AtmosSettings>();
         Object3D("WeatherControllerManager").AddComponent<WeatherControllerManager>();
     }
 

@@ -23,6 +23,26 @@ public class BootTests : GameTest
     }
 
     [Fact]
+    public void TheSplashPlaysTheLogosSlideInStingThenItsDotSting()
+    {
+        SceneManager.LoadScene(Scenes.Boot);
+        StartupScreen startup = Object.FindObjectOfType<StartupScreen>();
+        int slideIn = -1, dot = -1;
+
+        for (int frame = 0; frame < 300; frame++)
+        {
+            Engine.Step();
+            if (slideIn < 0 && Playing(startup.SlideInAudioEventReference))
+                slideIn = frame;
+            if (dot < 0 && Playing(startup.DotAnimateAudioEventReference))
+                dot = frame;
+        }
+
+        Assert.InRange(slideIn, 0, 299);
+        Assert.InRange(dot, slideIn + 1, 299);
+    }
+
+    [Fact]
     public void PlatformIsInitialisedOnceAndASecondPlatformHandlerGoes()
     {
         Assert.True(Scenes.ReachMainMenu());
@@ -67,6 +87,9 @@ public class BootTests : GameTest
         Assert.True(RuntimeManager.HasBankLoaded("Classic"));
         Assert.False(RuntimeManager.HasBankLoaded("Segr"));
     }
+
+    private static bool Playing(EventReference sting) => FMOD.Studio.StudioState.Live.Exists(live =>
+        live.TryGetTarget(out FMOD.Studio.InstanceState state) && !state.destroyed && state.description.id == sting.Guid);
 
     private static void WriteASaveInTheWorld()
     {

@@ -37,6 +37,38 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void TheVCAsAreMutedWhileTheWorldLoadsAndFadeBackToTheSettingsAfter()
+    {
+        PlayerPrefsWrapper.SetFloat("MusicVolume", 0.5f);
+        Assert.True(Scenes.ReachMainMenu());
+
+        Object.FindObjectOfType<MainMenuController>().NewGameButton.onClick.Invoke();
+        Assert.True(Scenes.RunUntil(() => UILoadingStreamer.Instance != null, 300));
+
+        Assert.True(UILoadingStreamer.Instance.IsShowing);
+        Assert.Equal(0f, Volume("vca:/MASTER"));
+        Assert.Equal(0f, Volume("vca:/MUSIC"));
+        Assert.True(Scenes.RunUntil(() => !UILoadingStreamer.Instance.IsShowing, 3000));
+        Engine.Run(70);
+        Assert.Equal(1f, Volume("vca:/MASTER"));
+        Assert.Equal(0.5f, Volume("vca:/MUSIC"));
+    }
+
+    [Fact]
+    public void ASecondNewGameInOneRunLogsNoException()
+    {
+        var exceptions = new List<string>();
+        Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Assert.True(Scenes.LoadWorld());
+        QuitToMenu();
+
+        Object.FindObjectOfType<MainMenuController>().NewGameButton.onClick.Invoke();
+
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && PlayerManager.HasInstance && PlayerManager.Instance.mailGenerated, 3000));
+        Assert.Empty(exceptions);
+    }
+
+    [Fact]
     public void WithoutTheAddOnClassicIsForcedAndTheCampaignButtonHidden()
     {
         PlayerPrefsWrapper.SetInt("SelectedCampaign", (int)Campaign.SeasonsGreetings);
@@ -104,13 +136,7 @@ public class MenuTests : GameTest
     [Fact]
     public void ContinueLoadsTheMostRecentlyWrittenSave()
     {
-        StartOnFootOnDayTwo();
-        GameManager.Instance.SaveGameButton.onClick.Invoke();
-        Engine.Run(3);
-        DataManager.SaveSlot[(int)Campaign.Classic] = 2;
-        GameManager.Instance.SaveGameButton.onClick.Invoke();
-        Engine.Run(3);
-        QuitToMenu();
+        SaveInSlotsOneAndTwoAndQuitToMenu();
 
         Object.FindObjectOfType<MainMenuController>().ContinueGameButton.onClick.Invoke();
         Engine.Step();
@@ -143,6 +169,32 @@ public class MenuTests : GameTest
         menu.PopupConfirmLoadConfirm.onClick.Invoke();
         Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && !GameManager.IsGameLoading, 3000));
         Assert.Equal(menu.LoadingManager.SaveToLoad, DataManager.CurrentLoad.SaveData.Name);
+    }
+
+    [Fact]
+    public void ShowAllSlotsListsASaveCardPerSlotAndPickingOneLoadsASaveOfThatSlot()
+    {
+        SaveInSlotsOneAndTwoAndQuitToMenu();
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        // The menu's background fades in, holding its event system meanwhile.
+        Engine.Run(60);
+        menu.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+        Assert.Single(Cards(menu));
+        Assert.Equal("save slot 2", menu.LoadingManager.SlotIndicatorText.text);
+
+        Click("ShowAllSlotsButton");
+        Engine.Run(3);
+
+        UISaveGameEntry[] slots = Cards(menu);
+        Assert.Equal(new[] { "Slot 2", "Slot 1" }, slots.Select(card => card.LabelTitle.text));
+        slots[1].onClick.Invoke();
+        Engine.Run(3);
+        Assert.Equal("save slot 1", menu.LoadingManager.SlotIndicatorText.text);
+        Assert.Single(Cards(menu)).onClick.Invoke();
+        menu.PopupConfirmLoadConfirm.onClick.Invoke();
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && !GameManager.IsGameLoading, 3000));
+        Assert.Equal(1, DataManager.CurrentLoad.SaveData.SaveSlot);
     }
 
     [Fact]
@@ -236,6 +288,25 @@ public class MenuTests : GameTest
         GameManager.Instance.SaveGameButton.onClick.Invoke();
         Engine.Run(3);
         QuitToMenu();
+    }
+
+    private static void SaveInSlotsOneAndTwoAndQuitToMenu()
+    {
+        StartOnFootOnDayTwo();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        DataManager.SaveSlot[(int)Campaign.Classic] = 2;
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        QuitToMenu();
+    }
+
+    private static UISaveGameEntry[] Cards(MainMenuController menu) => menu.LoadingManager.Parent.GetComponentsInChildren<UISaveGameEntry>();
+
+    private static float Volume(string vca)
+    {
+        RuntimeManager.GetVCA(vca).getVolume(out float volume);
+        return volume;
     }
 
     private static void QuitToMenu()

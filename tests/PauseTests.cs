@@ -68,7 +68,7 @@ public class PauseTests : GameTest
         GameManager game = LoadWorld();
         PressEscape();
 
-        game.QuitToDesktop();
+        Click(game.PauseMenu, "Quit To Desktop Button");
 
         Assert.True(Engine.QuitRequested);
     }
@@ -83,9 +83,9 @@ public class PauseTests : GameTest
         // The pause took the screenshot that the quit's autosave writes at once.
         Assert.True(game.PauseMenu.activeSelf);
 
-        QuitButton(game).onClick.Invoke();
+        Click(game.PauseMenu, "Quit To Menu Button");
         Assert.Equal("Are you sure? Your progress will be saved automatically.", game.ConfirmQuitText.text);
-        ConfirmQuitButton(game).onClick.Invoke();
+        Click(game.PopupConfirmQuit, "Confirm Quit Button");
 
         Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
         Assert.Equal(1f, Time.timeScale);
@@ -99,12 +99,52 @@ public class PauseTests : GameTest
         GameManager game = LoadWorld();
         PressEscape();
 
-        QuitButton(game).onClick.Invoke();
+        Click(game.PauseMenu, "Quit To Menu Button");
         Assert.Equal("Are you sure? Progress won't be saved in conversations.", game.ConfirmQuitText.text);
-        ConfirmQuitButton(game).onClick.Invoke();
+        Click(game.PopupConfirmQuit, "Confirm Quit Button");
 
         Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
         Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DataPath, "lake", "saves")));
+    }
+
+    [Fact]
+    public void TheConventionHotkeysToggleConventionModeAndRestartToTheMenu()
+    {
+        LoadWorld();
+        ConventionModeManager convention = ConventionModeManager.Instance;
+
+        Input.SetKey(KeyCode.LeftControl, true);
+        Input.SetKey(KeyCode.C, true);
+        Press(KeyCode.M);
+        Input.SetKey(KeyCode.C, false);
+        Assert.False(convention.IsConventionMode);
+        Assert.Equal(Scenes.WorldMain, SceneManager.GetActiveScene().name);
+
+        Input.SetKey(KeyCode.LeftShift, true);
+        Press(KeyCode.M);
+
+        Assert.True(Scenes.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.MainMenu, 5));
+    }
+
+    // ---------- B4 loading from the pause menu ----------
+
+    [Fact]
+    public void LoadGameInThePauseMenuListsTheSavesAndLoadsTheChosenOne()
+    {
+        GameManager game = LoadWorkday();
+        PressEscape();
+        Assert.True(game.LoadGameButton.gameObject.activeSelf);
+
+        game.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+
+        UILoadingManager browser = game.LoadGameMenu.GetComponent<UILoadingManager>();
+        Assert.Single(browser.Parent.GetComponentsInChildren<UISaveGameEntry>()).onClick.Invoke();
+        Assert.True(game.PopupLoadGame.activeSelf);
+        string save = browser.SaveToLoad;
+        Click(game.PopupLoadGame, "Confirm Load Button");
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && !GameManager.IsGameLoading && GameManager.Instance != game, 3000));
+        Assert.Equal(save, DataManager.CurrentLoad.SaveData.Name);
     }
 
     // ---------- E3 credits ----------
@@ -144,7 +184,7 @@ public class PauseTests : GameTest
     public void EndGameWithCreditsRollsTheEndGameCreditsWhichReturnToTheMenu()
     {
         GameManager game = LoadWorld();
-        CreditsManager credits = EndGameCredits(game);
+        CreditsManager credits = game.Credits.GetValue();
         Engine.FrameDelta = 0.25f;
 
         Lua.Run("EndGameWithCredits()");
@@ -188,7 +228,7 @@ public class PauseTests : GameTest
     public void CreditsDuringAConversationMoveTheDialogueAsideUntilHidden()
     {
         GameManager game = LoadWorld();
-        CreditsManager credits = EndGameCredits(game);
+        CreditsManager credits = game.Credits.GetValue();
         RectTransform dialogue = DialogueUI(new Vector2(2560f, 1440f));
 
         Lua.Run("ShowCreditsDuringConversation()");
@@ -207,32 +247,6 @@ public class PauseTests : GameTest
 
     // ---------- scene pieces ----------
 
-    /// <summary>
-    /// The world's end-game credits (GameManager.Credits), hidden until shown, and the diner's
-    /// radio that their start stops (the Diner scene is empty here).
-    /// </summary>
-    private static CreditsManager EndGameCredits(GameManager game)
-    {
-        new GameObject("Diner Radio").AddComponent<DinerRadio>();
-        GameObject root = Hidden("Credits", game.pauseMenuCanvas.transform);
-        CreditsManager credits = root.AddComponent<CreditsManager>();
-        credits.EndGameVersion = true;
-        credits.CreditsMusicEmitter = root.AddComponent<FMODUnity.StudioEventEmitter>();
-        credits.CreditsEventReference = new CampaignDependentReference<FMODUnity.EventReference>();
-        credits.EndGameEventReference = new CampaignDependentReference<FMODUnity.EventReference>();
-        credits.CreditsEventReference.SetValue(FMODUnity.RuntimeManager.PathToEventReference("event:/Music/Credits"), Campaign.Classic);
-        credits.EndGameEventReference.SetValue(FMODUnity.RuntimeManager.PathToEventReference("event:/Music/Credits End Game"), Campaign.Classic);
-        credits.LakeLogo = UI<UnityEngine.UI.Image>("LakeLogo", root.transform);
-        credits.LakeLogoFadeCurve = AnimationCurve.Linear(0f, 0f, 3f, 1f);
-        credits.CreditsPanel = UI<RectTransform>("CreditsPanel", root.transform);
-        credits.CreditsPanel.sizeDelta = new Vector2(800f, 5100f);
-        credits.CreditsYPosition = AnimationCurve.Linear(5f, 0f, 265f, 1f);
-        credits.BackButton = UI<UnityEngine.UI.Button>("CreditsBackButton", root.transform);
-        credits.BackButton.onClick.AddListener(game.QuitToMenuCredits);
-        game.Credits.SetValue(credits, Campaign.Classic);
-        return credits;
-    }
-
     /// <summary>The dialogue UI on the world's dialogue canvas, of the given size.</summary>
     private static RectTransform DialogueUI(Vector2 canvasSize)
     {
@@ -244,19 +258,10 @@ public class PauseTests : GameTest
         return ui;
     }
 
-    /// <summary>The pause menu's quit button, which asks for confirmation first.</summary>
-    private static UnityEngine.UI.Button QuitButton(GameManager game)
+    /// <summary>Clicks the named button under a menu of the world.</summary>
+    private static void Click(GameObject menu, string button)
     {
-        UnityEngine.UI.Button button = UI<UnityEngine.UI.Button>("Quit To Menu Button", game.PauseMenu.transform);
-        button.onClick.AddListener(game.OpenConfirmQuitPopup);
-        return button;
-    }
-
-    private static UnityEngine.UI.Button ConfirmQuitButton(GameManager game)
-    {
-        UnityEngine.UI.Button button = UI<UnityEngine.UI.Button>("Confirm Quit Button", game.PopupConfirmQuit.transform);
-        button.onClick.AddListener(game.QuitToMenu);
-        return button;
+        menu.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 
     private static SaveData[] Autosaves() => Metas().Where(data => data.IsAutosave).ToArray();
@@ -303,14 +308,6 @@ public class PauseTests : GameTest
         Assert.True(Scenes.LoadWorld());
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 600));
         return GameManager.Instance;
-    }
-
-    private static GameObject Hidden(string name, Transform parent)
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.SetActive(false);
-        gameObject.transform.SetParent(parent, false);
-        return gameObject;
     }
 
     private static void PressEscape()
