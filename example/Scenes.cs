@@ -741,7 +741,7 @@ public static class Scenes
         Object3D("InteractableManager").AddComponent<InteractableManager>();
         OnFootAndDriving(game, player, vehicle, truckStatic, world, hud.transform);
         DeveloperAndAtmos(game, cameraObject, hud.transform);
-        PauseMenuButtons(game, hud.transform);
+        PauseMenuButtons(game);
         EndGameCredits(game, hud.transform);
     }
 
@@ -750,7 +750,7 @@ public static class Scenes
     /// whose chosen save "Popup Load Game" confirms), and its quit buttons: Quit To Menu opens the
     /// confirm popup, whose confirm quits to the menu, and Quit To Desktop ends the run.
     /// </summary>
-    private static void PauseMenuButtons(GameManager game, Transform hud)
+    private static void PauseMenuButtons(GameManager game)
     {
         UILoadingManager loading = SaveBrowser(game.LoadGameMenu, game.PopupLoadGame, Add<RectTransform>("Load Game Buttons Bottom", game.LoadGameMenu.transform).gameObject);
         game.LoadGameButton.onClick.AddListener(() => game.LoadGameMenu.SetActive(true));
