@@ -1,6 +1,7 @@
 // Stand-in for the Unity player loop: the host drives frames with Engine.Step/Run. Holds the live objects,
 // runs the lifecycle (Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnGUI/OnDisable/OnDestroy) in
-// [DefaultExecutionOrder] then creation order, coroutines, Invoke timers and end-of-frame destroys.
+// [DefaultExecutionOrder] then creation order, coroutines, Invoke timers, the animators' step and
+// end-of-frame destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -62,6 +63,8 @@ namespace UnityEngine
                 foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "Update");
                 RunInvokes();
                 RunCoroutines(Phase.Update);
+                // As in Unity, the animators step (and send their clips' events) after Update.
+                Animator.UpdateAll();
                 // As in Unity, a script enabled during Update starts before its first LateUpdate, that frame.
                 CallStarts();
                 foreach (var b in Sorted()) if (Runnable(b)) CallMessage(b, "LateUpdate");

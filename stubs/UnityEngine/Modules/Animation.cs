@@ -1,5 +1,6 @@
 // Stand-in for Unity's animation module (Animator, Animation, AnimationClip, StateMachineBehaviour, ...):
-// parameters and current states are held and read back; state time runs with game time; no pose is computed.
+// parameters and current states are held and read back; state time runs with game time (or unscaled time);
+// a controller's transitions enter its states, whose clips' events are sent as the frames pass; no pose is computed.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Animations;
@@ -7,6 +8,7 @@ using UnityEngine.Animations;
 namespace UnityEngine
 {
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, UnscaledTime = 2 }
 
     public class AnimationClip : Object
     {
@@ -15,17 +17,25 @@ namespace UnityEngine
         // Set by whoever builds the clip (the host); there are no curves to measure.
         public float length { get; internal set; } = 1f;
         public float frameRate { get; internal set; } = 60f;
+        // Set by the host, in time order.
+        internal AnimationEvent[] events = new AnimationEvent[0];
     }
 
     public class AnimationEvent
     {
         public string stringParameter = string.Empty;
         public float floatParameter;
+        // Set by the host: the message sent to the animator's GameObject when the clip passes this time.
+        internal string functionName;
+        internal float time;
     }
 
     public class RuntimeAnimatorController : Object
     {
+        // Set by the host: a state's clip is the clip of its name; a state is entered when its
+        // trigger is set or its bool changes to the value given.
         internal AnimationClip[] clips = new AnimationClip[0];
+        internal (string parameter, bool value, string state)[] transitions = new (string, bool, string)[0];
         public AnimationClip[] animationClips { get { return (AnimationClip[])clips.Clone(); } }
     }
 
@@ -74,12 +84,14 @@ namespace UnityEngine
             internal string name;      // full path, e.g. "Base Layer.Idle"; empty when known only by hash
             internal int shortHash, fullHash;
             internal float time;       // seconds spent in the state up to 'stamp'
-            internal float stamp;      // Time.time when 'time' was last brought up to date
+            internal float stamp;      // Now when 'time' was last brought up to date
+            internal float sent;       // state time up to which its clip's events have been sent (-Infinity: none yet)
             internal float weight;
         }
 
         public RuntimeAnimatorController runtimeAnimatorController;
         public AnimatorCullingMode cullingMode = AnimatorCullingMode.AlwaysAnimate;
+        public AnimatorUpdateMode updateMode = AnimatorUpdateMode.Normal;
         public bool keepAnimatorStateOnDisable;
         public Quaternion rootRotation = Quaternion.identity;
         // Nothing moves the root here.
@@ -91,6 +103,18 @@ namespace UnityEngine
         private List<Param> parameters = new List<Param>();
         private List<LayerState> layers = new List<LayerState>();
         internal List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        // The enabled animators, which the engine steps each frame after Update.
+        private static readonly List<Animator> enabledAnimators = new List<Animator>();
+
+        private void OnEnable() { enabledAnimators.Add(this); }
+        private void OnDisable() { enabledAnimators.Remove(this); }
+
+        internal static void UpdateAll()
+        {
+            foreach (Animator a in enabledAnimators.ToArray()) if (a.isActiveAndEnabled) a.Update(0f);
+        }
+
+        private float Now { get { return updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time; } }
 
         public static int StringToHash(string name)
         {
@@ -138,39 +162,59 @@ namespace UnityEngine
         public int GetInteger(int id) { int i = Find(id); return i >= 0 ? parameters[i].i : 0; }
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-        public void SetBool(int id, bool value) { Store(id, ParamKind.Bool, 0f, 0, value); }
+        public void SetBool(int id, bool value)
+        {
+            bool changed = GetBool(id) != value;
+            Store(id, ParamKind.Bool, 0f, 0, value);
+            if (changed) Transit(id, value);
+        }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public bool GetBool(int id) { int i = Find(id); return i >= 0 && parameters[i].b; }
 
-        // A trigger stays set until reset (no transition consumes it here).
+        // A trigger stays set until reset or used by a transition of the controller.
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { Store(id, ParamKind.Trigger, 0f, 0, true); }
+        public void SetTrigger(int id) { Store(id, ParamKind.Trigger, 0f, 0, !Transit(id, true)); }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { Store(id, ParamKind.Trigger, 0f, 0, false); }
+
+        // Enters, from the start, the first layer's state that the controller's transition on this value leads to.
+        private bool Transit(int id, bool value)
+        {
+            if (runtimeAnimatorController == null) return false;
+            foreach (var t in runtimeAnimatorController.transitions)
+                if (StringToHash(t.parameter) == id && t.value == value) { Play(t.state, 0, 0f); return true; }
+            return false;
+        }
 
         // ---- states ----
         private LayerState Layer(int layer)
         {
-            while (layers.Count <= layer) layers.Add(new LayerState { name = string.Empty, stamp = Time.time });
+            while (layers.Count <= layer) layers.Add(new LayerState { name = string.Empty, stamp = Now });
             return layers[layer];
         }
 
         private LayerState Advance(LayerState s, float extra)
         {
-            float now = Time.time;
+            float now = Now;
             if (isActiveAndEnabled && !playbackStopped) s.time += (now - s.stamp) * playSpeed;
             s.time += extra * playSpeed;
             s.stamp = now;
             return s;
         }
 
-        private float StateLength(LayerState s)
+        private AnimationClip Clip(LayerState s)
         {
             string shortName = s.name.Substring(s.name.LastIndexOf('.') + 1);
             if (runtimeAnimatorController != null)
                 foreach (AnimationClip c in runtimeAnimatorController.clips)
-                    if (c != null && c.name == shortName) return c.length;
-            return 1f;
+                    if (c != null && c.name == shortName) return c;
+            return null;
+        }
+
+        private float StateLength(LayerState s)
+        {
+            AnimationClip c = Clip(s);
+            return c != null ? c.length : 1f;
         }
 
         private AnimatorStateInfo Info(LayerState s)
@@ -221,8 +265,9 @@ namespace UnityEngine
         private void Enter(int layer, string fullName, int shortHash, int fullHash, float normalizedTime)
         {
             LayerState old = Advance(Layer(layer), 0f);
-            var s = new LayerState { name = fullName, shortHash = shortHash, fullHash = fullHash, stamp = Time.time, weight = old.weight };
+            var s = new LayerState { name = fullName, shortHash = shortHash, fullHash = fullHash, stamp = Now, weight = old.weight };
             s.time = float.IsNegativeInfinity(normalizedTime) ? (old.fullHash == fullHash ? old.time : 0f) : normalizedTime * StateLength(s);
+            s.sent = float.IsNegativeInfinity(normalizedTime) && old.fullHash == fullHash ? old.sent : s.time > 0f ? s.time : float.NegativeInfinity;
             playbackStopped = false;
             layers[layer] = s;
             if (old.fullHash == fullHash) return;
@@ -244,18 +289,37 @@ namespace UnityEngine
             playbackStopped = true;
         }
 
-        // Steps the animator by deltaTime on top of game time and runs the behaviours' OnStateUpdate.
+        // Steps the animator by deltaTime on top of game time, sends the events of the state's clip
+        // whose time has been passed, and runs the behaviours' OnStateUpdate.
         public void Update(float deltaTime)
         {
             for (int l = 0; l < layers.Count; l++)
             {
                 layers[l] = Advance(layers[l], deltaTime);
                 if (layers[l].fullHash == 0) continue;
+                SendEvents(l);
                 foreach (StateMachineBehaviour b in behaviours.ToArray())
                 {
                     b.OnStateUpdate(this, Info(layers[l]), l);
                     b.OnStateUpdate(this, Info(layers[l]), l, default(AnimatorControllerPlayable));
                 }
+            }
+        }
+
+        // Sends to this GameObject each event of the layer's clip after the time last sent, up to and at
+        // the state's time; an event that enters another state ends the sending of this clip's events.
+        private void SendEvents(int layer)
+        {
+            LayerState s = layers[layer];
+            AnimationClip clip = Clip(s);
+            if (clip == null) return;
+            float from = s.sent;
+            s.sent = s.time;
+            layers[layer] = s;
+            foreach (AnimationEvent e in clip.events)
+            {
+                if (layers[layer].fullHash != s.fullHash || layers[layer].sent != s.sent) return;
+                if (e.time > from && e.time <= s.time) gameObject.SendMessage(e.functionName);
             }
         }
     }
