@@ -375,6 +375,7 @@ public static class Scenes
         player.AddComponent<NavMeshObstacle>();
         GameObject model = Child(player.transform, "Model");
         Animator animator = model.AddComponent<Animator>();
+        animator.runtimeAnimatorController = PlayerClips();
         PlayerMovementController movement = player.AddComponent<PlayerMovementController>();
         movement.PlayerModel = model.transform;
         movement.PlayerAnimator = animator;
@@ -395,6 +396,40 @@ public static class Scenes
         // The photo camera's point of view, at eye height.
         Child(model.transform, "Photo Camera POV").AddComponent<PhotoCameraPlayerPOV>().transform.localPosition = new Vector3(0f, 1.6f, 0f);
         return player;
+    }
+
+    /// <summary>
+    /// The player's animator controller, with the clips whose events the player's scripts wait
+    /// for: pulling the cargo door up (the door opens, then the carousel takes input) and down (it
+    /// closes), and ringing or knocking at a door (the resident answers at the end).
+    /// </summary>
+    private static RuntimeAnimatorController PlayerClips()
+    {
+        return Controller(
+            ("PullUp", true, Clip("PullUp", 1.2f, ("AnimateCargoOpen", 0.5f), ("AnimateCargoOpenDone", 1.2f))),
+            ("PullDown", true, Clip("PullDown", 1f, ("AnimateCargoClose", 1f))),
+            ("RingDoorbell", true, Clip("RingDoorbell", 1.5f, ("AnimateRingDoorbellDone", 1.5f))),
+            ("KnockOnDoor", true, Clip("KnockOnDoor", 1.5f, ("AnimateRingDoorbellDone", 1.5f))));
+    }
+
+    /// <summary>
+    /// An animator controller whose states each play the clip of their name, entered when their
+    /// trigger is set or their bool changes to the value given.
+    /// </summary>
+    private static RuntimeAnimatorController Controller(params (string parameter, bool value, AnimationClip clip)[] states)
+    {
+        RuntimeAnimatorController controller = new RuntimeAnimatorController();
+        controller.clips = System.Array.ConvertAll(states, state => state.clip);
+        controller.transitions = System.Array.ConvertAll(states, state => (state.parameter, state.value, state.clip.name));
+        return controller;
+    }
+
+    /// <summary>A clip of the given length whose events send their messages at their times.</summary>
+    private static AnimationClip Clip(string name, float length, params (string function, float time)[] events)
+    {
+        AnimationClip clip = new AnimationClip { name = name, length = length };
+        clip.events = System.Array.ConvertAll(events, e => new AnimationEvent { functionName = e.function, time = e.time });
+        return clip;
     }
 
     private static Sprite NamedSprite(string name)
@@ -789,6 +824,11 @@ public static class Scenes
         // The map: its animator plays the show and hide clips, whose events AnimationEvents receives.
         MapBehaviour map = Add<Animator>("Map", hud).gameObject.AddComponent<MapBehaviour>();
         map.MapAnimator = map.GetComponent<Animator>();
+        // Its clips play on while the open map pauses the game.
+        map.MapAnimator.updateMode = AnimatorUpdateMode.UnscaledTime;
+        map.MapAnimator.runtimeAnimatorController = Controller(
+            ("Open", true, Clip("Show", 0.5f, ("OnStartMapShow", 0f), ("OnMapShown", 0.5f))),
+            ("Open", false, Clip("Hide", 0.5f, ("OnStartHidding", 0f), ("OnMapHidden", 0.5f))));
         map.LoadingObject = Add<RectTransform>("Loading", map.transform).gameObject;
         map.MapController = Add<MapController>("MapController", map.transform);
         map.MapController.Cursor = Add<Image>("Cursor", map.MapController.transform);
