@@ -214,17 +214,20 @@ public class MailTests : GameTest
     }
 
     /// <summary>
-    /// Interact at the cargo door: the player steps to its spot and pulls the door up. The pull-up
-    /// clip's events (which the Animator stand-in does not raise) are called as the clip would.
+    /// Interact at the cargo door: the player steps to its spot and pulls the door up; the pull-up
+    /// clip opens the door and at its end lets the player interact again.
     /// </summary>
     private static void OpenCargoDoor(PlayerManager player)
     {
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => CargoDoorHandler.InventoryOpen, 60));
-        PlayerAnimationController clip = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
-        clip.AnimateCargoOpen();
-        clip.AnimateCargoOpenDone();
-        Engine.Run(5);
+        Assert.True(Scenes.RunUntil(() => !player.IsCooldownActive, 120));
+    }
+
+    /// <summary>Runs frames until the pull-down clip has closed the cargo door.</summary>
+    private static void WaitForCargoDoorToClose()
+    {
+        Assert.True(Scenes.RunUntil(() => !Object.FindObjectOfType<CargoDoor>().IsOpen, 120));
     }
 
     [Fact]
@@ -242,10 +245,7 @@ public class MailTests : GameTest
         Assert.Empty(player.DeliveryData.MailInTruck);
         Assert.False(inventory.IsShowingUI());
         Assert.False(CargoDoorHandler.InventoryOpen);
-        // The pull-down clip's event closes the door.
-        player.PlayerController.GetComponentInChildren<PlayerAnimationController>().AnimateCargoClose();
-        Engine.Run(30);
-        Assert.False(Object.FindObjectOfType<CargoDoor>().IsOpen);
+        WaitForCargoDoorToClose();
 
         OpenCargoDoor(player);
         Assert.False(player.IsHoldingPackage);
@@ -264,9 +264,8 @@ public class MailTests : GameTest
         Assert.Single(player.DeliveryData.MailInTruck);
         Assert.False(player.IsHoldingPackage);
 
-        player.PlayerController.GetComponentInChildren<PlayerAnimationController>().AnimateCargoClose();
+        WaitForCargoDoorToClose();
         Lua.Run("DeliverAllMail()");
-        Engine.Run(30);
         OpenCargoDoor(player);
         Assert.Equal("Empty", inventory.Text.text);
         Press(KeyCode.E);
@@ -355,15 +354,12 @@ public class MailTests : GameTest
         PlayerManager player = StartAtBethsStreet();
         OpenCargoDoor(player);
         Press(KeyCode.E);
-        PlayerAnimationController clip = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
-        clip.AnimateCargoClose();
+        WaitForCargoDoorToClose();
         InteractableDoorbell bell = WalkToBethsDoor(player);
         Assert.Equal(DoorBellAction.Ring, bell.currentActionState);
 
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => player.ActiveDoorbell == bell, 60));
-        // The ring clip's closing event.
-        clip.AnimateRingDoorbellDone();
         Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
         Assert.Same(bell.GetComponent<QuestDoor>().ConversationHandlerNPC, ConversationManager.Instance.ActiveConversation);
         // Beth's line's sequence sends DeliverMailConversation("201.<Heron Circle>") to her, which hands the parcel over.

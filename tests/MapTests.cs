@@ -13,7 +13,10 @@ public class MapTests : GameTest
         base.Dispose();
     }
 
-    /// <summary>K1: the Toggle Map key (M) opens the map over the frozen player and closes it again.</summary>
+    /// <summary>
+    /// K1: the Toggle Map key (M) opens the map over the frozen player: its show clip opens it and
+    /// pauses the game; the key closes it again and the hide clip hides it.
+    /// </summary>
     [Fact]
     public void ToggleMapKeyOpensTheMapAndFreezesThePlayerThenClosesIt()
     {
@@ -25,34 +28,55 @@ public class MapTests : GameTest
         Assert.True(GameManager.IsMenuOpen);
         Assert.False(PlayerMovementController.AllowInput);
         Assert.True(map.MapController.Cursor.gameObject.activeSelf);
+        Assert.True(Scenes.RunUntil(() => MapBehaviour.IsOpen && !MapBehaviour.IsTransistioning, 60));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(map.MapController.CanvasGroup.gameObject.activeSelf);
 
         Press(KeyCode.M);
         Assert.False(map.IsOpening);
         Assert.False(map.MapAnimator.GetBool("Open"));
         Assert.False(GameManager.IsMenuOpen);
         Assert.True(PlayerMovementController.AllowInput);
+        Assert.True(Scenes.RunUntil(() => !MapBehaviour.IsOpen, 60));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(map.MapController.CanvasGroup.gameObject.activeSelf);
     }
 
     /// <summary>
-    /// The Close Map key (Escape) acts only on an open map whose show animation has ended. The
-    /// map's show clip raises its events on the map object (AnimationEvents), sent here as the
-    /// clip would: no animator controller is built in this world.
+    /// The Close Map key (Escape) acts only on an open map whose show animation has ended; the
+    /// map's show clip raises its events on the map object (AnimationEvents).
     /// </summary>
     [Fact]
     public void CloseMapKeyClosesTheMapOnlyAfterItsShowAnimationHasEnded()
     {
         MapBehaviour map = StartOnFoot();
         Press(KeyCode.M);
-        map.SendMessage("OnStartMapShow");
         Assert.True(MapBehaviour.IsOpen);
 
         Press(KeyCode.Escape);
         Assert.True(map.IsOpening);
 
-        map.SendMessage("OnMapShown");
+        Assert.True(Scenes.RunUntil(() => !MapBehaviour.IsTransistioning, 60));
         Press(KeyCode.Escape);
         Assert.False(map.IsOpening);
         Assert.True(PlayerMovementController.AllowInput);
+    }
+
+    /// <summary>H5: on the open map the Toggle Delivery List key (Tab) hides the delivery list that opened with it and shows it again.</summary>
+    [Fact]
+    public void TabOnTheOpenMapTogglesTheDeliveryList()
+    {
+        OpenMap(StartOnFoot());
+        PlayerManager players = PlayerManager.Instance;
+        Assert.True(players.showingDeliveryList);
+
+        Press(KeyCode.Tab);
+        Assert.False(players.showingDeliveryList);
+        Assert.False(players.GetComponent<Animator>().GetBool("Open"));
+
+        Press(KeyCode.Tab);
+        Assert.True(players.showingDeliveryList);
+        Assert.True(players.GetComponent<Animator>().GetBool("Open"));
     }
 
     /// <summary>K1: on the open map the zoom key (=) scales the map up a level, the arrow keys pan it, and the cursor follows the mouse.</summary>
@@ -196,8 +220,7 @@ public class MapTests : GameTest
 
         DialogueLua.SetVariable("GabeSerrano.Meeting4Done", true);
         // The refused press closed the map as any press on a travel icon does; it is opened again.
-        map.SendMessage("OnStartHidding");
-        map.SendMessage("OnMapHidden");
+        Assert.True(Scenes.RunUntil(() => !MapBehaviour.IsOpen, 60));
         OpenMap(map);
         PointAt(diner.transform);
         Press(KeyCode.E);
@@ -262,10 +285,7 @@ public class MapTests : GameTest
         Engine.Run(3);
         Press(KeyCode.X);
         Press(KeyCode.M);
-        // The hide clip's events, sent as the clip would.
-        map.SendMessage("OnStartHidding");
-        map.SendMessage("OnMapHidden");
-        Engine.Run(2);
+        Assert.True(Scenes.RunUntil(() => !MapBehaviour.IsOpen, 60));
 
         MinimapWaypoint minimap = MinimapWaypoint.Instance;
         SpriteRenderer icon = minimap.minimapWaypoint;
@@ -322,13 +342,11 @@ public class MapTests : GameTest
         return MapBehaviour.Instance;
     }
 
-    /// <summary>Opens the map with its key and sends the show clip's events, as the clip would (no animator controller is built here).</summary>
+    /// <summary>Opens the map with its key and runs frames until its show clip has ended.</summary>
     private static MapController OpenMap(MapBehaviour map)
     {
         Press(KeyCode.M);
-        map.SendMessage("OnStartMapShow");
-        map.SendMessage("OnMapShown");
-        Engine.Step();
+        Assert.True(Scenes.RunUntil(() => MapBehaviour.IsOpen && !MapBehaviour.IsTransistioning, 60));
         return map.MapController;
     }
 
@@ -347,14 +365,14 @@ public class MapTests : GameTest
         Engine.Run(5);
     }
 
-    /// <summary>Puts the player at the parked truck's door and gets in with the Enter Vehicle key (E).</summary>
+    /// <summary>Puts the player at the parked truck's door, gets in with the Enter Vehicle key (E) and waits until the screen has faded back in.</summary>
     private static void DriveOff()
     {
         PlayerManager players = PlayerManager.Instance;
         players.PlayerController.transform.position = players.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
         Engine.Run(5);
         Press(KeyCode.E);
-        Assert.True(Scenes.RunUntil(() => players.IsInVehicle && !CameraManager.Instance.IsFadeActive, 900));
+        Assert.True(Scenes.RunUntil(() => players.IsInVehicle && !CameraManager.Instance.IsFadeActive && CameraManager.Instance.CameraFade.alpha == 0f, 900));
     }
 
     private static int ClockMinutes()

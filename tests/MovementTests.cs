@@ -401,13 +401,11 @@ public class MovementTests : GameTest
         Assert.True(Scenes.RunUntil(() => Players.IsInVehicle && !Cameras.IsFadeActive && Cameras.CameraFade.alpha == 0f, 900));
     }
 
-    /// <summary>Opens the map with its key and sends the show clip's events, as the clip would.</summary>
+    /// <summary>Opens the map with its key and runs frames until its show clip has ended.</summary>
     private static void OpenMap()
     {
         Press(KeyCode.M);
-        MapBehaviour.Instance.SendMessage("OnStartMapShow");
-        MapBehaviour.Instance.SendMessage("OnMapShown");
-        Engine.Step();
+        Assert.True(Scenes.RunUntil(() => MapBehaviour.IsOpen && !MapBehaviour.IsTransistioning, 60));
     }
 
     /// <summary>Moves the mouse, and with it the map cursor, onto the map icon of a world point.</summary>
