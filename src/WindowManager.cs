@@ -1,9 +1,11 @@
 using System.Linq;
 using Lanmevia;
+using PlayerPrefsWrapping;
 using UnityEngine;
 
 /// <summary>
-/// The display modes that the settings offer: resolutions, refresh rates and frame-rate limits.
+/// The display modes that the settings offer: resolutions, refresh rates and frame-rate limits,
+/// and applying the chosen ones.
 /// </summary>
 public class WindowManager : Singleton<WindowManager>
 {
@@ -40,5 +42,30 @@ public class WindowManager : Singleton<WindowManager>
     public string GetRefreshRateString(int refreshRate)
     {
         return refreshRate + " Hz";
+    }
+
+    private void OnEnable()
+    {
+        SetPlayerPrefs.OnSettingsChanged += ApplySettings;
+        ApplySettings(string.Empty);
+    }
+
+    private void OnDisable()
+    {
+        SetPlayerPrefs.OnSettingsChanged -= ApplySettings;
+    }
+
+    /// <summary>
+    /// Applies the stored resolution (an index into SortedResolutions), window mode, refresh rate
+    /// and frame-rate limit (an index into FpsOptions) at start and when one of them changes; a
+    /// setting not stored yet keeps the screen's current one.
+    /// </summary>
+    private void ApplySettings(string key)
+    {
+        if (key != string.Empty && key != SettingKeys.ResolutionKey && key != SettingKeys.WindowModeKey && key != SettingKeys.RefreshRate && key != SettingKeys.TargetFps)
+            return;
+        Resolution resolution = PlayerPrefsWrapper.HasKey(SettingKeys.ResolutionKey) ? SortedResolutions[PlayerPrefsWrapper.GetInt(SettingKeys.ResolutionKey)] : Screen.currentResolution;
+        Screen.SetResolution(resolution.width, resolution.height, (FullScreenMode)PlayerPrefsWrapper.GetInt(SettingKeys.WindowModeKey, (int)Screen.fullScreenMode), PlayerPrefsWrapper.GetInt(SettingKeys.RefreshRate, Screen.currentResolution.refreshRate));
+        Application.targetFrameRate = FpsOptions[PlayerPrefsWrapper.GetInt(SettingKeys.TargetFps, 0)];
     }
 }

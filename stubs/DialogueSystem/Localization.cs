@@ -12,7 +12,21 @@ namespace PixelCrushers.DialogueSystem
     /// <summary>The current language code; empty means the default language.</summary>
     public static class Localization
     {
-        public static string language { get; set; } = string.Empty;
+        private static string current = string.Empty;
+
+        /// <summary>Setting another language refreshes the enabled localized UI texts.</summary>
+        public static string language
+        {
+            get => current;
+            set
+            {
+                if (current == value) return;
+                current = value;
+                LanguageChanged?.Invoke();
+            }
+        }
+
+        internal static event Action LanguageChanged;
         public static string Language { get => language; set => language = value; }
         public static bool isDefaultLanguage => string.IsNullOrEmpty(language);
         public static bool IsDefaultLanguage => isDefaultLanguage;
@@ -80,7 +94,10 @@ namespace PixelCrushers
         internal TextTable table => textTable ?? (textTable = TextTable.LoadFromFile(DialogueSystem.DialogueDatabase.DataFilePath));
     }
 
-    /// <summary>Sets its object's Text/TMP text to the localized text of fieldName (the text itself when fieldName is blank).</summary>
+    /// <summary>
+    /// Sets its object's Text/TMP text to the localized text of fieldName (the text itself when fieldName is blank), when
+    /// enabled and again whenever the language changes.
+    /// </summary>
     public class LocalizeUI : MonoBehaviour
     {
         /// <summary>Project-added: raised (by the game) when the language changes.</summary>
@@ -89,7 +106,13 @@ namespace PixelCrushers
         public string fieldName = string.Empty;
         public UnityEvent OnUpdateText = new UnityEvent();
 
-        protected virtual void OnEnable() => UpdateText();
+        protected virtual void OnEnable()
+        {
+            DialogueSystem.Localization.LanguageChanged += UpdateText;
+            UpdateText();
+        }
+
+        protected virtual void OnDisable() => DialogueSystem.Localization.LanguageChanged -= UpdateText;
 
         public string GetLocalizedText(string fieldName)
         {

@@ -29,7 +29,8 @@ namespace UnityEngine
         public static float dpi { get { return 96f; } }
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        static int refreshRate = 60;
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = refreshRate }; } }
         public static Resolution[] resolutions { get { return (Resolution[])modes.Clone(); } }
 
         public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
@@ -37,7 +38,7 @@ namespace UnityEngine
         {
             Screen.width = width; Screen.height = height; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed;
         }
-        public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate) { SetResolution(width, height, mode); }
+        public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate) { SetResolution(width, height, mode); refreshRate = preferredRefreshRate; }
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
