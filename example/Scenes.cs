@@ -37,6 +37,7 @@ public static class Scenes
         Engine.SceneBuilders[AudioScene] = BuildAudioScene;
         Engine.SceneBuilders[AIScene] = BuildAIScene;
         Engine.SceneBuilders["CityApartment"] = BuildCityApartment;
+        Engine.SceneBuilders["Terrain"] = BuildTerrain;
         foreach (string scene in AdditiveScenes)
             if (!Engine.SceneBuilders.ContainsKey(scene))
                 Engine.SceneBuilders[scene] = () => { };
@@ -56,6 +57,7 @@ public static class Scenes
         Add<PlatformHandler>("PlatformHandler");
 
         Add<AddressablePreloader>("AddressablePreloader").assetsToPreload = new List<AssetReference>();
+        Add<DetectSystemLanguage>("DetectSystemLanguage");
 
         Canvas canvas = Add<Canvas>("StartupCanvas");
         StartupScreen startup = canvas.gameObject.AddComponent<StartupScreen>();
@@ -101,8 +103,17 @@ public static class Scenes
         banks.BanksSegr = new List<AssetReference> { new AssetReference("Segr") };
         banks.LoadEvent = LoaderGameEvent.ObjectStart;
         banks.UnloadEvent = LoaderGameEvent.ObjectDestroy;
+        // The graphics and window settings sit on it too; quitting to the menu hands them back
+        // with it (GraphicsManager.OnQuitToMenu).
+        GraphicsSettings(loading.gameObject);
 
+        // The input manager stays across loads (the world's GameManager takes it over); the
+        // settings' controls tab rebinds its actions.
+        InputManagerOn(new GameObject("InputManager"));
         Add<InputTypeBroadcaster>("InputTypeBroadcaster");
+        Object3D("Controller Image Library").AddComponent<ControllerImageLibrary>();
+        LocalizedFonts();
+        Add<InvalidOptionsResetter>("InvalidOptionsResetter");
 
         Add<EventSystem>("EventSystem");
         Canvas canvas = Add<Canvas>("MenuCanvas");
@@ -140,7 +151,8 @@ public static class Scenes
         menu.SegrWelcomePopup = Hidden("SegrWelcomePopup", canvas.transform);
         SetField(menu, "classicLogo", Add<Image>("ClassicLogo", canvas.transform).gameObject);
         SetField(menu, "segrLogo", Add<Image>("SegrLogo", canvas.transform).gameObject);
-        SetField(menu, "slidersToReset", new OptionSlider[0]);
+        Settings(canvas.transform, menu.Menu, "SettingsButton", out OptionSlider[] volumes);
+        SetField(menu, "slidersToReset", volumes);
         menu.CampaignButtonTextLocalizer = menu.CampaignButtonText.gameObject.AddComponent<LocalizeTextMeshPro>();
         menu.FakeLoadingScreen = Hidden("FakeLoadingScreen", canvas.transform);
         GameObject menuMusic = Add<StudioEventEmitter>("MainMenuMusic").gameObject;
@@ -279,7 +291,294 @@ public static class Scenes
         return prefab;
     }
 
-    // ---------------------------------------------------------------- the world
+    // ---------------------------------------------------------------- the settings menu
+
+    /// <summary>The languages the settings offer, each with its font settings.</summary>
+    public static readonly string[] Languages = { "en", "fr", "de" };
+
+    /// <summary>
+    /// The settings menu, hidden until the Settings button that it puts in the menu opens it in
+    /// the menu's place; its exit button (and Back) shows the menu again. Its tabs (general,
+    /// graphics, audio, controls) open one at a time from the tab buttons; the language popup
+    /// opens from the general tab, and the music licence popup closes with its own button. The
+    /// audio tab's volume sliders are given back.
+    /// </summary>
+    private static GameObject Settings(Transform parent, GameObject menu, string buttonName, out OptionSlider[] volumes)
+    {
+        GameObject root = Hidden("Settings Menu", parent);
+        SettingsMenu settings = root.AddComponent<SettingsMenu>();
+        TabMenuController tabs = root.AddComponent<TabMenuController>();
+        SetField(settings, "tabMenuController", tabs);
+        Add<Button>(buttonName, menu.transform).onClick.AddListener(() => { menu.SetActive(false); root.SetActive(true); });
+        Button exit = Add<Button>("Exit Button", root.transform);
+        exit.onClick.AddListener(() => { root.SetActive(false); menu.SetActive(true); });
+        SetField(settings, "exitButton", exit);
+        GameObject languages = LanguagePopup(root.transform, out Button exitLanguages);
+        SetField(settings, "pickLanguagePopup", languages);
+        SetField(settings, "exitLanguageSelectionButton", exitLanguages);
+        SetField(settings, "musicLicencePopup", Popup("Music Licence Popup", root.transform, out Button exitLicence));
+        SetField(settings, "exitMusicLicenceButton", exitLicence);
+
+        tabs.tabs = new[] { GeneralTab(root.transform, languages), GraphicsTab(root.transform), AudioTab(root.transform, out volumes), ControlsTab(root.transform) };
+        Transform tabButtons = Add<RectTransform>("Tab Buttons", root.transform);
+        foreach (GameObject tab in tabs.tabs)
+            Add<Button>(tab.name + " Button", tabButtons).onClick.AddListener(() => { foreach (GameObject other in tabs.tabs) other.SetActive(other == tab); });
+        return root;
+    }
+
+    /// <summary>
+    /// The general tab: camera inversion, sensitivity (the slider maps through OptionSlider's
+    /// curve) and follow camera, the minimap and its rotation, the time display, subtitles, and
+    /// the dialogue's skip and continue buttons; and the button that opens the language popup.
+    /// </summary>
+    private static GameObject GeneralTab(Transform settings, GameObject languages)
+    {
+        Transform tab = Hidden("General", settings).transform;
+        SettingToggle("Invert X", SettingKeys.InvertXAxis, 0, tab);
+        SettingToggle("Invert Y", SettingKeys.InvertYAxis, 0, tab);
+        SettingSlider("Sensitivity", SettingKeys.CameraSensitivityMouse, tab).useCurve = true;
+        SettingToggle("Follow Camera", SettingKeys.CameraFollowPreferenceKey, 0, tab);
+        SettingToggle("Minimap", SettingKeys.ShowMinimap, 1, tab);
+        SettingToggle("Map Rotation", SettingKeys.RotateMinimap, 0, tab);
+        SettingSelector("Time Display", "TimeDisplay", tab, new StandardOptionSelectorOption("off", 0), new StandardOptionSelectorOption("on", 1));
+        SettingToggle("Subtitles", SettingKeys.SubtitleKey, 1, tab);
+        SettingToggle("Skip", SettingKeys.SkipDialogueButton, 0, tab);
+        SettingToggle("Continue", SettingKeys.ContinueButton, 0, tab);
+        Add<Button>("Language Button", tab).onClick.AddListener(() => languages.SetActive(true));
+        return tab.gameObject;
+    }
+
+    /// <summary>
+    /// The graphics tab: the quality preset (low to ultra, or custom, which takes the single
+    /// options), single options, and the display's resolution, window mode, refresh rate and
+    /// frame-rate limit; the lists fill from the window manager and the quality steps.
+    /// </summary>
+    private static GameObject GraphicsTab(Transform settings)
+    {
+        Transform tab = Hidden("Graphics", settings).transform;
+        SettingSelector("Preset", SettingKeys.GraphicsPresetKey, tab, new StandardOptionSelectorOption("low", 0), new StandardOptionSelectorOption("medium", 1),
+            new StandardOptionSelectorOption("high", 2), new StandardOptionSelectorOption("ultra", 3), new StandardOptionSelectorOption("custom", 4));
+        SettingToggle("Bloom", SettingKeys.BloomKey, 1, tab);
+        FilledSelector("Terrain Quality", SettingKeys.TerrainQualityKey, FillDropdownMenu.FillTypes.Quality4Steps, tab);
+        FilledSelector("Shader Quality", SettingKeys.ShaderQualityKey, FillDropdownMenu.FillTypes.ShaderQuality, tab);
+        FilledSelector("Resolution", SettingKeys.ResolutionKey, FillDropdownMenu.FillTypes.Resolutions, tab);
+        SettingSelector("Window Mode", SettingKeys.WindowModeKey, tab, new StandardOptionSelectorOption("fullscreen", (int)FullScreenMode.ExclusiveFullScreen),
+            new StandardOptionSelectorOption("borderless", (int)FullScreenMode.FullScreenWindow), new StandardOptionSelectorOption("windowed", (int)FullScreenMode.Windowed));
+        FilledSelector("Refresh Rate", SettingKeys.RefreshRate, FillDropdownMenu.FillTypes.RefreshRates, tab);
+        FilledSelector("Fps", SettingKeys.TargetFps, FillDropdownMenu.FillTypes.Fps, tab);
+        return tab.gameObject;
+    }
+
+    /// <summary>The audio tab: a volume slider for each VCA, with the listener that sets it.</summary>
+    private static GameObject AudioTab(Transform settings, out OptionSlider[] volumes)
+    {
+        Transform tab = Hidden("Audio", settings).transform;
+        volumes = new[]
+        {
+            VolumeSlider("Master", SettingKeys.MasterVolumeKey, AudioSettingsListener.VCAPath.Master, tab),
+            VolumeSlider("Sound Effects", SettingKeys.SoundEffectsVolumeKey, AudioSettingsListener.VCAPath.SFX, tab),
+            VolumeSlider("Music", SettingKeys.MusicVolumeKey, AudioSettingsListener.VCAPath.Music, tab),
+            VolumeSlider("Dialogue", SettingKeys.DialogueVolumeKey, AudioSettingsListener.VCAPath.VO, tab)
+        };
+        return tab.gameObject;
+    }
+
+    private static OptionSlider VolumeSlider(string name, string key, AudioSettingsListener.VCAPath vca, Transform tab)
+    {
+        OptionSlider volume = SettingSlider(name, key, tab);
+        volume.slider.value = 1f;
+        AudioSettingsListener listener = volume.gameObject.AddComponent<AudioSettingsListener>();
+        listener.VCA = vca;
+        listener.Key = key;
+        return volume;
+    }
+
+    /// <summary>
+    /// The controls tab: its button opens the rebind window on its panel; the window builds a
+    /// row (label, two slots) for each of the input manager's actions from its prefabs, and holds
+    /// the rebind popup (hold to cancel, clear or reset), the confirm popups (unsaved changes,
+    /// conflicts, missing bindings), Back and Reset to default.
+    /// </summary>
+    private static GameObject ControlsTab(Transform settings)
+    {
+        Transform tab = Hidden("Controls", settings).transform;
+        Transform panel = Hidden("Rebind Panel", settings).transform;
+        ControlsRebindWindow window = Hidden("Controls Rebind Window", panel).AddComponent<ControlsRebindWindow>();
+        Add<Button>("Rebind Button", tab).onClick.AddListener(() => { panel.gameObject.SetActive(true); window.gameObject.SetActive(true); });
+        window.prefabControlBlock = Engine.NewPrefab("ControlBlock");
+        window.prefabControlBlock.AddComponent<RectTransform>();
+        window.prefabTitle = Engine.NewPrefab("ControlTitle");
+        window.prefabTitle.AddComponent<TextMeshProUGUI>();
+        window.prefabTitle.AddComponent<LocalizeTextMeshPro>();
+        window.prefabControlButton = ControlButtonPrefab();
+        window.ColorConflict = Color.red;
+        window.ContainerControls = Add<RectTransform>("Controls", window.transform);
+        window.ScrollRect = Add<ScrollRect>("ScrollView", window.transform);
+        window.PopupRebind = Hidden("PopupRebind", window.transform).transform;
+        window.PopupRebindText = Add<TextMeshProUGUI>("PopupRebindText", window.PopupRebind);
+        window.PopupRebindRejectedText = Add<TextMeshProUGUI>("PopupRebindRejectedText", window.PopupRebind);
+        window.CancelImagePopupRebind = Add<Image>("Cancel", Add<RectTransform>("CancelHold", window.PopupRebind));
+        window.ClearImagePopupRebind = Add<Image>("Clear", Add<RectTransform>("ClearHold", window.PopupRebind));
+        window.ResetImagePopupRebind = Add<Image>("Reset", Add<RectTransform>("ResetHold", window.PopupRebind));
+        window.ImageInputToRebind = Add<Image>("InputImage", window.PopupRebind);
+        window.TextInputToRebind = Add<TextMeshProUGUI>("InputText", window.PopupRebind);
+        window.ButtonsBottom = Add<RectTransform>("ButtonsBottom", window.transform);
+        window.EnableOnClose = new GameObject[0];
+        Add<Button>("Back", window.ButtonsBottom).onClick.AddListener(window.CloseMenu);
+        Add<Button>("ResetToDefault", window.ButtonsBottom).onClick.AddListener(window.ResetBindingsToDefault);
+        window.PopupConfirmSave = ConfirmPopup("PopupConfirmSave", panel, ("Save", window.ConfirmSave), ("Discard", window.DiscardChanges));
+        window.PopupConfirmConflicts = ConfirmPopup("PopupConfirmConflicts", panel, ("Ok", window.ConfirmConflicts));
+        window.PopupConfirmMinBindings = ConfirmPopup("PopupConfirmMinBindings", panel, ("Ok", window.ConfirmMinBindings));
+        return tab.gameObject;
+    }
+
+    /// <summary>A confirm popup, hidden until shown, whose buttons make their call and close it.</summary>
+    private static Transform ConfirmPopup(string name, Transform parent, params (string name, UnityAction call)[] buttons)
+    {
+        GameObject popup = Hidden(name, parent);
+        foreach ((string button, UnityAction call) in buttons)
+        {
+            Button confirm = Add<Button>(button, popup.transform);
+            confirm.onClick.AddListener(call);
+            confirm.onClick.AddListener(() => popup.SetActive(false));
+        }
+        return popup.transform;
+    }
+
+    /// <summary>A row of the controls: the action's label and two slots (an image and a label each).</summary>
+    private static GameObject ControlButtonPrefab()
+    {
+        GameObject prefab = Engine.NewPrefab("ControlButton");
+        prefab.AddComponent<RectTransform>();
+        prefab.AddComponent<Button>();
+        RebindActionButton row = prefab.AddComponent<RebindActionButton>();
+        row.LabelName = Add<TextMeshProUGUI>("Label", prefab.transform);
+        row.LabelName.gameObject.AddComponent<LocalizeTextMeshPro>();
+        row.RebindButtons = new RebindSourceButton[2];
+        for (int i = 0; i < 2; i++)
+        {
+            RebindSourceButton slot = Add<Button>("Slot" + (i + 1), prefab.transform).gameObject.AddComponent<RebindSourceButton>();
+            slot.Image = Add<Image>("Image", slot.transform);
+            Add<TextMeshProUGUI>("Text", slot.transform).gameObject.AddComponent<LocalizeTextMeshPro>();
+            row.RebindButtons[i] = slot;
+        }
+        return prefab;
+    }
+
+    /// <summary>
+    /// The language popup, hidden until opened: a button for each offered language, which stores
+    /// it and relocalises the texts and fonts (the saved one highlighted and selected).
+    /// </summary>
+    private static GameObject LanguagePopup(Transform settings, out Button exit)
+    {
+        GameObject popup = Popup("Language Popup", settings, out exit);
+        foreach (string language in Languages)
+        {
+            GameObject button = Add<Button>("Language " + language, popup.transform).gameObject;
+            button.AddComponent<SetSelectedObject>();
+            LanguageSelectButton select = button.AddComponent<LanguageSelectButton>();
+            SetField(select, "languageCode", language);
+            SetField(select, "selectedLanguageHighlight", Add<Image>("Highlight", button.transform).gameObject);
+        }
+        return popup;
+    }
+
+    /// <summary>A popup, hidden until opened, with the button that closes it.</summary>
+    private static GameObject Popup(string name, Transform parent, out Button exit)
+    {
+        GameObject popup = Hidden(name, parent);
+        Button close = Add<Button>("Exit Button", popup.transform);
+        close.onClick.AddListener(() => popup.SetActive(false));
+        exit = close;
+        return popup;
+    }
+
+    /// <summary>A toggle that stores its state under the key (SetPlayerPrefs), with its label.</summary>
+    private static void SettingToggle(string name, string key, int defaultValue, Transform tab)
+    {
+        SetPlayerPrefs prefs = Add<Toggle>(name, tab).gameObject.AddComponent<SetPlayerPrefs>();
+        prefs.Key = key;
+        prefs.defaultValue = defaultValue;
+        Label(name, prefs.transform);
+    }
+
+    /// <summary>A left/right selector over the options, storing the chosen value under the key, with its label.</summary>
+    private static StandardOptionSelector SettingSelector(string name, string key, Transform tab, params StandardOptionSelectorOption[] options)
+    {
+        StandardOptionSelector selector = Add<Button>(name, tab).gameObject.AddComponent<StandardOptionSelector>();
+        selector.settingKey = key;
+        selector.options = options;
+        selector.optionText = Add<TextMeshProUGUI>("Option Text", selector.transform);
+        Label(name, selector.transform);
+        return selector;
+    }
+
+    /// <summary>A selector whose options FillSettingOptions fills each time it shows.</summary>
+    private static void FilledSelector(string name, string key, FillDropdownMenu.FillTypes type, Transform tab)
+    {
+        StandardOptionSelector selector = SettingSelector(name, key, tab);
+        FillSettingOptions fill = selector.gameObject.AddComponent<FillSettingOptions>();
+        SetField(fill, "optionSelector", selector);
+        SetField(fill, "fillType", type);
+    }
+
+    /// <summary>A slider that stores its value under the key (OptionSlider, default 1), with its label.</summary>
+    private static OptionSlider SettingSlider(string name, string key, Transform tab)
+    {
+        OptionSlider option = Add<Slider>(name, tab).gameObject.AddComponent<OptionSlider>();
+        option.slider = option.GetComponent<Slider>();
+        option.key = key;
+        option.behavioursToEnable = new Behaviour[0];
+        option.imagesToChangeColor = new Image[0];
+        option.textToChange = new TextMeshProUGUI[0];
+        option.textLocalizers = new LocalizeUI[0];
+        Label(name, option.transform);
+        return option;
+    }
+
+    /// <summary>An option's label: localized, in the language's UI font.</summary>
+    private static void Label(string text, Transform option)
+    {
+        TextMeshProUGUI label = Add<TextMeshProUGUI>("Label", option);
+        label.text = text;
+        label.gameObject.AddComponent<LocalizeTextMeshPro>();
+        label.gameObject.AddComponent<TMProLocalizedFontChanger>();
+    }
+
+    /// <summary>
+    /// The graphics manager with its desktop profile (an Addressables asset), a profile and a
+    /// preset for each quality step (low to ultra: terrain and contact-shadow quality and
+    /// antialiasing follow the step, bloom is on above low; the terrain's pixel error falls and
+    /// the contact shadows' samples rise with it), and the window manager.
+    /// </summary>
+    private static void GraphicsSettings(GameObject gameObject)
+    {
+        GraphicsManager manager = gameObject.AddComponent<GraphicsManager>();
+        manager.Desktop_GraphicsProfilesAssetReference = new AssetReferenceT<GraphicsProfile>(GraphicsProfileKey);
+        foreach (GraphicsProfile.Quality4Steps step in System.Enum.GetValues(typeof(GraphicsProfile.Quality4Steps)))
+        {
+            GraphicsProfile profile = ScriptableObject.CreateInstance<GraphicsProfile>();
+            profile.terrainQuality = profile.contactShadowQuality = step;
+            profile.aliasingMethod = (GraphicsProfile.QualityOff3Steps)step;
+            profile.enableBloom = step != GraphicsProfile.Quality4Steps.Low;
+            manager.profiles.Add(profile);
+            GraphicsPreset preset = ScriptableObject.CreateInstance<GraphicsPreset>();
+            preset.polycount = 20 - 5 * (int)step;
+            preset.shadowSamples = 8 + 8 * (int)step;
+            manager.presets.Add(preset);
+        }
+        gameObject.AddComponent<WindowManager>();
+    }
+
+    public const string GraphicsProfileKey = "Graphics Profile Desktop";
+
+    /// <summary>The input manager, with its bindings manager and the UI input module's action adapter.</summary>
+    private static void InputManagerOn(GameObject gameObject)
+    {
+        gameObject.AddComponent<InputManager>();
+        gameObject.AddComponent<BindingsManager>();
+        gameObject.AddComponent<InControl.InputModuleActionAdapter>();
+    }
 
     /// <summary>The campaign's additive scenes (AddressableSceneList), loaded by UILoadingStreamer.</summary>
     public static readonly string[] AdditiveScenes =
@@ -305,7 +604,7 @@ public static class Scenes
         Addressables.Register(ClassicPlayerKey, PlayerPrefab("Meredith Weiss"));
         Addressables.Register(SegrPlayerKey, PlayerPrefab("Thomas Weiss"));
         // The control sprites (ControllerImageLibrary): keys, and the controllers' action buttons.
-        foreach (string key in new[] { "E", "M", "Escape", "Tab", "X" })
+        foreach (string key in new[] { "E", "F", "M", "Escape", "Tab", "X" })
             Addressables.Register(LakeAddressableExtensions.LABEL_BUTTON_IMAGES, NamedSprite(key));
         foreach (string label in new[] { "Xbox", "Playstation" })
         {
@@ -316,12 +615,18 @@ public static class Scenes
         Addressables.Register(ClassicDialogueKey, ScriptableObject.CreateInstance<DialogueDatabase>());
         Addressables.Register(SegrDialogueKey, ScriptableObject.CreateInstance<DialogueDatabase>());
         Addressables.Register(GhostBlasterGameKey, GhostBlasterGamePrefab());
-        LocalizedFontSettings fonts = ScriptableObject.CreateInstance<LocalizedFontSettings>();
-        fonts.CountryCode = "en";
-        fonts.UIFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
-        fonts.DropShadowFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
-        fonts.OutlineFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
-        Addressables.Register(FontSettingsKey, fonts);
+        // The font settings of each language the settings offer, with the culture it formats in.
+        foreach (string language in Languages)
+        {
+            LocalizedFontSettings fonts = ScriptableObject.CreateInstance<LocalizedFontSettings>();
+            fonts.CountryCode = language;
+            fonts.CultureCode = language == "en" ? null : language + "-" + language.ToUpperInvariant();
+            fonts.UIFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            fonts.DropShadowFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            fonts.OutlineFontAsset = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            Addressables.Register(FontSettingsKey + language, fonts);
+        }
+        Addressables.Register(GraphicsProfileKey, ScriptableObject.CreateInstance<GraphicsProfile>());
     }
 
     /// <summary>
@@ -493,7 +798,7 @@ public static class Scenes
         Object3D("ObjectPoolManager").AddComponent<ObjectPoolManager>();
 
         GameObject inputPrefab = Engine.NewPrefab("InputManager");
-        inputPrefab.AddComponent<InputManager>();
+        InputManagerOn(inputPrefab);
         game.InputManagerPrefab = inputPrefab;
         game.classicPlayer = new AssetReference(ClassicPlayerKey);
         game.segrPlayer = new AssetReference(SegrPlayerKey);
@@ -531,7 +836,7 @@ public static class Scenes
         game.ConfirmQuitText = Add<TextMeshProUGUI>("Confirm Quit Text", game.PopupConfirmQuit.transform);
         game.PopupLoadGame = Hidden("Popup Load Game", hud.transform);
         game.LoadGameMenu = Hidden("Load Game Menu", hud.transform);
-        game.SettingsMenu = Hidden("Settings Menu", hud.transform);
+        game.SettingsMenu = Settings(hud.transform, game.PauseMenu, "Settings Button", out _);
         game.NotificationText = Add<TextMeshProUGUI>("Notification Text", hud.transform);
         game.NotificationText.gameObject.SetActive(false);
         game.NotificationAnimator = Add<Animator>("Notification", hud.transform);
@@ -554,6 +859,10 @@ public static class Scenes
         time.DateUIText = Add<Text>("Date Text", hud.transform);
         time.LargeTimeUIText = Add<Text>("Large Time Text", hud.transform);
         time.LoadingIndicatorGroup = Add<CanvasGroup>("Loading Indicator", hud.transform);
+        // The HUD clock, which the Time Display setting shows.
+        PlayerPrefShowElement clock = Add<PlayerPrefShowElement>("Clock", hud.transform);
+        SetField(clock, "settingsString", "TimeDisplay");
+        SetField(clock, "defaultValue", 0);
 
         player.Vehicle = vehicle;
         player.MailTruckStatic = truckStatic;
@@ -712,6 +1021,31 @@ public static class Scenes
         Object3D("InteractableManager").AddComponent<InteractableManager>();
         OnFootAndDriving(game, player, vehicle, truckStatic, world, hud.transform);
         DeveloperAndAtmos(game, cameraObject, hud.transform);
+        GraphicsQuality(cameraObject);
+    }
+
+    /// <summary>
+    /// The graphics quality's listeners: the main camera's (antialiasing, contact shadows, far
+    /// clip) and the post-processing volume's (bloom).
+    /// </summary>
+    private static void GraphicsQuality(GameObject cameraObject)
+    {
+        CameraQuality camera = cameraObject.AddComponent<CameraQuality>();
+        camera.camera = cameraObject.GetComponent<Camera>();
+        camera.postProcessLayer = cameraObject.AddComponent<PostProcessLayer>();
+        camera.contactShadows = cameraObject.AddComponent<NGSS_ContactShadows>();
+
+        PostProcessVolume volume = Object3D("Post Processing").AddComponent<PostProcessVolume>();
+        volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
+        volume.sharedProfile.AddSettings<Bloom>();
+        volume.gameObject.AddComponent<PostProcessingQuality>();
+    }
+
+    /// <summary>The terrain, whose pixel error follows the terrain quality.</summary>
+    private static void BuildTerrain()
+    {
+        Terrain terrain = Object3D("Terrain").AddComponent<Terrain>();
+        terrain.gameObject.AddComponent<TerrainQuality>().terrain = terrain;
     }
 
     /// <summary>
@@ -984,7 +1318,22 @@ public static class Scenes
         cargo.SetActive(true);
     }
 
-    public const string FontSettingsKey = "Localized Font Settings en";
+    /// <summary>The Addressables key of a language's font settings, followed by the language.</summary>
+    public const string FontSettingsKey = "Localized Font Settings ";
+
+    /// <summary>The font manager, with the font settings of each language the settings offer.</summary>
+    private static void LocalizedFonts()
+    {
+        LocalizedFontManager fonts = Object3D("LocalizedFontManager").AddComponent<LocalizedFontManager>();
+        var references = typeof(LocalizedFontManager).GetField("fontSettingsAssetReferences", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        foreach (string language in Languages)
+        {
+            object entry = System.Activator.CreateInstance(references.FieldType.GetGenericArguments()[0], true);
+            SetField(entry, "language", language);
+            SetField(entry, "localizedFontSettings", new AssetReference(FontSettingsKey + language));
+            ((System.Collections.IList)references.GetValue(fonts)).Add(entry);
+        }
+    }
 
     /// <summary>
     /// The dialogue's fonts and settings (subtitle, names, responses), and the NPC portrait name
@@ -992,11 +1341,7 @@ public static class Scenes
     /// </summary>
     private static void DialogueInterface(CustomDialogueManager customDialogue, CharacterManager characters, Transform dialogueCanvas)
     {
-        LocalizedFontManager fonts = Object3D("LocalizedFontManager").AddComponent<LocalizedFontManager>();
-        var references = typeof(LocalizedFontManager).GetField("fontSettingsAssetReferences", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        object english = System.Activator.CreateInstance(references.FieldType.GetGenericArguments()[0], true);
-        SetField(english, "localizedFontSettings", new AssetReference(FontSettingsKey));
-        ((System.Collections.IList)references.GetValue(fonts)).Add(english);
+        LocalizedFonts();
 
         DialogueManagerSettingsManager settings = Object3D("DialogueManagerSettingsManager").AddComponent<DialogueManagerSettingsManager>();
         SetField(settings, "subtitleText", new[] { customDialogue.DialogueText, customDialogue.PlayerSubtitleLine });

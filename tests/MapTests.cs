@@ -216,13 +216,14 @@ public class MapTests : GameTest
         MinimapBehaviour minimap = TimeManager.Instance.Minimap;
         Transform player = PlayerManager.Instance.PlayerController.transform;
         player.rotation = Quaternion.Euler(0f, 30f, 0f);
-        Toggle rotation = Setting("MapRotation");
+        Transform settings = GeneralSettings();
+        Toggle rotation = settings.Find("Map Rotation").GetComponent<Toggle>();
         rotation.isOn = false;
         Engine.Step();
         Assert.True(minimap.Panel.activeSelf);
         Assert.Equal(90f, minimap.transform.eulerAngles.y, 2);
 
-        Toggle show = Setting("ShowMinimap");
+        Toggle show = settings.Find("Minimap").GetComponent<Toggle>();
         show.isOn = false;
         Engine.Step();
         Assert.False(minimap.Panel.activeSelf);
@@ -363,14 +364,11 @@ public class MapTests : GameTest
         return time.Hour * 60 + time.Minute;
     }
 
-    /// <summary>An options-menu toggle for a player preference.</summary>
-    private static Toggle Setting(string key)
+    /// <summary>The general tab of the settings that the pause menu's Settings button opens.</summary>
+    private static Transform GeneralSettings()
     {
-        GameObject toggle = new GameObject(key, typeof(RectTransform));
-        toggle.SetActive(false);
-        toggle.AddComponent<Toggle>();
-        toggle.AddComponent<SetPlayerPrefs>().Key = key;
-        toggle.SetActive(true);
-        return toggle.GetComponent<Toggle>();
+        Press(KeyCode.Escape);
+        GameManager.Instance.PauseMenu.transform.Find("Settings Button").GetComponent<Button>().onClick.Invoke();
+        return GameManager.Instance.SettingsMenu.transform.Find("General");
     }
 }
