@@ -67,6 +67,21 @@ public class SaveLoadTests : GameTest
     }
 
     [Fact]
+    public void ContinueFinishesLoadingASaveWithAnActiveQuestAndKeepsTheQuestActive()
+    {
+        StartOnFootOnDayTwo();
+        // The day's dialogue starts Beth's quest.
+        QuestLog.SetQuestState("Beth Parcel", QuestState.Active);
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+
+        QuitToMenuAndContinue();
+
+        Quest quest = Assert.Single(PlayerManager.Instance.DeliveryData.ActiveQuests);
+        Assert.Equal(("Beth Parcel", QuestState.Active), (quest.Name, quest.State));
+    }
+
+    [Fact]
     public void QuittingAWorkdayAutosavesAndKeepsOneAutosavePerSlot()
     {
         StartOnFootOnDayTwo();

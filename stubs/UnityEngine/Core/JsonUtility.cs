@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.JsonUtility with the engine's serialization rules: public and [SerializeField] instance
 // fields of [Serializable] classes/structs (base class fields first), arrays, List<T>, nested serializable types,
 // enums as ints, engine structs (Vector3, Color, ...) by their x/y/z/w or r/g/b/a fields; no properties, no dictionaries.
+// A class read back without a parameterless constructor is built without calling one, as the engine does.
 // Also fills null serializable fields (strings, lists, arrays, nested classes, UnityEvents) of new components, as the engine's deserialization does.
 using System;
 using System.Collections;
@@ -212,7 +213,7 @@ namespace UnityEngine
                 }
                 if (node is JsonObject jo && !t.IsArray && !SerializedFields.IsList(t) && depth < 10)
                 {
-                    var target = current ?? SerializedFields.NewEmpty(t) ?? Activator.CreateInstance(t);
+                    var target = current ?? SerializedFields.NewEmpty(t) ?? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
                     value = ReadObject(jo, target, depth + 1);
                     return true;
                 }
