@@ -168,16 +168,21 @@ public class MovementTests : GameTest
 
     /// <summary>
     /// F4: the truck driven into the lake's water is put back at the nearest respawn teleport
-    /// (PlayerTeleport, behind a fade).
+    /// (PlayerTeleport, behind a fade), where it stands still.
     /// </summary>
     [Fact]
-    public void TruckInTheWaterIsPutBackAtTheRespawnTeleport()
+    public void TruckInTheWaterIsPutBackAtTheRespawnTeleportAndStandsStill()
     {
         StartEndlessOnFoot();
         EnterTruck();
+        Input.SetKey(KeyCode.W, true);
+        Engine.Run(110);
+        Input.SetKey(KeyCode.W, false);
         Game.VehicleController.transform.position = Scenes.WaterPosition;
         Assert.True(Scenes.RunUntil(() => Game.VehicleController.transform.position == Scenes.RespawnPosition, 300));
         Assert.True(Players.IsInVehicle);
+        Engine.Run(30);
+        Assert.Equal(Scenes.RespawnPosition, Game.VehicleController.transform.position);
     }
 
     /// <summary>F4: a player on foot who walks into the water is put back into the truck instead.</summary>

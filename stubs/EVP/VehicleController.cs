@@ -144,6 +144,9 @@ namespace EVP
             }
             else
             {
+                // The speed is the body's: whatever sets its velocity (a teleport stopping it) sets the speed.
+                if (cachedRigidbody != null)
+                    speed = Vector3.Dot(cachedRigidbody.velocity, transform.forward);
                 if (throttleInput > 0f)
                     speed = Mathf.MoveTowards(speed, maxSpeedForward, DriveAcceleration * throttleInput * dt);
                 else if (throttleInput < 0f)
