@@ -32,13 +32,13 @@ public class RespawnHandler : MonoBehaviour
             if (!PlayerManager.Instance.IsInVehicle)
             {
                 // A player on foot is put back into the vehicle and the teleport search is
-                // skipped; the handling flag is not cleared on this path.
+                // skipped.
                 WorldTransition transition = FindObjectOfType<WorldTransition>();
                     
                 if (transition != null)
                 {
                     transition.TransitionToVehicle(null, true, false);
-                    
+                    isHandelingCollision = false;
                     return;
                 }
             }

@@ -185,14 +185,20 @@ public class MovementTests : GameTest
         Assert.Equal(Scenes.RespawnPosition, Game.VehicleController.transform.position);
     }
 
-    /// <summary>F4: a player on foot who walks into the water is put back into the truck instead.</summary>
+    /// <summary>F4: a player on foot who walks into the water is put back into the truck instead, each time.</summary>
     [Fact]
-    public void PlayerOnFootInTheWaterIsPutBackInTheTruck()
+    public void PlayerOnFootInTheWaterIsPutBackInTheTruckEachTime()
     {
         StartEndlessOnFoot();
         Player.transform.position = Scenes.WaterPosition;
         Assert.True(Scenes.RunUntil(() => Players.IsInVehicle, 600));
         Assert.False(Game.playerIsOnFoot);
+
+        Assert.True(Scenes.RunUntil(() => !Cameras.IsFadeActive, 600));
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => Game.playerIsOnFoot && !Cameras.IsFadeActive, 600));
+        Player.transform.position = Scenes.WaterPosition;
+        Assert.True(Scenes.RunUntil(() => Players.IsInVehicle, 600));
     }
 
     /// <summary>
