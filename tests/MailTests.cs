@@ -373,6 +373,10 @@ public class MailTests : GameTest
         Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailDelivered).Address);
         Assert.Equal(0, DialogueLua.GetVariable("Addresses.Heron_Circle_201").AsInt);
         Assert.Equal(DoorBellAction.None, bell.currentActionState);
+
+        // The conversation's end reaches the door's handler, which lets go of the doorbell.
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 600));
+        Assert.Null(player.ActiveDoorbell);
     }
 
     [Fact]

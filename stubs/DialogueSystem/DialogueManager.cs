@@ -201,7 +201,9 @@ namespace PixelCrushers.DialogueSystem
         {
             if (conversationController == controller) conversationController = null;
             CheckLuaWatchers(LuaWatchFrequency.EndOfConversation);
-            conversationEnded?.Invoke(controller.conversationModel.actorInfo.transform);
+            // The listeners get the conversation's actor: the transform given, else the scene object named as the actor.
+            var actor = controller.conversationModel.actorInfo;
+            conversationEnded?.Invoke(actor.transform != null ? actor.transform : GameObject.Find(actor.Name)?.transform);
         }
 
         public void AddLuaObserver(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
