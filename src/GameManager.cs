@@ -965,7 +965,7 @@ public class GameManager : Singleton<GameManager>
 		Street street = (Street)System.Enum.Parse(typeof(Street), address);
 		int intNumber = System.Convert.ToInt32(number);
 		Debug.Log(street.Description().ToString() + " " + intNumber.ToString());
-        Mail mailItem = new Mail(new Address(intNumber, street));
+        Mail mailItem = PlayerManager.Instance.GetMail(new Address(intNumber, street));
 		PlayerManager.Instance.DeliverMail(mailItem, false);
 	}
 

@@ -145,6 +145,16 @@ public class MailTests : GameTest
     }
 
     [Fact]
+    public void DeliverMailFromADialogueScriptDeliversThatAddresssMail()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Lua.Run("DeliverMail(\"E_First_Street\", 103)");
+
+        Assert.Equal(FirstStreet103, Assert.Single(PlayerManager.Instance.DeliveryData.MailDelivered).Address);
+        Assert.Equal(0, DialogueLua.GetVariable("Addresses.E_First_Street_103").AsInt);
+    }
+
+    [Fact]
     public void MailboxWithNothingForItDeliversNothing()
     {
         PlayerManager player = StartNewGame();
