@@ -145,6 +145,16 @@ public class MailTests : GameTest
     }
 
     [Fact]
+    public void DeliverMailFromADialogueScriptDeliversThatAddresssMail()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Lua.Run("DeliverMail(\"E_First_Street\", 103)");
+
+        Assert.Equal(FirstStreet103, Assert.Single(PlayerManager.Instance.DeliveryData.MailDelivered).Address);
+        Assert.Equal(0, DialogueLua.GetVariable("Addresses.E_First_Street_103").AsInt);
+    }
+
+    [Fact]
     public void MailboxWithNothingForItDeliversNothing()
     {
         PlayerManager player = StartNewGame();
@@ -214,17 +224,20 @@ public class MailTests : GameTest
     }
 
     /// <summary>
-    /// Interact at the cargo door: the player steps to its spot and pulls the door up. The pull-up
-    /// clip's events (which the Animator stand-in does not raise) are called as the clip would.
+    /// Interact at the cargo door: the player steps to its spot and pulls the door up; the pull-up
+    /// clip opens the door and at its end lets the player interact again.
     /// </summary>
     private static void OpenCargoDoor(PlayerManager player)
     {
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => CargoDoorHandler.InventoryOpen, 60));
-        PlayerAnimationController clip = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
-        clip.AnimateCargoOpen();
-        clip.AnimateCargoOpenDone();
-        Engine.Run(5);
+        Assert.True(Scenes.RunUntil(() => !player.IsCooldownActive, 120));
+    }
+
+    /// <summary>Runs frames until the pull-down clip has closed the cargo door.</summary>
+    private static void WaitForCargoDoorToClose()
+    {
+        Assert.True(Scenes.RunUntil(() => !Object.FindObjectOfType<CargoDoor>().IsOpen, 120));
     }
 
     [Fact]
@@ -242,10 +255,7 @@ public class MailTests : GameTest
         Assert.Empty(player.DeliveryData.MailInTruck);
         Assert.False(inventory.IsShowingUI());
         Assert.False(CargoDoorHandler.InventoryOpen);
-        // The pull-down clip's event closes the door.
-        player.PlayerController.GetComponentInChildren<PlayerAnimationController>().AnimateCargoClose();
-        Engine.Run(30);
-        Assert.False(Object.FindObjectOfType<CargoDoor>().IsOpen);
+        WaitForCargoDoorToClose();
 
         OpenCargoDoor(player);
         Assert.False(player.IsHoldingPackage);
@@ -264,9 +274,8 @@ public class MailTests : GameTest
         Assert.Single(player.DeliveryData.MailInTruck);
         Assert.False(player.IsHoldingPackage);
 
-        player.PlayerController.GetComponentInChildren<PlayerAnimationController>().AnimateCargoClose();
+        WaitForCargoDoorToClose();
         Lua.Run("DeliverAllMail()");
-        Engine.Run(30);
         OpenCargoDoor(player);
         Assert.Equal("Empty", inventory.Text.text);
         Press(KeyCode.E);
@@ -355,15 +364,12 @@ public class MailTests : GameTest
         PlayerManager player = StartAtBethsStreet();
         OpenCargoDoor(player);
         Press(KeyCode.E);
-        PlayerAnimationController clip = player.PlayerController.GetComponentInChildren<PlayerAnimationController>();
-        clip.AnimateCargoClose();
+        WaitForCargoDoorToClose();
         InteractableDoorbell bell = WalkToBethsDoor(player);
         Assert.Equal(DoorBellAction.Ring, bell.currentActionState);
 
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => player.ActiveDoorbell == bell, 60));
-        // The ring clip's closing event.
-        clip.AnimateRingDoorbellDone();
         Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
         Assert.Same(bell.GetComponent<QuestDoor>().ConversationHandlerNPC, ConversationManager.Instance.ActiveConversation);
         // Beth's line's sequence sends DeliverMailConversation("201.<Heron Circle>") to her, which hands the parcel over.
@@ -373,6 +379,10 @@ public class MailTests : GameTest
         Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailDelivered).Address);
         Assert.Equal(0, DialogueLua.GetVariable("Addresses.Heron_Circle_201").AsInt);
         Assert.Equal(DoorBellAction.None, bell.currentActionState);
+
+        // The conversation's end reaches the door's handler, which lets go of the doorbell.
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 600));
+        Assert.Null(player.ActiveDoorbell);
     }
 
     [Fact]
