@@ -1855,12 +1855,17 @@ public static class Scenes
 
     private static T AudioTrigger<T>(string name, Vector3 position) where T : Component
     {
+        return TriggerVolume<T>(name, position, new Vector3(20f, 10f, 20f));
+    }
+
+    private static T TriggerVolume<T>(string name, Vector3 position, Vector3 size) where T : Component
+    {
         GameObject trigger = Object3D(name);
         trigger.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
         trigger.transform.position = position;
         BoxCollider box = trigger.AddComponent<BoxCollider>();
         box.isTrigger = true;
-        box.size = new Vector3(20f, 10f, 20f);
+        box.size = size;
         return trigger.AddComponent<T>();
     }
 
@@ -2087,12 +2092,7 @@ public static class Scenes
         GameObject kay = Object3D("Kay Evans");
         kay.SetActive(false);
         kay.transform.position = KayEvansPosition;
-        BoxCollider range = kay.AddComponent<BoxCollider>();
-        range.isTrigger = true;
-        range.size = new Vector3(3f, 2f, 3f);
-        PlayerInteractable interactable = kay.AddComponent<PlayerInteractable>();
-        interactable.PlayerTarget = Object3D("PlayerTarget", kay.transform).transform;
-        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1.5f);
+        InteractionBox(kay, new Vector3(0f, 0f, 1.5f));
         ConversationHandler handler = kay.AddComponent<ConversationHandler>();
         handler.CharacterName = "Kay Evans";
         GameObject model = Object3D("Model", kay.transform);
@@ -2122,6 +2122,18 @@ public static class Scenes
         kay.SetActive(true);
     }
 
+    /// <summary>A 3 by 3 metre interaction trigger, with the spot the player walks to.</summary>
+    private static PlayerInteractable InteractionBox(GameObject owner, Vector3 playerTarget)
+    {
+        BoxCollider trigger = owner.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(3f, 2f, 3f);
+        PlayerInteractable interactable = owner.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = Object3D("PlayerTarget", owner.transform).transform;
+        interactable.PlayerTarget.localPosition = playerTarget;
+        return interactable;
+    }
+
     private static WalkPoint CyclePoint(string name, Vector3 position, string pose, float duration)
     {
         WalkPoint point = Object3D(name).AddComponent<WalkPoint>();
@@ -2139,8 +2151,9 @@ public static class Scenes
     private static void SpecialEventObject(string conversation)
     {
         GameObject root = Object3D(conversation);
-        Hidden("Part 1", root.transform);
-        root.AddComponent<SpecialEvent>().EventParts = new[] { root.transform.GetChild(0).gameObject };
+        GameObject part = Object3D("Part 1", root.transform);
+        part.SetActive(false);
+        root.AddComponent<SpecialEvent>().EventParts = new[] { part };
     }
 
     public static readonly Vector3 LakeViewPosition = new Vector3(30f, 0f, -60f);
@@ -2154,14 +2167,7 @@ public static class Scenes
     /// </summary>
     private static void BuildLakeviewBlvd()
     {
-        GameObject zone = Object3D("Lake View Musing");
-        zone.SetActive(false);
-        zone.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
-        zone.transform.position = LakeViewPosition;
-        BoxCollider box = zone.AddComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.size = new Vector3(10f, 4f, 10f);
-        DialogueTrigger musing = zone.AddComponent<DialogueTrigger>();
+        DialogueTrigger musing = TriggerVolume<DialogueTrigger>("Lake View Musing", LakeViewPosition, new Vector3(10f, 4f, 10f));
         musing.Key = "Musing Lake View";
         musing.Mode = DialogueTrigger.DialogueTriggerType.OnTriggerEnter;
         musing.conversationType = DialogueTrigger.ConversationType.Musing;
@@ -2169,19 +2175,12 @@ public static class Scenes
         noCamera.Name = "MeredithWeiss.HasPhotoCamera";
         noCamera.Value = false;
         musing.DatabaseConditions.Add(noCamera);
-        zone.SetActive(true);
 
         SpecialEventObject("Event Lake Fishing");
 
-        GameObject ice = Object3D("Lake Ice");
-        ice.SetActive(false);
-        ice.layer = 4; // Water, as the lake's water
-        ice.transform.position = IcePosition;
-        BoxCollider iceTrigger = ice.AddComponent<BoxCollider>();
-        iceTrigger.isTrigger = true;
-        iceTrigger.size = new Vector3(10f, 4f, 10f);
-        ice.AddComponent<IceCollisionHandler>().mask = LayerMask.GetMask("Default", "Vehicle");
-        ice.SetActive(true);
+        IceCollisionHandler ice = TriggerVolume<IceCollisionHandler>("Lake Ice", IcePosition, new Vector3(10f, 4f, 10f));
+        ice.gameObject.layer = 4; // Water, as the lake's water
+        ice.mask = LayerMask.GetMask("Default", "Vehicle");
     }
 
     /// <summary>The video rental store, with the movie-night event.</summary>
@@ -2202,26 +2201,19 @@ public static class Scenes
     /// </summary>
     private static void BuildMainStreet()
     {
-        AchievementArea(Object3D("Church"), ChurchPosition, true, Achievements.TriggerAchievement.FindChurch);
-        AchievementArea(Object3D("Bridge South End"), BridgeSouthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
-        AchievementArea(Object3D("Bridge North End"), BridgeNorthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
+        AchievementArea("Church", ChurchPosition, true, Achievements.TriggerAchievement.FindChurch);
+        AchievementArea("Bridge South End", BridgeSouthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
+        AchievementArea("Bridge North End", BridgeNorthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
     }
 
     /// <summary>An achievement trigger for the player (its tag, on its layer).</summary>
-    private static void AchievementArea(GameObject trigger, Vector3 position, bool isTrigger, object achievement)
+    private static void AchievementArea(string name, Vector3 position, bool isTrigger, object achievement)
     {
-        trigger.SetActive(false);
-        trigger.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
-        trigger.transform.position = position;
-        BoxCollider box = trigger.AddComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.size = new Vector3(6f, 4f, 4f);
-        AchievementTrigger achievementTrigger = trigger.AddComponent<AchievementTrigger>();
-        SetField(achievementTrigger, "_isTriggerAchievement", isTrigger);
-        SetField(achievementTrigger, isTrigger ? "_triggerAchievement" : "_statAchievement", achievement);
-        SetField(achievementTrigger, "_triggerLayerName", "Default");
-        SetField(achievementTrigger, "_dontTriggerInRow", true);
-        trigger.SetActive(true);
+        AchievementTrigger trigger = TriggerVolume<AchievementTrigger>(name, position, new Vector3(6f, 4f, 4f));
+        SetField(trigger, "_isTriggerAchievement", isTrigger);
+        SetField(trigger, isTrigger ? "_triggerAchievement" : "_statAchievement", achievement);
+        SetField(trigger, "_triggerLayerName", "Default");
+        SetField(trigger, "_dontTriggerInRow", true);
     }
 
     // ---------------------------------------------------------------- the arcade
@@ -2242,12 +2234,7 @@ public static class Scenes
         cabinet.SetActive(false);
         cabinet.transform.position = ArcadePosition;
         cabinet.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
-        BoxCollider trigger = cabinet.AddComponent<BoxCollider>();
-        trigger.isTrigger = true;
-        trigger.size = new Vector3(3f, 2f, 3f);
-        PlayerInteractable interactable = cabinet.AddComponent<PlayerInteractable>();
-        interactable.PlayerTarget = Object3D("PlayerTarget", cabinet.transform).transform;
-        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1f);
+        PlayerInteractable interactable = InteractionBox(cabinet, new Vector3(0f, 0f, 1f));
         ArcadeInteractable arcade = cabinet.AddComponent<ArcadeInteractable>();
         arcade.Interactable = interactable;
         arcade.PlayerLookAtPoint = Object3D("Screen", cabinet.transform).transform;
