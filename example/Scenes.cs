@@ -2178,9 +2178,7 @@ public static class Scenes
 
         SpecialEventObject("Event Lake Fishing");
 
-        IceCollisionHandler ice = TriggerVolume<IceCollisionHandler>("Lake Ice", IcePosition, new Vector3(10f, 4f, 10f));
-        ice.gameObject.layer = 4; // Water, as the lake's water
-        ice.mask = LayerMask.GetMask("Default", "Vehicle");
+        TriggerVolume<IceCollisionHandler>("Lake Ice", IcePosition, new Vector3(10f, 4f, 10f)).mask = LayerMask.GetMask("Default", "Vehicle");
     }
 
     /// <summary>The video rental store, with the movie-night event.</summary>
@@ -2189,7 +2187,10 @@ public static class Scenes
         SpecialEventObject("Event Movie Night");
     }
 
-    /// <summary>Up Main Street, straight ahead of the endless start: the church, then the bridge.</summary>
+    /// <summary>
+    /// Up Main Street, straight ahead of where an endless game starts and faces (GameManager's
+    /// ENDLESS_MODE_PLAYER_START_ROTATION): the church, then the bridge.
+    /// </summary>
     public static readonly Vector3 ChurchPosition = EndlessStartPosition + Quaternion.Euler(0f, -15.788f, 0f) * new Vector3(0f, 0f, 8f);
     public static readonly Vector3 BridgeSouthEndPosition = EndlessStartPosition + Quaternion.Euler(0f, -15.788f, 0f) * new Vector3(0f, 0f, 13f);
     public static readonly Vector3 BridgeNorthEndPosition = EndlessStartPosition + Quaternion.Euler(0f, -15.788f, 0f) * new Vector3(0f, 0f, 19f);
