@@ -37,6 +37,7 @@ public static class Scenes
         Engine.SceneBuilders[AudioScene] = BuildAudioScene;
         Engine.SceneBuilders[AIScene] = BuildAIScene;
         Engine.SceneBuilders["CityApartment"] = BuildCityApartment;
+        Engine.SceneBuilders[ResidentialsScene] = BuildResidentials;
         foreach (string scene in AdditiveScenes)
             if (!Engine.SceneBuilders.ContainsKey(scene))
                 Engine.SceneBuilders[scene] = () => { };
@@ -467,6 +468,8 @@ public static class Scenes
         // Tagged as the player: while driving, the truck is what enters the speed areas and the
         // dialogue and autopilot triggers, which all check the Player tag.
         truck.tag = "Player";
+        // On the Vehicle layer, which the street triggers look for.
+        truck.layer = LayerMask.NameToLayer("Vehicle");
         truck.AddComponent<BoxCollider>();
         truck.AddComponent<Rigidbody>();
         EVP.VehicleController vehicle = truck.AddComponent<EVP.VehicleController>();
@@ -752,6 +755,12 @@ public static class Scenes
         PublisherMenu publisher = Object3D("PublisherMenu").AddComponent<PublisherMenu>();
         publisher.Container = Hidden("Publisher Menu", hud);
         publisher.curtain = Hidden("Publisher Curtain", hud);
+        // A jump for each conversation teleport the world holds ("conversation, day"): Beth Parker's chat.
+        string jump = "Beth Parker Chat, " + BethChatDay;
+        ConversationTeleportButtonID id = Add<ConversationTeleportButtonID>(jump, publisher.Container.transform);
+        id.input = jump;
+        publisher.Buttons.Add(id);
+        id.gameObject.AddComponent<Button>().onClick.AddListener(() => publisher.TeleportToConversation(jump));
     }
 
     /// <summary>
@@ -833,7 +842,7 @@ public static class Scenes
         water.transform.position = WaterPosition;
         water.layer = 4; // Water
         water.AddComponent<BoxCollider>().size = new Vector3(10f, 4f, 10f);
-        water.AddComponent<WaterCollisionHandler>().mask = LayerMask.GetMask("Default");
+        water.AddComponent<WaterCollisionHandler>().mask = LayerMask.GetMask("Default", "Vehicle");
         PlayerTeleport respawn = Object3D("Respawn Lake", world).AddComponent<PlayerTeleport>();
         respawn.transform.position = RespawnPosition;
         player.RespawnTeleports = new List<PlayerTeleport> { respawn };
@@ -885,6 +894,7 @@ public static class Scenes
         range.isTrigger = true;
         range.radius = 2f;
         mailbox.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", mailbox.transform).transform;
+        mailbox.GetComponent<PlayerInteractable>().PlayerTarget.localPosition = new Vector3(0f, 0f, 1f);
         mailbox.AddComponent<ItemInteractable>().Key = "Item Old Mailbox";
         ItemHandler item = mailbox.AddComponent<ItemHandler>();
         item.currentActionState = ItemHandler.ItemAction.Inspect;
@@ -1501,6 +1511,165 @@ public static class Scenes
         SetField(wildlife, "daysActive", new int[0]);
         wildlife.IsEventEnabled = true;
         area.SetActive(true);
+    }
+
+    // ---------------------------------------------------------------- the Residentials
+
+    /// <summary>The street scene with the houses of the day's mail (AddressableSceneList's "Residentials").</summary>
+    public const string ResidentialsScene = "Residentials";
+    /// <summary>The day that the publisher menu's jump to Beth Parker's chat goes to (her ConversationTeleport's).</summary>
+    public const int BethChatDay = 3;
+    public static readonly Vector3 BethPosition = new Vector3(-114f, 0f, 184f);
+
+    /// <summary>
+    /// E First Street (103 and 104) and Heron Circle (201, 203, 205): each house's mailbox and
+    /// house-number trigger, each street's trigger, Beth Parker at her house (201) and her front
+    /// door with its doorstep.
+    /// </summary>
+    private static void BuildResidentials()
+    {
+        StreetTrigger(Street.E_First_Street, new Vector3(-140f, 0f, 130f), new Vector3(60f, 6f, 12f));
+        House(new Address(103, Street.E_First_Street), new Vector3(-155f, 0f, 138f), 180f);
+        House(new Address(104, Street.E_First_Street), new Vector3(-135f, 0f, 122f), 0f);
+        StreetTrigger(Street.Heron_Circle, new Vector3(-105f, 0f, 170f), new Vector3(50f, 6f, 12f));
+        House(new Address(201, Street.Heron_Circle), new Vector3(-120f, 0f, 178f), 180f);
+        House(new Address(203, Street.Heron_Circle), new Vector3(-105f, 0f, 178f), 180f);
+        House(new Address(205, Street.Heron_Circle), new Vector3(-90f, 0f, 178f), 180f);
+        FrontDoor(BethParker(), new Address(201, Street.Heron_Circle), new Vector3(-120f, 0f, 186f));
+    }
+
+    /// <summary>
+    /// A street's trigger: driving the truck (on the Vehicle layer) into it makes it the last
+    /// street, and out of it Main Street again.
+    /// </summary>
+    private static void StreetTrigger(Street street, Vector3 position, Vector3 size)
+    {
+        GameObject trigger = Object3D(street + " Trigger");
+        trigger.SetActive(false);
+        trigger.layer = 2; // Ignore Raycast: the ground checks pass through trigger volumes
+        trigger.transform.position = position;
+        trigger.AddComponent<BoxCollider>().size = size;
+        AddressBuilder builder = trigger.AddComponent<AddressBuilder>();
+        builder.StreetNameFromObjectName = false;
+        builder.Street = street;
+        trigger.AddComponent<StreetChangeTrigger>();
+        trigger.SetActive(true);
+    }
+
+    /// <summary>
+    /// A house at the road: its mailbox (facing the road, the spot to stand at a step in front of
+    /// it, the letter that rests inside and its minimap icon) and the yard's house-number trigger.
+    /// </summary>
+    private static void House(Address address, Vector3 mailboxPosition, float facing)
+    {
+        GameObject yard = Object3D("House Number " + address);
+        yard.SetActive(false);
+        yard.layer = 2;
+        yard.transform.position = mailboxPosition + Quaternion.Euler(0f, facing, 0f) * new Vector3(0f, 0f, -5f);
+        yard.AddComponent<BoxCollider>().size = new Vector3(12f, 4f, 14f);
+        yard.AddComponent<StreetNumberChangeTrigger>().Number = address.Number;
+        yard.SetActive(true);
+
+        GameObject box = Object3D("Mailbox " + address);
+        box.SetActive(false);
+        box.layer = 2;
+        box.transform.SetPositionAndRotation(mailboxPosition, Quaternion.Euler(0f, facing, 0f));
+        BoxCollider trigger = box.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(2f, 4f, 2f);
+        box.AddComponent<Animator>();
+        box.AddComponent<PlayerInteractable>().PlayerTarget = Object3D("PlayerTarget", box.transform).transform;
+        box.GetComponent<PlayerInteractable>().PlayerTarget.localPosition = new Vector3(0f, 0f, 1f);
+        Mailbox mailbox = box.AddComponent<Mailbox>();
+        mailbox.Address = address;
+        mailbox.mailboxIcon = Object3D("Mailbox Icon", box.transform).AddComponent<SpriteRenderer>();
+        mailbox.mailboxIcon.gameObject.SetActive(false);
+        box.AddComponent<MailboxHandler>().LetterObject = Object3D("Letter", box.transform);
+        box.SetActive(true);
+    }
+
+    /// <summary>
+    /// Beth Parker in her front yard, who talks on Interact: her conversation spot, her
+    /// conversation cameras (made around her eye, head and shoulder targets) and the publisher
+    /// menu's jump to her chat.
+    /// </summary>
+    private static ConversationHandler BethParker()
+    {
+        GameObject beth = Object3D("Beth Parker");
+        beth.SetActive(false);
+        beth.layer = 2;
+        beth.transform.position = BethPosition;
+        BoxCollider trigger = beth.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(3f, 2f, 3f);
+        PlayerInteractable interactable = beth.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = Object3D("Conversation Spot", beth.transform).transform;
+        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1.5f);
+        ConversationHandler handler = beth.AddComponent<ConversationHandler>();
+        handler.DialogueKey = "Beth Parker Chat";
+        handler.CharacterName = "Beth Parker";
+        handler.CharacterModel = Object3D("Model", beth.transform).transform;
+        ConversationCameraController cameras = beth.AddComponent<ConversationCameraController>();
+        cameras.CameraTargetEyes = CameraTarget("Eyes", handler.CharacterModel, 1.7f);
+        cameras.CameraTargetHead = CameraTarget("Head", handler.CharacterModel, 1.6f);
+        cameras.CameraTargetShoulders = CameraTarget("Shoulders", handler.CharacterModel, 1.4f);
+        handler.ConversationCameraController = cameras;
+        ConversationTeleport teleport = beth.AddComponent<ConversationTeleport>();
+        teleport.Day = BethChatDay;
+        teleport.playerInteractableLocation = interactable.PlayerTarget;
+        teleport.vehicleParkedLocation = Object3D("Beth Parker Parking").transform;
+        teleport.vehicleParkedLocation.position = new Vector3(-114f, 0f, 170f);
+        beth.SetActive(true);
+        return handler;
+    }
+
+    private static Transform CameraTarget(string name, Transform model, float height)
+    {
+        Transform target = Object3D("CameraTarget" + name, model).transform;
+        target.localPosition = new Vector3(0f, height, 0f);
+        return target;
+    }
+
+    /// <summary>
+    /// A front door: the doorbell for the address's parcel (its minimap marker), the resident's
+    /// quest conversation on ringing, and the doorstep, whose musing plays when the player comes
+    /// without the parcel.
+    /// </summary>
+    private static void FrontDoor(ConversationHandler resident, Address address, Vector3 position)
+    {
+        GameObject door = Object3D("Front Door " + address);
+        door.SetActive(false);
+        door.layer = 2;
+        door.transform.position = position;
+        door.AddComponent<SphereCollider>().isTrigger = true;
+        PlayerInteractable interactable = door.AddComponent<PlayerInteractable>();
+        interactable.PlayerTarget = Object3D("PlayerTarget", door.transform).transform;
+        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, -1f);
+        InteractableDoorbell bell = door.AddComponent<InteractableDoorbell>();
+        bell.Address = address;
+        bell.ActionType = DoorBellActionType.RingDoorBell;
+        bell.mailWaypoint = Object3D("Parcel Marker", door.transform).AddComponent<SpriteRenderer>();
+        QuestDoor questDoor = door.AddComponent<QuestDoor>();
+        questDoor.QuestKey = "Beth Parcel";
+        questDoor.ConversationKey = "Beth Parker Parcel";
+        questDoor.ConversationHandlerNPC = resident;
+        questDoor.ConversationSpotPlayer = interactable.PlayerTarget;
+        questDoor.Address = address;
+        door.SetActive(true);
+
+        GameObject doorstep = Object3D("Doorstep " + address);
+        doorstep.SetActive(false);
+        doorstep.layer = 2;
+        doorstep.transform.position = position + new Vector3(0f, 0f, -2f);
+        doorstep.AddComponent<BoxCollider>();
+        BoxCollider step = doorstep.AddComponent<BoxCollider>();
+        step.isTrigger = true;
+        step.size = new Vector3(4f, 4f, 4f);
+        DoorDeliveryMusing musing = doorstep.AddComponent<DoorDeliveryMusing>();
+        musing.ReferenceMode = DoorDeliveryMusing.Mode.Door;
+        musing.Door = bell;
+        musing.MUSING_KEY = "Musing Lake View";
+        doorstep.SetActive(true);
     }
 
     // ---------------------------------------------------------------- the arcade

@@ -281,7 +281,10 @@ public class PlayerInteractable : MonoBehaviour
             return;
         }
 
+        // The screen can still be black once a fade's flag has dropped (the end of a
+        // conversation waits there before fading back), so that is checked as well.
         if (!CameraManager.Instance.IsFadeActive
+            && !CameraManager.Instance.ActualScreenObscured
             && !GameManager.IsGamePaused
             && !InputManager.Instance.IsCooldownActive
             && InRange

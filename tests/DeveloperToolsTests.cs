@@ -179,42 +179,29 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.ActivePlayer.transform.position == new Vector3(60f, 0f, 40f), 300));
     }
 
+    /// <summary>
+    /// N2: P opens the publisher menu with a jump to each conversation teleport of the world;
+    /// Beth Parker's puts the clock on its day and the player at her conversation spot, the truck
+    /// parked in her street.
+    /// </summary>
     [Fact]
     public void PublisherMenuTeleportJumpsToTheConversationsDayAndPlace()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            GameObject beth = new GameObject("Beth Parker");
-            ConversationHandler handler = beth.AddComponent<ConversationHandler>();
-            handler.DialogueKey = "Beth Parker Chat";
-            handler.CharacterName = "Beth Parker";
-            handler.CharacterModel = new GameObject("Model").transform;
-            handler.CharacterModel.SetParent(beth.transform, false);
-            ConversationTeleport teleport = beth.AddComponent<ConversationTeleport>();
-            teleport.playerInteractableLocation = new GameObject("Beth Talk Spot").transform;
-            teleport.playerInteractableLocation.position = new Vector3(30f, 0f, 28f);
-            teleport.vehicleParkedLocation = new GameObject("Diner Parking").transform;
-            teleport.vehicleParkedLocation.position = new Vector3(40f, 0f, 20f);
-        };
         StartWorkday();
         PublisherMenu publisher = Object.FindObjectOfType<PublisherMenu>();
-        Button button = new GameObject("Beth Parker Chat, 5").AddComponent<Button>();
-        button.transform.SetParent(publisher.Container.transform, false);
-        button.gameObject.AddComponent<ConversationTeleportButtonID>().input = "Beth Parker Chat, 5";
-        publisher.Buttons.Add(button.GetComponent<ConversationTeleportButtonID>());
-        button.onClick.AddListener(() => publisher.TeleportToConversation("Beth Parker Chat, 5"));
+        ConversationTeleport beth = Object.FindObjectOfType<ConversationTeleport>();
 
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 900));
         Tap(KeyCode.P);
         Assert.True(publisher.Container.activeSelf);
         Assert.Equal(0f, Time.timeScale);
-        button.onClick.Invoke();
+        publisher.Container.GetComponentInChildren<Button>().onClick.Invoke();
 
         Assert.False(publisher.Container.activeSelf);
         Assert.True(Scenes.RunUntil(() => !publisher.curtain.activeSelf, 600));
-        Assert.Equal(5, TimeManager.Instance.Timer.GameTime.Day);
-        Assert.Equal(new Vector3(30f, 0f, 28f), PlayerManager.Instance.PlayerController.transform.position);
-        Assert.Equal(new Vector3(40f, 0f, 20f), PlayerManager.Instance.MailTruckStatic.transform.position);
+        Assert.Equal(Scenes.BethChatDay, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.Equal(beth.playerInteractableLocation.position, PlayerManager.Instance.PlayerController.transform.position);
+        Assert.Equal(beth.vehicleParkedLocation.position, PlayerManager.Instance.MailTruckStatic.transform.position);
     }
 
     /// <summary>

@@ -9,10 +9,15 @@ public class DialogueTests : GameTest
 {
     // ---- I1: talk to an NPC
 
+    /// <summary>
+    /// Beth Parker at her house (Residentials): Interact starts her conversation and the chosen
+    /// answer's script runs. Talking to her again without stepping away: a press while the screen
+    /// is still black from the end (the fade's flag already down) is let go and leaves the player
+    /// free; once the screen is clear, Interact starts her conversation again.
+    /// </summary>
     [Fact]
     public void InteractingWithAnNpcStartsItsConversationOffersTheChoicesAndFollowsTheChosenOne()
     {
-        Engine.SceneBuilders["Diner"] = BuildBethParker;
         StartOnFoot();
         ConversationHandler beth = Object.FindObjectOfType<ConversationHandler>();
         PlayerManager.Instance.PlayerController.transform.position = beth.transform.position + new Vector3(0f, 0f, 1f);
@@ -31,6 +36,15 @@ public class DialogueTests : GameTest
 
         Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
         Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == GameManager.Instance.PlayerCamera && !CameraManager.Instance.IsFadeActive, 300));
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => CameraManager.Instance.CameraFade.alpha == 0f, 300));
+        Assert.False(PlayerManager.Instance.PlayerController.Rigidbody.isKinematic);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
+        ChooseResponse("Move on");
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
+        Assert.False(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
     }
 
     // ---- I3: dialogue-script functions
@@ -153,7 +167,7 @@ public class DialogueTests : GameTest
             new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
         };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
+        Transform beth = DinerBeth.transform;
 
         Lua.Run("RouteCharacter(\"Beth Parker\", \"Diner Counter\")");
 
@@ -166,14 +180,14 @@ public class DialogueTests : GameTest
         Engine.SceneBuilders["Diner"] = () =>
         {
             BuildBethParker();
-            GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
+            DinerBeth.AddComponent<Lake.CharacterMonitor>();
             GameObject counter = new GameObject("Diner Counter");
             counter.transform.position = new Vector3(36f, 0f, 30f);
             counter.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
             counter.AddComponent<ArticyTeleport>();
         };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
+        Transform beth = DinerBeth.transform;
 
         Lua.Run("TeleportCharacter(\"Beth Parker\", \"Diner Counter\")");
 
@@ -187,7 +201,7 @@ public class DialogueTests : GameTest
         Engine.SceneBuilders["Diner"] = () =>
         {
             BuildBethParker();
-            Transform beth = GameObject.Find("Beth Parker").transform;
+            Transform beth = DinerBeth.transform;
             GameObject hand = new GameObject("Hand");
             hand.transform.SetParent(beth, false);
             hand.AddComponent<CharacterObjectHolder>().boneIndex = 0;
@@ -221,10 +235,10 @@ public class DialogueTests : GameTest
             WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
             cycle.WalkPoints.Add(Point("Door", new Vector3(34f, 0f, 30f), "", 0f));
             cycle.WalkPoints.Add(Point("Booth", new Vector3(34f, 0f, 34f), "Sitting", 60f));
-            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+            DinerBeth.GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
         };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
+        Transform beth = DinerBeth.transform;
         Animator animator = beth.Find("Model").GetComponent<Animator>();
 
         Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
@@ -245,7 +259,7 @@ public class DialogueTests : GameTest
             WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
             cycle.WalkPoints.Add(Point("Booth", new Vector3(34f, 0f, 30f), "Sitting", 1f));
             cycle.WalkPoints.Add(Point("Counter", new Vector3(30f, 0f, 30f), "Checking", 60f));
-            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+            DinerBeth.GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
         };
         Assert.True(Scenes.LoadWorld());
         Animator animator = BethsModel.GetComponent<Animator>();
@@ -254,7 +268,7 @@ public class DialogueTests : GameTest
 
         Assert.True(Scenes.RunUntil(() => animator.GetBool("Checking"), 900));
         Assert.False(animator.GetBool("Sitting"));
-        Assert.True(Vector3.Distance(GameObject.Find("Beth Parker").transform.position, new Vector3(30f, 0f, 30f)) < 0.2f);
+        Assert.True(Vector3.Distance(DinerBeth.transform.position, new Vector3(30f, 0f, 30f)) < 0.2f);
     }
 
     [Fact]
@@ -265,11 +279,11 @@ public class DialogueTests : GameTest
             NpcBeth();
             WalkCycle cycle = new GameObject("Beth Morning Cycle").AddComponent<WalkCycle>();
             cycle.WalkPoints.Add(Point("Booth", new Vector3(30f, 0f, 40f), "Sitting", 60f));
-            GameObject.Find("Beth Parker").GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
+            DinerBeth.GetComponent<NPCBehaviour>().WalkCycles = new[] { cycle };
             new GameObject("Diner Counter").AddComponent<ArticyTeleport>().transform.position = new Vector3(36f, 0f, 30f);
         };
         Assert.True(Scenes.LoadWorld());
-        Transform beth = GameObject.Find("Beth Parker").transform;
+        Transform beth = DinerBeth.transform;
         Animator animator = BethsModel.GetComponent<Animator>();
         Lua.Run("EnableNPCBehaviour(\"Beth Parker\")");
         Assert.Equal(NewNPCState.Walking, beth.GetComponent<NPCBehaviour>().State);
@@ -335,7 +349,7 @@ public class DialogueTests : GameTest
         Engine.SceneBuilders["Diner"] = () =>
         {
             BuildBethParker();
-            GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
+            DinerBeth.AddComponent<Lake.CharacterMonitor>();
             GameObject model = BethsModel;
             model.AddComponent<Animator>();
             model.AddComponent<HeadLookController>();
@@ -472,14 +486,17 @@ public class DialogueTests : GameTest
     private static void NpcBeth()
     {
         BuildBethParker();
-        GameObject beth = GameObject.Find("Beth Parker");
+        GameObject beth = DinerBeth;
         beth.transform.Find("Model").gameObject.AddComponent<Animator>();
         beth.AddComponent<UnityEngine.AI.NavMeshAgent>();
         beth.AddComponent<NPCBehaviour>();
         beth.AddComponent<Lake.CharacterMonitor>();
     }
 
-    private static GameObject BethsModel => GameObject.Find("Beth Parker").transform.Find("Model").gameObject;
+    /// <summary>The story NPC that these tests build in the Diner, beside the program's Beth Parker at her house.</summary>
+    private static GameObject DinerBeth => System.Array.Find(Object.FindObjectsOfType<ConversationHandler>(), handler => handler.gameObject.scene.name == "Diner").gameObject;
+
+    private static GameObject BethsModel => DinerBeth.transform.Find("Model").gameObject;
 
     /// <summary>
     /// Beth's diner scene with her body renderer (a skin and a cloth material) and her two
@@ -491,7 +508,7 @@ public class DialogueTests : GameTest
         Engine.SceneBuilders["Diner"] = () =>
         {
             BuildBethParker();
-            Lake.CharacterMonitor monitor = GameObject.Find("Beth Parker").AddComponent<Lake.CharacterMonitor>();
+            Lake.CharacterMonitor monitor = DinerBeth.AddComponent<Lake.CharacterMonitor>();
             SkinnedMeshRenderer body = BethsModel.AddComponent<SkinnedMeshRenderer>();
             body.sharedMaterials = new[] { new Material((Shader)null) { name = "Beth_Skin" }, new Material((Shader)null) { name = "Beth_Cloth_Old" } };
             monitor.SkinnedMeshRendererArray = new[] { body };

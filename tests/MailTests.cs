@@ -8,59 +8,18 @@ public class MailTests : GameTest
 {
     private static readonly Address FirstStreet103 = new Address(103, Street.E_First_Street);
     private static readonly Address HeronCircle201 = new Address(201, Street.Heron_Circle);
-
-    /// <summary>
-    /// The Residentials street scene: a mailbox at E First Street 103, as the scene holds it
-    /// (interactable trigger, box, handler, the letter resting inside and its minimap icon), and
-    /// the pool of mail prefabs the player manager draws from.
-    /// </summary>
-    private static void BuildStreet()
-    {
-        GameObject pool = new GameObject("Package Pool");
-        pool.SetActive(false);
-        PackagePoolManager packages = pool.AddComponent<PackagePoolManager>();
-        packages.MailPrefabsList = new List<PackagePoolManager.MailPrefabItem>();
-        foreach (Mail.MailType type in new[] { Mail.MailType.DefaultLetter, Mail.MailType.EnvelopeSmall_1, Mail.MailType.SmallParcel })
-            packages.MailPrefabsList.Add(new PackagePoolManager.MailPrefabItem(type, Engine.NewPrefab(type.ToString())));
-        pool.SetActive(true);
-        SetCampaignValue(PlayerManager.Instance.PackageManager, packages);
-
-        if (!UserInterfaceManager.HasInstance)
-        {
-            UserInterfaceManager prompts = new GameObject("Prompts", typeof(RectTransform)).AddComponent<UserInterfaceManager>();
-            prompts.OptionPositive.root = new GameObject("Positive", typeof(RectTransform));
-            prompts.OptionPositive.text = prompts.OptionPositive.root.AddComponent<TMPro.TextMeshProUGUI>();
-        }
-
-        GameObject box = new GameObject("Mailbox E First Street 103");
-        box.SetActive(false);
-        box.transform.position = new Vector3(50, 0, 50);
-        BoxCollider trigger = box.AddComponent<BoxCollider>();
-        trigger.size = new Vector3(2, 40, 2);
-        trigger.isTrigger = true;
-        box.AddComponent<Animator>();
-        box.AddComponent<PlayerInteractable>();
-        Mailbox mailbox = box.AddComponent<Mailbox>();
-        mailbox.Address = FirstStreet103;
-        mailbox.mailboxIcon = new GameObject("Icon").AddComponent<SpriteRenderer>();
-        mailbox.mailboxIcon.transform.SetParent(box.transform, false);
-        mailbox.mailboxIcon.gameObject.SetActive(false);
-        MailboxHandler handler = box.AddComponent<MailboxHandler>();
-        handler.LetterObject = new GameObject("Letter");
-        handler.LetterObject.transform.SetParent(box.transform, false);
-        box.SetActive(true);
-    }
-
-    private static void SetCampaignValue<T>(CampaignDependentReference<T> reference, T value)
-    {
-        typeof(CampaignDependentReference<T>).GetField("Classic", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(reference, value);
-    }
+    private static readonly Address HeronCircle205 = new Address(205, Street.Heron_Circle);
 
     private static PlayerManager StartNewGame()
     {
-        Engine.SceneBuilders["Residentials"] = BuildStreet;
         Assert.True(Scenes.LoadWorld());
         return PlayerManager.Instance;
+    }
+
+    /// <summary>The Residentials' mailbox of an address.</summary>
+    private static MailboxHandler MailboxAt(Address address)
+    {
+        return System.Array.Find(Object.FindObjectsOfType<MailboxHandler>(), handler => handler.GetComponent<Mailbox>().Address == address);
     }
 
     [Fact]
@@ -75,49 +34,55 @@ public class MailTests : GameTest
         Mail parcel = Assert.Single(data.MailInTruck);
         Assert.Equal(HeronCircle201, parcel.Address);
         Assert.Equal(Mail.MailType.SmallParcel, parcel.Type);
-        Assert.True(Object.FindObjectOfType<Mailbox>().mailboxIcon.gameObject.activeSelf);
+        // The mailboxes of the day's letters show their minimap icons.
+        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 205" },
+            Object.FindObjectsOfType<Mailbox>().Where(m => m.mailboxIcon.gameObject.activeSelf).Select(m => m.Address.Street + " " + m.Address.Number).OrderBy(a => a));
     }
 
-    /// <summary>Puts the player on foot (as the end of the intro does) and walks it into the mailbox's trigger.</summary>
-    private static MailboxHandler WalkToMailbox(PlayerManager player)
+    /// <summary>Puts the player on foot (as the end of the intro does) and walks it into a mailbox's trigger.</summary>
+    private static MailboxHandler WalkToMailbox(PlayerManager player, Address address)
     {
         GameManager.Instance.EnablePlayerPostIntro();
         Lua.Run("FadeFromBlack(0.1)");
-        // The player prefab's tag and body, which the start program's prefab does not set yet.
-        player.PlayerController.gameObject.tag = "Player";
-        if (player.PlayerController.GetComponent<Rigidbody>() == null)
-            player.PlayerController.gameObject.AddComponent<Rigidbody>().useGravity = false;
-        MailboxHandler handler = Object.FindObjectOfType<MailboxHandler>();
-        player.PlayerController.transform.position = handler.transform.position;
+        MailboxHandler handler = MailboxAt(address);
+        player.PlayerController.transform.position = handler.transform.position + new Vector3(1f, 0f, 0f);
         Engine.Run(20);
         return handler;
     }
 
-    private static void Interact(MailboxHandler handler)
-    {
-        handler.GetComponent<PlayerInteractable>().SendEvent(handler.GetComponent<PlayerInteractable>().OnInput, InputManager.Instance.PlayerInput.Interact.Name, handler.gameObject);
-    }
-
+    /// <summary>
+    /// The Interact key at two mailboxes walks the player to the spot beside each and delivers its
+    /// letter: the address's variable drops, the list loses it, and the clock moves on by the
+    /// delivery time when the screen next fades.
+    /// </summary>
     [Fact]
     public void MailboxInteractDeliversLetterZeroesVariableAndQueuesClockTime()
     {
         PlayerManager player = StartNewGame();
-        MailboxHandler handler = WalkToMailbox(player);
         List<Mail> delivered = new List<Mail>();
         PlayerManager.OnMailDelivered += delivered.Add;
         try
         {
             int minute = TimeManager.Instance.Timer.GameTime.Minute;
-            Interact(handler);
+            MailboxHandler handler = WalkToMailbox(player, FirstStreet103);
+            Assert.Equal(103, player.LastStreetNumber);
+            Press(KeyCode.E);
+            Assert.True(Scenes.RunUntil(() => delivered.Count == 1, 300));
 
-            Assert.Equal(FirstStreet103, Assert.Single(delivered).Address);
+            Assert.Equal(FirstStreet103, delivered[0].Address);
+            Assert.Equal(1f, Vector3.Distance(player.PlayerController.transform.position, handler.transform.position), 1);
             Assert.Equal(0, DialogueLua.GetVariable("Addresses.E_First_Street_103").AsInt);
             Assert.DoesNotContain(player.DeliveryData.MailInventory, m => m.Address == FirstStreet103);
             Assert.Equal(MailboxHandler.MailboxAction.None, handler.currentActionState);
 
+            WalkToMailbox(player, HeronCircle205);
+            Press(KeyCode.E);
+            Assert.True(Scenes.RunUntil(() => delivered.Count == 2, 300));
+            Assert.Equal(HeronCircle205, delivered[1].Address);
+
             Lua.Run("FadeToBlack(0.1)");
             Engine.Run(30);
-            Assert.Equal(minute + 10, TimeManager.Instance.Timer.GameTime.Minute);
+            Assert.Equal(minute + 20, TimeManager.Instance.Timer.GameTime.Minute);
         }
         finally { PlayerManager.OnMailDelivered -= delivered.Add; }
     }
@@ -148,7 +113,7 @@ public class MailTests : GameTest
     public void MailboxWithNothingForItDeliversNothing()
     {
         PlayerManager player = StartNewGame();
-        MailboxHandler handler = WalkToMailbox(player);
+        MailboxHandler handler = WalkToMailbox(player, FirstStreet103);
         Lua.Run("DeliverAllMail()");
         int minute = TimeManager.Instance.Timer.GameTime.Minute;
         // Walking out of the trigger and back in refreshes the mailbox's prompt.
@@ -160,41 +125,35 @@ public class MailTests : GameTest
 
         Assert.Equal(MailboxHandler.MailboxAction.None, handler.currentActionState);
         Assert.False(player.DeliverMail(new Mail(FirstStreet103)));
-        Interact(handler);
+        Press(KeyCode.E);
         Lua.Run("FadeToBlack(0.1)");
         Engine.Run(30);
 
         Assert.Equal(minute, TimeManager.Instance.Timer.GameTime.Minute);
     }
 
+    /// <summary>
+    /// Driving the truck out of E First Street falls back to Main Street; driving on into Heron
+    /// Circle makes it the last street.
+    /// </summary>
     [Fact]
     public void DrivingIntoAStreetTriggerSetsLastStreetAndLeavingFallsBack()
     {
-        Engine.SceneBuilders["Residentials"] = () =>
-        {
-            BuildStreet();
-            GameObject street = new GameObject("Heron Circle Trigger");
-            street.SetActive(false);
-            street.transform.position = new Vector3(-80, 0, 0);
-            street.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10);
-            AddressBuilder builder = street.AddComponent<AddressBuilder>();
-            builder.StreetNameFromObjectName = false;
-            builder.Street = Street.Heron_Circle;
-            street.AddComponent<StreetChangeTrigger>();
-            street.SetActive(true);
-        };
-        Assert.True(Scenes.LoadWorld());
-        GameObject truck = GameManager.Instance.VehicleController.gameObject;
-        truck.SetActive(true);
-        truck.layer = LayerMask.NameToLayer("Vehicle");
-
-        truck.transform.position = new Vector3(-80, 0, 0);
+        StartEndlessOnFoot();
+        Transform door = PlayerManager.Instance.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform;
+        PlayerManager.Instance.PlayerController.transform.position = door.position;
+        Engine.Run(5);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive, 900));
+        // Parked on E First Street, facing Heron Circle to the north.
+        GameManager.Instance.VehicleController.transform.SetPositionAndRotation(new Vector3(-120f, 0f, 130f), Quaternion.identity);
         Engine.Run(2);
-        Assert.Equal(Street.Heron_Circle, PlayerManager.Instance.LastStreet);
+        Assert.Equal(Street.E_First_Street, PlayerManager.Instance.LastStreet);
 
-        truck.transform.position = new Vector3(300, 0, 0);
-        Engine.Run(2);
-        Assert.Equal(Street.Main_Street, PlayerManager.Instance.LastStreet);
+        Input.SetKey(KeyCode.W, true);
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.LastStreet == Street.Main_Street, 300));
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.LastStreet == Street.Heron_Circle, 300));
+        Input.SetKey(KeyCode.W, false);
     }
 
     // ---- H2: cargo and inventory
@@ -276,66 +235,9 @@ public class MailTests : GameTest
 
     // ---- H4: parcel at a door
 
-    /// <summary>
-    /// The street scene with Beth Parker's house at Heron Circle 201: Beth, her front door (ring
-    /// for her quest's conversation, doorbell for the parcel, its minimap marker) and the doorstep
-    /// whose musing plays when the player comes without the parcel.
-    /// </summary>
-    private static void BuildBethsHouse()
-    {
-        BuildStreet();
-        GameObject beth = new GameObject("Beth Parker");
-        beth.SetActive(false);
-        beth.transform.position = new Vector3(60, 0, 66);
-        beth.AddComponent<BoxCollider>().isTrigger = true;
-        beth.AddComponent<PlayerInteractable>();
-        ConversationHandler resident = beth.AddComponent<ConversationHandler>();
-        resident.DialogueKey = "Beth Parker Chat";
-        resident.CharacterName = "Beth Parker";
-        resident.CharacterModel = new GameObject("Model").transform;
-        resident.CharacterModel.SetParent(beth.transform, false);
-        beth.SetActive(true);
-
-        GameObject door = new GameObject("Front Door Heron Circle 201");
-        door.SetActive(false);
-        door.transform.position = new Vector3(60, 0, 60);
-        SphereCollider trigger = door.AddComponent<SphereCollider>();
-        trigger.isTrigger = true;
-        PlayerInteractable interactable = door.AddComponent<PlayerInteractable>();
-        interactable.PlayerTarget = new GameObject("PlayerTarget").transform;
-        interactable.PlayerTarget.SetParent(door.transform, false);
-        interactable.PlayerTarget.localPosition = new Vector3(0, 0, -1);
-        InteractableDoorbell bell = door.AddComponent<InteractableDoorbell>();
-        bell.Address = HeronCircle201;
-        bell.ActionType = DoorBellActionType.RingDoorBell;
-        bell.mailWaypoint = new GameObject("Marker").AddComponent<SpriteRenderer>();
-        bell.mailWaypoint.transform.SetParent(door.transform, false);
-        QuestDoor questDoor = door.AddComponent<QuestDoor>();
-        questDoor.QuestKey = "Beth Parcel";
-        questDoor.ConversationKey = "Beth Parker Parcel";
-        questDoor.ConversationHandlerNPC = resident;
-        questDoor.ConversationSpotPlayer = interactable.PlayerTarget;
-        questDoor.Address = HeronCircle201;
-        door.SetActive(true);
-
-        GameObject doorstep = new GameObject("Doorstep Heron Circle 201");
-        doorstep.SetActive(false);
-        doorstep.transform.position = new Vector3(60, 0, 58);
-        doorstep.AddComponent<BoxCollider>();
-        BoxCollider step = doorstep.AddComponent<BoxCollider>();
-        step.size = new Vector3(4, 4, 4);
-        step.isTrigger = true;
-        DoorDeliveryMusing musing = doorstep.AddComponent<DoorDeliveryMusing>();
-        musing.ReferenceMode = DoorDeliveryMusing.Mode.Door;
-        musing.Door = bell;
-        musing.MUSING_KEY = "Musing Lake View";
-        doorstep.SetActive(true);
-    }
-
     /// <summary>A new game with Beth's house; her parcel quest is active, as the day's dialogue sets it.</summary>
     private static PlayerManager StartAtBethsStreet()
     {
-        Engine.SceneBuilders["Residentials"] = BuildBethsHouse;
         PlayerManager player = StandAtCargoDoor();
         QuestLog.SetQuestState("Beth Parcel", QuestState.Active);
         return player;

@@ -285,24 +285,13 @@ public class MapTests : GameTest
     [Fact]
     public void AFarMailboxForTheDaysMailShowsAtTheMinimapsEdge()
     {
-        Engine.SceneBuilders["Residentials"] = () =>
-        {
-            GameObject box = new GameObject("Mailbox E First Street 103");
-            box.SetActive(false);
-            box.transform.position = new Vector3(2000f, 0f, 0f);
-            Mailbox mailbox = box.AddComponent<Mailbox>();
-            mailbox.Address = new Address(103, Street.E_First_Street);
-            mailbox.mailboxIcon = new GameObject("Icon").AddComponent<SpriteRenderer>();
-            mailbox.mailboxIcon.transform.SetParent(box.transform, false);
-            box.SetActive(true);
-        };
         Assert.True(Scenes.LoadWorld());
         Engine.Run(5);
 
+        // The Residentials' mailbox at Heron Circle 205, far from the start.
         MinimapWaypoint minimap = MinimapWaypoint.Instance;
-        Mailbox box = Object.FindObjectOfType<Mailbox>();
-        MailBoxObject entry = Assert.Single(minimap.mailboxObjects);
-        Assert.Same(box.gameObject, entry.owner);
+        Mailbox box = System.Array.Find(Object.FindObjectsOfType<Mailbox>(), m => m.Address == new Address(205, Street.Heron_Circle));
+        Assert.Contains(minimap.mailboxObjects, entry => entry.owner == box.gameObject);
         SpriteRenderer icon = box.mailboxIcon;
         Vector3 centre = minimap.Minimap.PlayerIcon.transform.position;
         Vector3 toIcon = icon.transform.position - centre;

@@ -294,6 +294,8 @@ public class MovementTests : GameTest
 
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState?.subtitle.formattedText.text == "An old mailbox, its flag rusted down.", 300));
+        // The walk there ends at the spot in front of it, not on it.
+        Assert.Equal(1f, Vector3.Distance(Player.transform.position, Scenes.MailboxPosition), 1);
     }
 
     /// <summary>

@@ -88,7 +88,7 @@ public class SaveLoadTests : GameTest
         Engine.Run(3);
         QuitToMenuAndContinue();
         Scenes.RunUntil(() => !GameManager.Instance.FlowHandler.TransitionShown, 1000);
-        DialogueManager.StartConversation("Beth Parker Chat", PlayerManager.Instance.PlayerController.transform, new GameObject("Beth Parker").transform);
+        DialogueManager.StartConversation("Beth Parker Chat", PlayerManager.Instance.PlayerController.transform, GameObject.Find("Beth Parker").transform);
         Engine.Step();
 
         Lua.Run("AddTime(1, 0, 0)");
