@@ -9,12 +9,17 @@ public class DialogueTests : GameTest
 {
     // ---- I1: talk to an NPC
 
+    /// <summary>
+    /// Beth Parker at her house (Residentials): Interact starts her conversation and the chosen
+    /// answer's script runs. Talking to her again without stepping away: a press while the screen
+    /// is still black from the end (the fade's flag already down) is let go and leaves the player
+    /// free; once the screen is clear, Interact starts her conversation again.
+    /// </summary>
     [Fact]
     public void InteractingWithAnNpcStartsItsConversationOffersTheChoicesAndFollowsTheChosenOne()
     {
-        Engine.SceneBuilders["Diner"] = BuildBethParker;
         StartOnFoot();
-        ConversationHandler beth = Object.FindObjectOfType<ConversationHandler>();
+        ConversationHandler beth = GameObject.Find("Beth Parker").GetComponent<ConversationHandler>();
         PlayerManager.Instance.PlayerController.transform.position = beth.transform.position + new Vector3(0f, 0f, 1f);
         Engine.Run(5);
 
@@ -31,6 +36,15 @@ public class DialogueTests : GameTest
 
         Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
         Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == GameManager.Instance.PlayerCamera && !CameraManager.Instance.IsFadeActive, 300));
+
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => CameraManager.Instance.CameraFade.alpha == 0f, 300));
+        Assert.False(PlayerManager.Instance.PlayerController.Rigidbody.isKinematic);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
+        ChooseResponse("Move on");
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
+        Assert.False(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
     }
 
     // ---- I3: dialogue-script functions
@@ -361,44 +375,12 @@ public class DialogueTests : GameTest
     private static SpecialEvent SpecialEventNamed(string name) =>
         System.Linq.Enumerable.First(PlayerManager.Instance.specialEventHandler.SpecialEvents, registered => registered.specialEvent.name == name).specialEvent;
 
-    /// <summary>The diner's scene: Beth Parker, who talks on Interact.</summary>
-    private static void BuildBethParker()
-    {
-        GameObject beth = new GameObject("Beth Parker");
-        beth.transform.position = new Vector3(30f, 0f, 30f);
-        beth.AddComponent<BoxCollider>().size = new Vector3(3f, 2f, 3f);
-        beth.GetComponent<BoxCollider>().isTrigger = true;
-        PlayerInteractable interactable = beth.AddComponent<PlayerInteractable>();
-        interactable.PlayerTarget = new GameObject("PlayerTarget").transform;
-        interactable.PlayerTarget.SetParent(beth.transform, false);
-        interactable.PlayerTarget.localPosition = new Vector3(0f, 0f, 1.5f);
-        ConversationHandler handler = beth.AddComponent<ConversationHandler>();
-        handler.DialogueKey = "Beth Parker Chat";
-        handler.CharacterName = "Beth Parker";
-        handler.CharacterModel = new GameObject("Model").transform;
-        handler.CharacterModel.SetParent(beth.transform, false);
-        // Her conversation cameras: the controller makes its shots around the head, eye and shoulder targets.
-        ConversationCameraController cameras = beth.AddComponent<ConversationCameraController>();
-        cameras.CameraTargetEyes = CameraTarget("Eyes", handler.CharacterModel, 1.7f);
-        cameras.CameraTargetHead = CameraTarget("Head", handler.CharacterModel, 1.6f);
-        cameras.CameraTargetShoulders = CameraTarget("Shoulders", handler.CharacterModel, 1.4f);
-        handler.ConversationCameraController = cameras;
-    }
-
     private static GameObject Kay => GameObject.Find("Kay Evans");
 
     private static GameObject KaysModel => Kay.transform.Find("Model").gameObject;
 
     /// <summary>Her two outfits in the base game.</summary>
     private static Material[] Outfits => Kay.GetComponent<Lake.CharacterMonitor>().CampaignDependentClothesArray.GetValue();
-
-    private static Transform CameraTarget(string name, Transform model, float height)
-    {
-        Transform target = new GameObject("CameraTarget" + name).transform;
-        target.SetParent(model, false);
-        target.localPosition = new Vector3(0f, height, 0f);
-        return target;
-    }
 
     private static Cinemachine.CinemachineBrain Brain => Object.FindObjectOfType<Cinemachine.CinemachineBrain>();
 
