@@ -1079,15 +1079,17 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The day's flow: the skip-intro button, the next-day transition, the special events
-    /// (morning, afternoon, evening hub), the truck's radio and music, the start-of-day spot and
-    /// world transition at Bear Creek, the end-of-workday zone at the post office and the
-    /// button glyph library its prompt reads.
+    /// The day's flow: the skip-intro button, the next-day transition and the manager that plays
+    /// each story day's start-of-day conversation, the special events (morning, afternoon,
+    /// evening hub), the truck's radio and music, the start-of-day spot and world transition at
+    /// Bear Creek, the end-of-workday zone at the post office and the button glyph library its
+    /// prompt reads.
     /// </summary>
     private static void DayFlow(GameManager game, PlayerManager player, CharacterManager characters, EndDayEvent endDay, GameObject postOffice, Transform hud)
     {
         game.SkipIntroButton.onClick.AddListener(game.SkipIntroToDayTwo);
         Object3D("New Day Transition").AddComponent<NewDayTransition>();
+        Object3D("New Day Dialogue Manager").AddComponent<NewDayDialogueManager>();
 
         GameObject events = Object3D("Special Event Handler");
         events.SetActive(false);
@@ -1165,8 +1167,8 @@ public static class Scenes
     /// <summary>
     /// The prologue's apartment (CityApartment, loaded additively for a Classic new game):
     /// Meredith at home, and the prologue's director that PrologueSequenceDirector hands to the
-    /// GameManager; its timeline shows her while it plays. (The prologue's conversation, whose end
-    /// calls EndPrologue(), is not in the dialogue database.)
+    /// GameManager; its timeline shows her while it plays and starts the prologue's conversation,
+    /// whose end calls EndPrologue().
     /// </summary>
     private static void BuildCityApartment()
     {
@@ -1182,6 +1184,7 @@ public static class Scenes
         GameObjectPlayableAsset shown = (GameObjectPlayableAsset)clip.asset;
         shown.Object.defaultValue = meredith;
         shown.StartState = true;
+        StartConversation(timeline, "Prologue Classic");
         director.playableAsset = timeline;
         sequence.AddComponent<PrologueSequenceDirector>().PrologueDirector = director;
         sequence.SetActive(true);
@@ -1189,8 +1192,9 @@ public static class Scenes
 
     /// <summary>
     /// The day-1 intro: the director that EndPrologue() starts, whose timeline fades in from the
-    /// prologue's black and shows the first prompt while it plays, and the tutorial that StartTutorial() opens, whose steps (walk, then
-    /// look around) clear as their listeners see the player act.
+    /// prologue's black, shows the first prompt while it plays and starts the intro's conversation,
+    /// whose end calls StartTutorial(); and that tutorial, whose steps (walk, look around, then
+    /// enter the house, which ends the day) clear as their listeners see the player act.
     /// </summary>
     private static void Intro(GameManager game, Transform hud)
     {
@@ -1209,6 +1213,7 @@ public static class Scenes
         UIFadePlayable fromBlack = (UIFadePlayable)fade.asset;
         fromBlack.Image.defaultValue = game.FadeImage;
         fromBlack.Duration = 1f;
+        StartConversation(timeline, "Intro Classic");
         game.IntroDirector.StartIntroDirector.playableAsset = timeline;
 
         game.Tutorial = Tutorial("Intro Tutorial", hud);
@@ -1220,6 +1225,18 @@ public static class Scenes
         look.AddComponent<IntroLookListener>();
         tutorial.TutorialSteps.Add(new IntroTutorialStep { Text = "Walk", InputKey = ActionIdentifier.Action.Walk, Listener = walk });
         tutorial.TutorialSteps.Add(new IntroTutorialStep { Text = "Look around", InputKey = ActionIdentifier.Action.Look, Listener = look });
+        GameObject enterHouse = Hidden("Enter House Listener", game.Tutorial.transform);
+        game.EnterHouseListener = enterHouse.AddComponent<IntroEnterHouseListener>();
+        game.EnterHouseListener.Disable = new GameObject[0];
+        game.EnterHouseListener.Enable = new GameObject[0];
+        tutorial.TutorialSteps.Add(new IntroTutorialStep { Text = "Enter the house", InputKey = ActionIdentifier.Action.Interact, Listener = enterHouse });
+    }
+
+    /// <summary>A track of the timeline whose clip starts the conversation when the timeline plays.</summary>
+    private static void StartConversation(TimelineAsset timeline, string conversation)
+    {
+        TimelineClip clip = timeline.CreateTrack<PlayableTrack>("Conversation").CreateClip<StartConversationClip>();
+        ((StartConversationClip)clip.asset).template.conversation = conversation;
     }
 
     private static GameObject Tutorial(string name, Transform parent)
@@ -1270,8 +1287,24 @@ public static class Scenes
     public static readonly Vector3 TunnelPosition = new Vector3(-60f, 0f, 60f);
 
     /// <summary>
+    /// The story's weather, one entry per gameplay day from day 1: the weather the day starts in,
+    /// the weather it turns to and the hour it turns.
+    /// </summary>
+    private static readonly (WeatherType start, WeatherType end, float hour)[] StoryWeather =
+    {
+        (WeatherType.Sunny, WeatherType.Sunny, 13f), (WeatherType.Sunny, WeatherType.Rainy, 13f),
+        (WeatherType.HeavyRain, WeatherType.Sunny, 13f), (WeatherType.Cloudy, WeatherType.Cloudy, 13f),
+        (WeatherType.Sunny, WeatherType.Sunny, 13f), (WeatherType.Overcast, WeatherType.Drizzle, 15f),
+        (WeatherType.Sunny, WeatherType.Sunny, 13f), (WeatherType.Sunny, WeatherType.Cloudy, 16f),
+        (WeatherType.Cloudy, WeatherType.Sunny, 11f), (WeatherType.Sunny, WeatherType.Sunny, 13f),
+        (WeatherType.Storm, WeatherType.Cloudy, 12f), (WeatherType.Sunny, WeatherType.Sunny, 13f),
+        (WeatherType.Sunny, WeatherType.Sunny, 13f), (WeatherType.Overcast, WeatherType.Thunderstorm, 16f),
+        (WeatherType.Cloudy, WeatherType.Sunny, 12f), (WeatherType.Sunny, WeatherType.Sunny, 13f)
+    };
+
+    /// <summary>
     /// The sky: the day's lighting profiles (night, morning, noon, evening) that the environment
-    /// blends over the clock, the sun, and the weather schedule (by gameplay day; none listed).
+    /// blends over the clock, the sun, and the story's weather schedule.
     /// </summary>
     private static void Sky(GameObject atmos)
     {
@@ -1284,7 +1317,9 @@ public static class Scenes
         Atmos.DirectionalLightController sunController = sun.AddComponent<Atmos.DirectionalLightController>();
         sunController.Light = sun.AddComponent<Light>();
         sunController.type = Atmos.DirectionalLightController.Type.Sun;
-        Object3D("WeatherControllerManager").AddComponent<WeatherControllerManager>();
+        WeatherControllerManager weather = Object3D("WeatherControllerManager").AddComponent<WeatherControllerManager>();
+        foreach ((WeatherType start, WeatherType end, float hour) in StoryWeather)
+            weather.Weather.Add(new Weather { StartWeather = start, EndWeather = end, Time = hour });
     }
 
     private static Atmos.LightingProfile Lit(string name, float start, float end, float sun)

@@ -97,7 +97,6 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         StartWorkday();
         OpenWindow("Time");
         Click("Jump to next Day");
-        MailForTheDay();
 
         FlowHandler flow = GameManager.Instance.FlowHandler;
         Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
@@ -226,15 +225,8 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.True(Scenes.LoadWorld());
         Engine.Run(200);
         GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        MailForTheDay();
         FlowHandler flow = GameManager.Instance.FlowHandler;
         Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
-    }
-
-    /// <summary>The day's mail, which the day's dialogue would set: with none the workday ends at once.</summary>
-    private static void MailForTheDay()
-    {
-        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
     }
 
     /// <summary>Shift+backquote opens the developer window; the tab is then chosen.</summary>

@@ -599,11 +599,4 @@ public class DialogueTests : GameTest
             return body;
         });
     }
-
-    private static void ChooseResponse(string menuText)
-    {
-        foreach (Response response in DialogueManager.currentConversationState.pcResponses)
-            if (response.formattedText.text == menuText)
-                GameObject.Find("Dialogue UI").GetComponent<StandardDialogueUI>().OnClick(response);
-    }
 }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +37,14 @@ public abstract class GameTest : IDisposable
         Engine.Step();
         Input.SetKey(key, false);
         Engine.Step();
+    }
+
+    /// <summary>Clicks the response button of the dialogue's menu that shows the text.</summary>
+    protected static void ChooseResponse(string menuText)
+    {
+        foreach (Response response in DialogueManager.currentConversationState.pcResponses)
+            if (response.formattedText.text == menuText)
+                GameObject.Find("Dialogue UI").GetComponent<StandardDialogueUI>().OnClick(response);
     }
 
     /// <summary>

@@ -69,8 +69,8 @@ public class MailTests : GameTest
         PlayerManager player = StartNewGame();
 
         DeliveryData data = player.DeliveryData;
-        Assert.Equal(5, data.Deliveries.Count);
-        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "E_First_Street 104", "Heron_Circle 205" },
+        Assert.Equal(4, data.Deliveries.Count);
+        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 205" },
             data.MailInventory.Select(m => m.Address.Street + " " + m.Address.Number));
         Mail parcel = Assert.Single(data.MailInTruck);
         Assert.Equal(HeronCircle201, parcel.Address);

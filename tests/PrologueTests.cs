@@ -1,4 +1,5 @@
-// The prologue and the day-1 intro tutorial of a new Classic game (issue 18, J4).
+// The prologue and the day-1 intro tutorial of a new Classic game (issue 18, J4), played from the
+// dialogue data's conversations (issue 28).
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -9,7 +10,7 @@ public class PrologueTests : GameTest
     private static GameManager Game => GameManager.Instance;
 
     [Fact]
-    public void NewClassicGamePlaysThePrologueThenTheIntroAndTheTutorialStepsClearAsThePlayerActs()
+    public void NewClassicGamePlaysThePrologueThenTheIntroAndTheTutorialWhoseLastStepEndsTheDayIntoDayTwo()
     {
         Assert.True(Scenes.LoadWorld());
         PlayableDirector prologue = Game.PrologueDirector;
@@ -17,18 +18,18 @@ public class PrologueTests : GameTest
         Assert.Equal(PlayState.Playing, prologue.state);
         Assert.True(GameObject.Find("Meredith Weiss Prologue").activeSelf);
         Assert.False(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
+        // The prologue's timeline has started its conversation, whose end hands over to the intro.
+        Assert.Equal("Yes, Mom. I'll be there tomorrow.", DialogueManager.currentConversationState.subtitle.formattedText.text);
 
-        // The prologue conversation's last line.
-        Lua.Run("EndPrologue()");
         PlayableDirector intro = Game.IntroDirector.StartIntroDirector;
-        Assert.True(Scenes.RunUntil(() => intro.state == PlayState.Playing, 300));
+        Assert.True(Scenes.RunUntil(() => intro.state == PlayState.Playing, 600));
         Assert.Null(GameObject.Find("Meredith Weiss Prologue"));
         Assert.True(GameObject.Find("First Tutorial").activeSelf);
 
-        Lua.Run("StartTutorial()");
+        // The intro's conversation opens the tutorial as it ends.
         IntroTutorial tutorial = Game.Tutorial.GetComponent<IntroTutorial>();
         // The first prompt shows once the intro has faded in from black.
-        Assert.True(Scenes.RunUntil(() => tutorial.Text.text == "Walk", 200));
+        Assert.True(Scenes.RunUntil(() => tutorial.Text.text == "Walk", 400));
         Assert.True(tutorial.TutorialUI.activeSelf);
         Input.SetKey(KeyCode.W, true);
         Engine.Run(5);
@@ -36,5 +37,19 @@ public class PrologueTests : GameTest
         Assert.True(Scenes.RunUntil(() => tutorial.currentTutorialStep == 1, 300));
         Assert.False(tutorial.TutorialSteps[0].Listener.activeSelf);
         Assert.True(tutorial.TutorialSteps[1].Listener.activeSelf);
+
+        // Looking around, then entering the house ends the day: the evening call, then day 2.
+        Input.SetAxis("Mouse X", 1f);
+        Engine.Run(5);
+        Input.SetAxis("Mouse X", 0f);
+        Assert.True(Scenes.RunUntil(() => tutorial.currentTutorialStep == 2, 300));
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.currentConversationState.subtitle.formattedText.text == "Hi Mom, it's me. The day went fine.", 900));
+        Assert.Equal(FlowHandler.State.EveningCall, Game.FlowHandler.CurrentState);
+        Assert.True(Scenes.RunUntil(() => Game.FlowHandler.CurrentState == FlowHandler.State.Workday && !Game.FlowHandler.TransitionShown, 1500));
+
+        Assert.Equal(2, TimeManager.Instance.Timer.GameTime.Day);
+        // Day 2's start-of-day conversation has set its mail.
+        Assert.Equal(3, PlayerManager.Instance.DeliveryData.Deliveries.Count);
     }
 }

@@ -110,21 +110,17 @@ public class TimeTests : GameTest
         Assert.True(Scenes.RunUntil(() => Flow.CurrentState == state && !Flow.TransitionShown, 1500));
     }
 
-    /// <summary>The day's mail, which the day's dialogue would set: with none the workday ends at once.</summary>
-    private static void MailForTheDay()
-    {
-        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
-    }
-
     /// <summary>A new Classic game; once the opening fade is over, the skip-intro button.</summary>
     private static void SkipToDayTwo()
     {
         Assert.True(Scenes.LoadWorld());
         Engine.Run(200);
         GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        MailForTheDay();
         RunUntilShown(FlowHandler.State.Workday);
     }
+
+    /// <summary>The addresses of the day's mail, which its start-of-day conversation sets.</summary>
+    private static string[] MailAddresses() => PlayerManager.Instance.DeliveryData.Deliveries.ConvertAll(mail => mail.Address.Street + " " + mail.Address.Number).ToArray();
 
     [Fact]
     public void SkipIntroButtonStartsTheWorkdayOfDayTwoWithItsDateTextAndAnAutosave()
@@ -136,8 +132,13 @@ public class TimeTests : GameTest
         Assert.False(GameManager.IsIntroActive);
         Assert.True(DialogueLua.GetVariable("FrankColeman.Meeting2Done").asBool);
         Assert.True(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
-        Assert.Single(PlayerManager.Instance.DeliveryData.Deliveries);
+        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 201" }, MailAddresses());
         Assert.Single(Saves);
+        // The day's clock runs at the speed its start-of-day conversation sets: a minute each 6 s.
+        int minute = TimeManager.Instance.Timer.GameTime.Minute;
+        Engine.FrameDelta = 0.25f;
+        Engine.Run(100);
+        Assert.InRange(TimeManager.Instance.Timer.GameTime.Minute - minute, 4, 5);
     }
 
     [Fact]
@@ -149,15 +150,14 @@ public class TimeTests : GameTest
         Lua.Run("EndWorkday()");
         RunUntilShown(FlowHandler.State.EveningCall);
         Assert.Equal("Weiss Residence, Tuesday morning", FlowText.text);
-        // The evening call's closing script, then the evening hub's choice to end the evening.
-        Lua.Run("EndDayEvent()");
-        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == FlowHandler.State.EveningEvent, 300));
-        MailForTheDay();
-        Lua.Run("EndEveningEvent()");
+        // The evening call ends by itself, then the evening hub offers going to bed.
+        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == FlowHandler.State.EveningEvent && DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
+        ChooseResponse("Go to bed");
         RunUntilShown(FlowHandler.State.Workday);
 
         Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
         Assert.Equal("Wednesday September 3 morning", FlowText.text);
+        Assert.Equal(new[] { "Heron_Circle 203", "Heron_Circle 205" }, MailAddresses());
         Assert.True(SaveWritten() > dayTwoSave);
     }
 
@@ -260,7 +260,6 @@ public class TimeTests : GameTest
         Assert.False(PlayerAgenda.Instance.IsOpen);
 
         GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        MailForTheDay();
         RunUntilShown(FlowHandler.State.Workday);
         Lua.Run("SetQuestDate(\"Beth Parcel\", \"1986/09/02\")");
         Press(KeyCode.Tab);

@@ -24,9 +24,10 @@ public class WorldLifeTests : GameTest
     public void NextDayAppliesTheDaysScheduledWeatherAndTheWeatherControllerRains()
     {
         StartWorkday();
+        Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
         Assert.False(Sky.isRaining);
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.Sunny, Time = 13 });
 
+        // Day 3 of the story's schedule starts in heavy rain.
         Clock.IncrementDay();
         Engine.Run(5);
 
@@ -41,10 +42,8 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void ScheduledWeatherTurnsToItsEndWeatherOnceAnHourPassesOne()
     {
+        // Day 2 of the story's schedule starts sunny and turns rainy at 13:00.
         StartWorkday();
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
-        Clock.IncrementDay();
-        Engine.Run(3);
         Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
 
         Lua.Run("AddTime(0, 7, 0)");
@@ -58,9 +57,6 @@ public class WorldLifeTests : GameTest
     public void DialogueSetWeatherHoldsOffTheScheduleForTheRestOfTheDay()
     {
         StartWorkday();
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
-        Clock.IncrementDay();
-        Engine.Run(3);
 
         Lua.Run("SetWeather(7, 0.0001)");
         Engine.Run(3);
@@ -98,8 +94,8 @@ public class WorldLifeTests : GameTest
         PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Add(0);
         StartWorkday();
         Assert.Equal(Campaign.SeasonsGreetings, GameManager.CurrentCampaign);
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Drizzle });
 
+        // The schedule's third gameplay day brings rain, which falls as snow here.
         Clock.IncrementDay();
         Engine.Run(3);
 
@@ -310,7 +306,7 @@ public class WorldLifeTests : GameTest
     public void RainSilencesTheInsectsAndLowersTheBirds()
     {
         StartWorkday();
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.HeavyRain, Time = 13 });
+        // Day 3 of the story's schedule starts in heavy rain.
         Clock.IncrementDay();
         Engine.Run(60);
 
@@ -369,20 +365,12 @@ public class WorldLifeTests : GameTest
         Assert.True(Scenes.LoadWorld());
         Engine.Run(200);
         GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        // The day's mail, which its dialogue would set: without it the workday ends at once.
-        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
+        // The data gives the add-on's days no mail, without which the workday ends at once: the
+        // letter its own database would set.
+        if (GameManager.CurrentCampaign == Campaign.SeasonsGreetings)
+            DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
         FlowHandler flow = GameManager.Instance.FlowHandler;
         Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
-    }
-
-    /// <summary>Puts the weather for tomorrow's gameplay day in the schedule (sunny days before it).</summary>
-    private static void ScheduleTomorrow(Weather weather)
-    {
-        List<Weather> schedule = UnityEngine.Object.FindObjectOfType<WeatherControllerManager>().Weather;
-        int index = TimeManager.GetGameplayDay(Clock.Timer.GameTime.Day + 1) - 1;
-        while (schedule.Count <= index)
-            schedule.Add(new Weather { StartWeather = WeatherType.Sunny });
-        schedule[index] = weather;
     }
 
     private static List<CarScript> Cars()
