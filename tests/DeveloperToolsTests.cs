@@ -81,7 +81,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     [Fact]
     public void EndWorkdayButtonDeliversTheMailAndEndsTheDayUnderTheFade()
     {
-        StartWorkday();
+        SkipToDayTwo();
         OpenWindow("Time");
         Click("End Workday");
 
@@ -94,7 +94,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     [Fact]
     public void JumpToNextDayButtonStartsTheNextDay()
     {
-        StartWorkday();
+        SkipToDayTwo();
         OpenWindow("Time");
         Click("Jump to next Day");
 
@@ -171,7 +171,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         {
             new GameObject("DinerParking (teleport)").AddComponent<PlayerTeleport>().transform.position = new Vector3(60f, 0f, 40f);
         };
-        StartWorkday();
+        SkipToDayTwo();
         OpenWindow("Locations");
         Click("Diner Parking");
 
@@ -195,7 +195,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
             teleport.vehicleParkedLocation = new GameObject("Diner Parking").transform;
             teleport.vehicleParkedLocation.position = new Vector3(40f, 0f, 20f);
         };
-        StartWorkday();
+        SkipToDayTwo();
         PublisherMenu publisher = Object.FindObjectOfType<PublisherMenu>();
         Button button = new GameObject("Beth Parker Chat, 5").AddComponent<Button>();
         button.transform.SetParent(publisher.Container.transform, false);
@@ -214,19 +214,6 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.Equal(5, TimeManager.Instance.Timer.GameTime.Day);
         Assert.Equal(new Vector3(30f, 0f, 28f), PlayerManager.Instance.PlayerController.transform.position);
         Assert.Equal(new Vector3(40f, 0f, 20f), PlayerManager.Instance.MailTruckStatic.transform.position);
-    }
-
-    /// <summary>
-    /// A new game taken by the skip-intro button to the workday of day 2, with the day's mail
-    /// that its dialogue would set.
-    /// </summary>
-    private static void StartWorkday()
-    {
-        Assert.True(Scenes.LoadWorld());
-        Engine.Run(200);
-        GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        FlowHandler flow = GameManager.Instance.FlowHandler;
-        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
     }
 
     /// <summary>Shift+backquote opens the developer window; the tab is then chosen.</summary>

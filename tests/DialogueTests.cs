@@ -372,6 +372,8 @@ public class DialogueTests : GameTest
             lake = SpecialEventObject("Event Lake Fishing");
         };
         Assert.True(Scenes.LoadWorld());
+        // Past the prologue, whose conversation hands over to the intro.
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.IntroDirector.StartIntroDirector.state == UnityEngine.Playables.PlayState.Playing, 600));
         DialogueLua.SetVariable("GameState.CurrentDay", 9);
         GameManager.Instance.FlowHandler.Continue(FlowHandler.State.MorningEvent);
 
@@ -522,21 +524,12 @@ public class DialogueTests : GameTest
     private static Cinemachine.CinemachineBrain Brain => Object.FindObjectOfType<Cinemachine.CinemachineBrain>();
 
     /// <summary>
-    /// A new game past its prologue: the workday of day 2, the player put out beside the truck as
-    /// the day's start does, and the fades over.
+    /// A new game taken past its prologue by the skip-intro button: the workday of day 2, the
+    /// player put out beside the truck by the day's start, and the fades over.
     /// </summary>
     private static void StartOnFoot()
     {
-        Assert.True(Scenes.LoadWorld());
-        GameManager game = GameManager.Instance;
-        game.EnablePlayerPostIntro();
-        game.FlowHandler.Continue(FlowHandler.State.Workday);
-        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
-        GameManager.IsIntroActive = false;
-        Object.FindObjectOfType<WorldTransition>().TransitionToPlayer(true, false, true, true, true);
-        Assert.True(Scenes.RunUntil(() => !CameraManager.Instance.IsFadeActive, 600));
-        // The day's start (NewDayTransition) hands the player's look-at back once it is done.
-        PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
+        SkipToDayTwo();
         Engine.Run(15);
     }
 

@@ -48,6 +48,21 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
+    /// A new game of the menu's campaign; once the opening fade is over, the skip-intro button,
+    /// then frames until the workday of day 2 has started and its fades have lifted.
+    /// <paramref name="afterSkip"/> runs right after the click.
+    /// </summary>
+    protected static void SkipToDayTwo(Action afterSkip = null)
+    {
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(200);
+        GameManager.Instance.SkipIntroButton.onClick.Invoke();
+        afterSkip?.Invoke();
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown && !CameraManager.Instance.IsFadeActive, 1500));
+    }
+
+    /// <summary>
     /// An endless-mode game from the menu: the workday of day 2 starts with the player on foot
     /// and the player camera live.
     /// </summary>

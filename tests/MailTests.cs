@@ -202,11 +202,7 @@ public class MailTests : GameTest
     /// <summary>Puts the player on foot beside the parked truck's cargo door.</summary>
     private static PlayerManager StandAtCargoDoor()
     {
-        Assert.True(Scenes.LoadWorld());
-        GameManager.Instance.EnablePlayerPostIntro();
-        Lua.Run("FadeFromBlack(0.1)");
-        // The day's start (NewDayTransition) hands the player's look-at back, which arriving at a spot waits for.
-        PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
+        SkipToDayTwo();
         CargoDoorHandler cargo = Object.FindObjectOfType<CargoDoorHandler>();
         PlayerManager.Instance.PlayerController.transform.position = cargo.transform.position + new Vector3(0.5f, 0f, -0.8f);
         Engine.Run(20);
@@ -360,7 +356,8 @@ public class MailTests : GameTest
 
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => player.ActiveDoorbell == bell, 60));
-        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
+        // The parcel's musing gives way to the resident's conversation.
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && !CustomDialogueManager.IsPlayingMusing, 300));
         Assert.Same(bell.GetComponent<QuestDoor>().ConversationHandlerNPC, ConversationManager.Instance.ActiveConversation);
         // Beth's line's sequence sends DeliverMailConversation("201.<Heron Circle>") to her, which hands the parcel over.
         Assert.True(Scenes.RunUntil(() => !player.IsHoldingPackage, 120));

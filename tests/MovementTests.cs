@@ -423,12 +423,8 @@ public class MovementTests : GameTest
     [Fact]
     public void ClassicRadioTutorialShowsOnMailDayAndTheRadioKeyClearsIt()
     {
-        Assert.True(Scenes.LoadWorld());
-        GameManager.Instance.EnablePlayerPostIntro();
-        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
+        SkipToDayTwo();
         DialogueLua.SetVariable("LoriYoung.Meeting1Done", true);
-        Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600);
-        Engine.Run(100);
         EnterTruck();
         GameObject tutorial = Object.FindObjectOfType<VehicleRadioController>().tutorialCanvas.gameObject;
 

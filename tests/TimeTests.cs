@@ -110,15 +110,6 @@ public class TimeTests : GameTest
         Assert.True(Scenes.RunUntil(() => Flow.CurrentState == state && !Flow.TransitionShown, 1500));
     }
 
-    /// <summary>A new Classic game; once the opening fade is over, the skip-intro button.</summary>
-    private static void SkipToDayTwo()
-    {
-        Assert.True(Scenes.LoadWorld());
-        Engine.Run(200);
-        GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        RunUntilShown(FlowHandler.State.Workday);
-    }
-
     /// <summary>The addresses of the day's mail, which its start-of-day conversation sets.</summary>
     private static string[] MailAddresses() => PlayerManager.Instance.DeliveryData.Deliveries.ConvertAll(mail => mail.Address.Street + " " + mail.Address.Number).ToArray();
 

@@ -23,7 +23,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void NextDayAppliesTheDaysScheduledWeatherAndTheWeatherControllerRains()
     {
-        StartWorkday();
+        SkipToDayTwo();
         Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
         Assert.False(Sky.isRaining);
 
@@ -43,7 +43,7 @@ public class WorldLifeTests : GameTest
     public void ScheduledWeatherTurnsToItsEndWeatherOnceAnHourPassesOne()
     {
         // Day 2 of the story's schedule starts sunny and turns rainy at 13:00.
-        StartWorkday();
+        SkipToDayTwo();
         Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
 
         Lua.Run("AddTime(0, 7, 0)");
@@ -56,7 +56,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void DialogueSetWeatherHoldsOffTheScheduleForTheRestOfTheDay()
     {
-        StartWorkday();
+        SkipToDayTwo();
 
         Lua.Run("SetWeather(7, 0.0001)");
         Engine.Run(3);
@@ -92,7 +92,9 @@ public class WorldLifeTests : GameTest
     {
         // The add-on installed: the menu's first opening with it switches to its campaign.
         PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Add(0);
-        StartWorkday();
+        // The data gives the add-on's days no mail, without which the workday ends at once: the
+        // letter its own database would set.
+        SkipToDayTwo(() => DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1"));
         Assert.Equal(Campaign.SeasonsGreetings, GameManager.CurrentCampaign);
 
         // The schedule's third gameplay day brings rain, which falls as snow here.
@@ -286,7 +288,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void BirdAndInsectEmittersPlayAroundThePlayerOnceTheWorldHasLoaded()
     {
-        StartWorkday();
+        SkipToDayTwo();
         Assert.Equal(1f, PersistentLoadingManager.Instance.SceneLoadingProgress);
         Engine.Run(60);
 
@@ -305,7 +307,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void RainSilencesTheInsectsAndLowersTheBirds()
     {
-        StartWorkday();
+        SkipToDayTwo();
         // Day 3 of the story's schedule starts in heavy rain.
         Clock.IncrementDay();
         Engine.Run(60);
@@ -319,7 +321,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void EmittersOfAnEarlierTimeOfDayStopAndTheNextOnesPlayTheNewTime()
     {
-        StartWorkday();
+        SkipToDayTwo();
         Engine.Run(60);
         GameObject morning = Birds.objectsAlive[0];
         Lua.Run("AddTime(0, 6, 0)");
@@ -358,20 +360,6 @@ public class WorldLifeTests : GameTest
     private static readonly FMODUnity.EventReference InteriorEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/interior");
     private static readonly FMODUnity.EventReference CricketsEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/crickets");
 
-
-    /// <summary>A new game of the menu's campaign, taken by the skip-intro button to the workday of day 2.</summary>
-    private static void StartWorkday()
-    {
-        Assert.True(Scenes.LoadWorld());
-        Engine.Run(200);
-        GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        // The data gives the add-on's days no mail, without which the workday ends at once: the
-        // letter its own database would set.
-        if (GameManager.CurrentCampaign == Campaign.SeasonsGreetings)
-            DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
-        FlowHandler flow = GameManager.Instance.FlowHandler;
-        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
-    }
 
     private static List<CarScript> Cars()
     {
