@@ -145,6 +145,16 @@ public class MailTests : GameTest
     }
 
     [Fact]
+    public void DeliverMailFromADialogueScriptDeliversThatAddresssMail()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Lua.Run("DeliverMail(\"E_First_Street\", 103)");
+
+        Assert.Equal(FirstStreet103, Assert.Single(PlayerManager.Instance.DeliveryData.MailDelivered).Address);
+        Assert.Equal(0, DialogueLua.GetVariable("Addresses.E_First_Street_103").AsInt);
+    }
+
+    [Fact]
     public void MailboxWithNothingForItDeliversNothing()
     {
         PlayerManager player = StartNewGame();
@@ -366,6 +376,10 @@ public class MailTests : GameTest
         Assert.Equal(HeronCircle201, Assert.Single(player.DeliveryData.MailDelivered).Address);
         Assert.Equal(0, DialogueLua.GetVariable("Addresses.Heron_Circle_201").AsInt);
         Assert.Equal(DoorBellAction.None, bell.currentActionState);
+
+        // The conversation's end reaches the door's handler, which lets go of the doorbell.
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 600));
+        Assert.Null(player.ActiveDoorbell);
     }
 
     [Fact]
