@@ -286,6 +286,57 @@ public class MailTests : GameTest
         Assert.Null(player.ActiveDoorbell);
     }
 
+    /// <summary>
+    /// Day 2 with keys and walks: its parcel from the cargo door rung in at Beth's door, its two
+    /// letters into their mailboxes, the truck taken to the post office and Interact there; the
+    /// evening call and the hub's going to bed lead to day 3, with its own mail and an autosave.
+    /// </summary>
+    [Fact]
+    public void DeliveringAllTheDaysMailAndEndingTheWorkdayLeadsThroughTheEveningToDayThreesMail()
+    {
+        PlayerManager player = StandAtCargoDoor();
+        Assert.Equal(2, Assert.Single(Metas()).Time.Day);
+        OpenCargoDoor(player);
+        Press(KeyCode.E);
+        WaitForCargoDoorToClose();
+        WalkToBethsDoor(player);
+        Press(KeyCode.E);
+        // Beth's conversation hands the parcel over; the door's fades then give the player back.
+        Assert.True(Scenes.RunUntil(() => !player.IsHoldingPackage && !DialogueManager.isConversationActive && !CameraManager.Instance.IsFadeActive && CameraManager.Instance.CameraFade.alpha == 0f, 900));
+
+        WalkToMailbox(player, FirstStreet103);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => Shows("Another one delivered."), 300));
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 300));
+        WalkToMailbox(player, FirstStreet104);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => player.HasCompletedDailyDeliveries() && Shows("That's all the mail for today."), 300));
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 300));
+
+        player.PlayerController.transform.position = player.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
+        Engine.Run(5);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => player.IsInVehicle && !CameraManager.Instance.IsFadeActive, 900));
+        GameManager.Instance.VehicleController.transform.position = GameObject.Find("Complete Day Zone").transform.position;
+        Engine.Run(5);
+        Press(KeyCode.E);
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.EveningCall && Shows("Hi Mom, it's me. The day went fine."), 900));
+        // The call ends by itself; the evening hub then offers going to bed.
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.EveningEvent && DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
+        ChooseResponse("Go to bed");
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+
+        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.Equal(new[] { "Heron_Circle 203", "Heron_Circle 205" }, player.DeliveryData.Deliveries.Select(m => m.Address.Street + " " + m.Address.Number));
+        // The day's autosave has taken the place of day 2's.
+        Assert.True(Scenes.RunUntil(() => Metas().Length == 1 && Metas()[0].Time.Day == 3, 600));
+        Assert.True(Metas()[0].IsAutosave);
+    }
+
+    /// <summary>Whether the dialogue is showing the line.</summary>
+    private static bool Shows(string line) => DialogueManager.isConversationActive && DialogueManager.currentConversationState.subtitle.formattedText.text == line;
+
     [Fact]
     public void ComingToTheDoorWithoutTheParcelOffersNoRingLeavesItInTheTruckAndMuses()
     {

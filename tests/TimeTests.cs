@@ -110,9 +110,6 @@ public class TimeTests : GameTest
         Assert.True(Scenes.RunUntil(() => Flow.CurrentState == state && !Flow.TransitionShown, 1500));
     }
 
-    /// <summary>The addresses of the day's mail, which its start-of-day conversation sets.</summary>
-    private static string[] MailAddresses() => PlayerManager.Instance.DeliveryData.Deliveries.ConvertAll(mail => mail.Address.Street + " " + mail.Address.Number).ToArray();
-
     [Fact]
     public void SkipIntroButtonStartsTheWorkdayOfDayTwoWithItsDateTextAndAnAutosave()
     {
@@ -123,7 +120,8 @@ public class TimeTests : GameTest
         Assert.False(GameManager.IsIntroActive);
         Assert.True(DialogueLua.GetVariable("FrankColeman.Meeting2Done").asBool);
         Assert.True(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
-        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 201" }, MailAddresses());
+        // The day's mail, which its start-of-day conversation sets.
+        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 201" }, PlayerManager.Instance.DeliveryData.Deliveries.ConvertAll(mail => mail.Address.Street + " " + mail.Address.Number));
         Assert.Single(Saves);
         // The day's clock runs at the speed its start-of-day conversation sets: a minute each 6 s.
         int minute = TimeManager.Instance.Timer.GameTime.Minute;
@@ -132,24 +130,18 @@ public class TimeTests : GameTest
         Assert.InRange(TimeManager.Instance.Timer.GameTime.Minute - minute, 4, 5);
     }
 
+    /// <summary>
+    /// A dialogue script's EndWorkday() ends the workday into the evening call, shown with its
+    /// place and time.
+    /// </summary>
     [Fact]
-    public void EndWorkdayGoesThroughTheEveningToTheNextDayWithItsDateTextAndAutosave()
+    public void EndWorkdayFromADialogueScriptEndsTheDayIntoTheEveningCallWithItsPlaceText()
     {
         SkipToDayTwo();
-        System.DateTime dayTwoSave = SaveWritten();
 
         Lua.Run("EndWorkday()");
         RunUntilShown(FlowHandler.State.EveningCall);
         Assert.Equal("Weiss Residence, Tuesday morning", FlowText.text);
-        // The evening call ends by itself, then the evening hub offers going to bed.
-        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == FlowHandler.State.EveningEvent && DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
-        ChooseResponse("Go to bed");
-        RunUntilShown(FlowHandler.State.Workday);
-
-        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
-        Assert.Equal("Wednesday September 3 morning", FlowText.text);
-        Assert.Equal(new[] { "Heron_Circle 203", "Heron_Circle 205" }, MailAddresses());
-        Assert.True(SaveWritten() > dayTwoSave);
     }
 
     private static void PressInteract()
