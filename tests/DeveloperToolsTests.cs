@@ -81,7 +81,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     [Fact]
     public void EndWorkdayButtonDeliversTheMailAndEndsTheDayUnderTheFade()
     {
-        StartWorkday();
+        SkipToDayTwo();
         OpenWindow("Time");
         Click("End Workday");
 
@@ -94,10 +94,9 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     [Fact]
     public void JumpToNextDayButtonStartsTheNextDay()
     {
-        StartWorkday();
+        SkipToDayTwo();
         OpenWindow("Time");
         Click("Jump to next Day");
-        MailForTheDay();
 
         FlowHandler flow = GameManager.Instance.FlowHandler;
         Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
@@ -172,7 +171,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         {
             new GameObject("DinerParking (teleport)").AddComponent<PlayerTeleport>().transform.position = new Vector3(60f, 0f, 40f);
         };
-        StartWorkday();
+        SkipToDayTwo();
         OpenWindow("Locations");
         Click("Diner Parking");
 
@@ -187,7 +186,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     [Fact]
     public void PublisherMenuTeleportJumpsToTheConversationsDayAndPlace()
     {
-        StartWorkday();
+        SkipToDayTwo();
         PublisherMenu publisher = Object.FindObjectOfType<PublisherMenu>();
         ConversationTeleport beth = Object.FindObjectOfType<ConversationTeleport>();
 
@@ -202,26 +201,6 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.Equal(Scenes.BethChatDay, TimeManager.Instance.Timer.GameTime.Day);
         Assert.Equal(beth.playerInteractableLocation.position, PlayerManager.Instance.PlayerController.transform.position);
         Assert.Equal(beth.vehicleParkedLocation.position, PlayerManager.Instance.MailTruckStatic.transform.position);
-    }
-
-    /// <summary>
-    /// A new game taken by the skip-intro button to the workday of day 2, with the day's mail
-    /// that its dialogue would set.
-    /// </summary>
-    private static void StartWorkday()
-    {
-        Assert.True(Scenes.LoadWorld());
-        Engine.Run(200);
-        GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        MailForTheDay();
-        FlowHandler flow = GameManager.Instance.FlowHandler;
-        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
-    }
-
-    /// <summary>The day's mail, which the day's dialogue would set: with none the workday ends at once.</summary>
-    private static void MailForTheDay()
-    {
-        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
     }
 
     /// <summary>Shift+backquote opens the developer window; the tab is then chosen.</summary>

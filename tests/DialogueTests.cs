@@ -314,6 +314,8 @@ public class DialogueTests : GameTest
     public void TheMorningEventMenuOffersTheDaysEventsAsCardsAndStartsTheChosenOne()
     {
         Assert.True(Scenes.LoadWorld());
+        // Past the prologue, whose conversation hands over to the intro.
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.IntroDirector.StartIntroDirector.state == UnityEngine.Playables.PlayState.Playing, 600));
         SpecialEvent diner = SpecialEventNamed("Event Diner Breakfast"), lake = SpecialEventNamed("Event Lake Fishing");
         DialogueLua.SetVariable("GameState.CurrentDay", 9);
         GameManager.Instance.FlowHandler.Continue(FlowHandler.State.MorningEvent);
@@ -385,21 +387,12 @@ public class DialogueTests : GameTest
     private static Cinemachine.CinemachineBrain Brain => Object.FindObjectOfType<Cinemachine.CinemachineBrain>();
 
     /// <summary>
-    /// A new game past its prologue: the workday of day 2, the player put out beside the truck as
-    /// the day's start does, and the fades over.
+    /// A new game taken past its prologue by the skip-intro button: the workday of day 2, the
+    /// player put out beside the truck by the day's start, and the fades over.
     /// </summary>
     private static void StartOnFoot()
     {
-        Assert.True(Scenes.LoadWorld());
-        GameManager game = GameManager.Instance;
-        game.EnablePlayerPostIntro();
-        game.FlowHandler.Continue(FlowHandler.State.Workday);
-        TimeManager.Instance.Timer.SetCurrentTime(2, 9, 0, null);
-        GameManager.IsIntroActive = false;
-        Object.FindObjectOfType<WorldTransition>().TransitionToPlayer(true, false, true, true, true);
-        Assert.True(Scenes.RunUntil(() => !CameraManager.Instance.IsFadeActive, 600));
-        // The day's start (NewDayTransition) hands the player's look-at back once it is done.
-        PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
+        SkipToDayTwo();
         Engine.Run(15);
     }
 
@@ -461,12 +454,5 @@ public class DialogueTests : GameTest
             body.isKinematic = true;
             return body;
         });
-    }
-
-    private static void ChooseResponse(string menuText)
-    {
-        foreach (Response response in DialogueManager.currentConversationState.pcResponses)
-            if (response.formattedText.text == menuText)
-                GameObject.Find("Dialogue UI").GetComponent<StandardDialogueUI>().OnClick(response);
     }
 }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +37,29 @@ public abstract class GameTest : IDisposable
         Engine.Step();
         Input.SetKey(key, false);
         Engine.Step();
+    }
+
+    /// <summary>Clicks the response button of the dialogue's menu that shows the text.</summary>
+    protected static void ChooseResponse(string menuText)
+    {
+        foreach (Response response in DialogueManager.currentConversationState.pcResponses)
+            if (response.formattedText.text == menuText)
+                GameObject.Find("Dialogue UI").GetComponent<StandardDialogueUI>().OnClick(response);
+    }
+
+    /// <summary>
+    /// A new game of the menu's campaign; once the opening fade is over, the skip-intro button,
+    /// then frames until the workday of day 2 has started and its fades have lifted.
+    /// <paramref name="afterSkip"/> runs right after the click.
+    /// </summary>
+    protected static void SkipToDayTwo(Action afterSkip = null)
+    {
+        Assert.True(Scenes.LoadWorld());
+        Engine.Run(200);
+        GameManager.Instance.SkipIntroButton.onClick.Invoke();
+        afterSkip?.Invoke();
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown && !CameraManager.Instance.IsFadeActive, 1500));
     }
 
     /// <summary>

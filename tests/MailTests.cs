@@ -8,7 +8,7 @@ public class MailTests : GameTest
 {
     private static readonly Address FirstStreet103 = new Address(103, Street.E_First_Street);
     private static readonly Address HeronCircle201 = new Address(201, Street.Heron_Circle);
-    private static readonly Address HeronCircle205 = new Address(205, Street.Heron_Circle);
+    private static readonly Address FirstStreet104 = new Address(104, Street.E_First_Street);
 
     private static PlayerManager StartNewGame()
     {
@@ -28,8 +28,8 @@ public class MailTests : GameTest
         PlayerManager player = StartNewGame();
 
         DeliveryData data = player.DeliveryData;
-        Assert.Equal(5, data.Deliveries.Count);
-        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "E_First_Street 104", "Heron_Circle 205" },
+        Assert.Equal(4, data.Deliveries.Count);
+        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 205" },
             data.MailInventory.Select(m => m.Address.Street + " " + m.Address.Number));
         Mail parcel = Assert.Single(data.MailInTruck);
         Assert.Equal(HeronCircle201, parcel.Address);
@@ -51,19 +51,19 @@ public class MailTests : GameTest
     }
 
     /// <summary>
-    /// The Interact key at two mailboxes walks the player to the spot beside each and delivers its
-    /// letter: the address's variable drops, the list loses it, and the clock moves on by the
-    /// delivery time when the screen next fades.
+    /// On day 2 the Interact key at the two letters' mailboxes walks the player to the spot beside
+    /// each and delivers its letter: the address's variable drops, the list loses it, and the
+    /// clock moves on by the delivery time when the screen next fades.
     /// </summary>
     [Fact]
     public void MailboxInteractDeliversLetterZeroesVariableAndQueuesClockTime()
     {
-        PlayerManager player = StartNewGame();
+        SkipToDayTwo();
+        PlayerManager player = PlayerManager.Instance;
         List<Mail> delivered = new List<Mail>();
         PlayerManager.OnMailDelivered += delivered.Add;
         try
         {
-            int minute = TimeManager.Instance.Timer.GameTime.Minute;
             MailboxHandler handler = WalkToMailbox(player, FirstStreet103);
             Assert.Equal(103, player.LastStreetNumber);
             Press(KeyCode.E);
@@ -75,14 +75,16 @@ public class MailTests : GameTest
             Assert.DoesNotContain(player.DeliveryData.MailInventory, m => m.Address == FirstStreet103);
             Assert.Equal(MailboxHandler.MailboxAction.None, handler.currentActionState);
 
-            WalkToMailbox(player, HeronCircle205);
+            WalkToMailbox(player, FirstStreet104);
             Press(KeyCode.E);
             Assert.True(Scenes.RunUntil(() => delivered.Count == 2, 300));
-            Assert.Equal(HeronCircle205, delivered[1].Address);
+            Assert.Equal(FirstStreet104, delivered[1].Address);
 
+            // The day's clock runs on as well: a minute at most over the fade.
+            int minute = TimeManager.Instance.Timer.GameTime.Minute;
             Lua.Run("FadeToBlack(0.1)");
             Engine.Run(30);
-            Assert.Equal(minute + 20, TimeManager.Instance.Timer.GameTime.Minute);
+            Assert.InRange(TimeManager.Instance.Timer.GameTime.Minute - minute, 20, 21);
         }
         finally { PlayerManager.OnMailDelivered -= delivered.Add; }
     }
@@ -171,11 +173,7 @@ public class MailTests : GameTest
     /// <summary>Puts the player on foot beside the parked truck's cargo door.</summary>
     private static PlayerManager StandAtCargoDoor()
     {
-        Assert.True(Scenes.LoadWorld());
-        GameManager.Instance.EnablePlayerPostIntro();
-        Lua.Run("FadeFromBlack(0.1)");
-        // The day's start (NewDayTransition) hands the player's look-at back, which arriving at a spot waits for.
-        PlayerManager.Instance.PlayerController.IgnoreLookAt = false;
+        SkipToDayTwo();
         CargoDoorHandler cargo = Object.FindObjectOfType<CargoDoorHandler>();
         PlayerManager.Instance.PlayerController.transform.position = cargo.transform.position + new Vector3(0.5f, 0f, -0.8f);
         Engine.Run(20);
@@ -272,7 +270,8 @@ public class MailTests : GameTest
 
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => player.ActiveDoorbell == bell, 60));
-        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive, 300));
+        // The parcel's musing gives way to the resident's conversation.
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && !CustomDialogueManager.IsPlayingMusing, 300));
         Assert.Same(bell.GetComponent<QuestDoor>().ConversationHandlerNPC, ConversationManager.Instance.ActiveConversation);
         // Beth's line's sequence sends DeliverMailConversation("201.<Heron Circle>") to her, which hands the parcel over.
         Assert.True(Scenes.RunUntil(() => !player.IsHoldingPackage, 120));
@@ -286,6 +285,57 @@ public class MailTests : GameTest
         Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 600));
         Assert.Null(player.ActiveDoorbell);
     }
+
+    /// <summary>
+    /// Day 2 with keys and walks: its parcel from the cargo door rung in at Beth's door, its two
+    /// letters into their mailboxes, the truck taken to the post office and Interact there; the
+    /// evening call and the hub's going to bed lead to day 3, with its own mail and an autosave.
+    /// </summary>
+    [Fact]
+    public void DeliveringAllTheDaysMailAndEndingTheWorkdayLeadsThroughTheEveningToDayThreesMail()
+    {
+        PlayerManager player = StandAtCargoDoor();
+        Assert.Equal(2, Assert.Single(Metas()).Time.Day);
+        OpenCargoDoor(player);
+        Press(KeyCode.E);
+        WaitForCargoDoorToClose();
+        WalkToBethsDoor(player);
+        Press(KeyCode.E);
+        // Beth's conversation hands the parcel over; the door's fades then give the player back.
+        Assert.True(Scenes.RunUntil(() => !player.IsHoldingPackage && !DialogueManager.isConversationActive && !CameraManager.Instance.IsFadeActive && CameraManager.Instance.CameraFade.alpha == 0f, 900));
+
+        WalkToMailbox(player, FirstStreet103);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => Shows("Another one delivered."), 300));
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 300));
+        WalkToMailbox(player, FirstStreet104);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => player.HasCompletedDailyDeliveries() && Shows("That's all the mail for today."), 300));
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 300));
+
+        player.PlayerController.transform.position = player.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
+        Engine.Run(5);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => player.IsInVehicle && !CameraManager.Instance.IsFadeActive, 900));
+        GameManager.Instance.VehicleController.transform.position = GameObject.Find("Complete Day Zone").transform.position;
+        Engine.Run(5);
+        Press(KeyCode.E);
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.EveningCall && Shows("Hi Mom, it's me. The day went fine."), 900));
+        // The call ends by itself; the evening hub then offers going to bed.
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.EveningEvent && DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
+        ChooseResponse("Go to bed");
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+
+        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.Equal(new[] { "Heron_Circle 203", "Heron_Circle 205" }, player.DeliveryData.Deliveries.Select(m => m.Address.Street + " " + m.Address.Number));
+        // The day's autosave has taken the place of day 2's.
+        Assert.True(Scenes.RunUntil(() => Metas().Length == 1 && Metas()[0].Time.Day == 3, 600));
+        Assert.True(Metas()[0].IsAutosave);
+    }
+
+    /// <summary>Whether the dialogue is showing the line.</summary>
+    private static bool Shows(string line) => DialogueManager.isConversationActive && DialogueManager.currentConversationState.subtitle.formattedText.text == line;
 
     [Fact]
     public void ComingToTheDoorWithoutTheParcelOffersNoRingLeavesItInTheTruckAndMuses()

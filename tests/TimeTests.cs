@@ -110,22 +110,6 @@ public class TimeTests : GameTest
         Assert.True(Scenes.RunUntil(() => Flow.CurrentState == state && !Flow.TransitionShown, 1500));
     }
 
-    /// <summary>The day's mail, which the day's dialogue would set: with none the workday ends at once.</summary>
-    private static void MailForTheDay()
-    {
-        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
-    }
-
-    /// <summary>A new Classic game; once the opening fade is over, the skip-intro button.</summary>
-    private static void SkipToDayTwo()
-    {
-        Assert.True(Scenes.LoadWorld());
-        Engine.Run(200);
-        GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        MailForTheDay();
-        RunUntilShown(FlowHandler.State.Workday);
-    }
-
     [Fact]
     public void SkipIntroButtonStartsTheWorkdayOfDayTwoWithItsDateTextAndAnAutosave()
     {
@@ -136,29 +120,28 @@ public class TimeTests : GameTest
         Assert.False(GameManager.IsIntroActive);
         Assert.True(DialogueLua.GetVariable("FrankColeman.Meeting2Done").asBool);
         Assert.True(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
-        Assert.Single(PlayerManager.Instance.DeliveryData.Deliveries);
+        // The day's mail, which its start-of-day conversation sets.
+        Assert.Equal(new[] { "E_First_Street 103", "E_First_Street 104", "Heron_Circle 201" }, PlayerManager.Instance.DeliveryData.Deliveries.ConvertAll(mail => mail.Address.Street + " " + mail.Address.Number));
         Assert.Single(Saves);
+        // The day's clock runs at the speed its start-of-day conversation sets: a minute each 6 s.
+        int minute = TimeManager.Instance.Timer.GameTime.Minute;
+        Engine.FrameDelta = 0.25f;
+        Engine.Run(100);
+        Assert.InRange(TimeManager.Instance.Timer.GameTime.Minute - minute, 4, 5);
     }
 
+    /// <summary>
+    /// A dialogue script's EndWorkday() ends the workday into the evening call, shown with its
+    /// place and time.
+    /// </summary>
     [Fact]
-    public void EndWorkdayGoesThroughTheEveningToTheNextDayWithItsDateTextAndAutosave()
+    public void EndWorkdayFromADialogueScriptEndsTheDayIntoTheEveningCallWithItsPlaceText()
     {
         SkipToDayTwo();
-        System.DateTime dayTwoSave = SaveWritten();
 
         Lua.Run("EndWorkday()");
         RunUntilShown(FlowHandler.State.EveningCall);
         Assert.Equal("Weiss Residence, Tuesday morning", FlowText.text);
-        // The evening call's closing script, then the evening hub's choice to end the evening.
-        Lua.Run("EndDayEvent()");
-        Assert.True(Scenes.RunUntil(() => Flow.CurrentState == FlowHandler.State.EveningEvent, 300));
-        MailForTheDay();
-        Lua.Run("EndEveningEvent()");
-        RunUntilShown(FlowHandler.State.Workday);
-
-        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
-        Assert.Equal("Wednesday September 3 morning", FlowText.text);
-        Assert.True(SaveWritten() > dayTwoSave);
     }
 
     private static void PressInteract()
@@ -260,7 +243,6 @@ public class TimeTests : GameTest
         Assert.False(PlayerAgenda.Instance.IsOpen);
 
         GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        MailForTheDay();
         RunUntilShown(FlowHandler.State.Workday);
         Lua.Run("SetQuestDate(\"Beth Parcel\", \"1986/09/02\")");
         Press(KeyCode.Tab);

@@ -23,10 +23,11 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void NextDayAppliesTheDaysScheduledWeatherAndTheWeatherControllerRains()
     {
-        StartWorkday();
+        SkipToDayTwo();
+        Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
         Assert.False(Sky.isRaining);
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.Sunny, Time = 13 });
 
+        // Day 3 of the story's schedule starts in heavy rain.
         Clock.IncrementDay();
         Engine.Run(5);
 
@@ -41,10 +42,8 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void ScheduledWeatherTurnsToItsEndWeatherOnceAnHourPassesOne()
     {
-        StartWorkday();
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
-        Clock.IncrementDay();
-        Engine.Run(3);
+        // Day 2 of the story's schedule starts sunny and turns rainy at 13:00.
+        SkipToDayTwo();
         Assert.Equal(WeatherType.Sunny, WeatherControllerManager.CurrentWeather);
 
         Lua.Run("AddTime(0, 7, 0)");
@@ -57,10 +56,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void DialogueSetWeatherHoldsOffTheScheduleForTheRestOfTheDay()
     {
-        StartWorkday();
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Sunny, EndWeather = WeatherType.Rainy, Time = 13 });
-        Clock.IncrementDay();
-        Engine.Run(3);
+        SkipToDayTwo();
 
         Lua.Run("SetWeather(7, 0.0001)");
         Engine.Run(3);
@@ -96,10 +92,12 @@ public class WorldLifeTests : GameTest
     {
         // The add-on installed: the menu's first opening with it switches to its campaign.
         PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.Apps.installed.Add(0);
-        StartWorkday();
+        // The data gives the add-on's days no mail, without which the workday ends at once: the
+        // letter its own database would set.
+        SkipToDayTwo(() => DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1"));
         Assert.Equal(Campaign.SeasonsGreetings, GameManager.CurrentCampaign);
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.Drizzle });
 
+        // The schedule's third gameplay day brings rain, which falls as snow here.
         Clock.IncrementDay();
         Engine.Run(3);
 
@@ -290,7 +288,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void BirdAndInsectEmittersPlayAroundThePlayerOnceTheWorldHasLoaded()
     {
-        StartWorkday();
+        SkipToDayTwo();
         Assert.Equal(1f, PersistentLoadingManager.Instance.SceneLoadingProgress);
         Engine.Run(60);
 
@@ -309,8 +307,8 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void RainSilencesTheInsectsAndLowersTheBirds()
     {
-        StartWorkday();
-        ScheduleTomorrow(new Weather { StartWeather = WeatherType.HeavyRain, EndWeather = WeatherType.HeavyRain, Time = 13 });
+        SkipToDayTwo();
+        // Day 3 of the story's schedule starts in heavy rain.
         Clock.IncrementDay();
         Engine.Run(60);
 
@@ -323,7 +321,7 @@ public class WorldLifeTests : GameTest
     [Fact]
     public void EmittersOfAnEarlierTimeOfDayStopAndTheNextOnesPlayTheNewTime()
     {
-        StartWorkday();
+        SkipToDayTwo();
         Engine.Run(60);
         GameObject morning = Birds.objectsAlive[0];
         Lua.Run("AddTime(0, 6, 0)");
@@ -362,28 +360,6 @@ public class WorldLifeTests : GameTest
     private static readonly FMODUnity.EventReference InteriorEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/interior");
     private static readonly FMODUnity.EventReference CricketsEvent = FMODUnity.RuntimeManager.PathToEventReference("event:/ambience/crickets");
 
-
-    /// <summary>A new game of the menu's campaign, taken by the skip-intro button to the workday of day 2.</summary>
-    private static void StartWorkday()
-    {
-        Assert.True(Scenes.LoadWorld());
-        Engine.Run(200);
-        GameManager.Instance.SkipIntroButton.onClick.Invoke();
-        // The day's mail, which its dialogue would set: without it the workday ends at once.
-        DialogueLua.SetVariable("Addresses.Heron_Circle_203", "1");
-        FlowHandler flow = GameManager.Instance.FlowHandler;
-        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
-    }
-
-    /// <summary>Puts the weather for tomorrow's gameplay day in the schedule (sunny days before it).</summary>
-    private static void ScheduleTomorrow(Weather weather)
-    {
-        List<Weather> schedule = UnityEngine.Object.FindObjectOfType<WeatherControllerManager>().Weather;
-        int index = TimeManager.GetGameplayDay(Clock.Timer.GameTime.Day + 1) - 1;
-        while (schedule.Count <= index)
-            schedule.Add(new Weather { StartWeather = WeatherType.Sunny });
-        schedule[index] = weather;
-    }
 
     private static List<CarScript> Cars()
     {
