@@ -1630,9 +1630,9 @@ public static class Scenes
         EventDialogueReader reader = events.AddComponent<EventDialogueReader>();
         SetField(reader, "eventMenu", menu);
         SetField(handler, "eventReader", reader);
-        handler.fadeCanvas = Add<UI.UIFader>("Event Fade", hud);
-        handler.fadeCanvas.uiElement = handler.fadeCanvas.gameObject.AddComponent<CanvasGroup>();
-        handler.fadeCanvas.uiElement.alpha = 0f;
+        // The events fade the camera's fade, the cover that their parts wait for.
+        handler.fadeCanvas = hud.Find("Camera Fade").gameObject.AddComponent<UI.UIFader>();
+        handler.fadeCanvas.uiElement = handler.fadeCanvas.GetComponent<CanvasGroup>();
         handler.InteractionTextAgenda = Hidden("Agenda Prompt", hud);
         events.SetActive(true);
         player.specialEventHandler = handler;

@@ -310,23 +310,35 @@ public class DialogueTests : GameTest
 
     // ---- I5: special and evening events
 
+    /// <summary>
+    /// Day 9, whose morning offers two events, picked in the developer window: the night's
+    /// transition leads the day's flow into its morning, whose chosen event starts under the
+    /// camera's fade.
+    /// </summary>
     [Fact]
     public void TheMorningEventMenuOffersTheDaysEventsAsCardsAndStartsTheChosenOne()
     {
-        Assert.True(Scenes.LoadWorld());
-        // Past the prologue, whose conversation hands over to the intro.
-        Assert.True(Scenes.RunUntil(() => GameManager.Instance.IntroDirector.StartIntroDirector.state == UnityEngine.Playables.PlayState.Playing, 600));
+        SkipToDayTwo();
         SpecialEvent diner = SpecialEventNamed("Event Diner Breakfast"), lake = SpecialEventNamed("Event Lake Fishing");
-        DialogueLua.SetVariable("GameState.CurrentDay", 9);
-        GameManager.Instance.FlowHandler.Continue(FlowHandler.State.MorningEvent);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Press(KeyCode.BackQuote);
+        Input.SetKey(KeyCode.LeftShift, false);
+        GUI.SimulateClick("Time");
+        Engine.Step();
+        GUI.SimulateClick("9");
+        Engine.Step();
 
-        Assert.True(Scenes.RunUntil(() => Object.FindObjectsOfType<EventDisplayScript>().Length == 2, 300));
+        Assert.True(Scenes.RunUntil(() => Object.FindObjectsOfType<EventDisplayScript>().Length == 2, 900));
+        Assert.Equal((9, FlowHandler.State.MorningEvent), (TimeManager.Instance.Timer.GameTime.Day, GameManager.Instance.FlowHandler.CurrentState));
         EventDisplayScript fishing = System.Array.Find(Object.FindObjectsOfType<EventDisplayScript>(), card => card.Description.text == "Fishing at the lake");
         fishing.SelectionButton.onClick.Invoke();
 
         Assert.True(Scenes.RunUntil(() => lake.EventParts[0].activeSelf, 600));
+        Assert.Equal(1f, CameraManager.Instance.CameraFade.alpha);
         Assert.False(diner.gameObject.activeSelf);
         Assert.Equal(SpecialEventHandler.EventTypes.MorningEvent, SpecialEventHandler.CurrentEventType);
+        // The fade then lifts on the event.
+        Assert.True(Scenes.RunUntil(() => CameraManager.Instance.CameraFade.alpha == 0f, 120));
     }
 
     [Fact]
