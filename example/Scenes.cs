@@ -2390,9 +2390,16 @@ public static class Scenes
         TriggerVolume<IceCollisionHandler>("Lake Ice", IcePosition, new Vector3(10f, 4f, 10f)).mask = LayerMask.GetMask("Default", "Vehicle");
     }
 
-    /// <summary>The video rental store, with the movie-night event.</summary>
+    /// <summary>
+    /// The video rental store: its door, closed (the open one hidden), its lights (off), which
+    /// the character manager switches by name as a day opens the store, and the movie-night
+    /// event.
+    /// </summary>
     private static void BuildVideoRentalStore()
     {
+        SetField(Object3D("Video Rental Store Door Open").AddComponent<GameObjectMonitor>(), "startOff", true);
+        Object3D("Video Rental Store Door Closed").AddComponent<GameObjectMonitor>();
+        SetField(Object3D("Video Rental Store Lights").AddComponent<GameObjectMonitor>(), "startOff", true);
         SpecialEventObject("Event Movie Night");
     }
 

@@ -214,6 +214,10 @@ public class MenuTests : GameTest
         Assert.All(deliveries, mail => Assert.Contains(EndlessModeAddresses.Addresses, a => a.Address == mail.Address));
 
         Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 1000);
+        // The free-play day has opened the video rental store, its lights on.
+        Assert.NotNull(GameObject.Find("Video Rental Store Door Open"));
+        Assert.Null(GameObject.Find("Video Rental Store Door Closed"));
+        Assert.NotNull(GameObject.Find("Video Rental Store Lights"));
         GameManager.Instance.QuitToMenu();
         Engine.Run(5);
         Assert.Contains(Directory.GetFiles(SavesFolder).Select(Path.GetFileName), f => f.StartsWith("0-") && f.EndsWith("-meta.lake"));
