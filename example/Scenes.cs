@@ -873,6 +873,9 @@ public static class Scenes
         GameObject cup = Engine.NewPrefab("Coffee Cup");
         cup.AddComponent<CharacterObject>().objectName = "Coffee Cup";
         characters.ObjectManager.ItemPrefabs.Add(cup.GetComponent<CharacterObject>());
+        GameObject receiver = Engine.NewPrefab("Phone Receiver");
+        receiver.AddComponent<CharacterObject>().objectName = "Phone Receiver";
+        characters.ObjectManager.ItemPrefabs.Add(receiver.GetComponent<CharacterObject>());
         FlowHandler flow = Object3D("FlowHandler").AddComponent<FlowHandler>();
         Object3D("ObjectPoolManager").AddComponent<ObjectPoolManager>();
 
@@ -1684,14 +1687,16 @@ public static class Scenes
 
     /// <summary>
     /// The prologue's apartment (CityApartment, loaded additively for a Classic new game):
-    /// Meredith at home, and the prologue's director that PrologueSequenceDirector hands to the
-    /// GameManager; its timeline shows her while it plays and starts the prologue's conversation,
-    /// whose end calls EndPrologue().
+    /// Meredith at home, with the hand the prologue's call puts the phone receiver in, and the
+    /// prologue's director that PrologueSequenceDirector hands to the GameManager; its timeline
+    /// shows her while it plays and starts the prologue's conversation, whose end calls
+    /// EndPrologue().
     /// </summary>
     private static void BuildCityApartment()
     {
         GameObject meredith = Object3D("Meredith Weiss Prologue");
         meredith.SetActive(false);
+        meredith.AddComponent<Character>().bones.Add(Object3D("Hand", meredith.transform).AddComponent<CharacterObjectHolder>());
         GameObject sequence = Object3D("Prologue Sequence");
         sequence.SetActive(false);
         PlayableDirector director = sequence.AddComponent<PlayableDirector>();

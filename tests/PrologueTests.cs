@@ -17,6 +17,8 @@ public class PrologueTests : GameTest
         Assert.Equal("Prologue Sequence", prologue.name);
         Assert.Equal(PlayState.Playing, prologue.state);
         Assert.True(GameObject.Find("Meredith Weiss Prologue").activeSelf);
+        GameObject receiver = GameObject.Find("Phone Receiver");
+        Assert.Equal("Hand", receiver.transform.parent.name);
         Assert.False(PlayerManager.Instance.PlayerController.gameObject.activeSelf);
         // The prologue's timeline has started its conversation, whose end hands over to the intro.
         Assert.Equal("Yes, Mom. I'll be there tomorrow.", DialogueManager.currentConversationState.subtitle.formattedText.text);
@@ -24,6 +26,8 @@ public class PrologueTests : GameTest
         PlayableDirector intro = Game.IntroDirector.StartIntroDirector;
         Assert.True(Scenes.RunUntil(() => intro.state == PlayState.Playing, 600));
         Assert.Null(GameObject.Find("Meredith Weiss Prologue"));
+        // The call's receiver has been put away.
+        Assert.False(receiver.activeSelf);
         Assert.True(GameObject.Find("First Tutorial").activeSelf);
 
         // The intro's conversation opens the tutorial as it ends.
