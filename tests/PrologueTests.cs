@@ -41,12 +41,14 @@ public class PrologueTests : GameTest
         Assert.True(Scenes.RunUntil(() => tutorial.currentTutorialStep == 1, 300));
         Assert.False(tutorial.TutorialSteps[0].Listener.activeSelf);
         Assert.True(tutorial.TutorialSteps[1].Listener.activeSelf);
+        Assert.True(Scenes.RunUntil(() => tutorial.Text.text == "Look around", 300));
 
         // Looking around, then entering the house ends the day: the evening call, then day 2.
         Input.SetAxis("Mouse X", 1f);
         Engine.Run(5);
         Input.SetAxis("Mouse X", 0f);
         Assert.True(Scenes.RunUntil(() => tutorial.currentTutorialStep == 2, 300));
+        Assert.True(Scenes.RunUntil(() => tutorial.Text.text == "Enter the house", 300));
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.currentConversationState.subtitle.formattedText.text == "Hi Mom, it's me. The day went fine.", 900));
         Assert.Equal(FlowHandler.State.EveningCall, Game.FlowHandler.CurrentState);

@@ -96,7 +96,8 @@ namespace PixelCrushers
 
     /// <summary>
     /// Sets its object's Text/TMP text to the localized text of fieldName (the text itself when fieldName is blank), when
-    /// enabled and again whenever the language changes.
+    /// enabled and again whenever the language changes. A text that a caller has put in since the last update is the new
+    /// key, unless the caller has set fieldName too.
     /// </summary>
     public class LocalizeUI : MonoBehaviour
     {
@@ -105,6 +106,7 @@ namespace PixelCrushers
 
         public string fieldName = string.Empty;
         public UnityEvent OnUpdateText = new UnityEvent();
+        private string lastFieldName, lastText;
 
         protected virtual void OnEnable()
         {
@@ -124,10 +126,13 @@ namespace PixelCrushers
         {
             var tmp = GetComponent<TMPro.TMP_Text>();
             var text = GetComponent<UnityEngine.UI.Text>();
-            if (string.IsNullOrEmpty(fieldName)) fieldName = tmp != null ? tmp.text : text != null ? text.text : string.Empty;
+            var current = tmp != null ? tmp.text : text != null ? text.text : string.Empty;
+            if (string.IsNullOrEmpty(fieldName) || (lastText != null && current != lastText && fieldName == lastFieldName)) fieldName = current;
             var localized = GetLocalizedText(fieldName);
             if (tmp != null) tmp.text = localized;
             if (text != null) text.text = localized;
+            lastFieldName = fieldName;
+            lastText = localized;
             OnUpdateText.Invoke();
         }
 
