@@ -1112,15 +1112,26 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The pause menu's Load Game browser (a save browser like the menu's on "Load Game Menu",
-    /// whose chosen save "Popup Load Game" confirms), and its quit buttons: Quit To Menu opens the
-    /// confirm popup, whose confirm quits to the menu, and Quit To Desktop ends the run.
+    /// The pause menu's Load Game browser: a save browser like the menu's on "Load Game Menu",
+    /// shown in the pause menu's place and refreshed as it opens (its cards drop their clicks
+    /// while hidden), whose chosen save "Popup Load Game" confirms or cancels, and whose Back
+    /// button (also on Escape and the controller's Back) shows the pause menu again. Then the
+    /// quit buttons: Quit To Menu opens the confirm popup, whose confirm quits to the menu, and
+    /// Quit To Desktop ends the run.
     /// </summary>
     private static void PauseMenuButtons(GameManager game)
     {
         UILoadingManager loading = SaveBrowser(game.LoadGameMenu, game.PopupLoadGame, Add<RectTransform>("Load Game Buttons Bottom", game.LoadGameMenu.transform).gameObject);
-        game.LoadGameButton.onClick.AddListener(() => game.LoadGameMenu.SetActive(true));
+        game.LoadGameButton.onClick.AddListener(() => { game.PauseMenu.SetActive(false); game.LoadGameMenu.SetActive(true); loading.OpenLoadGame(); });
+        Button back = Add<Button>("Back Button", loading.LoadGameButtonsButtom.transform);
+        back.onClick.AddListener(() => { game.LoadGameMenu.SetActive(false); game.PauseMenu.SetActive(true); });
+        UIHotkeyAdapter hotkey = back.gameObject.AddComponent<UIHotkeyAdapter>();
+        hotkey.supportKeyboard = true;
+        hotkey.key = KeyCode.Escape;
+        hotkey.supportDevice = true;
+        hotkey.controlType = InControl.InputControlType.ActionRight;
         Add<Button>("Confirm Load Button", game.PopupLoadGame.transform).onClick.AddListener(loading.ConfirmLoad);
+        Add<Button>("Cancel Load Button", game.PopupLoadGame.transform).onClick.AddListener(loading.ClosePopupConfirmLoad);
 
         Add<Button>("Quit To Menu Button", game.PauseMenu.transform).onClick.AddListener(game.OpenConfirmQuitPopup);
         Add<Button>("Confirm Quit Button", game.PopupConfirmQuit.transform).onClick.AddListener(game.QuitToMenu);

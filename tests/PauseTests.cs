@@ -137,9 +137,21 @@ public class PauseTests : GameTest
 
         game.LoadGameButton.onClick.Invoke();
         Engine.Run(3);
+        Assert.False(game.PauseMenu.activeSelf);
+        // Escape (the browser's Back) shows the pause menu again, the game still paused.
+        PressEscape();
+        Assert.False(game.LoadGameMenu.activeSelf);
+        Assert.True(game.PauseMenu.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        game.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
 
         UILoadingManager browser = game.LoadGameMenu.GetComponent<UILoadingManager>();
-        Assert.Single(browser.Parent.GetComponentsInChildren<UISaveGameEntry>()).onClick.Invoke();
+        UISaveGameEntry entry = Assert.Single(browser.Parent.GetComponentsInChildren<UISaveGameEntry>());
+        entry.onClick.Invoke();
+        Click(game.PopupLoadGame, "Cancel Load Button");
+        Assert.False(game.PopupLoadGame.activeSelf);
+        entry.onClick.Invoke();
         Assert.True(game.PopupLoadGame.activeSelf);
         string save = browser.SaveToLoad;
         Click(game.PopupLoadGame, "Confirm Load Button");
