@@ -1931,11 +1931,14 @@ public static class Scenes
         return trigger.AddComponent<T>();
     }
 
+    public static readonly Vector3 MainStreetRoadPosition = TruckPosition + new Vector3(0f, 0f, -10f);
+
     /// <summary>
     /// The AI: a straight road east of town (a spawn node, two road nodes, a destination and a
-    /// parking spot joining it) with its traffic manager (one car at a time, parked at the start
-    /// of the day); the pedestrians (one walker out on day 2, from a spawn point to two stops); and
-    /// a wildlife event whose deer comes out as the player nears.
+    /// parking spot joining it), which a road from Main Street, where the truck parks, leads
+    /// into, with its traffic manager (one car at a time, parked at the start of the day); the
+    /// pedestrians (one walker out on day 2, from a spawn point to two stops); and a wildlife
+    /// event whose deer comes out as the player nears.
     /// </summary>
     private static void BuildAIScene()
     {
@@ -1952,7 +1955,10 @@ public static class Scenes
         parking.TimeRange = new Vector2(30f, 50f);
         parking.SpawnableWhenVisible = true;
         parking.DestinationPriority = PathPrio.LOW;
+        AINode mainStreet = RoadNode<AINode>(nodes, "Main Street", 0f);
+        mainStreet.transform.position = MainStreetRoadPosition;
         Link(spawn, first);
+        Link(mainStreet, first);
         Link(first, second);
         Link(second, end);
         Link(parking, second);
@@ -1963,7 +1969,7 @@ public static class Scenes
         nodes.SpecialNodes.Add(parking);
         nodes.ParkingNodes.Add(parking);
         // The road nodes, as the node tools list them (special nodes only in their own lists).
-        nodes.AllNodes.AddRange(new[] { spawn, first, second });
+        nodes.AllNodes.AddRange(new[] { mainStreet, spawn, first, second });
         AutoPilotPointAt(end);
 
         GameObject car = Engine.NewPrefab("Sedan");
@@ -2018,7 +2024,7 @@ public static class Scenes
         from.NextNode = to;
         to.PreviousNodes.Add(from);
         // A node's incoming direction is its own road's (cars spawning head along it): a lane
-        // merging into it later (the parking spot's) leaves it as it is.
+        // merging into it later (the parking spot's, Main Street's) leaves it as it is.
         if (to.DirectionVectorIn == Vector3.zero)
             to.DirectionVectorIn = (to.transform.position - from.transform.position).normalized;
     }

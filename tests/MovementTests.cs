@@ -144,7 +144,8 @@ public class MovementTests : GameTest
 
     /// <summary>
     /// G2: a truck standing on its wheels offers no Reset; one stopped with its wheels off the
-    /// street's end is stuck: Reset shows, and its key (X) puts the truck back on the nearest road.
+    /// street's end is stuck: Reset shows, and its key (X) puts the truck back on the nearest road,
+    /// Main Street's.
     /// </summary>
     [Fact]
     public void ResetIsOfferedOnlyForATruckStuckOffTheGround()
@@ -167,7 +168,7 @@ public class MovementTests : GameTest
         Assert.Equal("Reset", prompts.OptionNegative.text.text);
 
         Press(KeyCode.X);
-        Assert.True(Scenes.RunUntil(() => truck.transform.position.y == 0f && !Cameras.IsFadeActive, 600));
+        Assert.True(Scenes.RunUntil(() => truck.transform.position == Scenes.MainStreetRoadPosition && !Cameras.IsFadeActive, 600));
         Assert.All(truck.wheels, wheel => Assert.True(wheel.wheelCollider.isGrounded));
     }
 
@@ -312,8 +313,9 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// G4: Interact (E) on a discovered autopilot point's map icon builds a path over the road
-    /// nodes and the truck drives itself along it; Back (F) hands the wheel back.
+    /// G4: from the truck's spot on Main Street, Interact (E) on a discovered autopilot point's map
+    /// icon builds a path over the road nodes and the truck drives itself along it; Back (F) hands
+    /// the wheel back.
     /// </summary>
     [Fact]
     public void AutopilotIconDrivesTheTruckAlongTheRoadUntilBack()
@@ -322,8 +324,6 @@ public class MovementTests : GameTest
         AutoPilotPoint point = Object.FindObjectOfType<AutoPilotPoint>();
         Player.transform.position = point.transform.position;
         Engine.Run(5);
-        // The truck parked west of the road, nearest its first stretch.
-        Players.MailTruckStatic.transform.position = new Vector3(20f, 0f, 20f);
         EnterTruck();
         EVP.VehicleController truck = Game.VehicleController;
 
