@@ -1063,6 +1063,9 @@ public static class Scenes
         map.WaypointPrefab = IconPrefab<MapIconController>("Waypoint Icon");
         map.QuestIconPrefab = IconPrefab<MapIconController>("Quest Icon");
         map.QuestMinimapIconPrefab = MinimapIconPrefab("Quest Icon Minimap");
+        // The flag that the autopilot's destination icon shows while the truck drives there.
+        foreach (GameObject destination in new[] { map.PostOfficePrefab, map.TravelIconPrefab })
+            destination.GetComponent<MapIconController>().Flag = Hidden("Flag", destination.transform);
 
         // The minimap, which follows the player spawned above.
         Canvas minimapCanvas = Add<Canvas>("Minimap Canvas");
@@ -1210,8 +1213,11 @@ public static class Scenes
         achievements.AddComponent<Achievements>();
         achievements.AddComponent<StatsHandler>();
 
-        // The truck's autopilot driver, off until the autopilot takes the wheel.
-        game.VehicleController.gameObject.AddComponent<PlayerAutoPilot>().enabled = false;
+        // The truck's autopilot driver, off until the autopilot takes the wheel; the truck's
+        // engine sounds through it while it drives.
+        PlayerAutoPilot autoPilot = game.VehicleController.gameObject.AddComponent<PlayerAutoPilot>();
+        autoPilot.EngineEventReference = RuntimeManager.PathToEventReference("event:/vehicles/truck_engine");
+        autoPilot.enabled = false;
         TruckWheelsAndAudio(game.VehicleController, cameraObject.GetComponent<Camera>());
         Object3D("DeveloperTools").AddComponent<DeveloperTools>();
         PublisherMenu publisher = Object3D("PublisherMenu").AddComponent<PublisherMenu>();

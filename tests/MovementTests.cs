@@ -333,13 +333,20 @@ public class MovementTests : GameTest
         AutoPilotManager autopilot = AutoPilotManager.Instance;
         Assert.True(Scenes.RunUntil(() => autopilot.AutoPilotActive && !MapBehaviour.IsTeleporting, 300));
         Assert.Same(point.destination, System.Linq.Enumerable.Last(autopilot.AutoPilotScript.Path.Path));
+        // The destination's icon on the map shows its flag.
+        GameObject flag = autopilot.ActivePoint.Flag;
+        Assert.True(flag.activeSelf);
         Vector3 start = truck.transform.position;
         Engine.Run(60);
         Assert.True(Vector3.Distance(truck.transform.position, start) > 1f);
+        // The truck's engine sounds while it drives itself.
+        Assert.True(FMOD.Studio.StudioState.Live.Exists(live => live.TryGetTarget(out FMOD.Studio.InstanceState engine)
+            && engine.description.id == autopilot.AutoPilotScript.EngineEventReference.Guid && engine.state == FMOD.Studio.PLAYBACK_STATE.PLAYING));
 
         Press(KeyCode.F);
         Assert.False(autopilot.AutoPilotActive);
         Assert.False(autopilot.AutoPilotScript.enabled);
+        Assert.False(flag.activeSelf);
     }
 
     /// <summary>
