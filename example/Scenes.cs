@@ -43,6 +43,7 @@ public static class Scenes
         Engine.SceneBuilders["LakeviewBlvd"] = BuildLakeviewBlvd;
         Engine.SceneBuilders["VideoRentalStore"] = BuildVideoRentalStore;
         Engine.SceneBuilders["MainStreet"] = BuildMainStreet;
+        Engine.SceneBuilders["Road"] = BuildRoad;
         foreach (string scene in AdditiveScenes)
             if (!Engine.SceneBuilders.ContainsKey(scene))
                 Engine.SceneBuilders[scene] = () => { };
@@ -62,6 +63,8 @@ public static class Scenes
         Add<PlatformHandler>("PlatformHandler");
         // The convention build's hotkeys (restart to the menu, toggle), kept across scene loads.
         Add<ConventionModeManager>("ConventionModeManager");
+        // The analytics hooks' listener, kept across scene loads.
+        Add<AnalyticsManager>("AnalyticsManager");
 
         Add<AddressablePreloader>("AddressablePreloader").assetsToPreload = new List<AssetReference>();
         Add<DetectSystemLanguage>("DetectSystemLanguage");
@@ -819,6 +822,8 @@ public static class Scenes
         customDialogue.classicDialogueDatabase = new AssetReference(ClassicDialogueKey);
         customDialogue.dlcDialogueDatabase = new AssetReference(SegrDialogueKey);
         Canvas dialogueCanvas = Add<Canvas>("Dialogue Canvas");
+        // The dialogue UI on its canvas, which credits shown during a conversation move aside.
+        dialogueController.displaySettings.dialogueUI = Add<StandardDialogueUI>("Dialogue UI", dialogueCanvas.transform).gameObject;
         customDialogue.DialogueWindowParent = Add<RectTransform>("Dialogue Window", dialogueCanvas.transform).gameObject;
         customDialogue.PCSubtitleLineParent = Add<RectTransform>("PC Subtitle Line", dialogueCanvas.transform);
         customDialogue.DialogueText = Add<TextMeshProUGUI>("Dialogue Text", dialogueCanvas.transform);
@@ -875,6 +880,8 @@ public static class Scenes
         characters.ObjectManager.ItemPrefabs.Add(cup.GetComponent<CharacterObject>());
         FlowHandler flow = Object3D("FlowHandler").AddComponent<FlowHandler>();
         Object3D("ObjectPoolManager").AddComponent<ObjectPoolManager>();
+        // Marks the build neither demo nor playtest in the dialogue database.
+        Object3D("BuildManager").AddComponent<BuildManager>();
 
         GameObject inputPrefab = Engine.NewPrefab("InputManager");
         InputManagerOn(inputPrefab);
@@ -2262,15 +2269,17 @@ public static class Scenes
     public static readonly Vector3 KayEvansPosition = new Vector3(30f, 0f, 30f);
     public static readonly Vector3 DinerBarSpotPosition = new Vector3(36f, 0f, 30f);
     public static readonly Vector3 MenuBoardPosition = new Vector3(30f, 1.8f, 33f);
+    public static readonly Vector3 DinerParkingPosition = new Vector3(40f, 0f, 24f);
 
     /// <summary>
     /// The Diner: Kay Evans, its story NPC; the place behind the bar that the day's scripts send
-    /// her to; the menu board she looks at (an object scripts can switch on and off); and the
-    /// breakfast event.
+    /// her to; the menu board she looks at (an object scripts can switch on and off); the
+    /// breakfast event; and its parking lot's teleport, which the developer window lists.
     /// </summary>
     private static void BuildDiner()
     {
         KayEvans();
+        Object3D("DinerParking (teleport)").AddComponent<PlayerTeleport>().transform.position = DinerParkingPosition;
         GameObject bar = Object3D("Diner - Maureen Behind Bar Spot");
         bar.transform.position = DinerBarSpotPosition;
         bar.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
@@ -2380,14 +2389,36 @@ public static class Scenes
         musing.Key = "Musing Lake View";
         musing.Mode = DialogueTrigger.DialogueTriggerType.OnTriggerEnter;
         musing.conversationType = DialogueTrigger.ConversationType.Musing;
-        LuaBool noCamera = ScriptableObject.CreateInstance<LuaBool>();
-        noCamera.Name = "MeredithWeiss.HasPhotoCamera";
-        noCamera.Value = false;
-        musing.DatabaseConditions.Add(noCamera);
+        musing.DatabaseConditions.Add(NoPhotoCamera());
 
         SpecialEventObject("Event Lake Fishing");
 
         TriggerVolume<IceCollisionHandler>("Lake Ice", IcePosition, new Vector3(10f, 4f, 10f)).mask = LayerMask.GetMask("Default", "Vehicle");
+    }
+
+    /// <summary>A musing's condition: Meredith has no photo camera yet.</summary>
+    private static LuaBool NoPhotoCamera()
+    {
+        LuaBool noCamera = ScriptableObject.CreateInstance<LuaBool>();
+        noCamera.Name = "MeredithWeiss.HasPhotoCamera";
+        noCamera.Value = false;
+        return noCamera;
+    }
+
+    /// <summary>On the road north out of Bear Creek, where a story day's round starts.</summary>
+    public static readonly Vector3 RoadMusingPosition = new Vector3(-200f, 0f, 150f);
+
+    /// <summary>
+    /// The road: a musing for the truck (DialogueTriggerVehicle), which a driver setting out from
+    /// Bear Creek hears while Meredith has no photo camera yet.
+    /// </summary>
+    private static void BuildRoad()
+    {
+        DialogueTriggerVehicle musing = TriggerVolume<DialogueTriggerVehicle>("Bear Creek Road Musing", RoadMusingPosition, new Vector3(10f, 4f, 10f));
+        musing.Key = "Musing Lake View";
+        musing.Mode = DialogueTriggerVehicle.DialogueTriggerType.OnTriggerEnter;
+        musing.conversationType = DialogueTriggerVehicle.ConversationType.Musing;
+        musing.DatabaseConditions.Add(NoPhotoCamera());
     }
 
     /// <summary>The video rental store, with the movie-night event.</summary>
@@ -2407,13 +2438,28 @@ public static class Scenes
     /// <summary>
     /// Main Street: the church, whose grounds set the achievement for finding it, and the
     /// footbridge over the creek, a trigger at each end counting a crossing towards its stat (an
-    /// end counts only after the other one).
+    /// end counts only after the other one), and its camera zone between them.
     /// </summary>
     private static void BuildMainStreet()
     {
         AchievementArea("Church", ChurchPosition, true, Achievements.TriggerAchievement.FindChurch);
         AchievementArea("Bridge South End", BridgeSouthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
         AchievementArea("Bridge North End", BridgeNorthEndPosition, false, Achievements.StatAchievement.BRIDGE_CROSS);
+        BridgeCamera();
+    }
+
+    /// <summary>
+    /// The footbridge's camera zone (enter and exit): on the bridge its camera, behind the south
+    /// end and looking along the bridge, is live; off it, the camera before.
+    /// </summary>
+    private static void BridgeCamera()
+    {
+        Quaternion along = Quaternion.Euler(0f, -15.788f, 0f);
+        CameraTransitionTrigger zone = TriggerVolume<CameraTransitionTrigger>("Bridge Camera Zone", (BridgeSouthEndPosition + BridgeNorthEndPosition) / 2f, new Vector3(4f, 4f, 4f));
+        zone.Behaviour = TriggerBehaviour.EnterExit;
+        zone.Camera = Object3D("Bridge Camera", zone.transform).AddComponent<CinemachineVirtualCamera>();
+        zone.Camera.Priority = 5;
+        zone.Camera.transform.SetPositionAndRotation(BridgeSouthEndPosition + along * new Vector3(0f, 3f, -6f), along);
     }
 
     /// <summary>An achievement trigger for the player (its tag, on its layer).</summary>

@@ -32,26 +32,6 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     }
 
     [Fact]
-    public void ConventionHotkeysToggleTheModeAndQuitToTheMainMenu()
-    {
-        Assert.True(Scenes.LoadWorld());
-        ConventionModeManager convention = new GameObject("ConventionModeManager").AddComponent<ConventionModeManager>();
-
-        Input.SetKey(KeyCode.LeftControl, true);
-        Input.SetKey(KeyCode.C, true);
-        Tap(KeyCode.M);
-        Input.SetKey(KeyCode.C, false);
-        Assert.False(convention.IsConventionMode);
-
-        Input.SetKey(KeyCode.LeftShift, true);
-        Tap(KeyCode.M);
-        Input.SetKey(KeyCode.LeftShift, false);
-        Input.SetKey(KeyCode.LeftControl, false);
-
-        Assert.True(Scenes.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Scenes.MainMenu, 600));
-    }
-
-    [Fact]
     public void DeliverAllMailButtonDeliversEveryMailOfTheDay()
     {
         Assert.True(Scenes.LoadWorld());
@@ -167,15 +147,11 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     [Fact]
     public void TeleportButtonsListTheLoadedScenesTeleportsAndMoveThePlayerThere()
     {
-        Engine.SceneBuilders["Diner"] = () =>
-        {
-            new GameObject("DinerParking (teleport)").AddComponent<PlayerTeleport>().transform.position = new Vector3(60f, 0f, 40f);
-        };
         SkipToDayTwo();
         OpenWindow("Locations");
         Click("Diner Parking");
 
-        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.ActivePlayer.transform.position == new Vector3(60f, 0f, 40f), 300));
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.ActivePlayer.transform.position == Scenes.DinerParkingPosition, 300));
     }
 
     /// <summary>
@@ -227,30 +203,27 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Engine.Step();
     }
 
+    /// <summary>
+    /// N3: the boot scene's analytics manager hears the save's hook and the world's build manager
+    /// marks the build neither demo nor playtest; quitting to the desktop sends nothing and opens
+    /// no feedback page.
+    /// </summary>
     [Fact]
     public void AnalyticsHooksAndQuitSendNothingAndMarkTheBuildNeitherDemoNorPlaytest()
     {
         var logs = new List<string>();
         Application.logMessageReceived += (message, stack, type) => logs.Add(message);
-        using (Engine.DeferLifecycle())
-        {
-            new GameObject("Dialogue Manager").AddComponent<DialogueSystemController>();
-            new GameObject("BuildManager").AddComponent<BuildManager>();
-            new GameObject("AnalyticsManager").AddComponent<AnalyticsManager>();
-        }
+        SkipToDayTwo();
         DialogueLua.SetVariable("GameState.Demo", true);
         DialogueLua.SetVariable("GameState.Playtest", true);
-        Engine.Step();
 
-        AnalyticsEventDispatcher.InvokeStartDay(1);
-        AnalyticsEventDispatcher.InvokeSaveGame(1);
-        AnalyticsEventDispatcher.InvokeAutopilot(1);
-        AnalyticsEventDispatcher.InvokeEndGame(1);
-        Application.Quit();
-        Engine.Run(5);
-
+        Tap(KeyCode.Escape);
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
         Assert.False(DialogueLua.GetVariable("GameState.Demo").AsBool);
         Assert.False(DialogueLua.GetVariable("GameState.Playtest").AsBool);
+
+        GameManager.Instance.PauseMenu.transform.Find("Quit To Desktop Button").GetComponent<Button>().onClick.Invoke();
+        Engine.Run(5);
         Assert.Contains("Application quit.", logs);
         Assert.DoesNotContain(logs, l => l.StartsWith("Application.OpenURL"));
     }

@@ -1,8 +1,6 @@
 // Dialogue, NPCs and events (issue 17, I1–I5) and the dialogue-script functions the managers register (issue 7).
-using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using Xunit;
 
 public class DialogueTests : GameTest
@@ -11,7 +9,8 @@ public class DialogueTests : GameTest
 
     /// <summary>
     /// Beth Parker at her house (Residentials): Interact starts her conversation and the chosen
-    /// answer's script runs. Talking to her again without stepping away: a press while the screen
+    /// answer's script runs; her reply's script adds five minutes to the clock (TimeManager's
+    /// AddTime). Talking to her again without stepping away: a press while the screen
     /// is still black from the end (the fade's flag already down) is let go and leaves the player
     /// free; once the screen is clear, Interact starts her conversation again.
     /// </summary>
@@ -32,6 +31,16 @@ public class DialogueTests : GameTest
         Assert.Same(beth.ConversationCameraController.Mediumshot, beth.ConversationCameraController.Clearshot.LiveChild);
         Assert.True(Scenes.RunUntil(() => DialogueManager.conversationView.isShowingResponseMenu, 600));
         ChooseResponse("Ask about her eyes");
+        Lanmevia.GameTime clock = TimeManager.Instance.Timer.GameTime;
+        int minutes = 0;
+        Assert.True(Scenes.RunUntil(() =>
+        {
+            if (DialogueManager.currentConversationState.subtitle.formattedText.text == "Better, thank you for asking.")
+                return true;
+            minutes = clock.Hour * 60 + clock.Minute;
+            return false;
+        }, 600));
+        Assert.Equal(minutes + 5, clock.Hour * 60 + clock.Minute);
         Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
 
         Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
@@ -49,75 +58,62 @@ public class DialogueTests : GameTest
 
     // ---- I3: dialogue-script functions
 
-    [Fact]
-    public void DialogueEntryScriptCallsTimeManagersRegisteredAddTime()
-    {
-        DialogueManagerObject();
-        TimeManager time = Scene(() => new GameObject("TimeManager").AddComponent<TimeManager>());
-        Engine.Step();
-        int minute = time.Timer.GameTime.Minute;
-
-        DialogueManager.StartConversation("Beth Parker Chat");
-        Engine.Run(200);
-        ChooseResponse("Ask about her eyes");
-        Engine.Run(300);
-
-        Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
-        Assert.Equal(minute + 5, time.Timer.GameTime.Minute);
-    }
-
+    /// <summary>
+    /// The world's door manager answers its script functions; quitting to the menu takes it away
+    /// and its functions with it.
+    /// </summary>
     [Fact]
     public void ScriptFunctionsActWhileTheirOwnerLivesAndAreUnregisteredWhenItGoes()
     {
-        DialogueManagerObject();
-        DoorManager doors = Scene(() => new GameObject("DoorManager").AddComponent<DoorManager>());
-        Engine.Step();
-        AudioControllerFMOD.IsInside = false;
+        Assert.True(Scenes.LoadWorld());
 
         Lua.Run("SetInteriorSimple()");
         Assert.True(AudioControllerFMOD.IsInside);
         Lua.Run("SetExteriorSimple()");
         Assert.False(AudioControllerFMOD.IsInside);
 
-        Object.Destroy(doors.gameObject);
-        Engine.Step();
+        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 600));
+        Press(KeyCode.Escape);
+        GameManager.Instance.PauseMenu.transform.Find("Quit To Menu Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        GameManager.Instance.PopupConfirmQuit.transform.Find("Confirm Quit Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(Scenes.MainMenu, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Lua.Run("SetInteriorSimple()");
         Assert.False(AudioControllerFMOD.IsInside);
     }
 
     // ---- I2: musings and dialogue triggers
 
+    /// <summary>
+    /// The road out of Bear Creek holds a musing for the truck (DialogueTriggerVehicle): driving
+    /// into it on a story day, past the first ride's weather forecast, starts the musing, which
+    /// then ends by itself.
+    /// </summary>
     [Fact]
     public void DrivingIntoAMusingTriggerWhoseConditionsHoldStartsTheMusing()
     {
-        DialogueManagerObject();
-        MusingTrigger(new Vector3(0, 0, 10));
-        Rigidbody truck = Truck();
-        Engine.Step();
+        StartOnFoot();
+        EnterTruck();
 
-        truck.position = new Vector3(0, 0, 10);
-        Engine.Run(5);
-
-        Assert.True(DialogueManager.isConversationActive);
-        Assert.Equal("What a view.", DialogueManager.currentConversationState.subtitle.formattedText.text);
+        Input.SetKey(KeyCode.W, true);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState?.subtitle.formattedText.text == "What a view.", 600));
+        Input.SetKey(KeyCode.W, false);
+        Assert.InRange(Truck.position.z, Scenes.RoadMusingPosition.z - 6f, Scenes.RoadMusingPosition.z + 6f);
         Assert.True(CustomDialogueManager.IsPlayingMusing);
 
-        Engine.Run(150);
-        Assert.False(DialogueManager.isConversationActive);
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 300));
         Assert.False(CustomDialogueManager.IsPlayingMusing);
     }
 
     [Fact]
     public void MusingTriggerWhoseConditionFailsStaysSilent()
     {
-        DialogueManagerObject();
-        MusingTrigger(new Vector3(0, 0, 10));
-        Rigidbody truck = Truck();
-        Engine.Step();
+        StartOnFoot();
         DialogueLua.SetVariable("MeredithWeiss.HasPhotoCamera", true);
+        EnterTruck();
 
-        truck.position = new Vector3(0, 0, 10);
-        Engine.Run(5);
+        Input.SetKey(KeyCode.W, true);
+        Assert.True(Scenes.RunUntil(() => Truck.position.z > Scenes.RoadMusingPosition.z + 6f, 600));
+        Input.SetKey(KeyCode.W, false);
 
         Assert.False(DialogueManager.isConversationActive);
     }
@@ -136,11 +132,10 @@ public class DialogueTests : GameTest
         Engine.Run(5);
         Assert.False(DialogueManager.isConversationActive);
 
-        player.position = Scenes.LakeViewPosition - new Vector3(30f, 0f, 0f);
-        Engine.Run(5);
-        Object.FindObjectOfType<WorldTransition>().TransitionToVehicle(null, false);
-        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive, 600));
-        GameManager.Instance.VehicleController.transform.position = Scenes.LakeViewPosition;
+        EnterTruck();
+        // The first ride's weather forecast plays out first.
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 600));
+        Truck.position = Scenes.LakeViewPosition;
         Engine.Run(5);
 
         Assert.True(CustomDialogueManager.IsPlayingMusing);
@@ -386,6 +381,8 @@ public class DialogueTests : GameTest
 
     private static Cinemachine.CinemachineBrain Brain => Object.FindObjectOfType<Cinemachine.CinemachineBrain>();
 
+    private static Transform Truck => GameManager.Instance.VehicleController.transform;
+
     /// <summary>
     /// A new game taken past its prologue by the skip-intro button: the workday of day 2, the
     /// player put out beside the truck by the day's start, and the fades over.
@@ -394,65 +391,5 @@ public class DialogueTests : GameTest
     {
         SkipToDayTwo();
         Engine.Run(15);
-    }
-
-    /// <summary>Builds objects as one scene load would: Awake and OnEnable run once all are built.</summary>
-    private static T Scene<T>(System.Func<T> build)
-    {
-        using (Engine.DeferLifecycle())
-            return build();
-    }
-
-    /// <summary>The scene's Dialogue Manager: the dialogue system and the game's CustomDialogueManager.</summary>
-    private static void DialogueManagerObject()
-    {
-        Scene(() =>
-        {
-            GameObject dialogue = new GameObject("Dialogue Manager");
-            // The game's own dialogue settings (DialogueManagerSettingsManager) never force a menu for one response.
-            dialogue.AddComponent<DialogueSystemController>().displaySettings.inputSettings.alwaysForceResponseMenu = false;
-            CustomDialogueManager custom = dialogue.AddComponent<CustomDialogueManager>();
-            custom.classicDialogueDatabase = new AssetReference(Scenes.ClassicDialogueKey);
-            custom.dlcDialogueDatabase = new AssetReference(Scenes.SegrDialogueKey);
-            return custom;
-        });
-    }
-
-    private static DialogueTriggerVehicle MusingTrigger(Vector3 position)
-    {
-        return Scene(() =>
-        {
-            GameObject zone = new GameObject("Lake View Musing");
-            zone.transform.position = position;
-            zone.AddComponent<BoxCollider>().isTrigger = true;
-            DialogueTriggerVehicle trigger = zone.AddComponent<DialogueTriggerVehicle>();
-            trigger.Key = "Musing Lake View";
-            trigger.Mode = DialogueTriggerVehicle.DialogueTriggerType.OnTriggerEnter;
-            trigger.conversationType = DialogueTriggerVehicle.ConversationType.Musing;
-            trigger.DatabaseConditions = new List<LuaBase> { NoPhotoCamera() };
-            return trigger;
-        });
-    }
-
-    /// <summary>The lake-view musing's condition: Meredith has no photo camera yet.</summary>
-    private static LuaBool NoPhotoCamera()
-    {
-        LuaBool noCamera = ScriptableObject.CreateInstance<LuaBool>();
-        noCamera.Name = "MeredithWeiss.HasPhotoCamera";
-        noCamera.Value = false;
-        return noCamera;
-    }
-
-    private static Rigidbody Truck()
-    {
-        return Scene(() =>
-        {
-            GameObject truck = new GameObject("MailTruck");
-            truck.tag = "Player";
-            truck.AddComponent<BoxCollider>();
-            Rigidbody body = truck.AddComponent<Rigidbody>();
-            body.isKinematic = true;
-            return body;
-        });
     }
 }

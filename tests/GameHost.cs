@@ -77,6 +77,21 @@ public abstract class GameTest : IDisposable
         Engine.Run(100);
     }
 
+    /// <summary>Puts the player at the parked truck's door, where the truck stands on foot.</summary>
+    protected static void StandAtTruckDoor()
+    {
+        PlayerManager.Instance.PlayerController.transform.position = PlayerManager.Instance.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
+        Engine.Run(5);
+    }
+
+    /// <summary>Gets into the parked truck and waits until the screen has faded back in.</summary>
+    protected static void EnterTruck()
+    {
+        StandAtTruckDoor();
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive && CameraManager.Instance.CameraFade.alpha == 0f, 900));
+    }
+
     /// <summary>The meta data of every Classic save, newest first.</summary>
     protected static SaveData[] Metas() => DataManager.GetSortedFileNamesFiltered(Campaign.Classic, 1)
         .Select(name => { SaveData data = null; DataManager.RequestMetaData(name, d => data = d); return data; }).ToArray();

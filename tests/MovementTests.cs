@@ -430,31 +430,20 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F2: walking into an enter-exit camera trigger makes its camera live; walking out gives the
-    /// player camera back.
+    /// F2: walking up Main Street onto the footbridge makes its camera zone's camera live; walking
+    /// off the far end gives the player camera back.
     /// </summary>
     [Fact]
     public void CameraTransitionTriggerSwitchesToItsCameraAndBackWhenThePlayerLeaves()
     {
         StartEndlessOnFoot();
-        CinemachineVirtualCamera zoneCamera = new GameObject("Zone Camera").AddComponent<CinemachineVirtualCamera>();
-        zoneCamera.Priority = 5;
-        GameObject zone = new GameObject("Camera Zone");
-        zone.transform.position = Player.transform.position + new Vector3(20f, 0f, 0f);
-        zone.AddComponent<BoxCollider>().isTrigger = true;
-        CameraTransitionTrigger trigger = zone.AddComponent<CameraTransitionTrigger>();
-        trigger.Camera = zoneCamera;
-        trigger.Behaviour = TriggerBehaviour.EnterExit;
-        Vector3 outside = Player.transform.position;
-        Engine.Step();
+        CinemachineVirtualCamera zoneCamera = Object.FindObjectOfType<CameraTransitionTrigger>().Camera;
 
-        Player.transform.position = zone.transform.position;
-        Engine.Run(5);
-        Assert.Same(zoneCamera, Brain.ActiveVirtualCamera);
+        Input.SetKey(KeyCode.W, true);
+        Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == (ICinemachineCamera)zoneCamera, 900));
+        Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == (ICinemachineCamera)Game.PlayerCamera, 600));
+        Input.SetKey(KeyCode.W, false);
 
-        Player.transform.position = outside;
-        Engine.Run(5);
-        Assert.Same(Game.PlayerCamera, Brain.ActiveVirtualCamera);
         Assert.Equal(5, zoneCamera.Priority);
     }
 
@@ -469,27 +458,12 @@ public class MovementTests : GameTest
     private CinemachineBrain Brain => Cameras.MainCamera.GetComponent<CinemachineBrain>();
 
 
-    /// <summary>Puts the player at the parked truck's door, where the truck stands on foot.</summary>
-    private void StandAtTruckDoor()
-    {
-        Player.transform.position = Players.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
-        Engine.Run(5);
-    }
-
     /// <summary>Puts the player by the world's bench, inside its trigger.</summary>
     private BenchHandler StandAtBench()
     {
         Player.transform.position = Scenes.BenchPosition + new Vector3(1.5f, 0f, 0f);
         Engine.Run(5);
         return Object.FindObjectOfType<BenchHandler>();
-    }
-
-    /// <summary>Gets into the parked truck and waits until the screen has faded back in.</summary>
-    private void EnterTruck()
-    {
-        StandAtTruckDoor();
-        Press(KeyCode.E);
-        Assert.True(Scenes.RunUntil(() => Players.IsInVehicle && !Cameras.IsFadeActive && Cameras.CameraFade.alpha == 0f, 900));
     }
 
     /// <summary>Opens the map with its key and runs frames until its show clip has ended.</summary>

@@ -247,14 +247,11 @@ public class PauseTests : GameTest
 
     // ---------- scene pieces ----------
 
-    /// <summary>The dialogue UI on the world's dialogue canvas, of the given size.</summary>
+    /// <summary>The world's dialogue UI, its canvas of the given size.</summary>
     private static RectTransform DialogueUI(Vector2 canvasSize)
     {
-        Transform canvas = GameObject.Find("Dialogue Canvas").transform;
-        ((RectTransform)canvas).sizeDelta = canvasSize;
-        RectTransform ui = UI<RectTransform>("Dialogue UI", canvas);
-        ui.gameObject.AddComponent<StandardDialogueUI>();
-        DialogueManager.Instance.displaySettings.dialogueUI = ui.gameObject;
+        RectTransform ui = (RectTransform)DialogueManager.Instance.displaySettings.dialogueUI.transform;
+        ((RectTransform)ui.parent).sizeDelta = canvasSize;
         return ui;
     }
 
@@ -286,13 +283,6 @@ public class PauseTests : GameTest
             && !UILoadingStreamer.Instance.IsShowing && GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 3000));
         Assert.Empty(Autosaves());
         return GameManager.Instance;
-    }
-
-    private static T UI<T>(string name, Transform parent) where T : Component
-    {
-        GameObject gameObject = new GameObject(name, typeof(RectTransform));
-        gameObject.transform.SetParent(parent, false);
-        return gameObject.GetComponent<T>() ?? gameObject.AddComponent<T>();
     }
 
     // ---------- helpers ----------

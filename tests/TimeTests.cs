@@ -8,43 +8,31 @@ using Xunit;
 
 public class TimeTests : GameTest
 {
-    /// <summary>The dialogue manager, the camera manager and the clock, as the world scene holds them.</summary>
-    private static TimeManager BuildClock()
-    {
-        Scenes.Add<DialogueSystemController>("Dialogue Manager");
-        CameraManager cameras = Scenes.Add<CameraManager>("CameraManager");
-        cameras.CameraFade = cameras.gameObject.AddComponent<CanvasGroup>();
-        GameObject clock = new GameObject("TimeManager");
-        clock.SetActive(false);
-        TimeManager time = clock.AddComponent<TimeManager>();
-        time.Timer = new GameTimer();
-        time.DateUIText = Scenes.Add<Text>("DateText");
-        time.LargeTimeUIText = Scenes.Add<Text>("LargeTimeText");
-        time.LoadingIndicatorGroup = Scenes.Add<CanvasGroup>("LoadingIndicator");
-        clock.SetActive(true);
-        Engine.Step();
-        return time;
-    }
-
+    /// <summary>
+    /// The world's clock on a workday, at the speeds a dialogue script sets (a minute a second,
+    /// ten in dialogue): faster while the player talks to Beth Parker, stopped at the end of the
+    /// workday.
+    /// </summary>
     [Fact]
     public void ClockRunsAtItsSpeedFasterInDialogueAndStopsAtEndOfWorkday()
     {
-        TimeManager time = BuildClock();
-        time.Timer.GameTime.Hour = 17;
-        time.Timer.GameTime.Minute = 20;
+        SkipToDayTwo();
+        TimeManager time = TimeManager.Instance;
+        PlayerManager.Instance.PlayerController.transform.position = GameObject.Find("Beth Parker").transform.position + new Vector3(0f, 0f, 1f);
+        Engine.Run(5);
         Lua.Run("SetTimeSpeed(60, 600, 0)");
-        Lua.Run("PauseTime(false)");
-        time.InitTime();
-        time.ForcedPause = false;
+        time.Timer.SetCurrentTime(2, 17, 20, null);
         Engine.FrameDelta = 0.25f;
 
         Engine.Run(8);
         Assert.Equal(22, time.Timer.GameTime.Minute);
 
-        DialogueManager.StartConversation("Beth Parker Chat");
-        Engine.Run(5);
-        Assert.True(DialogueManager.IsConversationActive);
-        Assert.True(time.Timer.GameTime.Minute >= 25);
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.IsConversationActive, 300));
+        // A minute each frame of a quarter second, where the clock outside dialogue takes four.
+        int minute = time.Timer.GameTime.Minute;
+        Engine.Run(3);
+        Assert.Equal(minute + 3, time.Timer.GameTime.Minute);
         Engine.Run(10);
         Assert.Equal(17, time.Timer.GameTime.Hour);
         Assert.Equal(30, time.Timer.GameTime.Minute);
@@ -157,8 +145,7 @@ public class TimeTests : GameTest
     {
         SkipToDayTwo();
         // Takes the truck at the day's start spot and parks it in the post office's end-of-day zone.
-        GameManager.Instance.ActiveWorldTransition.GetComponent<WorldTransition>().TransitionToVehicle(null, false);
-        Engine.Run(60);
+        EnterTruck();
         GameManager.Instance.VehicleController.transform.position = GameObject.Find("Complete Day Zone").transform.position;
         Engine.Run(5);
         PressInteract();
