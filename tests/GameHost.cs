@@ -21,6 +21,8 @@ public abstract class GameTest : IDisposable
     {
         Engine.Reset();
         StaticState.Restore();
+        // The platform's one object keeps the session's achievements and stats.
+        PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.UserStats.ClearAllStatsAndAchievements();
         // The snapshot keeps these objects, not their contents, which a test's game changes.
         DataManager.CurrentSave = new SaveFile();
         DataManager.CurrentLoad = new SaveFile();

@@ -17,7 +17,6 @@ public class PhotoArcadeTests : GameTest
 
     public PhotoArcadeTests()
     {
-        PlatformFunctionality.Instance.ActivePlatform.UserStats.ClearAllStatsAndAchievements();
         Application.logMessageReceived += (message, stack, type) => logs.Add(message);
     }
 
