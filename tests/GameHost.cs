@@ -21,6 +21,8 @@ public abstract class GameTest : IDisposable
     {
         Engine.Reset();
         StaticState.Restore();
+        // The platform's one object keeps the session's achievements and stats.
+        PlatformFunc.PlatformFunctionality.Instance.ActivePlatform.UserStats.ClearAllStatsAndAchievements();
         // The snapshot keeps these objects, not their contents, which a test's game changes.
         DataManager.CurrentSave = new SaveFile();
         DataManager.CurrentLoad = new SaveFile();
@@ -75,6 +77,21 @@ public abstract class GameTest : IDisposable
         }));
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !GameManager.Instance.FlowHandler.TransitionShown, 600));
         Engine.Run(100);
+    }
+
+    /// <summary>Puts the player at the parked truck's door, where the truck stands on foot.</summary>
+    protected static void StandAtTruckDoor()
+    {
+        PlayerManager.Instance.PlayerController.transform.position = PlayerManager.Instance.MailTruckStatic.GetComponentInChildren<VanTransitionTrigger>().transform.position;
+        Engine.Run(5);
+    }
+
+    /// <summary>Gets into the parked truck and waits until the screen has faded back in.</summary>
+    protected static void EnterTruck()
+    {
+        StandAtTruckDoor();
+        Press(KeyCode.E);
+        Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive && CameraManager.Instance.CameraFade.alpha == 0f, 900));
     }
 
     /// <summary>The meta data of every Classic save, newest first.</summary>
