@@ -920,6 +920,7 @@ public static class Scenes
         pauseListener.OnResume = new PauseEvent();
         pauseListener.OnResume.AddListener(user => game.PauseMenu.SetActive(false));
         pauseListener.OnResume.AddListener(user => game.ClearScreenshot());
+        pauseListener.OnResume.AddListener(user => game.PopupConfirmQuit.SetActive(false));
         game.LoadGameButton = Add<Button>("Load Game Button", game.PauseMenu.transform);
         game.PopupConfirmQuit = Hidden("Popup Confirm Quit", hud.transform);
         game.ConfirmQuitText = Add<TextMeshProUGUI>("Confirm Quit Text", game.PopupConfirmQuit.transform);
@@ -1126,8 +1127,8 @@ public static class Scenes
     /// shown in the pause menu's place and refreshed as it opens (its cards drop their clicks
     /// while hidden), whose chosen save "Popup Load Game" confirms or cancels, and whose Back
     /// button (also on Escape and the controller's Back) shows the pause menu again. Then the
-    /// quit buttons: Quit To Menu opens the confirm popup, whose confirm quits to the menu, and
-    /// Quit To Desktop ends the run.
+    /// quit buttons: Quit To Menu opens the confirm popup, whose confirm quits to the menu and whose
+    /// cancel (or resuming the game) closes it, and Quit To Desktop ends the run.
     /// </summary>
     private static void PauseMenuButtons(GameManager game)
     {
@@ -1145,6 +1146,7 @@ public static class Scenes
 
         Add<Button>("Quit To Menu Button", game.PauseMenu.transform).onClick.AddListener(game.OpenConfirmQuitPopup);
         Add<Button>("Confirm Quit Button", game.PopupConfirmQuit.transform).onClick.AddListener(game.QuitToMenu);
+        Add<Button>("Cancel Quit Button", game.PopupConfirmQuit.transform).onClick.AddListener(() => game.PopupConfirmQuit.SetActive(false));
         Add<Button>("Quit To Desktop Button", game.PauseMenu.transform).onClick.AddListener(game.QuitToDesktop);
     }
 

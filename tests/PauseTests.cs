@@ -84,6 +84,10 @@ public class PauseTests : GameTest
         Assert.True(game.PauseMenu.activeSelf);
 
         Click(game.PauseMenu, "Quit To Menu Button");
+        Click(game.PopupConfirmQuit, "Cancel Quit Button");
+        Assert.False(game.PopupConfirmQuit.activeSelf);
+        Assert.True(game.PauseMenu.activeSelf);
+        Click(game.PauseMenu, "Quit To Menu Button");
         Assert.Equal("Are you sure? Your progress will be saved automatically.", game.ConfirmQuitText.text);
         Click(game.PopupConfirmQuit, "Confirm Quit Button");
 
@@ -97,6 +101,11 @@ public class PauseTests : GameTest
     public void QuittingDuringThePrologueWarnsThatNothingIsSavedAndSavesNothing()
     {
         GameManager game = LoadWorld();
+        PressEscape();
+        // Resuming closes an open quit popup with the pause menu.
+        Click(game.PauseMenu, "Quit To Menu Button");
+        PressEscape();
+        Assert.False(game.PopupConfirmQuit.activeSelf);
         PressEscape();
 
         Click(game.PauseMenu, "Quit To Menu Button");
