@@ -44,16 +44,16 @@ public class PauseTests : GameTest
     [Fact]
     public void PauseIsRefusedWhileTheAgendaIsOpenOrAFadeRuns()
     {
-        GameManager game = LoadWorld();
-        Agenda.Root.gameObject.SetActive(true);
-        Input.SetKey(KeyCode.Escape, true);
-        Engine.Step();
-        Assert.Equal(1f, Time.timeScale);
+        SkipToDayTwo();
+        GameManager game = GameManager.Instance;
+        Press(KeyCode.Tab);
         Assert.True(Agenda.IsOpen);
-        Input.SetKey(KeyCode.Escape, false);
-        Engine.Step();
+        // Escape closes the agenda instead of pausing.
+        PressEscape();
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(Agenda.IsOpen);
+        Assert.False(game.PauseMenu.activeSelf);
 
-        Agenda.Root.gameObject.SetActive(false);
         CameraManager.Instance.CameraFadeToBlack();
         PressEscape();
         Assert.Equal(1f, Time.timeScale);
