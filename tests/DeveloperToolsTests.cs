@@ -22,7 +22,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         int hour = TimeManager.Instance.Timer.GameTime.Hour;
 
         Input.SetKey(KeyCode.LeftShift, true);
-        Tap(KeyCode.BackQuote);
+        Press(KeyCode.BackQuote);
         Input.SetKey(KeyCode.LeftShift, false);
         Assert.True(DeveloperTools.DisplayWindow);
         Click("Time");
@@ -167,7 +167,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         ConversationTeleport beth = Object.FindObjectOfType<ConversationTeleport>();
 
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 900));
-        Tap(KeyCode.P);
+        Press(KeyCode.P);
         Assert.True(publisher.Container.activeSelf);
         Assert.Equal(0f, Time.timeScale);
         publisher.Container.GetComponentInChildren<Button>().onClick.Invoke();
@@ -183,18 +183,10 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     private static void OpenWindow(string tab)
     {
         Input.SetKey(KeyCode.LeftShift, true);
-        Tap(KeyCode.BackQuote);
+        Press(KeyCode.BackQuote);
         Input.SetKey(KeyCode.LeftShift, false);
         Assert.True(DeveloperTools.DisplayWindow);
         Click(tab);
-    }
-
-    private static void Tap(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Step();
     }
 
     private static void Click(string label)
@@ -217,7 +209,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         DialogueLua.SetVariable("GameState.Demo", true);
         DialogueLua.SetVariable("GameState.Playtest", true);
 
-        Tap(KeyCode.Escape);
+        Press(KeyCode.Escape);
         GameManager.Instance.SaveGameButton.onClick.Invoke();
         Assert.False(DialogueLua.GetVariable("GameState.Demo").AsBool);
         Assert.False(DialogueLua.GetVariable("GameState.Playtest").AsBool);

@@ -14,14 +14,14 @@ public class PauseTests : GameTest
     {
         GameManager game = LoadWorld();
 
-        PressEscape();
+        Press(KeyCode.Escape);
 
         Assert.Equal(0f, Time.timeScale);
         Assert.True(DialogueManager.Instance.isPaused);
         Assert.True(ConversationView.isGamePaused);
         Assert.True(game.PauseMenu.activeSelf);
 
-        PressEscape();
+        Press(KeyCode.Escape);
 
         Assert.Equal(1f, Time.timeScale);
         Assert.False(DialogueManager.Instance.isPaused);
@@ -49,13 +49,13 @@ public class PauseTests : GameTest
         Press(KeyCode.Tab);
         Assert.True(Agenda.IsOpen);
         // Escape closes the agenda instead of pausing.
-        PressEscape();
+        Press(KeyCode.Escape);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Agenda.IsOpen);
         Assert.False(game.PauseMenu.activeSelf);
 
         CameraManager.Instance.CameraFadeToBlack();
-        PressEscape();
+        Press(KeyCode.Escape);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(game.PauseMenu.activeSelf);
     }
@@ -66,7 +66,7 @@ public class PauseTests : GameTest
     public void QuitToDesktopEndsTheRun()
     {
         GameManager game = LoadWorld();
-        PressEscape();
+        Press(KeyCode.Escape);
 
         Click(game.PauseMenu, "Quit To Desktop Button");
 
@@ -79,7 +79,7 @@ public class PauseTests : GameTest
         GameManager game = LoadWorkday();
         TimeManager.Instance.Timer.SetCurrentTime(2, 11, 30, null);
         Engine.Step();
-        PressEscape();
+        Press(KeyCode.Escape);
         // The pause took the screenshot that the quit's autosave writes at once.
         Assert.True(game.PauseMenu.activeSelf);
 
@@ -101,12 +101,12 @@ public class PauseTests : GameTest
     public void QuittingDuringThePrologueWarnsThatNothingIsSavedAndSavesNothing()
     {
         GameManager game = LoadWorld();
-        PressEscape();
+        Press(KeyCode.Escape);
         // Resuming closes an open quit popup with the pause menu.
         Click(game.PauseMenu, "Quit To Menu Button");
-        PressEscape();
+        Press(KeyCode.Escape);
         Assert.False(game.PopupConfirmQuit.activeSelf);
-        PressEscape();
+        Press(KeyCode.Escape);
 
         Click(game.PauseMenu, "Quit To Menu Button");
         Assert.Equal("Are you sure? Progress won't be saved in conversations.", game.ConfirmQuitText.text);
@@ -141,14 +141,14 @@ public class PauseTests : GameTest
     public void LoadGameInThePauseMenuListsTheSavesAndLoadsTheChosenOne()
     {
         GameManager game = LoadWorkday();
-        PressEscape();
+        Press(KeyCode.Escape);
         Assert.True(game.LoadGameButton.gameObject.activeSelf);
 
         game.LoadGameButton.onClick.Invoke();
         Engine.Run(3);
         Assert.False(game.PauseMenu.activeSelf);
         // Escape (the browser's Back) shows the pause menu again, the game still paused.
-        PressEscape();
+        Press(KeyCode.Escape);
         Assert.False(game.LoadGameMenu.activeSelf);
         Assert.True(game.PauseMenu.activeSelf);
         Assert.Equal(0f, Time.timeScale);
@@ -215,7 +215,7 @@ public class PauseTests : GameTest
         Assert.True(credits.CreditsMusicEmitter.IsPlaying());
         Assert.Equal("event:/Music/Credits End Game", credits.CreditsMusicEmitter.EventReference.Path);
         Assert.False(credits.BackButton.gameObject.activeSelf);
-        PressEscape();
+        Press(KeyCode.Escape);
         Assert.Equal(1f, Time.timeScale);
 
         // The back button shows after 30 s.
@@ -319,13 +319,5 @@ public class PauseTests : GameTest
         Assert.True(Scenes.LoadWorld());
         Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 600));
         return GameManager.Instance;
-    }
-
-    private static void PressEscape()
-    {
-        Input.SetKey(KeyCode.Escape, true);
-        Engine.Step();
-        Input.SetKey(KeyCode.Escape, false);
-        Engine.Step();
     }
 }
