@@ -2318,7 +2318,7 @@ public static class Scenes
         menu.tag = "EyeControllerTarget";
         menu.transform.position = MenuBoardPosition;
         menu.AddComponent<GameObjectMonitor>();
-        SpecialEventObject("Event Diner Breakfast");
+        SpecialEventObject("Event Diner Breakfast", DinerBoothPosition);
     }
 
     public static readonly Vector3 DinerDoorPosition = new Vector3(34f, 0f, 30f);
@@ -2394,14 +2394,24 @@ public static class Scenes
 
     /// <summary>
     /// A special event as its scene holds it: named by its conversation, one part (hidden until
-    /// the event starts); it registers with the handler and hides on its first enable.
+    /// the event starts), which plays that conversation with the player on a spot at the given
+    /// place and moves the event on at its end; it registers with the handler and hides on its
+    /// first enable.
     /// </summary>
-    private static void SpecialEventObject(string conversation)
+    private static void SpecialEventObject(string conversation, Vector3 place)
     {
         GameObject root = Object3D(conversation);
         GameObject part = Object3D("Part 1", root.transform);
         part.SetActive(false);
-        root.AddComponent<SpecialEvent>().EventParts = new[] { part };
+        SpecialEvent specialEvent = root.AddComponent<SpecialEvent>();
+        specialEvent.EventParts = new[] { part };
+        part.AddComponent<SphereCollider>().isTrigger = true;
+        SpecialEventDialogue dialogue = part.AddComponent<SpecialEventDialogue>();
+        dialogue.specialEvent = specialEvent;
+        dialogue.conversationTitle = conversation;
+        SetField(dialogue, "addPlayerToParticipants", true);
+        dialogue.participantLocationTransforms = new[] { Object3D("Player Spot", part.transform).transform };
+        dialogue.participantLocationTransforms[0].position = place;
     }
 
     public static readonly Vector3 LakeViewPosition = new Vector3(30f, 0f, -60f);
@@ -2421,7 +2431,7 @@ public static class Scenes
         musing.conversationType = DialogueTrigger.ConversationType.Musing;
         musing.DatabaseConditions.Add(NoPhotoCamera());
 
-        SpecialEventObject("Event Lake Fishing");
+        SpecialEventObject("Event Lake Fishing", LakeViewPosition + new Vector3(0f, 0f, -10f));
 
         TriggerVolume<IceCollisionHandler>("Lake Ice", IcePosition, new Vector3(10f, 4f, 10f)).mask = LayerMask.GetMask("Default", "Vehicle");
     }
@@ -2461,7 +2471,7 @@ public static class Scenes
         SetField(Object3D("Video Rental Store Door Open").AddComponent<GameObjectMonitor>(), "startOff", true);
         Object3D("Video Rental Store Door Closed").AddComponent<GameObjectMonitor>();
         SetField(Object3D("Video Rental Store Lights").AddComponent<GameObjectMonitor>(), "startOff", true);
-        SpecialEventObject("Event Movie Night");
+        SpecialEventObject("Event Movie Night", new Vector3(-40f, 0f, 10f));
     }
 
     /// <summary>

@@ -364,6 +364,8 @@ public class SpecialEvent : MonoBehaviour
 
     public void ReturnPlayer()
     {
+        GameManager.Instance.ReusableTeleport.transform.position = originalPlayerPosition;
+        GameManager.Instance.ReusableTeleport.Teleport(false, false, false, false);
     }
 
     private void ResetCameraPriorities()

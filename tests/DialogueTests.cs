@@ -326,14 +326,19 @@ public class DialogueTests : GameTest
         Assert.True(Scenes.RunUntil(() => Object.FindObjectsOfType<EventDisplayScript>().Length == 2, 900));
         Assert.Equal((9, FlowHandler.State.MorningEvent), (TimeManager.Instance.Timer.GameTime.Day, GameManager.Instance.FlowHandler.CurrentState));
         EventDisplayScript fishing = System.Array.Find(Object.FindObjectsOfType<EventDisplayScript>(), card => card.Description.text == "Fishing at the lake");
+        Vector3 start = PlayerManager.Instance.ActivePlayer.transform.position;
         fishing.SelectionButton.onClick.Invoke();
 
         Assert.True(Scenes.RunUntil(() => lake.EventParts[0].activeSelf, 600));
         Assert.Equal(1f, CameraManager.Instance.CameraFade.alpha);
         Assert.False(diner.gameObject.activeSelf);
         Assert.Equal(SpecialEventHandler.EventTypes.MorningEvent, SpecialEventHandler.CurrentEventType);
-        // The fade then lifts on the event.
+        // The fade then lifts on the event, which plays its conversation; at its end the day goes
+        // on, with the player back where the event found her.
         Assert.True(Scenes.RunUntil(() => CameraManager.Instance.CameraFade.alpha == 0f, 120));
+        Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState?.subtitle.formattedText.text == "Not a bite.", 600));
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday, 900));
+        Assert.Equal(start, PlayerManager.Instance.ActivePlayer.transform.position);
     }
 
     [Fact]
@@ -348,20 +353,27 @@ public class DialogueTests : GameTest
     }
 
     [Fact]
-    public void TheEveningHubOffersItsChoicesAndStartsTheChosenEveningEvent()
+    public void TheEveningHubOffersItsChoicesAndTheChosenEveningEventPlaysOnToTheNextMorning()
     {
-        Assert.True(Scenes.LoadWorld());
+        SkipToDayTwo();
         SpecialEvent movie = SpecialEventNamed("Event Movie Night");
-        TimeManager.Instance.Timer.SetCurrentTime(3, 19, 0, null);
-        GameManager.Instance.FlowHandler.Continue(FlowHandler.State.EveningEvent);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Press(KeyCode.BackQuote);
+        Input.SetKey(KeyCode.LeftShift, false);
+        GUI.SimulateClick("Time");
+        Engine.Step();
+        GUI.SimulateClick("End Workday");
+        Engine.Step();
 
-        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 600));
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 1500));
         Assert.True(EveningMenu.EveningEventHubActive);
         ChooseResponse("Watch a movie");
 
         Assert.True(Scenes.RunUntil(() => movie.EventParts[0].activeSelf, 600));
         Assert.False(EveningMenu.EveningEventHubActive);
         Assert.Equal(SpecialEventHandler.EventTypes.EveningEvent, SpecialEventHandler.CurrentEventType);
+        Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState?.subtitle.formattedText.text == "What a film.", 600));
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday && TimeManager.Instance.Timer.GameTime.Day == 3, 1500));
     }
 
     [Fact]
