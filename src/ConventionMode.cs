@@ -93,6 +93,9 @@ public class ConventionModeManager : Singleton<ConventionModeManager>
 
     private void TriggerCredits()
     {
+        if (SceneManager.GetActiveScene().buildIndex == 1) return;
+        ListenForHotkeysEnabled = true;
+        Singleton<GameManager>.Instance.EndGameWithCredits();
     }
 
     private void TriggerMenu()

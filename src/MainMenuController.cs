@@ -315,11 +315,10 @@ public class MainMenuController : MonoBehaviour
     private void ShowContinueIfAvailable()
     {
         TransitionKit.onScreenObscured -= ShowContinueIfAvailable;
-        string[] filesCampaign = DataManager.GetFileNamesFiltered(GameManager.CurrentCampaign);
 
-        // No save files for the current campaign hides both Continue and Load even when other
-        // campaigns have saves.
-        if (filesCampaign == null || filesCampaign.Length == 0)
+        // No save of the current campaign that Continue can load (endless saves do not count) hides
+        // both Continue and Load even when other campaigns have saves.
+        if (string.IsNullOrEmpty(DataManager.GetLastModifiedFileName(GameManager.CurrentCampaign)))
         {
             ContinueGameButton.gameObject.SetActive(false);
             LoadGameButton.gameObject.SetActive(false);

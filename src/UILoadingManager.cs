@@ -64,8 +64,8 @@ public class UILoadingManager : MonoBehaviour
 
 	public GameObject UISaveGameEntryPrefab;
 
-	// Coroutine handle to keep refresh requests from overlapping.
-	private Coroutine refreshRoutine = null;
+	// Set while a refresh runs, to keep refresh requests from overlapping.
+	private bool isRefreshing = false;
 
 	private bool canvasIsDirty;
 
@@ -546,9 +546,10 @@ public class UILoadingManager : MonoBehaviour
 	{
 		// Requests made while a refresh is running are dropped, not queued, including their
 		// arguments.
-		if (refreshRoutine == null)
+		if (!isRefreshing)
 		{
-			refreshRoutine = StartCoroutine(RefreshContentRoutine(lastSave, updateSelection));
+			isRefreshing = true;
+			StartCoroutine(RefreshContentRoutine(lastSave, updateSelection));
 		}
 	}
 
@@ -662,7 +663,7 @@ public class UILoadingManager : MonoBehaviour
 
 		// The routine is marked finished here, before the rotations are set up. A RefreshContent
 		// call from here on starts a new run.
-		refreshRoutine = null;
+		isRefreshing = false;
 
         rotations.Clear();
         // One rotation per card, drawn in child order. UpdateSaveVisuals relies on this order.

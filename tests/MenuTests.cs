@@ -224,6 +224,18 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void WithOnlyAnEndlessSaveTheStoryMenuOffersNoContinueAndNewGameStartsASession()
+    {
+        StartEndlessOnFoot();
+        QuitToMenu();
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        Assert.False(menu.ContinueGameButton.gameObject.activeSelf);
+
+        menu.NewGameButton.onClick.Invoke();
+        Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && PlayerManager.HasInstance && PlayerManager.Instance.mailGenerated, 3000));
+    }
+
+    [Fact]
     public void CreditsOpenAndTheStoreLinkOpensTheStorePage()
     {
         Assert.True(Scenes.ReachMainMenu());

@@ -135,12 +135,32 @@ public class PauseTests : GameTest
         Assert.True(Scenes.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.MainMenu, 5));
     }
 
+    [Fact]
+    public void CtrlShiftCRollsTheEndGameCreditsAndThenShowsTheMenu()
+    {
+        CreditsManager credits = LoadWorld().Credits.GetValue();
+        Engine.FrameDelta = 0.25f;
+
+        Input.SetKey(KeyCode.LeftControl, true);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Press(KeyCode.C);
+        Input.SetKey(KeyCode.LeftControl, false);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.Equal("event:/Music/Credits End Game", credits.CreditsMusicEmitter.EventReference.Path);
+
+        Assert.True(Scenes.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.MainMenu, 1200));
+        Engine.Step();
+        Assert.True(Object.FindObjectOfType<MainMenuController>().Menu.activeSelf);
+    }
+
     // ---------- B4 loading from the pause menu ----------
 
     [Fact]
     public void LoadGameInThePauseMenuListsTheSavesAndLoadsTheChosenOne()
     {
         GameManager game = LoadWorkday();
+        // Three saves in the slot; they are named by the second they were made in.
+        for (int i = 0; i < 2; i++) { System.Threading.Thread.Sleep(1000); game.SaveGameButton.onClick.Invoke(); Engine.Run(3); }
         Press(KeyCode.Escape);
         Assert.True(game.LoadGameButton.gameObject.activeSelf);
 
@@ -156,13 +176,16 @@ public class PauseTests : GameTest
         Engine.Run(3);
 
         UILoadingManager browser = game.LoadGameMenu.GetComponent<UILoadingManager>();
-        UISaveGameEntry entry = Assert.Single(browser.Parent.GetComponentsInChildren<UISaveGameEntry>());
+        UISaveGameEntry[] cards = browser.Parent.GetComponentsInChildren<UISaveGameEntry>();
+        Assert.Equal(3, cards.Length);
+        UISaveGameEntry entry = cards[1];
         entry.onClick.Invoke();
         Click(game.PopupLoadGame, "Cancel Load Button");
         Assert.False(game.PopupLoadGame.activeSelf);
         entry.onClick.Invoke();
         Assert.True(game.PopupLoadGame.activeSelf);
         string save = browser.SaveToLoad;
+        Assert.Equal(Metas()[1].Name, save);
         Click(game.PopupLoadGame, "Confirm Load Button");
         Assert.True(Scenes.RunUntil(() => GameManager.IsGameStarted && !GameManager.IsGameLoading && GameManager.Instance != game, 3000));
         Assert.Equal(save, DataManager.CurrentLoad.SaveData.Name);
