@@ -83,6 +83,26 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
     }
 
+    /// <summary>
+    /// E3: the day grid's 15, a day with no mail, ends into the evening; Jump to next Day from there
+    /// reaches the last story day, whose evening call rolls the end-game credits, which end on the menu.
+    /// </summary>
+    [Fact]
+    public void JumpingToTheLastStoryDayEndsItWithTheEndGameCreditsAndThenTheMenu()
+    {
+        SkipToDayTwo();
+        OpenWindow("Time");
+        Click("15");
+        Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.EveningEvent, 1500));
+        OpenWindow("Time");
+        Click("Jump to next Day");
+
+        Assert.True(Scenes.RunUntil(() => CreditsManager.IsPlayingCreditsEndGame, 1500));
+        Assert.Equal(16, TimeManager.Instance.Timer.GameTime.Day);
+        Engine.FrameDelta = 0.25f;
+        Assert.True(Scenes.RunUntil(() => Object.FindObjectOfType<MainMenuController>()?.Menu.activeSelf == true, 1500));
+    }
+
     [Fact]
     public void SkipPrologueButtonStartsTheIntroSequence()
     {

@@ -258,6 +258,23 @@ public class MailTests : GameTest
         return bell;
     }
 
+    /// <summary>
+    /// J3: day 2's start-of-day conversation starts Beth's quest (SetQuestState) and dates it on
+    /// her parcel's day: the agenda lists it and her door offers Ring.
+    /// </summary>
+    [Fact]
+    public void TheParcelDaysConversationStartsBethsQuestForTheAgendaAndHerDoor()
+    {
+        SkipToDayTwo();
+        Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Beth Parcel"));
+        Assert.Equal("active", Lua.Run("return CurrentQuestState(\"Beth Parcel\")").asString);
+
+        Press(KeyCode.Tab);
+        Assert.Equal("- Bring Beth her parcel.", PlayerAgenda.Instance.UIDays[1].NotesText.text);
+        Press(KeyCode.Tab);
+        Assert.Equal(DoorBellAction.Ring, WalkToBethsDoor(PlayerManager.Instance).GetComponent<QuestDoor>().currentActionState);
+    }
+
     [Fact]
     public void RingingWithTheParcelStartsTheResidentsConversationWhichHandsItOver()
     {

@@ -60,14 +60,17 @@ public class PrologueTests : GameTest
     }
 
     /// <summary>
-    /// F3: dialogue scripts pick the apartment laptop's screen, which shows its first line, and
-    /// type its next line out.
+    /// F3: the prologue's conversation turns the apartment laptop to its logo screen, which shows
+    /// its first line and types the next; later dialogue scripts pick another screen, which shows
+    /// its first line, and type its next line out.
     /// </summary>
     [Fact]
     public void DialogueScriptsShowAndTypeTextOnTheApartmentLaptop()
     {
         Assert.True(Scenes.LoadWorld());
         Laptop laptop = Object.FindObjectOfType<Laptop>();
+        Assert.True(laptop.ScreenPanel[1].activeSelf);
+        Assert.True(Scenes.RunUntil(() => laptop.OnScreenText[1].text.StartsWith("ADDIT\nConnecting..."), 300));
 
         Lua.Run("SetLaptopScreenText(3)");
         Engine.Step();

@@ -231,7 +231,8 @@ public class TimeTests : GameTest
 
         GameManager.Instance.SkipIntroButton.onClick.Invoke();
         RunUntilShown(FlowHandler.State.Workday);
-        Lua.Run("SetQuestDate(\"Beth Parcel\", \"1986/09/02\")");
+        // Day 2's dialogue has started Beth's quest on its date; a script takes it back.
+        Lua.Run("SetQuestState(\"Beth Parcel\", \"unassigned\")");
         Press(KeyCode.Tab);
         Press(KeyCode.A);
 

@@ -1,5 +1,5 @@
 // Stand-in for the PixelCrushers Dialogue System Lua layer (Lua, DialogueLua, SymbolExtensions, Lua observers):
-// one MoonSharp script holds the Variable, Actor, Item (= Quest) tables; registered C# methods are callable from it.
+// one MoonSharp script holds the Variable, Actor, Item (= Quest) tables and the quest functions; registered C# methods are callable from it.
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
@@ -87,6 +87,7 @@ namespace PixelCrushers.DialogueSystem
                     var items = new Table(script);
                     script.Globals["Item"] = items;
                     script.Globals["Quest"] = items;
+                    QuestLog.RegisterQuestLogFunctions();
                 }
                 return script;
             }

@@ -52,6 +52,17 @@ namespace PixelCrushers.DialogueSystem
                 DialogueManager.instance.gameObject.SendMessage("OnQuestStateChange", questName, SendMessageOptions.DontRequireReceiver);
         }
 
+        /// <summary>Registers the quest functions that dialogue scripts call: SetQuestState(questName, state) and CurrentQuestState(questName).</summary>
+        internal static void RegisterQuestLogFunctions()
+        {
+            Lua.RegisterFunction("SetQuestState", null, SymbolExtensions.GetMethodInfo(() => SetQuestState(string.Empty, string.Empty)));
+            Lua.RegisterFunction("CurrentQuestState", null, SymbolExtensions.GetMethodInfo(() => CurrentQuestState(string.Empty)));
+        }
+
+        private static void SetQuestState(string questName, string state) => SetQuestState(questName, StringToState(state));
+
+        private static string CurrentQuestState(string questName) => StateToString(GetQuestState(questName));
+
         /// <summary>Names of the quests (items that are not "Is Item") whose state is in flags, sorted by name.</summary>
         public static string[] GetAllQuests(QuestState flags)
         {
