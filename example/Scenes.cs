@@ -183,6 +183,7 @@ public static class Scenes
         menu.PopupConfirmLoad = Hidden("PopupConfirmLoad", canvas.transform);
         menu.PopupConfirmLoadConfirm = Add<Button>("PopupConfirmLoadConfirm", menu.PopupConfirmLoad.transform);
         menu.PopupConfirmLoadConfirm.onClick.AddListener(menu.ConfirmLoadGame);
+        Add<Button>("PopupConfirmLoadCancel", menu.PopupConfirmLoad.transform).onClick.AddListener(menu.ClosePopupConfirmLoad);
         menu.ButtonEndlessContinue.GetComponent<Button>().onClick.AddListener(menu.StartEndlessLoadGame);
         menu.ButtonEndlessNewGame.GetComponent<Button>().onClick.AddListener(menu.StartEndlessNewGame);
         Add<Button>("EndlessModeButton", buttons).onClick.AddListener(menu.InitEndlessMode);
@@ -242,6 +243,11 @@ public static class Scenes
         UILoadingManager loading = SaveBrowser(Hidden("LoadGameMenu", parent), menu.PopupConfirmLoad, menu.LoadGameButtonsButtom);
         GameObject root = loading.gameObject;
         loading.MainMenuController = menu;
+        // Back (its button, the Back action or Escape) closes the browser to the menu's buttons.
+        CloseMenuOnInput close = root.AddComponent<CloseMenuOnInput>();
+        close.ObjectsToEnable = new[] { menu.Menu };
+        close.ObjectsToDisable = new[] { root };
+        Add<Button>("LoadGameBackButton", root.transform).onClick.AddListener(() => { root.SetActive(false); menu.Menu.SetActive(true); });
         loading.lastPlayedSlotIndicators = new GameObject[3];
         loading.lastPlayedSlotIndicatorsNewGame = new GameObject[3];
         loading.slotHoursPlayedTextElements = new TextMeshProUGUI[3];
@@ -1045,6 +1051,9 @@ public static class Scenes
         // Later cameras read the player, which GameManager.Awake has spawned by now.
         CinemachineVirtualCamera playerCamera = Object3D("Player Camera").AddComponent<CinemachineVirtualCamera>();
         playerCamera.gameObject.AddComponent<CinemachineCollider>();
+        // Its Body stage, which the camera zones read from the camera they leave: a transposer,
+        // off, as the camera's controller places it.
+        playerCamera.gameObject.AddComponent<CinemachineTransposer>().enabled = false;
         game.PlayerCamera = playerCamera;
         game.PlayerCameraController = playerCamera.gameObject.AddComponent<PlayerCameraController>();
         CinemachineVirtualCamera vehicleCamera = Object3D("Vehicle Camera").AddComponent<CinemachineVirtualCamera>();
@@ -1965,18 +1974,27 @@ public static class Scenes
         AINode second = RoadNode<AINode>(nodes, "Road 2", 40f);
         DestinationNode end = RoadNode<DestinationNode>(nodes, "End", 60f);
         end.DestinationPriority = PathPrio.HIGH;
-        ParkingNode parking = RoadNode<ParkingNode>(nodes, "Parking", 30f);
+        ParkingNode parking = RoadNode<ParkingNode>(nodes, "Parking", 10f);
         parking.transform.position += new Vector3(8f, 0f, 0f);
         parking.TimeRange = new Vector2(30f, 50f);
         parking.SpawnableWhenVisible = true;
         parking.DestinationPriority = PathPrio.LOW;
         AINode mainStreet = RoadNode<AINode>(nodes, "Main Street", 0f);
         mainStreet.transform.position = MainStreetRoadPosition;
+        // Main Street's road runs south down the hill and turns onto the road at its start, as
+        // Road 1's first lane: the autopilot's path follows the road nodes back from its
+        // destination through a merge only where the second lane is a spawn's, so the spawn's
+        // and the parking spot's lanes join Road 1 after it.
+        AINode hill = RoadNode<AINode>(nodes, "Main Street Hill", 200f);
+        hill.transform.position = new Vector3(0f, 0f, 200f);
+        AINode turn = RoadNode<AINode>(nodes, "Main Street Turn", 10f);
+        Link(mainStreet, hill);
+        Link(hill, turn);
+        Link(turn, first);
         Link(spawn, first);
-        Link(mainStreet, first);
+        Link(parking, first);
         Link(first, second);
         Link(second, end);
-        Link(parking, second);
         nodes.StartNodes.Add(spawn);
         nodes.Destinations.Add(end);
         nodes.Destinations.Add(parking);
@@ -1984,7 +2002,7 @@ public static class Scenes
         nodes.SpecialNodes.Add(parking);
         nodes.ParkingNodes.Add(parking);
         // The road nodes, as the node tools list them (special nodes only in their own lists).
-        nodes.AllNodes.AddRange(new[] { mainStreet, spawn, first, second });
+        nodes.AllNodes.AddRange(new[] { mainStreet, hill, turn, spawn, first, second });
         AutoPilotPointAt(end);
 
         GameObject car = Engine.NewPrefab("Sedan");
@@ -2039,7 +2057,7 @@ public static class Scenes
         from.NextNode = to;
         to.PreviousNodes.Add(from);
         // A node's incoming direction is its own road's (cars spawning head along it): a lane
-        // merging into it later (the parking spot's, Main Street's) leaves it as it is.
+        // merging into it later (the spawn's, the parking spot's) leaves it as it is.
         if (to.DirectionVectorIn == Vector3.zero)
             to.DirectionVectorIn = (to.transform.position - from.transform.position).normalized;
     }

@@ -172,6 +172,32 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void LoadBrowserGoesBackToTheMenuOnBackAndOnEscapeAndItsPopupCancels()
+    {
+        SaveAndQuitToMenu();
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+        GameObject browser = menu.LoadingManager.gameObject;
+        // The menu's background fades in, holding its event system meanwhile.
+        Engine.Run(60);
+        menu.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+        Click("LoadGameBackButton");
+        Assert.False(browser.activeSelf);
+        Assert.True(menu.Menu.activeSelf);
+        menu.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+        Press(KeyCode.Escape);
+        Assert.False(browser.activeSelf);
+
+        menu.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+        Assert.Single(Cards(menu)).onClick.Invoke();
+        Click("PopupConfirmLoadCancel");
+        Assert.False(menu.PopupConfirmLoad.activeSelf);
+        Assert.True(browser.activeSelf);
+    }
+
+    [Fact]
     public void ShowAllSlotsListsASaveCardPerSlotAndPickingOneLoadsASaveOfThatSlot()
     {
         SaveInSlotsOneAndTwoAndQuitToMenu();
@@ -240,22 +266,19 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void OnASupportedSystemTheMenuBackgroundPlaysTheCampaignClip()
+    public void OnASupportedSystemTheMenuBackgroundPlaysTheShippedCampaignClipWithNoError()
     {
         string clip = Path.Combine(Application.streamingAssetsPath, "MainMenuClassic.mp4");
-        Directory.CreateDirectory(Application.streamingAssetsPath);
-        File.WriteAllBytes(clip, new byte[] { 0 });
-        try
-        {
-            Assert.True(Scenes.ReachMainMenu());
-            MainMenuVideoBackground background = Object.FindObjectOfType<MainMenuVideoBackground>();
-            RawImage image = GameObject.Find("VideoBackgroundImage").GetComponent<RawImage>();
+        var errors = new List<string>();
+        Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+        Assert.True(Scenes.ReachMainMenu());
+        MainMenuVideoBackground background = Object.FindObjectOfType<MainMenuVideoBackground>();
+        RawImage image = GameObject.Find("VideoBackgroundImage").GetComponent<RawImage>();
 
-            Assert.True(Scenes.RunUntil(() => image.texture == background.VideoPlayer.targetTexture, 120));
-            Assert.True(background.VideoPlayer.isPlaying);
-            Assert.Equal("file://" + clip.Replace('\\', '/'), background.VideoPlayer.url.Replace('\\', '/'));
-        }
-        finally { File.Delete(clip); }
+        Assert.True(Scenes.RunUntil(() => image.texture == background.VideoPlayer.targetTexture, 120));
+        Assert.True(background.VideoPlayer.isPlaying);
+        Assert.Equal("file://" + clip.Replace('\\', '/'), background.VideoPlayer.url.Replace('\\', '/'));
+        Assert.Empty(errors);
     }
 
     [Theory]

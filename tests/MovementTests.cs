@@ -314,11 +314,11 @@ public class MovementTests : GameTest
 
     /// <summary>
     /// G4: from the truck's spot on Main Street, Interact (E) on a discovered autopilot point's map
-    /// icon builds a path over the road nodes and the truck drives itself along it; Back (F) hands
-    /// the wheel back.
+    /// icon builds a path over the road nodes and the truck drives itself along it to the point,
+    /// where it hands the wheel back.
     /// </summary>
     [Fact]
-    public void AutopilotIconDrivesTheTruckAlongTheRoadUntilBack()
+    public void AutopilotIconDrivesTheTruckFromItsSpotToThePointAndHandsTheWheelBack()
     {
         StartEndlessOnFoot();
         AutoPilotPoint point = Object.FindObjectOfType<AutoPilotPoint>();
@@ -336,15 +336,13 @@ public class MovementTests : GameTest
         // The destination's icon on the map shows its flag.
         GameObject flag = autopilot.ActivePoint.Flag;
         Assert.True(flag.activeSelf);
-        Vector3 start = truck.transform.position;
         Engine.Run(60);
-        Assert.True(Vector3.Distance(truck.transform.position, start) > 1f);
         // The truck's engine sounds while it drives itself.
         Assert.True(FMOD.Studio.StudioState.Live.Exists(live => live.TryGetTarget(out FMOD.Studio.InstanceState engine)
             && engine.description.id == autopilot.AutoPilotScript.EngineEventReference.Guid && engine.state == FMOD.Studio.PLAYBACK_STATE.PLAYING));
 
-        Press(KeyCode.F);
-        Assert.False(autopilot.AutoPilotActive);
+        Assert.True(Scenes.RunUntil(() => !autopilot.AutoPilotActive, 3000));
+        Assert.True(Vector3.Distance(truck.transform.position, point.transform.position) < 5f);
         Assert.False(autopilot.AutoPilotScript.enabled);
         Assert.False(flag.activeSelf);
     }
@@ -437,14 +435,16 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F2: walking up Main Street onto the footbridge makes its camera zone's camera live; walking
-    /// off the far end gives the player camera back.
+    /// F2: walking up Main Street onto the footbridge makes its camera zone's camera live, with no
+    /// error; walking off the far end gives the player camera back.
     /// </summary>
     [Fact]
     public void CameraTransitionTriggerSwitchesToItsCameraAndBackWhenThePlayerLeaves()
     {
         StartEndlessOnFoot();
         CinemachineVirtualCamera zoneCamera = Object.FindObjectOfType<CameraTransitionTrigger>().Camera;
+        var errors = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
 
         Input.SetKey(KeyCode.W, true);
         Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == (ICinemachineCamera)zoneCamera, 900));
@@ -452,6 +452,7 @@ public class MovementTests : GameTest
         Input.SetKey(KeyCode.W, false);
 
         Assert.Equal(5, zoneCamera.Priority);
+        Assert.Empty(errors);
     }
 
     /// <summary>Moves the mouse along the axis for one frame.</summary>
