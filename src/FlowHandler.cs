@@ -136,10 +136,12 @@ public class FlowHandler : MonoBehaviour
             }
         }
 
-        // Stops a running fade-out so it cannot lift the overlay under the new fade-in.
+        // Stops a running fade-out so it cannot lift the overlay under the new fade-in; its handle
+        // is dropped, so the new state's StateFinishedLoading starts the next fade-out.
         if (_transitionRoutineOff != null)
         {
             StopCoroutine(_transitionRoutineOff);
+            _transitionRoutineOff = null;
         }
 
         // When a fade-in is already tracked, the new routine runs untracked and the stored handle

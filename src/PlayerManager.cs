@@ -293,8 +293,9 @@ public class PlayerManager : Singleton<PlayerManager>, ISaveLoadHandler {
 		GameManager.Instance.SkipIntroButton.interactable = false;
 		GameManager.IsMenuOpen = false;
 
-		// A loaded endless game restores the saved clock; a new one starts at a fixed day and 8:00
-		// that depends on the campaign.
+		// A loaded endless game restores the saved clock; a new one, still on its first workday,
+		// starts at a fixed day and 8:00 that depends on the campaign; a later day keeps the clock
+		// the day change set.
 		if (GameManager.IsGameLoadingEndlessMode)
 		{
 			// Load needs a timer to write into, so one is created if none exists yet.
@@ -305,7 +306,7 @@ public class PlayerManager : Singleton<PlayerManager>, ISaveLoadHandler {
 			TimeManager.Instance.Load();
 			TimeManager.Instance.SetTime(DataManager.CurrentLoad.SaveData.Time.Day, DataManager.CurrentLoad.SaveData.Time.Hour, DataManager.CurrentLoad.SaveData.Time.Minute);
 		}
-		else
+		else if (TimeManager.Instance.Timer.GameTime.Day <= TimeManager.INTRO_DAY + 1)
         {
 			if (GameManager.CurrentCampaign == Campaign.Classic)
 			{

@@ -84,6 +84,22 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     }
 
     [Fact]
+    public void EndWorkdayButtonInAnEndlessGameOpensTheNextDayWithTheOverlayLiftedAndItsMailListed()
+    {
+        StartEndlessOnFoot();
+        OpenWindow("Time");
+        Click("End Workday");
+
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+        Assert.Equal(0f, GameObject.Find("HUD Canvas").transform.Find("Flow Fade").GetComponent<CanvasGroup>().alpha);
+        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
+        Assert.NotEmpty(PlayerManager.Instance.DeliveryData.Deliveries);
+        Assert.All(PlayerManager.Instance.DeliveryData.Deliveries, mail => Assert.Contains(mail.IsPackage ? PlayerManager.Instance.DeliveryTextsPackages : PlayerManager.Instance.DeliveryTextsLetters,
+            line => line.text.text == mail.Address.ToString() && !line.image.enabled));
+    }
+
+    [Fact]
     public void SkipPrologueButtonStartsTheIntroSequence()
     {
         Assert.True(Scenes.LoadWorld());
