@@ -392,13 +392,13 @@ public static class Scenes
     {
         Transform tab = Hidden("Graphics", settings).transform;
         SettingSelector("Preset", SettingKeys.GraphicsPresetKey, tab, new StandardOptionSelectorOption("low", 0), new StandardOptionSelectorOption("medium", 1),
-            new StandardOptionSelectorOption("high", 2), new StandardOptionSelectorOption("ultra", 3), new StandardOptionSelectorOption("custom", 4));
+            new StandardOptionSelectorOption("high", 2), new StandardOptionSelectorOption("ultra", 3), new StandardOptionSelectorOption("custom", 4)).defaultValue = 1;
         SettingToggle("Bloom", SettingKeys.BloomKey, 1, tab);
         FilledSelector("Terrain Quality", SettingKeys.TerrainQualityKey, FillDropdownMenu.FillTypes.Quality4Steps, tab);
         FilledSelector("Shader Quality", SettingKeys.ShaderQualityKey, FillDropdownMenu.FillTypes.ShaderQuality, tab);
         FilledSelector("Resolution", SettingKeys.ResolutionKey, FillDropdownMenu.FillTypes.Resolutions, tab);
         SettingSelector("Window Mode", SettingKeys.WindowModeKey, tab, new StandardOptionSelectorOption("fullscreen", (int)FullScreenMode.ExclusiveFullScreen),
-            new StandardOptionSelectorOption("borderless", (int)FullScreenMode.FullScreenWindow), new StandardOptionSelectorOption("windowed", (int)FullScreenMode.Windowed));
+            new StandardOptionSelectorOption("borderless", (int)FullScreenMode.FullScreenWindow), new StandardOptionSelectorOption("windowed", (int)FullScreenMode.Windowed)).defaultValue = (int)Screen.fullScreenMode;
         FilledSelector("Refresh Rate", SettingKeys.RefreshRate, FillDropdownMenu.FillTypes.RefreshRates, tab);
         FilledSelector("Fps", SettingKeys.TargetFps, FillDropdownMenu.FillTypes.Fps, tab);
         return tab.gameObject;

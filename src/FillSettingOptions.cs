@@ -49,6 +49,9 @@ public class FillSettingOptions : MonoBehaviour
             // Stored in reverse order, so the last sorted resolution is shown first while the
             // value keeps the sorted index; with 3 resolutions, index 0 lands in slot 2.
             resolutionOptions[resolutions.Length - (i + 1)] = new StandardOptionSelectorOption(resolutionString, i);
+            // With nothing stored the running resolution stays, so the selector shows it.
+            if (resolutions[i].width == Screen.width && resolutions[i].height == Screen.height)
+                optionSelector.defaultValue = i;
         }
 
         return resolutionOptions;
@@ -58,6 +61,8 @@ public class FillSettingOptions : MonoBehaviour
     {
         var refreshRates = Lanmevia.Singleton<WindowManager>.Instance.GetSortedRefreshRates();
         var refreshRateOptions = new StandardOptionSelectorOption[refreshRates.Length];
+        // With nothing stored the running refresh rate stays, so the selector shows it.
+        optionSelector.defaultValue = Screen.currentResolution.refreshRate;
         for (var i = 0; i < refreshRates.Length && i < refreshRateOptions.Length; i++)
         {
             var refreshRateString =

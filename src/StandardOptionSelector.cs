@@ -7,10 +7,14 @@ using UnityEngine;
 public class StandardOptionSelector : OptionSelector
 {
 	public StandardOptionSelectorOption[] options = new StandardOptionSelectorOption[0];
+	/// <summary>
+	/// Shown while nothing is stored under settingKey: the value the game applies then.
+	/// </summary>
+	public int defaultValue;
 
 	protected override void RefreshUI()
 	{
-		int saved = PlayerPrefsWrapping.PlayerPrefsWrapper.GetInt(settingKey);
+		int saved = PlayerPrefsWrapping.PlayerPrefsWrapper.GetInt(settingKey, defaultValue);
 		_currentOption = Mathf.Max(0, System.Array.FindIndex(options, option => option != null && option.value == saved));
 		UpdateUI();
 	}

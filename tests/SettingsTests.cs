@@ -173,10 +173,9 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal(new[] { 3, 2, 1, 0 }, Array.ConvertAll(resolution.options, o => o.value));
         Assert.Equal(new[] { "no limit", "30 fps", "60 fps", "120 fps", "144 fps" }, Array.ConvertAll(fps.options, o => o.name));
 
-        // Unset, each shows the option of value 0: 1280 x 720, fullscreen, and the first rate (144 Hz).
-        Move(resolution, MoveDirection.Right);
-        Move(Get<StandardOptionSelector>(graphics, "Window Mode"), MoveDirection.Left);
-        Move(Get<StandardOptionSelector>(graphics, "Refresh Rate"), MoveDirection.Right);
+        // Unset, each shows the one in force: 1920 x 1080, borderless and 60 Hz.
+        Move(resolution, MoveDirection.Left);
+        Move(Get<StandardOptionSelector>(graphics, "Window Mode"), MoveDirection.Right);
         Move(Get<StandardOptionSelector>(graphics, "Refresh Rate"), MoveDirection.Right);
         Move(fps, MoveDirection.Right);
 
@@ -193,6 +192,21 @@ public class SettingsTests : GameTest, IDisposable
     {
         Assert.Equal((width, mode, refreshRate), (Screen.width, Screen.fullScreenMode, Screen.currentResolution.refreshRate));
         Assert.Equal(frameRate, Application.targetFrameRate);
+    }
+
+    [Fact]
+    public void AFreshStartShowsTheOptionsInForceAndOneStepRightOnThePresetGivesHigh()
+    {
+        Assert.True(Scenes.ReachMainMenu());
+        Transform graphics = Tab(OpenSettingsInTheMenu(), "Graphics");
+        StandardOptionSelector preset = Get<StandardOptionSelector>(graphics, "Preset");
+        Assert.Equal(new[] { "medium", "1920 x 1080", "borderless", "60 Hz" },
+            Array.ConvertAll(new[] { "Preset", "Resolution", "Window Mode", "Refresh Rate" }, name => Get<StandardOptionSelector>(graphics, name).optionText.text));
+
+        Move(preset, MoveDirection.Right);
+
+        Assert.Equal("high", preset.optionText.text);
+        Assert.Equal(2, QualitySettings.GetQualityLevel());
     }
 
     // ---------- D3 volumes ----------
