@@ -219,6 +219,21 @@ public class PhotoArcadeTests : GameTest
     }
 
     [Fact]
+    public void APickupLeftAloneBlinksOutAndDespawns()
+    {
+        GhostBlasterGame game = PlayArcade(7);
+        Press(KeyCode.E);
+        PickupTrigger pickup = null;
+
+        // Shots and ghosts take pickups too, so the game goes on until one has lived to blink.
+        ShootNearestGhosts(game, () => (pickup = Object.FindObjectsOfType<PickupTrigger>().FirstOrDefault(p => p.GetComponent<SpriteRenderer>().material.color.a < 1f)) != null, 6000);
+
+        Assert.NotNull(pickup);
+        Assert.True(Scenes.RunUntil(() => pickup == null, 120));
+        Assert.DoesNotContain(logs, l => l.Contains("Exception"));
+    }
+
+    [Fact]
     public void LosingALifeRestartsTheWavesScoreAndAScoreBelowTheTableIsNotKept()
     {
         GhostBlasterGame game = PlayArcade(3);

@@ -325,6 +325,21 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal(0, PlayerPrefs.GetInt(ControlsRebindWindow.KEY_CUSTOM_BINDINGS));
     }
 
+    [Fact]
+    public void ClosingTheControlsWindowLogsNoExceptionAndLeavesNoDeadRowHooked()
+    {
+        Controls controls = OpenControls();
+        var logs = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+
+        controls.Click("Controls Rebind Window/ButtonsBottom/Back");
+        Engine.Step();
+
+        Assert.DoesNotContain(logs, l => l.Contains("Exception"));
+        var hooked = (Delegate)typeof(InControl.PlayerAction).GetField("OnUnsetDuplicateBinding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.DoesNotContain(hooked?.GetInvocationList() ?? new Delegate[0], d => d.Target is RebindActionButton row && !row);
+    }
+
     /// <summary>The names of the action's keyboard bindings, in order.</summary>
     private static string[] KeyNames(InControl.PlayerAction action) =>
         action.Bindings.Where(b => b.BindingSourceType == InControl.BindingSourceType.KeyBindingSource).Select(b => b.Name).ToArray();

@@ -48,12 +48,14 @@ namespace UnityEngine
         // lifecycle state, kept by Engine
         internal bool awakeCalled, enableCalled, startCalled, registered;
 
-        internal void DestroyComponent()
+        // Destroying a tree runs the messages of all its components (mark false) before marking any destroyed (notify false).
+        internal void DestroyComponent(bool notify = true, bool mark = true)
         {
             if (destroyed) return;
-            if (enableCalled) Engine.Disable(this);
-            if (awakeCalled) Engine.CallMessage(this, "OnDestroy");
-            if (this is MonoBehaviour mb) Engine.StopAll(mb);
+            if (notify && enableCalled) Engine.Disable(this);
+            if (notify && awakeCalled) Engine.CallMessage(this, "OnDestroy");
+            if (notify && this is MonoBehaviour mb) Engine.StopAll(mb);
+            if (!mark) return;
             destroyed = true;
             gameObjectField?.components.Remove(this);
         }

@@ -276,13 +276,16 @@ namespace UnityEngine
         {
             if (destroyed) return;
             if (activeInHierarchy) Engine.HierarchyActiveChanged(this, false, true);
-            DestroyRecursive();
+            DestroyRecursive(false);
+            DestroyRecursive(true);
             transformField.DetachFromParent();
         }
-        void DestroyRecursive()
+        // Like the engine: OnDestroy runs over the whole tree first, then every object reads as destroyed.
+        void DestroyRecursive(bool mark)
         {
-            foreach (var ch in transformField.children.ToArray()) ch.gameObject.DestroyRecursive();
-            foreach (var c in components.ToArray()) if (!c.destroyed && !(c is Transform)) c.DestroyComponent();
+            foreach (var ch in transformField.children.ToArray()) ch.gameObject.DestroyRecursive(mark);
+            foreach (var c in components.ToArray()) if (!c.destroyed && !(c is Transform)) c.DestroyComponent(!mark, mark);
+            if (!mark) return;
             transformField.destroyed = true;
             destroyed = true;
             Engine.Unregister(this);

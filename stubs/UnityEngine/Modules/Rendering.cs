@@ -161,7 +161,8 @@ namespace UnityEngine
         public bool forceRenderingOff;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public int sortingOrder;
-        private Material[] shared = new Material[0];
+        // Like the engine, every renderer starts with a default material.
+        private Material[] shared = { new Material((Shader)null) { name = "Default-Material", color = Color.white } };
         private bool instanced;
         private MaterialPropertyBlock block;
         private MaterialPropertyBlock[] materialBlocks = new MaterialPropertyBlock[0];
