@@ -2143,10 +2143,12 @@ public static class Scenes
     public const int BethChatDay = 3;
     public static readonly Vector3 BethPosition = new Vector3(-114f, 0f, 184f);
 
+    public static readonly Vector3 EndlessStreetsPosition = new Vector3(200f, 0f, 250f);
+
     /// <summary>
     /// E First Street (103 and 104) and Heron Circle (201, 203, 205): each house's mailbox and
     /// house-number trigger, each street's trigger, Beth Parker at her house (201) and her front
-    /// door with its doorstep.
+    /// door with its doorstep; then the endless game's addresses.
     /// </summary>
     private static void BuildResidentials()
     {
@@ -2158,6 +2160,39 @@ public static class Scenes
         House(new Address(203, Street.Heron_Circle), new Vector3(-105f, 0f, 178f), 180f);
         House(new Address(205, Street.Heron_Circle), new Vector3(-90f, 0f, 178f), 180f);
         FrontDoor(BethParker(), new Address(201, Street.Heron_Circle), new Vector3(-120f, 0f, 186f));
+        EndlessAddresses();
+    }
+
+    /// <summary>
+    /// The endless game's addresses (EndlessModeAddresses): each house the story's streets lack, on
+    /// a road of its street east of the town, each 40 m north of the one before, its houses 15 m
+    /// apart on the road's north side and the street's trigger over the road and the houses; and
+    /// each address's front door 8 m behind its mailbox, where no resident answers.
+    /// </summary>
+    private static void EndlessAddresses()
+    {
+        Street? street = null;
+        Vector3 road = EndlessStreetsPosition;
+        int house = 0;
+        foreach (EndlessModeAddresses.WeightedAddress weighted in EndlessModeAddresses.Addresses)
+        {
+            Address address = weighted.Address;
+            if (GameObject.Find("Mailbox " + address) == null)
+            {
+                if (address.Street != street)
+                {
+                    street = address.Street;
+                    road += new Vector3(0f, 0f, 40f);
+                    house = 0;
+                    // As long as the longest street (14 houses).
+                    StreetTrigger(address.Street, road + new Vector3(100f, 0f, 8f), new Vector3(220f, 6f, 30f));
+                }
+                House(address, road + new Vector3(15f * house++, 0f, 8f), 180f);
+            }
+            Transform mailbox = GameObject.Find("Mailbox " + address).transform;
+            if (GameObject.Find("Front Door " + address) == null)
+                FrontDoor(null, address, mailbox.position + mailbox.rotation * new Vector3(0f, 0f, -8f));
+        }
     }
 
     /// <summary>
@@ -2254,8 +2289,8 @@ public static class Scenes
 
     /// <summary>
     /// A front door: the doorbell for the address's parcel (its minimap marker), the resident's
-    /// quest conversation on ringing, and the doorstep, whose musing plays when the player comes
-    /// without the parcel.
+    /// quest conversation on ringing (with no resident the doorbell takes the parcel at once), and
+    /// the doorstep, whose musing plays when the player comes without the parcel.
     /// </summary>
     private static void FrontDoor(ConversationHandler resident, Address address, Vector3 position)
     {
@@ -2271,12 +2306,15 @@ public static class Scenes
         bell.Address = address;
         bell.ActionType = DoorBellActionType.RingDoorBell;
         bell.mailWaypoint = Object3D("Parcel Marker", door.transform).AddComponent<SpriteRenderer>();
-        QuestDoor questDoor = door.AddComponent<QuestDoor>();
-        questDoor.QuestKey = "Beth Parcel";
-        questDoor.ConversationKey = "Beth Parker Parcel";
-        questDoor.ConversationHandlerNPC = resident;
-        questDoor.ConversationSpotPlayer = interactable.PlayerTarget;
-        questDoor.Address = address;
+        if (resident != null)
+        {
+            QuestDoor questDoor = door.AddComponent<QuestDoor>();
+            questDoor.QuestKey = "Beth Parcel";
+            questDoor.ConversationKey = "Beth Parker Parcel";
+            questDoor.ConversationHandlerNPC = resident;
+            questDoor.ConversationSpotPlayer = interactable.PlayerTarget;
+            questDoor.Address = address;
+        }
         door.SetActive(true);
 
         GameObject doorstep = Object3D("Doorstep " + address);

@@ -252,7 +252,7 @@ public class MailTests : GameTest
 
     private static InteractableDoorbell WalkToBethsDoor(PlayerManager player)
     {
-        InteractableDoorbell bell = Object.FindObjectOfType<InteractableDoorbell>();
+        InteractableDoorbell bell = Object.FindObjectOfType<QuestDoor>().GetComponent<InteractableDoorbell>();
         player.PlayerController.transform.position = bell.transform.position + new Vector3(0.5f, 0f, -0.8f);
         Engine.Run(20);
         return bell;
@@ -332,6 +332,54 @@ public class MailTests : GameTest
         // The day's autosave has taken the place of day 2's.
         Assert.True(Scenes.RunUntil(() => Metas().Length == 1 && Metas()[0].Time.Day == 3, 600));
         Assert.True(Metas()[0].IsAutosave);
+    }
+
+    /// <summary>
+    /// An endless day with keys and walks: each letter into its address's mailbox, each parcel
+    /// from the cargo door rung in at its address's door (no resident: the doorbell takes it), the
+    /// truck taken to the post office and Interact there; the next day starts with its mail.
+    /// The draw is the clock's (the weather reseeds Random each frame), so days go on until one
+    /// has had a parcel.
+    /// </summary>
+    [Fact]
+    public void AnEndlessDaysMailIsDeliveredAtItsAddressesAndTheDayEndsAtThePostOffice()
+    {
+        StartEndlessOnFoot();
+        PlayerManager player = PlayerManager.Instance;
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        for (int parcels = 0; parcels == 0; )
+        {
+            parcels = player.DeliveryData.MailInTruck.Count;
+            foreach (Mail letter in player.DeliveryData.MailInventory.ToList())
+            {
+                player.PlayerController.transform.position = MailboxAt(letter.Address).transform.position + new Vector3(1f, 0f, 0f);
+                Engine.Run(20);
+                Press(KeyCode.E);
+                Assert.True(Scenes.RunUntil(() => player.DeliveryData.MailDelivered.Contains(letter) && !DialogueManager.isConversationActive, 600));
+            }
+            for (int i = 0; i < parcels; i++)
+            {
+                player.PlayerController.transform.position = Object.FindObjectOfType<CargoDoorHandler>().transform.position + new Vector3(0.5f, 0f, -0.8f);
+                Engine.Run(20);
+                OpenCargoDoor(player);
+                Press(KeyCode.E);
+                WaitForCargoDoorToClose();
+                InteractableDoorbell bell = System.Array.Find(Object.FindObjectsOfType<InteractableDoorbell>(), b => b.Address == player.PackageHeld.Address);
+                player.PlayerController.transform.position = bell.transform.position + new Vector3(0.5f, 0f, -0.8f);
+                Engine.Run(20);
+                Press(KeyCode.E);
+                Assert.True(Scenes.RunUntil(() => !player.IsHoldingPackage && !CameraManager.Instance.IsFadeActive, 900));
+            }
+            Assert.True(player.HasCompletedDailyDeliveries());
+
+            EnterTruck();
+            GameManager.Instance.VehicleController.transform.position = GameObject.Find("Complete Day Zone").transform.position;
+            Engine.Run(5);
+            Press(KeyCode.E);
+            Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.NextDay, 900));
+            Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown && !CameraManager.Instance.IsFadeActive, 900));
+            Assert.True(player.DeliveryData.Deliveries.Count > 0 && player.DeliveryData.MailDelivered.Count == 0);
+        }
     }
 
     /// <summary>Whether the dialogue is showing the line.</summary>
