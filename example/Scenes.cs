@@ -2148,7 +2148,7 @@ public static class Scenes
     /// <summary>
     /// E First Street (103 and 104) and Heron Circle (201, 203, 205): each house's mailbox and
     /// house-number trigger, each street's trigger, Beth Parker at her house (201) and her front
-    /// door with its doorstep; then the endless game's addresses.
+    /// door with its doorstep; in an endless game, the endless game's addresses.
     /// </summary>
     private static void BuildResidentials()
     {
@@ -2160,7 +2160,9 @@ public static class Scenes
         House(new Address(203, Street.Heron_Circle), new Vector3(-105f, 0f, 178f), 180f);
         House(new Address(205, Street.Heron_Circle), new Vector3(-90f, 0f, 178f), 180f);
         FrontDoor(BethParker(), new Address(201, Street.Heron_Circle), new Vector3(-120f, 0f, 186f));
-        EndlessAddresses();
+        // Only an endless game delivers there; a story world is spared their hundreds of objects.
+        if (GameManager.EndlessMode)
+            EndlessAddresses();
     }
 
     /// <summary>

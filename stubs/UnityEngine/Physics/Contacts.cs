@@ -2,6 +2,7 @@
 // OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay/Exit (and the 2D variants) for overlapping collider boxes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -114,13 +115,14 @@ namespace UnityEngine
                 if (c.enabled && !(c is WheelCollider)) cols.Add(c);
             var boxes = new Bounds[cols.Count];
             var bodies = new Rigidbody[cols.Count];
-            for (int i = 0; i < cols.Count; i++) { boxes[i] = cols[i].bounds; bodies[i] = cols[i].attachedRigidbody; }
+            // The colliders with a body, in order: two colliders with none never meet.
+            var moving = new List<int>();
+            for (int i = 0; i < cols.Count; i++) { boxes[i] = cols[i].bounds; bodies[i] = cols[i].attachedRigidbody; if (bodies[i] != null) moving.Add(i); }
             for (int i = 0; i < cols.Count; i++)
             {
-                for (int j = i + 1; j < cols.Count; j++)
+                foreach (int j in bodies[i] != null ? Enumerable.Range(i + 1, cols.Count - i - 1) : moving.Where(j => j > i))
                 {
                     Rigidbody ra = bodies[i], rb = bodies[j];
-                    if (ra == null && rb == null) continue;
                     if (ra != null && ra == rb) continue;
                     if ((ra != null && !ra.detectCollisions) || (rb != null && !rb.detectCollisions)) continue;
                     if (!boxes[i].Intersects(boxes[j])) continue;
