@@ -48,14 +48,21 @@ namespace UnityEngine
         // lifecycle state, kept by Engine
         internal bool awakeCalled, enableCalled, startCalled, registered;
 
-        // Destroying a tree runs the messages of all its components (mark false) before marking any destroyed (notify false).
-        internal void DestroyComponent(bool notify = true, bool mark = true)
+        internal void DestroyComponent()
         {
             if (destroyed) return;
-            if (notify && enableCalled) Engine.Disable(this);
-            if (notify && awakeCalled) Engine.CallMessage(this, "OnDestroy");
-            if (notify && this is MonoBehaviour mb) Engine.StopAll(mb);
-            if (!mark) return;
+            SendDestroyMessages();
+            MarkDestroyed();
+        }
+        // A destroyed tree sends the messages of all its components before marking any destroyed.
+        internal void SendDestroyMessages()
+        {
+            if (enableCalled) Engine.Disable(this);
+            if (awakeCalled) Engine.CallMessage(this, "OnDestroy");
+            if (this is MonoBehaviour mb) Engine.StopAll(mb);
+        }
+        internal void MarkDestroyed()
+        {
             destroyed = true;
             gameObjectField?.components.Remove(this);
         }

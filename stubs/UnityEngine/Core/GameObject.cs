@@ -284,7 +284,7 @@ namespace UnityEngine
         void DestroyRecursive(bool mark)
         {
             foreach (var ch in transformField.children.ToArray()) ch.gameObject.DestroyRecursive(mark);
-            foreach (var c in components.ToArray()) if (!c.destroyed && !(c is Transform)) c.DestroyComponent(!mark, mark);
+            foreach (var c in components.ToArray()) if (!c.destroyed && !(c is Transform)) { if (mark) c.MarkDestroyed(); else c.SendDestroyMessages(); }
             if (!mark) return;
             transformField.destroyed = true;
             destroyed = true;
