@@ -37,7 +37,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.True(Scenes.LoadWorld());
         Assert.Contains(PlayerManager.Instance.DeliveryData.Deliveries, mail => !mail.IsDelivered);
 
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("Deliver All Mail");
 
         Assert.All(PlayerManager.Instance.DeliveryData.Deliveries, mail => Assert.True(mail.IsDelivered));
@@ -49,7 +49,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.True(Scenes.LoadWorld());
         TimeManager.Instance.Timer.SetCurrentTime(3, 10, 0, null);
 
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("-01 hr");
         Assert.Equal((3, 9), (TimeManager.Instance.Timer.GameTime.Day, TimeManager.Instance.Timer.GameTime.Hour));
 
@@ -62,7 +62,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void EndWorkdayButtonDeliversTheMailAndEndsTheDayUnderTheFade()
     {
         SkipToDayTwo();
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("End Workday");
 
         Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.EveningCall, 600));
@@ -75,7 +75,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void JumpToNextDayButtonStartsTheNextDay()
     {
         SkipToDayTwo();
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("Jump to next Day");
 
         FlowHandler flow = GameManager.Instance.FlowHandler;
@@ -91,10 +91,10 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void JumpingToTheLastStoryDayEndsItWithTheEndGameCreditsAndThenTheMenu()
     {
         SkipToDayTwo();
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("15");
         Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.EveningEvent, 1500));
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("Jump to next Day");
 
         Assert.True(Scenes.RunUntil(() => CreditsManager.IsPlayingCreditsEndGame, 1500));
@@ -107,7 +107,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void EndWorkdayButtonInAnEndlessGameOpensTheNextDayWithTheOverlayLiftedAndItsMailListed()
     {
         StartEndlessOnFoot();
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("End Workday");
 
         FlowHandler flow = GameManager.Instance.FlowHandler;
@@ -123,7 +123,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void SkipPrologueButtonStartsTheIntroSequence()
     {
         Assert.True(Scenes.LoadWorld());
-        OpenWindow("Time");
+        OpenDeveloperWindow("Time");
         Click("Skip prologue");
 
         Assert.True(Scenes.RunUntil(() => GameManager.Instance.IntroDirector.gameObject.activeSelf, 300));
@@ -135,7 +135,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void PhotoModeButtonFreesTheCameraAndHidesTheUiUntilToggledBack()
     {
         Assert.True(Scenes.LoadWorld());
-        OpenWindow("Graphics");
+        OpenDeveloperWindow("Graphics");
         Click("Toggle photo mode [OFF]");
 
         Assert.True(PhotoModeCamera.Instance.enabled);
@@ -153,7 +153,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     {
         Assert.True(Scenes.LoadWorld());
         Atmos.WeatherController weather = Atmos.WeatherController.Instance;
-        OpenWindow("Graphics");
+        OpenDeveloperWindow("Graphics");
         Click("Rainy");
         Click("Winter");
 
@@ -169,7 +169,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         var logs = new List<string>();
         Application.logMessageReceived += (message, stack, type) => logs.Add(message);
         Assert.True(Scenes.LoadWorld());
-        OpenWindow("Graphics");
+        OpenDeveloperWindow("Graphics");
 
         Click("Get Test Achievement");
         Click("Get Test Achievement");
@@ -184,7 +184,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     public void TeleportButtonsListTheLoadedScenesTeleportsAndMoveThePlayerThere()
     {
         SkipToDayTwo();
-        OpenWindow("Locations");
+        OpenDeveloperWindow("Locations");
         Click("Diner Parking");
 
         Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.ActivePlayer.transform.position == Scenes.DinerParkingPosition, 300));
@@ -213,16 +213,6 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.Equal(Scenes.BethChatDay, TimeManager.Instance.Timer.GameTime.Day);
         Assert.Equal(beth.playerInteractableLocation.position, PlayerManager.Instance.PlayerController.transform.position);
         Assert.Equal(beth.vehicleParkedLocation.position, PlayerManager.Instance.MailTruckStatic.transform.position);
-    }
-
-    /// <summary>Shift+backquote opens the developer window; the tab is then chosen.</summary>
-    private static void OpenWindow(string tab)
-    {
-        Input.SetKey(KeyCode.LeftShift, true);
-        Press(KeyCode.BackQuote);
-        Input.SetKey(KeyCode.LeftShift, false);
-        Assert.True(DeveloperTools.DisplayWindow);
-        Click(tab);
     }
 
     private static void Click(string label)

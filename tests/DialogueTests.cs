@@ -315,11 +315,7 @@ public class DialogueTests : GameTest
     {
         SkipToDayTwo();
         SpecialEvent diner = SpecialEventNamed("Event Diner Breakfast"), lake = SpecialEventNamed("Event Lake Fishing");
-        Input.SetKey(KeyCode.LeftShift, true);
-        Press(KeyCode.BackQuote);
-        Input.SetKey(KeyCode.LeftShift, false);
-        GUI.SimulateClick("Time");
-        Engine.Step();
+        OpenDeveloperWindow("Time");
         GUI.SimulateClick("9");
         Engine.Step();
 
@@ -357,11 +353,7 @@ public class DialogueTests : GameTest
     {
         SkipToDayTwo();
         SpecialEvent movie = SpecialEventNamed("Event Movie Night");
-        Input.SetKey(KeyCode.LeftShift, true);
-        Press(KeyCode.BackQuote);
-        Input.SetKey(KeyCode.LeftShift, false);
-        GUI.SimulateClick("Time");
-        Engine.Step();
+        OpenDeveloperWindow("Time");
         GUI.SimulateClick("End Workday");
         Engine.Step();
 

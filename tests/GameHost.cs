@@ -41,6 +41,17 @@ public abstract class GameTest : IDisposable
         Engine.Step();
     }
 
+    /// <summary>Shift+backquote opens the developer window; the tab is then chosen.</summary>
+    protected static void OpenDeveloperWindow(string tab)
+    {
+        Input.SetKey(KeyCode.LeftShift, true);
+        Press(KeyCode.BackQuote);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.True(DeveloperTools.DisplayWindow);
+        GUI.SimulateClick(tab);
+        Engine.Step();
+    }
+
     /// <summary>Clicks the response button of the dialogue's menu that shows the text.</summary>
     protected static void ChooseResponse(string menuText)
     {
