@@ -301,6 +301,12 @@ public class MailTests : GameTest
         // The conversation's end reaches the door's handler, which lets go of the doorbell.
         Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 600));
         Assert.Null(player.ActiveDoorbell);
+
+        // Her line ends the quest: back at her door, no ring is offered.
+        Assert.Equal(QuestState.Success, QuestLog.GetQuestState("Beth Parcel"));
+        player.PlayerController.transform.position = bell.transform.position + new Vector3(0f, 0f, -10f);
+        Engine.Run(20);
+        Assert.Equal(DoorBellAction.None, WalkToBethsDoor(player).currentActionState);
     }
 
     /// <summary>

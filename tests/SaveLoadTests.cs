@@ -81,6 +81,28 @@ public class SaveLoadTests : GameTest
         Assert.Equal(("Beth Parcel", QuestState.Active), (quest.Name, quest.State));
     }
 
+    /// <summary>
+    /// A day-2 save with Beth's quest done (developer window, Success) comes back done: the load's
+    /// rerun of the day's start leaves the quest as saved and logs no error.
+    /// </summary>
+    [Fact]
+    public void ContinueKeepsADoneQuestDoneAndLogsNoError()
+    {
+        SkipToDayTwo();
+        OpenDeveloperWindow("Quests");
+        GUI.SimulateClick("Success");
+        Engine.Step();
+        GameManager.Instance.SaveGameButton.onClick.Invoke();
+        Engine.Run(3);
+        var errors = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+
+        QuitToMenuAndContinue();
+
+        Assert.Equal(QuestState.Success, QuestLog.GetQuestState("Beth Parcel"));
+        Assert.Empty(errors);
+    }
+
     [Fact]
     public void QuittingAWorkdayAutosavesAndKeepsOneAutosavePerSlot()
     {
