@@ -195,17 +195,19 @@ public class AICarManager : Singleton<AICarManager>
                     {
                         n += LowPrioritySpawnChance;
                     }
-                    // The roll only covers the chances of bands that contain nodes. However, the
-                    // comparisons below still use the full thresholds. For example, with no medium
+                    // The roll only covers the chances of bands that contain nodes, and the
+                    // comparisons below skip empty bands. For example, with no medium
                     // nodes, n = 75 and any roll above 65 falls into the low band.
+                    var highChance = AmountHighPrioSpawns > 0 ? HighPrioritySpawnChance : 0f;
+                    var mediumChance = AmountMediumPrioSpawns > 0 ? MediumPrioritySpawnChance : 0f;
                     var Chance = Random.Range(0, n);
-                    if (Chance <= HighPrioritySpawnChance)
+                    if (AmountHighPrioSpawns > 0 && Chance <= highChance)
                     {
                         _Node = SimpleSingleton<NodeManager>.Instance.StartNodes[Random.Range(0, AmountHighPrioSpawns)];
                     }
                     else
                     {
-                        if (Chance <= HighPrioritySpawnChance + MediumPrioritySpawnChance)
+                        if (AmountMediumPrioSpawns > 0 && Chance <= highChance + mediumChance)
                         {
                             _Node = SimpleSingleton<NodeManager>.Instance.StartNodes[Random.Range(AmountHighPrioSpawns, AmountHighPrioSpawns + AmountMediumPrioSpawns)];
                         }
@@ -218,9 +220,11 @@ public class AICarManager : Singleton<AICarManager>
                 else
                 {
                     var TruckNodes = SimpleSingleton<NodeManager>.Instance.StartNodes.Where(x => x.SpawnableForTrucks).ToArray();
+                    if (TruckNodes.Length == 0)
+                        return null;
                     // Truck spawns pick only among the first spawnable-for-trucks nodes, capped at
-                    // the high-priority count. If that minimum is 0, index 0 is used, which throws
-                    // if there are no truck nodes.
+                    // the high-priority count. If that minimum is 0, index 0 is used. If there
+                    // are no truck nodes, no node is returned.
                     _Node = TruckNodes[Random.Range(0, Mathf.Min(AmountHighPrioSpawns, TruckNodes.Length))];
                 }
 
@@ -266,6 +270,14 @@ public class AICarManager : Singleton<AICarManager>
 
     public DestinationNode GetDestinationNode(AINode StartNode, bool canPark)
     {
+        return GetDestinationNode(StartNode, canPark, 0);
+    }
+
+    private DestinationNode GetDestinationNode(AINode StartNode, bool canPark, int tries)
+    {
+        var maxTries = 20;
+        if (tries >= maxTries)
+            return null;
         DestinationNode _Node = null;
         var Chance = Random.Range(0f, (HighPriorityDestinationChance + MediumPriorityDestinationChance + LowPriorityDestinationChance));
         // If both the medium and low bands are empty, the high band is always used, whatever the
@@ -288,11 +300,11 @@ public class AICarManager : Singleton<AICarManager>
                     AmountHighPrioDestination + AmountMediumPrioDestination + AmountLowPrioDestination)];
             }
         }
-        // These retries recurse without any limit. If every candidate gets rejected, the recursion
-        // never ends.
+        // These retries recurse up to 20 times. If every candidate gets rejected, no node is
+        // returned.
         if (StartNode.NeighborNode == _Node)
         {
-            return GetDestinationNode(StartNode, canPark);
+            return GetDestinationNode(StartNode, canPark, tries + 1);
         }
         if (_Node is ParkingNode)
         {
@@ -300,7 +312,7 @@ public class AICarManager : Singleton<AICarManager>
             // Parking destinations are only allowed for cars that can park, that do not start at a
             // parking node, and only when the spot is free and not targeted by autopilot.
             if (StartNode is ParkingNode || !p.isAvailable || p.isTargetedByAutoPilot || !canPark)
-                return GetDestinationNode(StartNode, canPark);
+                return GetDestinationNode(StartNode, canPark, tries + 1);
             else
                 (_Node as ParkingNode).isAvailable = false;
         }

@@ -558,6 +558,10 @@ public class NodeManager : SimpleSingleton<NodeManager>
     /// </summary>
     public VehiclePath FindPathToAStar(AINode CurrentNode, AINode StartingJunctionNode, AINode SearchNode, bool RestrictedVehicle = true)
     {
+        // No destination was found (GetDestinationNode gave up), so there is nothing to reach.
+        if (SearchNode == null)
+            return new VehiclePath();
+
         // Costs from an earlier search would break the comparisons below.
         ResetPreviousPathData();
 
