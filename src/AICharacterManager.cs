@@ -178,16 +178,16 @@ public class AICharacterManager : Singleton<AICharacterManager>
         
         // At most one walker is attempted per frame, so the population grows gradually toward the
         // target.
+        if (ChangeSpawnerSettingsDependingOnTimeOfDay)
+        {
+            // The target is refreshed every frame. When the curve drops, extra walkers
+            // are not removed here.
+            ChangeSpawnRates();
+        }
+
         if (Characters.Count < AmountOfCharacters)
         {
             SpawnCharacterSafe();
-
-            if (ChangeSpawnerSettingsDependingOnTimeOfDay)
-            {
-                // The target is refreshed only while below it. When the curve drops, extra walkers
-                // are not removed here.
-                ChangeSpawnRates();
-            }
         }
     }
 
@@ -273,8 +273,8 @@ public class AICharacterManager : Singleton<AICharacterManager>
     public Transform GetSpawnPosition()
     {
         // The cast truncates the total, so fractional weights are lost. A total of 5.8 gives a
-        // roll of 0 to 4. Because the check below is >=, a roll of 0 always lands on the first
-        // region.
+        // roll of 0 to 4. Because the check below is >, a roll of 0 lands on the first region
+        // with a positive weight.
         int randomInt = UnityEngine.Random.Range(0, (int)totalSpawnChance);
 
         float currentValue = 0;
@@ -284,7 +284,7 @@ public class AICharacterManager : Singleton<AICharacterManager>
         {
             currentValue += spawnRate;
 
-            if (currentValue >= randomInt)
+            if (currentValue > randomInt)
             {
                 // Only points in the chosen region are filtered. If none are usable, no other
                 // region is tried and the spawn is skipped for this frame.
@@ -356,7 +356,7 @@ public class AICharacterManager : Singleton<AICharacterManager>
 
             float distanceBetween = Vector3.Distance(transform.position, renderCamera.transform.position);
 
-            Vector3 dir = renderCamera.transform.position - transform.position;
+            Vector3 dir = transform.position - renderCamera.transform.position;
 
             dir.Normalize();
 
@@ -408,12 +408,12 @@ public class AICharacterManager : Singleton<AICharacterManager>
         }
 
         // The total is truncated to an int just as in GetSpawnPosition. A roll of 0 picks the
-        // first candidate.
+        // first candidate with a positive weight.
         int val = UnityEngine.Random.Range(0, (int)totalSpawnRate);
 
-        // Fallback index when no cumulative weight reaches the roll. It is an index into the
-        // candidate list, not into destinationRegions.
-        regionIndex = sortedDestinationList.Count - 1;
+        // Fallback index when no cumulative weight reaches the roll. It is the last candidate's
+        // index in destinationRegions.
+        regionIndex = destinationRegions.IndexOf(sortedDestinationList[sortedDestinationList.Count - 1]);
 
         float currentValue = 0;
         int CurrentIndex = 0;
@@ -421,14 +421,15 @@ public class AICharacterManager : Singleton<AICharacterManager>
         {
             currentValue += spawnRate;
 
-            if (currentValue >= val)
+            if (currentValue > val)
             {
-                regionIndex = CurrentIndex;
+                regionIndex = destinationRegions.IndexOf(sortedDestinationList[CurrentIndex]);
                 break;
             }
 
             CurrentIndex++;
         }
+        CurrentIndex = Mathf.Min(CurrentIndex, sortedDestinationList.Count - 1);
 
         // Raise the amount of characters using this destination
         destinationRegions.Find(x => x == sortedDestinationList[CurrentIndex]).charactersUsingDestination++;
@@ -447,9 +448,8 @@ public class AICharacterManager : Singleton<AICharacterManager>
 
     public void DecreaseCharactersBoundToDestination(int destinationIndex)
     {
-        // This index refers to destinationRegions, but the regionIndex handed out by
-        // GetDestinations is a position in the candidate list. The two match only when no regions
-        // were filtered out.
+        // This index refers to destinationRegions, as does the regionIndex handed out by
+        // GetDestinations.
         destinationRegions[destinationIndex].charactersUsingDestination--;
     }
     
