@@ -47,7 +47,7 @@ public class AICharacterMaterialRandomizer : MonoBehaviour
 
             renderer.SetPropertyBlock(linkedMaterialPropertyBlock, materialIndex);
             
-            if (Linked)
+            if (Linked && !fromLink)
             {
                 foreach (var materialRef in LinkedMaterialHolders)
                 {
@@ -106,9 +106,7 @@ public class AICharacterMaterialRandomizer : MonoBehaviour
     {
         int materialIndex = 0;
         
-        // One roll, taken from the first holder's weights, is reused for every material slot. The
-        // other holders must have at least as many textures, and their own weights are ignored.
-        int textureIndex = GetRandomTextureIndex(materialHolders[materialIndex]);
+        // Each material slot is rolled from its own holder's textures and weights.
         
         foreach (Material material in Renderer.sharedMaterials)
         {
@@ -120,6 +118,7 @@ public class AICharacterMaterialRandomizer : MonoBehaviour
                 && materialHolders[materialIndex].IsAvailable
                 && !materialHolders[materialIndex].IsChild)
             {
+                int textureIndex = GetRandomTextureIndex(materialHolders[materialIndex]);
                 materialHolders[materialIndex].PickMaterial(textureIndex,
                     materialIndex, Renderer, materialPropertyBlock);
             }
