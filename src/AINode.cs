@@ -65,7 +65,7 @@ public class AINode : MonoBehaviour
                         }
                     }
 
-                    if (Node.NeighborNode.ConnectedToJunction == false)
+                    if (Node.NeighborNode != null && Node.NeighborNode.ConnectedToJunction == false)
                     {
                         return true;
                     }
