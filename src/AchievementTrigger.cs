@@ -73,7 +73,8 @@ public class AchievementTrigger : MonoBehaviour
         // Only stat triggers record activation, so cooldown never advances for trigger
         // achievements.
         _lastActivation = Time.time;
-        _statsHandler.HandleTriggerActivation(_statAchievement, this);
+        if (_statsHandler != null)
+            _statsHandler.HandleTriggerActivation(_statAchievement, this);
     }
 
     private void OnOtherAchievementTrigger(AchievementTrigger other)
