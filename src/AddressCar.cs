@@ -49,9 +49,10 @@ public class AddressCar : CarScript
         if (AtHome)
         {
             // Minute-exact match: if a frame does not land on the leave minute, the departure is
-            // missed that day. The path is re-planned on every frame during that minute.
+            // missed that day. The path is planned once, on the first frame of that minute.
             if (Singleton<TimeManager>.Instance.Timer.GameTime.Hour == HourLeaveTime && Singleton<TimeManager>.Instance.Timer.GameTime.Minute == MinuteLeaveTime)
             {
+                AtHome = false;
                 EndNode = Destinations[Random.Range(0, Destinations.Count)];
                 Path = SimpleSingleton<NodeManager>.Instance.FindPathToAStar(CurrentNode, SimpleSingleton<NodeManager>.Instance.GetNextSpecialNode(CurrentNode.NextNode), EndNode, true);
             }
@@ -61,6 +62,7 @@ public class AddressCar : CarScript
         // Same exact-minute check, used here to route the car back to its parking spot.
         if (Singleton<TimeManager>.Instance.Timer.GameTime.Hour == HourReturnTime && Singleton<TimeManager>.Instance.Timer.GameTime.Minute == MinuteReturnTime)
         {
+            AtHome = true;
             EndNode = AddressParkingSpot;
             Path = SimpleSingleton<NodeManager>.Instance.FindPathToAStar(CurrentNode, SimpleSingleton<NodeManager>.Instance.GetNextSpecialNode(CurrentNode.NextNode), EndNode, true);
         }
