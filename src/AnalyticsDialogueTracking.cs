@@ -56,11 +56,13 @@ public class AnalyticsDialogueTracking : MonoBehaviour
 
     private void OnDisable()
     {
-        if (DialogueManager.HasInstance && DialogueManager.Instance.isInitialized)
+        if (keyValuePairs != null && DialogueManager.HasInstance && DialogueManager.Instance.isInitialized)
         {
-            // Removes every Lua observer in the Dialogue Manager, including any registered by
-            // other components.
-            DialogueManager.RemoveAllObservers();
+            // Removes only the Lua observers this component added.
+            foreach (var keyPair in keyValuePairs)
+            {
+                DialogueManager.RemoveLuaObserver(keyPair.Value.DatabaseKey, LuaWatchFrequency.EndOfConversation, keyPair.Value.changeHandler);
+            }
         }
     }
 

@@ -62,6 +62,11 @@ namespace PixelCrushers.DialogueSystem
             if (hasInstance) instance.AddLuaObserver(luaExpression, frequency, luaChangedHandler);
         }
 
+        public static void RemoveLuaObserver(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
+        {
+            if (hasInstance) instance.RemoveLuaObserver(luaExpression, frequency, luaChangedHandler);
+        }
+
         public static void RemoveAllObservers()
         {
             if (hasInstance) instance.RemoveAllObservers();
@@ -209,6 +214,11 @@ namespace PixelCrushers.DialogueSystem
         public void AddLuaObserver(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
         {
             luaWatchers.Add(new LuaWatchItem(luaExpression, frequency, luaChangedHandler));
+        }
+
+        public void RemoveLuaObserver(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
+        {
+            luaWatchers.RemoveAll(x => x.luaExpression == luaExpression && x.frequency == frequency && x.luaChangedHandler == luaChangedHandler);
         }
 
         public void RemoveAllObservers() => luaWatchers.Clear();

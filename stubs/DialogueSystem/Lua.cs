@@ -272,7 +272,7 @@ namespace PixelCrushers.DialogueSystem
     {
         public string luaExpression;
         internal LuaWatchFrequency frequency;
-        private LuaChangedDelegate luaChangedHandler;
+        internal LuaChangedDelegate luaChangedHandler;
         private string currentValue;
 
         internal LuaWatchItem(string luaExpression, LuaWatchFrequency frequency, LuaChangedDelegate luaChangedHandler)
