@@ -92,6 +92,7 @@ public class AnalyticsManager : MonoBehaviour
 
     private void OnDisable()
     {
+        if (ShouldDestroy) return;
         // Unsubscribing is harmless when the editor skipped the subscriptions, since removing a
         // handler that is not attached changes nothing.
         AnalyticsEventDispatcher.startDayDelegate -= OnStartDay;
