@@ -175,11 +175,12 @@ public class ArcadeInteractable : MonoBehaviour
         GameTimer.OnNextDay -= OnNextDay;
         GameManager.OnStartSave -= Save;
 
-        // UnloadScene is not started as a coroutine here, so only the part up to its first yield
-        // runs. It is skipped on quit, when the scene is already being torn down.
-        if (!Singleton<GameManager>.applicationIsQuitting)
+        // UnloadScene runs as a coroutine on the game manager, because this component is being
+        // disabled. It is skipped when the game manager is gone (quit, or quit to menu), because
+        // the scene is then already being torn down.
+        if (Singleton<GameManager>.HasInstance)
         {
-            SceneLoader.UnloadScene();
+            Singleton<GameManager>.Instance.StartCoroutine(SceneLoader.UnloadScene());
         }
 
         if (!GameManager.IsQuittingToMenu && !Singleton<GameManager>.applicationIsQuitting)
