@@ -149,6 +149,7 @@ namespace Atmos
 
         public static Light MainLight;
         static Light m_MainLight;
+        Light m_LastMainLight;
 
         /// <summary>
         /// If only one light exists, it becomes the main light. If both exist, the brighter one
@@ -193,7 +194,7 @@ namespace Atmos
             {
                 // This block runs only when the main light changes. The light keeps its shadow
                 // mode only while it is the main light; otherwise its shadows are turned off.
-                if(MainLight != m_MainLight)
+                if(MainLight != m_LastMainLight)
                 {
                     Light.shadows = MainLight == Light ? shadowCastingMode : LightShadows.None;
 
@@ -204,6 +205,7 @@ namespace Atmos
                     }
                 }
 
+                m_LastMainLight = MainLight;
                 m_MainLight = MainLight;
             }
 
