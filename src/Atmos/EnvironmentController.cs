@@ -129,10 +129,10 @@ namespace Atmos
             // read the current radius.
             WorldRadius = worldRadius;
 
-            if (dayProfiles != null)
+            if (dayProfiles != null && dayIndex < dayProfiles.Length)
             {
-                // dayIndex is clamped to 0..30 by the inspector only, so an array shorter than
-                // dayIndex + 1 throws here.
+                // dayIndex is clamped to 0..30 by the inspector only, so the profile is read only
+                // when the array holds an entry at dayIndex.
                 CurrentDayProfile = dayProfiles[dayIndex];
 
             }
