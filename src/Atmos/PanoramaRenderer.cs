@@ -147,6 +147,7 @@ namespace Atmos
             }
             cubemap.SmoothEdges();
             cubemap.Apply();
+            Graphics.ConvertTexture(cubemap, targetCubemap);
             
             RenderSettings.skybox.EnableKeyword("_SUNDISK_ON");
             

@@ -526,6 +526,7 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
+        public static bool ConvertTexture(Texture src, Texture dst) { return false; }
         public static void ExecuteCommandBuffer(CommandBuffer buffer) { }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
     }
