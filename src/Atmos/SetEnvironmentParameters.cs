@@ -55,7 +55,7 @@ namespace Atmos
             var storage = FindObjectOfType<PersistentVegetationStorage>();
             // The package is reassigned only when it differs, so repeated Apply calls with the
             // same package leave the storage untouched.
-            if(storage.PersistentVegetationStoragePackage != vegetation)
+            if(storage != null && storage.PersistentVegetationStoragePackage != vegetation)
             {
                 storage.SetPersistentVegetationStoragePackage(vegetation);
             }
