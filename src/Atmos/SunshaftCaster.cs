@@ -40,7 +40,11 @@ internal sealed class SunshaftCaster : MonoBehaviour
     {
         // Puts the sun infinitely far back along the light's forward axis, opposite the direction
         // the light points.
-        sunPosition = -this.transform.forward * Mathf.Infinity;
+        Vector3 back = -this.transform.forward;
+        sunPosition = new Vector3(
+            back.x == 0f ? 0f : back.x * Mathf.Infinity,
+            back.y == 0f ? 0f : back.y * Mathf.Infinity,
+            back.z == 0f ? 0f : back.z * Mathf.Infinity);
         Sunshafts.sunPosition = sunPosition;
         
         if (sunLight)
