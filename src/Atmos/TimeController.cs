@@ -131,7 +131,7 @@ namespace Atmos
                     counter += Time.deltaTime;
                 }
 
-                timeline = Mathf.Lerp(fromVal, toVal, counter / Mathf.Sin(1f / duration));
+                timeline = Mathf.Lerp(fromVal, toVal, counter / duration);
 
                 yield return null;
             }
@@ -170,6 +170,7 @@ namespace Atmos
         {
             // Seconds since midnight; for example 10:00:00 gives 36000.
             startTime = (Hour * 3600) + (Minute * 60) + Second;
+            gameTime = startTime;
             ProgressTime();
         }
 
@@ -275,9 +276,9 @@ namespace Atmos
             {
                 if (simulateTime)
                 {
-                    // Game seconds advance by deltaTime × timeScaleMultiplier × 0.0001; at 300
-                    // that is 0.03 game seconds per real second.
-                    gameTime += Time.deltaTime * (timeScaleMultiplier * 0.0001f);
+                    // Game seconds advance by deltaTime × timeScaleMultiplier; at 300
+                    // that is 300 game seconds per real second.
+                    gameTime += Time.deltaTime * timeScaleMultiplier;
                     Hour = (Mathf.FloorToInt(gameTime / 3600) % 24);
                     Minute = (Mathf.FloorToInt(gameTime / 60) % 60);
                     Second = (Mathf.FloorToInt(gameTime % 60));
@@ -310,15 +311,15 @@ namespace Atmos
                 // gives 45000 % 60 = 0.
                 Second = (Mathf.FloorToInt(1f * 3600f * (timeline) % 60f));
 
-                // The day rolls over only once timeline exceeds 24, and months are always treated
-                // as 31 days long.
+                // The day rolls over only once timeline exceeds 24, and months use their calendar
+                // length.
                 if (timeline > 24f)
                 {
                     timeline = 0;
                     this.Day += 1;
                 }
 
-                if (this.Day > 31)
+                if (this.Day > DateTime.DaysInMonth(this.Year, this.Month))
                 {
                     this.Day = 1;
                     this.Month += 1;
