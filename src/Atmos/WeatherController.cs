@@ -80,6 +80,7 @@ namespace Atmos
 
         //make sure the lightning strike routine is never started twice.
         private bool lightningRoutineRunning;
+        private Coroutine lightningRoutine;
 
         #endregion
 
@@ -98,6 +99,7 @@ namespace Atmos
         float sequencerWeatherDuration;
         int seqWeatherType;
         bool sequencerForwardDirection = true;
+        Coroutine sequencerRoutine;
 
         #region Quality
 
@@ -276,7 +278,7 @@ namespace Atmos
                     if (!lightningRoutineRunning)
                     {
                         lightningRoutineRunning = true;
-                        StartCoroutine(RandomLightningStrike());
+                        lightningRoutine = StartCoroutine(RandomLightningStrike());
                     }
                 }
                 else
@@ -284,7 +286,8 @@ namespace Atmos
                     if (lightningRoutineRunning)
                     {
                         lightningRoutineRunning = false;
-                        StopCoroutine(RandomLightningStrike());
+                        if (lightningRoutine != null)
+                            StopCoroutine(lightningRoutine);
                     }
                 }
             }
@@ -442,7 +445,7 @@ namespace Atmos
                 settings.lightningStrikeMinMaxDelay.y));
 
             if (isThunderstorm)
-                StartCoroutine(RandomLightningStrike());
+                lightningRoutine = StartCoroutine(RandomLightningStrike());
         }
 
         void CreateLightingLight()
@@ -510,9 +513,9 @@ namespace Atmos
         public void SetSequencerState(bool state)
         {
             if (state)
-                StartCoroutine(SequenceWeather());
-            else
-                StopCoroutine(SequenceWeather());
+                sequencerRoutine = StartCoroutine(SequenceWeather());
+            else if (sequencerRoutine != null)
+                StopCoroutine(sequencerRoutine);
         }
 
         /// <summary>
@@ -521,7 +524,7 @@ namespace Atmos
         /// </summary>
         IEnumerator SequenceWeather()
         {
-            sequencerWeatherDuration = Random.Range(sequencerSettings.minTransitionTime, sequencerSettings.minTransitionTime);
+            sequencerWeatherDuration = Random.Range(sequencerSettings.minTransitionTime, sequencerSettings.maxTransitionTime);
 
             string weather = settings.weatherTypes[seqWeatherType];
             TransitionToWeather(weather, sequencerWeatherDuration);
@@ -541,14 +544,15 @@ namespace Atmos
             else
                 seqWeatherType -= 1;
 
-            StartCoroutine(SequenceWeather());
+            sequencerRoutine = StartCoroutine(SequenceWeather());
         }
 
 
         void OnDisable()
         {
             Instance = null;
-            StopCoroutine(RandomLightningStrike());
+            if (lightningRoutine != null)
+                StopCoroutine(lightningRoutine);
             lightningRoutineRunning = false;
 
             SetSequencerState(false);
