@@ -96,10 +96,9 @@ namespace Atmos
         {
             m_KeyframeTime = -1f;
 
-            keyframeLookup.TryGetValue(name, out m_KeyframeTime);
-
-            if (m_KeyframeTime < 0f)
+            if (!keyframeLookup.TryGetValue(name, out m_KeyframeTime))
             {
+                m_KeyframeTime = -1f;
                 Debug.Log("No weather keyframe was found with the name \"" + name + "\"");
             }
 
