@@ -89,9 +89,9 @@ public class AudioCollisionHandler : MonoBehaviour
                         }
                     }
 
-                    // When a collider matches both road and terrain, the later terrain assignment
-                    // wins.
-                    if (m_Results[i].collider.gameObject.layer.IsIncludedInLayer(terrainLayerMask))
+                    // Terrain only sets the surface when no road has been hit, so road takes
+                    // precedence.
+                    if (m_Results[i].collider.gameObject.layer.IsIncludedInLayer(terrainLayerMask) && lastHitSurface < 1)
                     {
                         AudioController.GroundType = CharacterAudioControllerFMOD.FootstepGroundType.Grass;
                         if (lastHitSurface <= 0)
@@ -106,9 +106,8 @@ public class AudioCollisionHandler : MonoBehaviour
 
     protected virtual void OnTriggerExit(Collider other)
     {
-        // This compares a layer index to a mask value, which is not the same test as the mask
-        // check in OnTriggerEnter.
-        if (other.gameObject.layer == layerMask.value && AssignDefaultOnExit)
+        // This uses the same mask check as OnTriggerEnter.
+        if ((other.gameObject.layer.IsIncludedInLayer(layerMask) || other.gameObject.layer.IsLayerInMask(layerMask)) && AssignDefaultOnExit)
         {
             AudioController.GroundType = CharacterAudioControllerFMOD.FootstepGroundType.Asphalt;
         }
