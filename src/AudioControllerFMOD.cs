@@ -178,6 +178,8 @@ public class AudioControllerFMOD : MonoBehaviour
                     //No need to play the event if it has already been played and is still playing.
                     if (state == PLAYBACK_STATE.STOPPED || state == PLAYBACK_STATE.STOPPING)
                         PlayMusic();
+                    else
+                        musicInstance.setVolume(1f);
                 }
             }
 
@@ -279,6 +281,10 @@ public class AudioControllerFMOD : MonoBehaviour
                 musicInstance.setVolume(1f);
                 musicInstance.release();
                 
+            }
+            else if (!CreditsManager.IsPlayingCreditsEndGame)
+            {
+                musicInstance.setVolume(1f);
             }
  
             FMOD.Studio.System system = RuntimeManager.StudioSystem;
