@@ -37,6 +37,7 @@ public class AutoFadeText : MonoBehaviour
         startColor = Text.color;
         // The start alpha comes from FadeOut, not from the current text colour.
         startColor.a = FadeOut ? 1 : 0;
+        Text.color = startColor;
         routine = StartCoroutine(Fade());
     }
 
