@@ -358,7 +358,7 @@ public class AutoPilotAudioController : MonoBehaviour
             }
 
         }
-        else if (Lanmevia.Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasReleased || Lanmevia.Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasReleased || pitch > 0 + SurfaceAngleThreshold) {
+        else if (Lanmevia.Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasPressed || Lanmevia.Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasReleased || pitch > 0 + SurfaceAngleThreshold) {
            if (pitch > 0 + SurfaceAngleThreshold || !Lanmevia.Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasPressed && !Lanmevia.Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasReleased)
            {
                 // An uphill pitch gives a positive load, e.g. 9 degrees with a maximum of 45 gives
