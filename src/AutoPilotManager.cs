@@ -103,6 +103,10 @@ public class AutoPilotManager : Singleton<AutoPilotManager>
         AINode currentNode = GetClosestNode();
         AINode nextAIStop = null;
 
+        // No unchecked road piece is left, so no path can be found.
+        if (currentNode == null)
+            return path;
+
         // A junction or destination is not a lane start, so the search starts from the node before
         // it with that node as the first stop.
         if (currentNode is JunctionNode || currentNode is DestinationNode)
@@ -176,6 +180,9 @@ public class AutoPilotManager : Singleton<AutoPilotManager>
             }
         }
 
+        if (closestNode == null)
+            return null;
+
         // Excludes the whole chain around the chosen node, so a retry starts on a different
         // stretch of road.
         AddPreviousNodesToList(closestNode);
@@ -190,7 +197,7 @@ public class AutoPilotManager : Singleton<AutoPilotManager>
             AlreadyCheckedNodes.Add(StartingNode);
 
         // Walks back only while there is exactly one predecessor, so the walk stops at merges.
-        if (StartingNode.PreviousNodes.Count == 1)
+        if (StartingNode.PreviousNodes.Count == 1 && !AlreadyCheckedNodes.Contains(StartingNode.PreviousNodes[0]))
         {
             AddPreviousNodesToList(StartingNode.PreviousNodes[0]);
         }
@@ -205,7 +212,7 @@ public class AutoPilotManager : Singleton<AutoPilotManager>
         if (!AlreadyCheckedNodes.Contains(StartingNode))
             AlreadyCheckedNodes.Add(StartingNode);
 
-        if (StartingNode.NextNode != null)
+        if (StartingNode.NextNode != null && !AlreadyCheckedNodes.Contains(StartingNode.NextNode))
         {
             AddNextNodesToList(StartingNode.NextNode);
         }
