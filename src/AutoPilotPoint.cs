@@ -27,7 +27,7 @@ public class AutoPilotPoint : PointOfInterest
             Singleton<PlayerManager>.Instance.postofficePOI = this;
 
             if (!IsDiscovered)
-                TriggerDiscovery();
+                base.TriggerDiscovery();
 
             return;
         }
@@ -55,7 +55,7 @@ public class AutoPilotPoint : PointOfInterest
     }
 
     /// <summary>
-    /// Each pass overwrites the result, so only the last address decides; with no addresses this is
+    /// Any address still waiting for today's mail makes this false; with no addresses this is
     /// false.
     /// </summary>
     public bool ShouldActivateIcon
@@ -68,6 +68,8 @@ public class AutoPilotPoint : PointOfInterest
                 var hasMailToday = Singleton<PlayerManager>.Instance.AddressHasMailToday(address);
                 var deliveredToday = Singleton<PlayerManager>.Instance.HasMailForAddressBeenDelivered(address);
                 result = ((hasMailToday && deliveredToday) || !hasMailToday) && IsDiscovered;
+                if (!result)
+                    return false;
             }
             return result;
         }
