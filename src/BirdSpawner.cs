@@ -59,18 +59,22 @@ public class BirdSpawner : MonoBehaviour
 	[Tooltip("Spawn an object at sound origin position for debugging. Keep it alive for this many seconds")]
 	public float debugLifeDuration = 10f;
 
+	private Coroutine spawnCoroutine;
+
 	private void OnEnable()
 	{
 		if (cam == null)
 			cam = Camera.main;
 		// The routine restarts itself after each wait, so one chain runs while the component is
 		// enabled.
-		StartCoroutine(SpawnRoutine());
+		spawnCoroutine = StartCoroutine(SpawnRoutine());
 	}
 
 	private void OnDisable()
 	{
-		StopCoroutine(SpawnRoutine());
+		if (spawnCoroutine != null)
+			StopCoroutine(spawnCoroutine);
+		spawnCoroutine = null;
 	}
 
 	private IEnumerator SpawnRoutine()
@@ -80,7 +84,7 @@ public class BirdSpawner : MonoBehaviour
 
 		// Pick a random spawn interval
 		yield return new WaitForSeconds(Random.Range(minInterval, maxInterval));
-		StartCoroutine(SpawnRoutine());
+		spawnCoroutine = StartCoroutine(SpawnRoutine());
 	}
 
 	private bool m_isSpawnAllowed;
