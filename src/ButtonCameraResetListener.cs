@@ -9,9 +9,13 @@ public class ButtonCameraResetListener : MonoBehaviour
 
     private void OnEnable()
     {
-        // Subscribes on enable but unsubscribes only on destroy, so re-enabling adds the handler
-        // again.
+        // Subscribes on enable and unsubscribes on disable.
         ButtonCameraResetBroadcaster.OnClicked += SetPriority;
+    }
+
+    private void OnDisable()
+    {
+        ButtonCameraResetBroadcaster.OnClicked -= SetPriority;
     }
 
     private void OnDestroy()
