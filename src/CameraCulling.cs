@@ -76,6 +76,7 @@ public class CameraCulling : MonoBehaviour
  
         // Fills the pool with every index 0..15999 once; Register takes from it and UnRegister
         // gives back.
+        indexPool.Clear();
         for (int i = 0; i < POOL_SIZE; i++)
         {
             indexPool.Add(i);
