@@ -193,5 +193,6 @@ public class CameraDistanceTrigger : MonoBehaviour
             yield return null;
         }
         yield return null;
+        cameraTransitionRoutine = null;
     }
 }
