@@ -51,7 +51,8 @@ public class CameraMouseOrbit : CameraMode
 	{
 		// Makes OrbitX relative to the target's yaw. Update adds the target yaw back, so the orbit
 		// turns with the vehicle.
-		OrbitX -= target.rotation.eulerAngles.y;
+		if (target != null)
+			OrbitX -= target.rotation.eulerAngles.y;
 	}
     
 	public override void Update(Transform self, Transform target, Vector3 targetOffset)
