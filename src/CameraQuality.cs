@@ -49,9 +49,11 @@ public class CameraQuality : MonoBehaviour
         }
     }
 
-    private void Start() {
+    private void OnEnable() {
         GraphicsManager.OnChangeGraphicsQuality += SetQuality;
+    }
 
+    private void Start() {
         SetQuality();
     }
 
