@@ -16,8 +16,8 @@ using Debug = UnityEngine.Debug;
 public class CarScript : NodeFollowObject
 {
     /// <summary>
-    /// Shared by every car and holds a single hit, so the forward ray only ever reports the nearest
-    /// collider. The buffer is only read straight after the call that fills it.
+    /// Shared by every car and holds a single hit. The buffer is only read straight after the call
+    /// that fills it.
     /// </summary>
     public static readonly RaycastHit[] hitBuffer = new RaycastHit[1];
     private PlayerMovementController Player;
@@ -629,8 +629,13 @@ public class CarScript : NodeFollowObject
 
                         if (node.NeighborNode == null || node.NeighborNode.NextNode == null)
                         {
-                            // Nodes already popped before the break are not pushed back, so a
-                            // failed attempt leaves the path shorter.
+                            // Nodes already popped are pushed back in their original order, so a
+                            // failed attempt leaves the path as it was.
+                            Path.Path.Push(node);
+                            for (int j = i - 1; j >= 0; j--)
+                            {
+                                Path.Path.Push(StackNodes[(Stack - 1) - j]);
+                            }
                             AttemptingOvertake = false;
                             break;
                         }
@@ -684,6 +689,11 @@ public class CarScript : NodeFollowObject
             {
                 StopCoroutine(honkCoroutine);
                 honkCoroutine = null;
+            }
+            if (hornInstance.isValid())
+            {
+                hornInstance.setParameterByName("carhorn", 0f);
+                hornInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
             }
             isHonking = false;
         }
@@ -920,17 +930,19 @@ public class CarScript : NodeFollowObject
 
         // The ray starts half its length behind the bumper. This catches cars that are already
         // alongside or overlapping the front.
-        if (Physics.RaycastNonAlloc(m_bumperPositionWS - transform.forward * DistanceRaycastOtherObjects / 2f, transform.forward, hitBuffer, DistanceRaycastOtherObjects, carRaycheckMask) > 0)
+        RaycastHit[] forwardHits = Physics.RaycastAll(m_bumperPositionWS - transform.forward * DistanceRaycastOtherObjects / 2f, transform.forward, DistanceRaycastOtherObjects, carRaycheckMask);
+        if (forwardHits.Length > 0)
         {
+            Array.Sort(forwardHits, (a, b) => a.distance.CompareTo(b.distance));
             carInFrontVehicleModel = null;
-            for (int i = 0; i < hitBuffer.Length; i++)
+            for (int i = 0; i < forwardHits.Length; i++)
             {
-                if (hitBuffer[i].collider != null)
+                if (forwardHits[i].collider != null)
                 {
-                    carInFrontVehicleModel = hitBuffer[i].collider.GetComponent<AIVehicleModel>();
+                    carInFrontVehicleModel = forwardHits[i].collider.GetComponent<AIVehicleModel>();
                     if (carInFrontVehicleModel == null)
                     {
-                        var attachedTrailer = hitBuffer[i].collider.GetComponent<AITrailerScript>();
+                        var attachedTrailer = forwardHits[i].collider.GetComponent<AITrailerScript>();
                         if (attachedTrailer != null)
                         {
                             // When a trailer is hit, the car that tows it is used instead.
