@@ -67,9 +67,14 @@ public class CargoDoorHandler : MonoBehaviour
         if (Singleton<GameManager>.applicationIsQuitting) return;
         CargoDoor.Close();
         WorldTransition.OnTransition -= OnTransition;
-        // Only the open-done handler is removed here; the open and close animation handlers and
-        // the interactable listeners added in AddListeners stay subscribed.
+        // The animation handlers and the interactable listeners added in AddListeners are removed here.
         PlayerManager.OnAnimateCargoOpenDone -= OnAnimateCargoOpenDone;
+        PlayerManager.OnAnimateCargoClose -= OnAnimateCargoClose;
+        PlayerManager.OnAnimateCargoOpen -= OnAnimateCargoOpen;
+        Interactable.OnEnterTrigger.RemoveListener(SetState);
+        Interactable.OnExitTrigger.RemoveListener(SetState);
+        Interactable.OnInput.RemoveListener(OnInput);
+        Interactable.OnInputTypeChanged.RemoveListener(OnInputTypeChanged);
         PlatformFunc.PlatformFunctionality.OnGameInterruption -= OnGameOverlayActivated;
     }
 
