@@ -642,6 +642,13 @@ public class CharacterManager : Singleton<CharacterManager>
                 {
                     DialogueManager.instance.conversationEnded -= OnEndConversation;
                 }
+                if (DialogueManager.HasInstance)
+                {
+                    DialogueManager.Events.conversationEvents.onConversationLineEnd.RemoveListener(OnConversationLineEnd);
+                    DialogueManager.Events.conversationEvents.onConversationLineShowContinueButton.RemoveListener(OnConversationShowContinueButton);
+                }
+                GameManager.OnPaused -= PauseActiveAudioInstances;
+                GameManager.OnResume -= UnpauseActiveAudioInstances;
                 GameTimer.OnNextDay -= OnNextDay;
                 CompleteDayInteractable.OnEndWorkday -= OnEndWorkday;
             }
@@ -2057,6 +2064,11 @@ public class CharacterManager : Singleton<CharacterManager>
         }
 
         var character = Characters.Find(x => x != null && x.name == characterName);
+        if (character == null)
+        {
+            Debug.LogError("Missing character " + characterName + " in list Characters", gameObject);
+            return;
+        }
         ArticyTeleport loc = null;
 
         if (Teleports.ContainsKey(destinationName))
@@ -2100,6 +2112,11 @@ public class CharacterManager : Singleton<CharacterManager>
         }
 
         var character = Characters.Find(x => x != null && x.name == characterName);
+        if (character == null)
+        {
+            Debug.LogError("Missing character " + characterName + " in list Characters", gameObject);
+            return;
+        }
 
         if (debug)
         {
