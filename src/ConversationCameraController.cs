@@ -1359,7 +1359,6 @@ public class ConversationCameraController : MonoBehaviour
 
         // These resets run on every end event, including ones that did not start a fade.
         lineOfAction = LineOfAction.None;
-        endingConversation = false;
         SkipDepthOfField = false;
         ConversationManager.Instance.Speaker = null;
         ConversationManager.Instance.Listener = null;
@@ -1487,7 +1486,7 @@ public class ConversationCameraController : MonoBehaviour
         if (GameManager.CurrentCampaign != Campaign.Classic)
             return;
 
-        if (ConversationManager.Instance.ActiveConversation.CharacterName == "Burt Mackey")
+        if (ConversationManager.Instance.ActiveConversation != null && ConversationManager.Instance.ActiveConversation.CharacterName == "Burt Mackey")
         {
             RaycastHit hit;
             // The downward ray only hits the Water layer. A hit means the player ended up over
