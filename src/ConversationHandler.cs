@@ -125,6 +125,10 @@ public class ConversationHandler : MonoBehaviour
 
     public void AddListeners()
     {
+        Interactable.OnEnterTrigger.RemoveListener(SetState);
+        Interactable.OnExitTrigger.RemoveListener(SetState);
+        Interactable.OnInput.RemoveListener(OnInput);
+        Interactable.OnInputTypeChanged.RemoveListener(OnInputTypeChanged);
         Interactable.OnEnterTrigger.AddListener(SetState);
         Interactable.OnExitTrigger.AddListener(SetState);
         Interactable.OnInput.AddListener(OnInput);
@@ -548,7 +552,7 @@ public class ConversationHandler : MonoBehaviour
                         // flagged and no date fade is shown. Otherwise Interact would refuse to
                         // start while IsFadeActive is still true.
                         StartCoroutine(StartConversationPostFade(() => {
-                            Interact(() => { TriggerCameraTransition(); }); }));
+                            Interact(() => { TriggerCameraTransition(); }, key: DialogueKey, forced: forced); }));
 
                     }, 0.6f);
                 }
@@ -582,12 +586,12 @@ public class ConversationHandler : MonoBehaviour
         PlayerManager.Instance.PlayerController.Rigidbody.isKinematic = true;
         PlayerManager.Instance.PlayerController.Rigidbody.interpolation = RigidbodyInterpolation.None;
 
-        CameraManager.Instance.IsFadeActive = true;
-
         CameraManager.Instance.OnCameraObscured += TeleportPlayerToInteractionSpot;
 
         UserInterfaceManager.Instance.Hide();
         Interact(() => { TriggerCameraTransition(); });
+
+        CameraManager.Instance.IsFadeActive = true;
 
         PlayerManager.Instance.ResetInteractionDelay();
 
