@@ -148,7 +148,10 @@ public class CustomDialogueManager : MonoBehaviour
     {
         // A running musing is stopped so a real conversation can take over.
         if (IsPlayingMusing)
+        {
             DialogueManager.instance.StopConversation();
+            IsConversationActive = DialogueManager.isConversationActive;
+        }
 
         if (!IsConversationActive)
         {
@@ -247,8 +250,9 @@ public class CustomDialogueManager : MonoBehaviour
     /// </summary>
     bool AllowSaveEndOfDialogue => Singleton<TimeManager>.Instance.ShouldSaveEndOfDialogue &&
         !Singleton<TimeManager>.Instance.IsIntroDay &&
-        Singleton<TimeManager>.Instance.Timer.GameTime.Hour >= 7 &&
-        Singleton<TimeManager>.Instance.Timer.GameTime.Minute >= 2 &&
+        (Singleton<TimeManager>.Instance.Timer.GameTime.Hour > 7 ||
+         (Singleton<TimeManager>.Instance.Timer.GameTime.Hour == 7 &&
+          Singleton<TimeManager>.Instance.Timer.GameTime.Minute >= 2)) &&
         Singleton<GameManager>.Instance.hasDoneFirstTransition;
 
     public void SequenceStart(Transform boop)

@@ -185,6 +185,28 @@ public class TimeTests : GameTest
         Assert.True(SaveWritten() > first);
     }
 
+    /// <summary>
+    /// A conversation held on the hour, past 7:02 (here 8:00), is followed by an autosave once it
+    /// has ended and the screen is clear again.
+    /// </summary>
+    [Fact]
+    public void AConversationOnTheHourIsFollowedByAnAutosave()
+    {
+        SkipToDayTwo();
+        System.DateTime first = SaveWritten();
+        Engine.Run(300);
+        TimeManager.Instance.Timer.SetCurrentTime(2, 8, 0, null);
+        PlayerManager.Instance.PlayerController.transform.position = GameObject.Find("Beth Parker").transform.position + new Vector3(0f, 0f, 1f);
+        Engine.Run(5);
+
+        PressInteract();
+        Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));
+        ChooseResponse("Move on");
+        Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
+
+        Assert.True(Scenes.RunUntil(() => SaveWritten() > first, 600));
+    }
+
     // ---- J3: the agenda
 
     private static void Press(KeyCode key)
