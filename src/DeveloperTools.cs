@@ -623,7 +623,7 @@ public class DeveloperTools : MonoBehaviour
 			if (!StreamingBenchmarker.Instance)
 				StreamingBenchmarker.Open();
 
-			if (StreamingBenchmarker.Instance)
+			else
 				StreamingBenchmarker.Close();
 		}
 		
