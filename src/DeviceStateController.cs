@@ -47,7 +47,7 @@ public class DeviceStateController : MonoBehaviour
     [SerializeField]
     int defaultValue = 1;
 
-    void OnEnable()
+    void Awake()
     {
         if (usePlayerPrefs)
         {
@@ -59,11 +59,15 @@ public class DeviceStateController : MonoBehaviour
 
         InputTypeBroadcaster.Instance.LastInputTypeChanged += OnActiveDeviceChanged;
         InControl.InputManager.OnActiveDeviceChanged += OnActiveDeviceChangedTest;
+    }
+
+    void OnEnable()
+    {
         // Applies the current state right away rather than waiting for the next device change.
         UpdateState(InputManager.Instance.PlayerInput.RebindingActions.LastInputType);
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
         if (usePlayerPrefs)
         {
