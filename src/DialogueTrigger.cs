@@ -179,14 +179,14 @@ public class DialogueTrigger : MonoBehaviour
 
     private void OnEnable()
     {
-        // Listeners are registered only if no conversation is active at enable time. An object
-        // enabled mid-conversation never reacts to invokes until it is enabled again.
-        if (IsModeValid(DialogueTriggerType.OnInvoke))
+        // Listeners are registered whether or not a conversation is active at enable time.
+        // ShowDialogue checks the conversation state when an invoke fires.
+        if (Mode == DialogueTriggerType.OnInvoke)
         {
-            // The lambda is never removed, so each enable adds another call to ShowDialogue.
-            StartDialogue.AddListener(() => ShowDialogue(Mode));
+            // Removed again in OnDisable, so each invoke calls ShowDialogue once.
+            StartDialogue.AddListener(ShowDialogueFromGlobal);
         }
-        else if (IsModeValid(DialogueTriggerType.OnInvokeGlobal))
+        else if (Mode == DialogueTriggerType.OnInvokeGlobal)
         {
             OnStartDialogue += ShowDialogueFromGlobal;
         }
@@ -246,12 +246,13 @@ public class DialogueTrigger : MonoBehaviour
 
     private void OnDisable()
     {
-        // Only the global subscription is removed here. The OnInvoke lambda stays on
-        // StartDialogue.
+        // Both the global subscription and the OnInvoke listener on StartDialogue are removed
+        // here.
         if (Mode == DialogueTriggerType.OnInvokeGlobal)
         {
             OnStartDialogue -= ShowDialogueFromGlobal;
         }
+        StartDialogue.RemoveListener(ShowDialogueFromGlobal);
     }
 
     private ConversationHandler FindCharacter(string characterName)

@@ -170,13 +170,13 @@ public class DialogueTriggerVehicle : MonoBehaviour
 
     private void OnEnable()
     {
-        // Registration depends on no conversation being active at enable time. Each enable adds
-        // another lambda.
-        if (IsModeValid(DialogueTriggerType.OnInvoke))
+        // Registration does not depend on a conversation being active at enable time; the
+        // OnInvoke listener is removed again in OnDisable.
+        if (Mode == DialogueTriggerType.OnInvoke)
         {
-            StartDialogue.AddListener(() => ShowDialogue(Mode));
+            StartDialogue.AddListener(ShowDialogueFromGlobal);
         }
-        else if (IsModeValid(DialogueTriggerType.OnInvokeGlobal))
+        else if (Mode == DialogueTriggerType.OnInvokeGlobal)
         {
             OnStartDialogue += ShowDialogueFromGlobal;
         }
@@ -238,6 +238,7 @@ public class DialogueTriggerVehicle : MonoBehaviour
         {
             OnStartDialogue -= ShowDialogueFromGlobal;
         }
+        StartDialogue.RemoveListener(ShowDialogueFromGlobal);
     }
 
     private ConversationHandler FindCharacter(string characterName)
