@@ -113,6 +113,10 @@ public class DialogueTrigger : MonoBehaviour
             InputManager.Instance.ResetCooldown();
             PlayerManager.Instance.ResetInteractionDelay();
         }
+        if (npcConversationHandler == null || npcInteractable == null)
+        {
+            return;
+        }
         // Keep the NPC's own key so EndConversation can put it back after this trigger's
         // conversation ends.
         originalDialogueKey = npcConversationHandler.DialogueKey;

@@ -110,6 +110,10 @@ public class DialogueTriggerVehicle : MonoBehaviour
             InputManager.Instance.ResetCooldown();
             PlayerManager.Instance.ResetInteractionDelay();
         }
+        if (npcConversationHandler == null || npcInteractable == null)
+        {
+            return;
+        }
         // Keep the NPC's own key so EndConversation can restore it.
         originalDialogueKey = npcConversationHandler.DialogueKey;
         npcConversationHandler.DialogueKey = Key;
