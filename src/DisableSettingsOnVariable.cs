@@ -33,6 +33,7 @@ public class DisableSettingsOnVariable : MonoBehaviour
 	}
 
 	private Selectable _selectOnUp, _selectOnDown, _selectable;
+	private Navigation _savedNavigation;
 
 	[Serializable]
 	public class SettingKeyCombo
@@ -102,15 +103,15 @@ public class DisableSettingsOnVariable : MonoBehaviour
 		// on enabling.
 		if (shouldBeEnabled && !prevEnabled)
         {
-			var nav = new Navigation();
+			var nav = _savedNavigation;
 			nav.selectOnUp = _selectOnUp;
 			nav.selectOnDown = _selectOnDown;
-			nav.mode = Navigation.Mode.Explicit;
 			Selectable.navigation = nav;
 		}
 		else if (!shouldBeEnabled && prevEnabled)
         {
 			var nav = Selectable.navigation;
+			_savedNavigation = nav;
 			_selectOnUp = nav.selectOnUp;
 			_selectOnDown = nav.selectOnDown;
 			Selectable.navigation = new Navigation()
