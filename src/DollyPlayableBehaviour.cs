@@ -51,6 +51,8 @@ public class DollyPlayableBehaviour : PlayableBehaviour
         if (cart && path)
         {
             // The cart moves linearly with clip time and ignores the curve.
+            cart.m_PositionUnits = CinemachinePathBase.PositionUnits.Normalized;
+            cart.m_Path = path;
             cart.m_Position = Mathf.Lerp(start, end, weight);
         }
     }
