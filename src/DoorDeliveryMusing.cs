@@ -42,7 +42,7 @@ public class DoorDeliveryMusing : MonoBehaviour
 
     /// <summary>
     /// Cached on first use; stays null if every collider on this object is a trigger, and the
-    /// enable/disable calls below would then throw.
+    /// enable/disable calls below are then skipped.
     /// </summary>
     private Collider _collider;
     // The nonTrigger filter was in case you had multiple colliders, it just filters to use the original.
@@ -99,7 +99,7 @@ public class DoorDeliveryMusing : MonoBehaviour
     {
         // Re-enables the collider that was switched off on entry, so each new visit is judged
         // again.
-        Collider.enabled = true;
+        if (Collider != null) Collider.enabled = true;
     }
 
     /// <summary>
@@ -201,13 +201,13 @@ public class DoorDeliveryMusing : MonoBehaviour
         // off for this visit.
         if (AddressHasMailToday(CurrentAddress) == false)
         {
-            Collider.enabled = false;
+            if (Collider != null) Collider.enabled = false;
             return;
         }
 
         if (WasMailDelivered == true)
         {
-            Collider.enabled = false;
+            if (Collider != null) Collider.enabled = false;
             return;
         }
 
@@ -215,11 +215,11 @@ public class DoorDeliveryMusing : MonoBehaviour
         // about.
         if (IsCarryingWrongMail == false && HasPackageNotCarrying == false)
         {
-            Collider.enabled = false;
+            if (Collider != null) Collider.enabled = false;
             return;
         }
 
-        Collider.enabled = true;
+        if (Collider != null) Collider.enabled = true;
         PlayMusing();
         allowPlayingMusing = false;
         // Restarts the cooldown count; Update sets allowPlayingMusing back to true once it reaches
