@@ -20,6 +20,8 @@ public class EventDialogueReader : MonoBehaviour
     [SerializeField]
     private EventMenu eventMenu;
 
+	private Action<DialogueEntry> currentSelectedEventCallback;
+
 	public bool MenuVisible { get { return Mathf.Abs(eventMenu.CanvasGroup.alpha) > 0.05f; } }
 
 	public void ShowOptions(DialogueEntry[] options, Action<DialogueEntry> selectedEventCallback, string title = "")
@@ -30,13 +32,16 @@ public class EventDialogueReader : MonoBehaviour
 		}
 
 		eventMenu.Entries = options;
-		// Each call adds another handler that is never removed, so earlier callbacks still run
-		// when an event is later selected.
-		EventMenu.OnEventSelected += (DialogueEntry entry) =>
-		{
-			selectedEventCallback(entry);
-		};
+		// Only the callback from the latest call runs when an event is selected.
+		currentSelectedEventCallback = selectedEventCallback;
+		EventMenu.OnEventSelected -= HandleEventSelected;
+		EventMenu.OnEventSelected += HandleEventSelected;
     }
+
+	private void HandleEventSelected(DialogueEntry entry)
+	{
+		if (currentSelectedEventCallback != null) { currentSelectedEventCallback(entry); }
+	}
 
 	/// <summary>
 	/// Returns the entries reached from the first branching node whose Lua conditions are currently
