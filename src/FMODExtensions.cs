@@ -101,6 +101,9 @@ public static class FMODExtensions
         emitter.EventInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
         emitter.EventInstance.release();
         emitter.EventInstance.clearHandle();
+
+        // Refresh the cached event description for the new event
+        emitter.Lookup();
     }
 
     public static RESULT[] ReleaseAudio(this FMOD.Studio.EventInstance instance, FMOD.Studio.STOP_MODE stopMode = FMOD.Studio.STOP_MODE.ALLOWFADEOUT)
