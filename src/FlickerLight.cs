@@ -71,10 +71,10 @@ public class FlickerLight : MonoBehaviour
         curPos = Vector3.Slerp(transform.localPosition, targetPosition, Time.deltaTime * speed);
         transform.localPosition = curPos;
 
-        // Lerps from the base values with a small per-frame factor, so range and intensity stay
-        // close to baseRange and baseIntensity; at 60 fps and speed 1 the factor is about 0.017.
-        light.range = Mathf.Lerp(baseRange, targetRange, Time.deltaTime * speed);
-        light.intensity = Mathf.Lerp(baseIntensity, targetIntensity, Time.deltaTime * speed);
+        // Lerps from the current values with a small per-frame factor, so range and intensity ease
+        // toward their targets; at 60 fps and speed 1 the factor is about 0.017.
+        light.range = Mathf.Lerp(light.range, targetRange, Time.deltaTime * speed);
+        light.intensity = Mathf.Lerp(light.intensity, targetIntensity, Time.deltaTime * speed);
 
     }
 
