@@ -1076,6 +1076,12 @@ public class GameManager : Singleton<GameManager>
         // routine.
         if (teleportsToPreload.Count > 0 || teleportsToPreloadNoFade.Count > 0)
         {
+            if (useFade)
+            {
+                teleportsToPreload.AddRange(teleportsToPreloadNoFade);
+                teleportsToPreloadNoFade.Clear();
+            }
+
             preloadTeleportRoutine = StartCoroutine(DelayedPreloadTeleport());
         }
         else if (useFade)
@@ -1453,14 +1459,17 @@ public class GameManager : Singleton<GameManager>
         {
             Scene scene = SceneManager.GetSceneByName(PrologueSceneName);
 
-            // Two unload paths are started here: one after the location lookup, when the scene at
+            // Two unload paths are checked here: one after the location lookup, when the scene at
             // that path is still loaded, and one straight away when the handle's scene is loaded.
+            // Only the first of them to run starts the unload.
+            bool unloadStarted = false;
             Addressables.LoadResourceLocationsAsync(PrologueSceneAsset).Completed += (loc) =>
             {
                 Scene prologueScene = SceneManager.GetSceneByPath(loc.Result[0].InternalId);
 
-                if (prologueScene.isLoaded)
+                if (prologueScene.isLoaded && !unloadStarted)
                 {
+                    unloadStarted = true;
                     Addressables.UnloadSceneAsync(apartmentSceneHandle, UnloadSceneOptions.UnloadAllEmbeddedSceneObjects, true);
                     didLoadApartment = false;
                 }
@@ -1468,13 +1477,17 @@ public class GameManager : Singleton<GameManager>
 
             if (apartmentSceneHandle.Result.Scene.isLoaded)
             {
-                Addressables.UnloadSceneAsync(apartmentSceneHandle).Completed += (op) =>
+                if (!unloadStarted)
                 {
-                    if (op.Status == AsyncOperationStatus.Succeeded)
+                    unloadStarted = true;
+                    Addressables.UnloadSceneAsync(apartmentSceneHandle).Completed += (op) =>
                     {
-                        didLoadApartment = false;
-                    }
-                };
+                        if (op.Status == AsyncOperationStatus.Succeeded)
+                        {
+                            didLoadApartment = false;
+                        }
+                    };
+                }
             }
             else
             {
@@ -2624,9 +2637,9 @@ public class GameManager : Singleton<GameManager>
 
     public void TakeScreenshot(bool shouldSave)
     {
-        // When ReadyForSave is set, the texture captured earlier, or none if SkipScreenshot was
-        // used, is written instead of a new capture.
-        if (!ReadyForSave)
+        // When ReadyForSave is set and a texture was captured earlier, that texture is written
+        // instead of a new capture.
+        if (!ReadyForSave || screenShotTexture == null)
         {
             StartCoroutine(Screenshot(shouldSave));
         }
