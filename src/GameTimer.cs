@@ -180,15 +180,12 @@ public class GameTimer
 			calculatedMonths -= 12;
 			calculatedYears++;
 		}
-		// During a work day, hours never pass the TimeManager clamp; minutes are clamped only when
-		// the hour was over the limit, so 17:45 stays 17:45 even with a limit of 17:30.
-		if (Lanmevia.Singleton<TimeManager>.HasInstance && Lanmevia.Singleton<GameManager>.HasInstance && Lanmevia.Singleton<GameManager>.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday && calculatedHours > Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.hour)
+		// During a work day, the time never passes the TimeManager clamp; hours and minutes are
+		// clamped together, so 17:45 becomes 17:30 with a limit of 17:30.
+		if (Lanmevia.Singleton<TimeManager>.HasInstance && Lanmevia.Singleton<GameManager>.HasInstance && Lanmevia.Singleton<GameManager>.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday && (calculatedHours > Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.hour || (calculatedHours == Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.hour && calculatedMinutes > Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.minute)))
 		{
 			calculatedHours = Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.hour;
-			if (calculatedMinutes > Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.minute)
-			{
-				calculatedMinutes = Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.minute;
-			}
+			calculatedMinutes = Lanmevia.Singleton<TimeManager>.Instance.ClampedTime.minute;
 		}
 		// Built from the rolled values before the range check; an invalid date here (such as Feb
 		// 30 from a multi-day delta) throws instead of being clamped.
