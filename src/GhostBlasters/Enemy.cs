@@ -120,7 +120,7 @@ namespace GhostBlasters
             {
                 // The chase movement below still runs this frame, because destruction is deferred
                 // and there is no return here.
-                DestroySelf();
+                DestroySelf(false, false);
             }
 
             Vector3 dir = (GhostBlasterGame.Instance.Player.transform.position - transform.position).normalized;
