@@ -316,7 +316,7 @@ namespace GhostBlasters
         private Vector2 GetRandomPickupPosition()
         {
             var point = GetRandomPositionInBounds();
-            if (Physics2D.OverlapCircle(point, PickupMinPlayerDistance, LayerMask.NameToLayer("Player")))
+            if (Physics2D.OverlapCircle(point, PickupMinPlayerDistance, LayerMask.GetMask("Player")))
             {
                 if (recursionCount < recursionLimit)
                 {
