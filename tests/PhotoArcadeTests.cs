@@ -234,6 +234,19 @@ public class PhotoArcadeTests : GameTest
     }
 
     [Fact]
+    public void AShockwaveChargedForASecondDetonatesOnReleaseAndSpendsACharge()
+    {
+        GhostBlasterGame game = PlayArcade(5);
+        Press(KeyCode.E);
+
+        Hold(KeyCode.Space, 60);
+        Engine.Run(3);
+
+        Assert.Equal(GhostBlasterGame.ShockwaveChargesNewGame - 1, GhostBlasterGame.ShockwaveCharges);
+        Assert.Null(Object.FindObjectOfType<SpectralShockwave>());
+    }
+
+    [Fact]
     public void LosingALifeRestartsTheWavesScoreAndAScoreBelowTheTableIsNotKept()
     {
         GhostBlasterGame game = PlayArcade(3);

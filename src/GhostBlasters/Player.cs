@@ -260,12 +260,12 @@ namespace GhostBlasters
 
                 if (ArcadeInteractable.IsDebugMode) Debug.Log((int) tempShockwaveInterval <= 0 && (int) tempShockwaveInterval <= previousShockwaveInterval/2);
                 //this is where the logic lies for the shockwave should it be active
-                if (Input.SpectralShockwaveInput || ((int) tempShockwaveInterval <= 0 && tempShockwaveInterval <= 0.3f))
+                if (Input.SpectralShockwaveInput || ((int) tempShockwaveInterval <= 0 && shockwaveTimer <= shockwaveActivationTime))
                 {
                     // Releasing at or below shockwaveActivationTime cancels the wave. It is
                     // destroyed directly rather than detonated, so no charge is spent. Normal time
                     // is restored because InitShockwave slowed it.
-                    if ((int)tempShockwaveInterval <= 0 && tempShockwaveInterval <= shockwaveActivationTime && !Input.SpectralShockwaveInput)
+                    if ((int)tempShockwaveInterval <= 0 && shockwaveTimer <= shockwaveActivationTime && !Input.SpectralShockwaveInput)
                     {
                         UnityEngine.Time.timeScale = 1f;
                         // Makes the next press wait until the button has been seen released.
