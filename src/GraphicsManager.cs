@@ -155,6 +155,7 @@ public class GraphicsManager : Singleton<GraphicsManager>
 
     void OnDestroy()
     {
+        SetPlayerPrefs.OnSettingsChanged -= ChangePlayerPrefQualitySetting;
         ReleaseAllAssets();
     }
 
