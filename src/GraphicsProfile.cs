@@ -113,7 +113,7 @@ public class GraphicsProfile : ScriptableObject
 
     /// <summary>
     /// Every key written here must match the one read in LoadSettings. farclipDistance,
-    /// highQualitySunshafts, dinerCrowdQuality and the snow flags are not stored.
+    /// highQualitySunshafts, reflectionMode, dinerCrowdQuality and the snow flags are not stored.
     /// </summary>
     public void SaveSettings(){
         PlayerPrefsWrapper.SetInt("GRAPHICS_ENABLE_BLOOM", enableBloom ? 1 : 0);
