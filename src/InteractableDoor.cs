@@ -149,6 +149,7 @@ public class InteractableDoor : MonoBehaviour
 				durationOut = 1.0f,
 				fadedDelay = 1.0f
 			};
+			TransitionKit.onScreenObscured -= TeleportPlayer;
 			TransitionKit.onScreenObscured += TeleportPlayer;
 			TransitionKit.instance.transitionWithDelegate(fadeTransition);
 		}
