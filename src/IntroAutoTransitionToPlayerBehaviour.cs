@@ -101,9 +101,8 @@ public class IntroAutoTransitionToPlayerBehaviour : PlayableBehaviour {
             Resources.UnloadUnusedAssets();
             var brain = UnityEngine.Object.FindObjectOfType<CinemachineBrain>();
             if (brain != null) {
-                // This is a hard cast, so it throws if the active camera is not a
-                // CinemachineVirtualCamera.
-                var camera = (CinemachineVirtualCamera)brain.ActiveVirtualCamera;
+                // Any Cinemachine camera type is accepted here; anything else gives null.
+                var camera = brain.ActiveVirtualCamera as CinemachineVirtualCameraBase;
                 if (camera != null)
                     camera.Priority = 0;
             }
