@@ -16,6 +16,7 @@ public class IntroEnterHouseListener : MonoBehaviour
     {
         if (Singleton<InputManager>.Instance.PlayerInput.Interact.WasReleased)
         {
+            enabled = false;
             EnterHouse();
         } 
     }
