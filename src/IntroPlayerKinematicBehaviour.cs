@@ -52,7 +52,7 @@ public class IntroPlayerKinematicBehaviour : PlayableBehaviour {
         if (!Application.isPlaying)
             return;
 
-        if (_firstFrame) {
+        if (_firstFrame || !UseFirstFrame) {
             PlayerManager.Instance.PlayerController.enabled = _enabled;
         }
 
