@@ -36,7 +36,7 @@ public class IntroTeleportPlayerBehaviour : PlayableBehaviour {
 			// _firstFrame is true now, so OnBehaviourPlay does the teleport and the streamer swap.
 			// The block below then repeats the placement and also sets the camera state.
 			OnBehaviourPlay(playable, info);
-            if (!Singleton<PlayerManager>.applicationIsQuitting &&
+            if (Application.isPlaying && !Singleton<PlayerManager>.applicationIsQuitting &&
                     PlayerManager.Instance.PlayerController!=null) {
                     if (_target)
                     {
