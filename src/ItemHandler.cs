@@ -39,6 +39,14 @@ public class ItemHandler : MonoBehaviour
         AddListeners();
     }
 
+    private void OnDisable()
+    {
+        Interactable.OnEnterTrigger.RemoveListener(SetState);
+        Interactable.OnExitTrigger.RemoveListener(SetState);
+        Interactable.OnInput.RemoveListener(OnInput);
+        Interactable.OnInputTypeChanged.RemoveListener(OnInputTypeChanged);
+    }
+
     public void AddListeners()
     {
         Interactable.OnEnterTrigger.AddListener(SetState);
