@@ -105,25 +105,25 @@ public class JunctionNode : ForkNode {
 		JunctionDirection Direction = JunctionDirection.STRAIGHT_ON;
 		Vector3 NodeDirection = OtherNode.transform.position - transform.position;
 		NodeDirection.Normalize();
-		float LookAngle = Mathf.Atan(NodeDirection.x / NodeDirection.z) * Mathf.Rad2Deg;
-		float Angle = Mathf.Atan(junctionDirection.x / junctionDirection.z) * Mathf.Rad2Deg;
-		// Atan only spans -90 to 90 degrees, so the difference is folded back into that range
+		float LookAngle = Mathf.Atan2(NodeDirection.x, NodeDirection.z) * Mathf.Rad2Deg;
+		float Angle = Mathf.Atan2(junctionDirection.x, junctionDirection.z) * Mathf.Rad2Deg;
+		// Atan2 spans -180 to 180 degrees, so the difference is folded back into that range
 		// before classifying.
 		float relativeAngle = Angle - LookAngle;
-		if(relativeAngle > 90) {
-			relativeAngle -= 180;
-		} else if(relativeAngle < -90) {
-			relativeAngle += 180;
+		if(relativeAngle > 180) {
+			relativeAngle -= 360;
+		} else if(relativeAngle < -180) {
+			relativeAngle += 360;
 		}
 
-		// Beyond 30 degrees is a turn, beyond 70 degrees a U-turn, which overrides left or right.
+		// Beyond 30 degrees is a turn, within 70 degrees of reverse a U-turn, which overrides left or right.
 		if(relativeAngle < -30) {
 			Direction = JunctionDirection.RIGHT;
 		} else if(relativeAngle > 30) {
 			Direction = JunctionDirection.LEFT;
 		}
 
-		if(relativeAngle < -70 || relativeAngle > 70) {
+		if(relativeAngle < -(180 - 70) || relativeAngle > 180 - 70) {
 			Direction = JunctionDirection.U_TURN;
 		}
 
