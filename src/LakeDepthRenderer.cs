@@ -151,6 +151,9 @@ public class LakeDepthRenderer : MonoBehaviour
     {
         for (int i = 0; i < meshRenderers.Length; i++)
         {
+            if (!meshRenderers[i])
+                continue;
+
             // An existing _WaterData texture is kept; only the bounds vector is always updated.
             if (!meshRenderers[i].sharedMaterial.GetTexture("_WaterData"))
             {
