@@ -98,6 +98,7 @@ public class Laptop : MonoBehaviour
         ScreenPanel[2].SetActive(ScreenIndex > 1);
 
         TextIndex = 0;
+        TextToAdd = String.Empty;
 
         // The first line of a list appears at once and is not typed out; it also drops any
         // FullText left from the previous screen.
