@@ -58,11 +58,14 @@ public class LocalizedElementResizer : MonoBehaviour
         {
             layoutElement = GetComponent<LayoutElement>();
         }
-        // This overwrites any serialized reference with the component on this object, or null if
-        // absent, before the child search runs.
-        TryGetComponent(out layoutElement);
-        TryGetComponent(out text);
-        TryGetComponent(out textLocalizer);
+        // Any missing reference is filled from the component on this object, if present, before
+        // the child search runs.
+        if (layoutElement == null)
+            TryGetComponent(out layoutElement);
+        if (text == null)
+            TryGetComponent(out text);
+        if (textLocalizer == null)
+            TryGetComponent(out textLocalizer);
 
         if (layoutElement == null)
             layoutElement = GetComponentInChildren<LayoutElement>();
