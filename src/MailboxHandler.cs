@@ -137,8 +137,9 @@ public class MailboxHandler : MonoBehaviour
     private Mail GetMailCurrentAddress()
     {
         Mail mail = PlayerManager.Instance.DeliveryData.MailInventory.Find(x => x.Address == MailBox.Address);
-        // Throws if no mail matches this address, because mail is dereferenced before any null
-        // check.
+        // Returns null if no mail matches this address.
+        if (mail == null)
+            return null;
         GameObject prefab = PlayerManager.Instance.PackageManager.GetValue().MailPrefabsList.Find(x => x.MailType == mail.Type)?.Prefab;
         if (prefab != null)
         {
@@ -184,7 +185,10 @@ public class MailboxHandler : MonoBehaviour
     {
         Mail mail = GetMailCurrentAddress();
         if (mail == null)
+        {
             Debug.LogError("Unable to find mail with given address: " + MailBox.Address);
+            return;
+        }
 
         if (PlayerManager.Instance.DeliverMail(mail, false))
         {
