@@ -73,7 +73,10 @@ public class MainMenuDecoration : MonoBehaviour, ISelectHandler, IDeselectHandle
         {
             menuText.color = disabledColor;
             if (disableInteractable)
+            {
                 gameObject.SetActive(false);
+                return;
+            }
             
         }
         else if (selectable && selectable.interactable)
