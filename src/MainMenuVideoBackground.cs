@@ -342,6 +342,14 @@ public class MainMenuVideoBackground : MonoBehaviour
             VideoPlayer.prepareCompleted -= OnVideoPlayerPrepareCompleted;
             VideoPlayer.prepareCompleted += OnVideoPlayerPrepareCompleted;
         }
+        else
+        {
+            VideoPlayer.prepareCompleted -= OnVideoPlayerPrepareCompleted;
+            foreach (var target in targets)
+            {
+                target.texture = fallbackTexture;
+            }
+        }
 
         yield break;
     }
