@@ -148,8 +148,8 @@ public class MapBehaviour : Lanmevia.Singleton<MapBehaviour>
 
         if (open != shouldOpen)
         {
-            // Passes the old state, so going from closed to open plays the open sound.
-            PlayAudioMapToggle(open);
+            // Passes the new state, so going from closed to open plays the open sound.
+            PlayAudioMapToggle(shouldOpen);
         }
 
         open = shouldOpen;
