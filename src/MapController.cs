@@ -222,6 +222,13 @@ public class MapController : MonoBehaviour
 
         OnToggleMap(false);
         DisableZoomButtons();
+
+        // Disabling halts any running zoom coroutine, so release its state here.
+        if (zoomRoutine != null)
+        {
+            zoomRoutine = null;
+            MapIconController.IsZoomActive = false;
+        }
     }
 
     /// <summary>
