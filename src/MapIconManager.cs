@@ -682,7 +682,7 @@ public class MapIconManager : Singleton<MapIconManager>
     {
         foreach(var icon in residenceIcons)
         {
-            if (icon.PointOfInterest.Addresses.Contains(address))
+            if (icon != null && icon.PointOfInterest.Addresses.Contains(address))
             {
                 return icon.gameObject;
             }
