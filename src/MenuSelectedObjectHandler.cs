@@ -133,9 +133,15 @@ public class MenuSelectedObjectHandler : MonoBehaviour
 	{
 		if (SelectedItem == null || !SelectedItem.activeInHierarchy)
 		{
-			// The result is discarded, so the stored item is not replaced here.
-			FindSelectableObject();
-			yield break;
+			// The stored item is replaced with the first valid candidate, if any.
+			selectedItem = FindSelectableObject();
+			if (selectedItem == null)
+			{
+				// Wait a frame so the caller has stored this routine before it is cleared.
+				yield return null;
+				routine = null;
+				yield break;
+			}
 		}
 		
 		
@@ -150,8 +156,7 @@ public class MenuSelectedObjectHandler : MonoBehaviour
 			EventSystem.firstSelectedGameObject = selectedItem;
 		}
 
-		// Skipped by the early exit, so routine stays non-null after that path and blocks later
-		// refocus in LateUpdate and OnLastSelectedChange.
+		// Cleared so later refocus in LateUpdate and OnLastSelectedChange can start again.
 		routine = null;
 	}
 }
