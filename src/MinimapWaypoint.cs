@@ -426,7 +426,7 @@ public class MinimapWaypoint : SimpleSingleton<MinimapWaypoint>
         {
             tex.gameObject.SetActive(true);
         }
-        else
+        else if (tex)
         {
             tex.gameObject.SetActive(false);
         }
