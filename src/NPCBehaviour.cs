@@ -308,7 +308,7 @@ public class NPCBehaviour : MonoBehaviour
                 }
 
                 // A Duration of zero or less means the point is a pass-through and the next point
-                // is picked at once.
+                // is picked at once, or by Update on the next frame when coming from a walk point.
                 if (CurrentDuration > 0)
                 {
                     if (ShowDebug)
@@ -323,7 +323,7 @@ public class NPCBehaviour : MonoBehaviour
 
                     ConversationInfo.LookAtDestination(CurrentWalkPoint.CachedTransform.rotation);
                 }
-                else
+                else if (PreviousState != NewNPCState.OnWalkPoint)
                 {
                     if (ShowDebug)
                     {
@@ -406,6 +406,12 @@ public class NPCBehaviour : MonoBehaviour
                 //Setting this to true..
                 AnimController.SetBool("Conversation", true);
                 AnimController.SetFloatBlend(this, "ConversationBlendValue", 1);
+
+                if (ConversationState == ConversationState.Talking)
+                {
+                    AnimController.SetBool("Talking", true);
+                    AnimController.SetFloatBlend(this, "TalkingBlendValue", 1);
+                }
                 break;
 
             default:
@@ -1021,9 +1027,9 @@ public class NPCBehaviour : MonoBehaviour
         const float RAY_DISTANCE = 0.75f;
         
         // The ray starts 0.5 above the agent and reaches 0.75, so it finds ground up to 0.25
-        // below. The mask is inverted, so the listed ground layers are excluded.
+        // below. Only the listed ground layers are hit.
         raycastHitCount = Physics.RaycastNonAlloc(Agent.transform.position + RaycastOffset,
-            Vector3.down, raycastHits, RAY_DISTANCE, ~GroundRaycastLayerMask.value);
+            Vector3.down, raycastHits, RAY_DISTANCE, GroundRaycastLayerMask.value);
         if (raycastHitCount > 0)
         {
             // RaycastNonAlloc returns hits in no fixed order and at most 3 here; the highest point
