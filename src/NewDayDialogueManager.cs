@@ -289,10 +289,12 @@ public class NewDayDialogueManager : MonoBehaviour
             {
                 Debug.LogError("Failed to load save file, unable to set time.", gameObject);
             }
-
-            Singleton<TimeManager>.Instance.Timer = new GameTimer();
-            Singleton<TimeManager>.Instance.Load();
-            Singleton<TimeManager>.Instance.SetTime(DataManager.CurrentLoad.SaveData.Time.Day, DataManager.CurrentLoad.SaveData.Time.Hour, DataManager.CurrentLoad.SaveData.Time.Minute);
+            else
+            {
+                Singleton<TimeManager>.Instance.Timer = new GameTimer();
+                Singleton<TimeManager>.Instance.Load();
+                Singleton<TimeManager>.Instance.SetTime(DataManager.CurrentLoad.SaveData.Time.Day, DataManager.CurrentLoad.SaveData.Time.Hour, DataManager.CurrentLoad.SaveData.Time.Minute);
+            }
         }
         else if (GameManager.CurrentCampaign == Campaign.Classic)
         {
