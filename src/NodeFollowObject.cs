@@ -487,6 +487,12 @@ public class NodeFollowObject : MonoBehaviour
 											var Park = ((CurrentNode as ForkNode).NextJunctions[ChoosenIndex] as ParkingNode);
 											Park.isAvailable = true;
 
+											CurrentNode.AmountOfCarsBoundToThisNode++;
+											if (PreviousNode != null)
+											{
+												PreviousNode.AmountOfCarsBoundToThisNode--;
+											}
+
 											StartNode = CurrentNode;
 											EndNode = Singleton<AICarManager>.Instance.GetDestinationNode(StartNode, false);
 											PreviousNode = null;
