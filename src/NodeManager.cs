@@ -730,7 +730,7 @@ public class NodeManager : SimpleSingleton<NodeManager>
             Vector3 ScreenPos = RenderCamera.WorldToViewportPoint(Object.transform.position);
             float DistanceToObject = Vector3.Distance(Object.transform.position, RenderCamera.transform.position);
 
-            Vector3 Dir = RenderCamera.transform.position - Object.transform.position;
+            Vector3 Dir = Object.transform.position - RenderCamera.transform.position;
             Dir.Normalize();
 
             if (ScreenPos.x < 1 && ScreenPos.x > 0 && ScreenPos.y < 1 && ScreenPos.y > 0 && ScreenPos.z > 0 && !Physics.Raycast(new Ray(RenderCamera.transform.position, Dir), DistanceToObject))
