@@ -76,9 +76,10 @@ public class ObjectMonitor : MonoBehaviour
     void OnNextDay(int day, bool isNormalDay)
         {
         
-        // AlwaysActive leaves the object as it is, and Start has already hidden it.
+        // AlwaysActive keeps the object shown whatever the day or variable.
         if(AlwaysActive)
         {
+            this.gameObject.SetActive(true);
             return;
         }
 
