@@ -32,10 +32,13 @@ public abstract class SerializableDictionary<K, V>: ISerializationCallbackReceiv
     
     // load dictionary from lists
     public void OnAfterDeserialize() {
-        // Empty arrays return early and leave dictionary as it was. Otherwise, duplicate keys keep
+        // Empty arrays return early and leave an existing dictionary as it was. Otherwise, duplicate keys keep
         // the last value.
         var count = keys.Length;
         if (count == 0) {
+            if (dictionary == null) {
+                dictionary = new Dictionary<K,V>();
+            }
             return;
         }
 
