@@ -45,7 +45,7 @@ public class OptionLayerButton : MonoBehaviour
 			// Cached on first use; if toEnable has no Selectable child this stays null and OnClick
 			// throws on Select.
 			if(_firstChildOfEnable == null)
-				_firstChildOfEnable = toEnable.GetComponentInChildren<Selectable>();
+				_firstChildOfEnable = toEnable.GetComponentInChildren<Selectable>(true);
 			return _firstChildOfEnable;
 		}
 	}
