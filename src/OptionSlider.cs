@@ -257,9 +257,10 @@ public class OptionSlider : MonoBehaviour, ISelectHandler, IDeselectHandler
 
 	public void ResetToDefault()
 	{
-		SetPlayerValue(DefaultValue);
+		var position = useCurve ? inverseCurve.Evaluate(DefaultValue) : DefaultValue;
+		SetPlayerValue(position);
 		// Setting the slider value also fires OnValueChanged, which writes the preference again
 		// and broadcasts the change.
-		slider.value = DefaultValue;
+		slider.value = position;
 	}
 }
