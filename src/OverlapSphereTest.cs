@@ -17,7 +17,7 @@ public class OverlapSphereTest : MonoBehaviour
 
         if (InvertLayermask)
         {
-            layerMask = 1 << Layers.value;
+            layerMask = ~Layers.value;
         }
 
         // Recomputed every frame. The gizmo turns green whenever at least one collider overlaps.
