@@ -138,8 +138,8 @@ public class DataManager
                         nSaveFilesToLoad--;
                         // The version may have been written with a comma as the decimal mark, so
                         // it is normalised before the invariant parse. Saves older than
-                        // minSupportedVersion are left out of the cache.
-                        if (Double.Parse(saveFile.SaveData.SaveSystemVersion.Replace(',', '.'), CultureInfo.InvariantCulture) >= minSupportedVersion)
+                        // minSupportedVersion, or with a malformed version, are left out of the cache.
+                        if (saveFile.SaveData.SaveSystemVersion != null && Double.TryParse(saveFile.SaveData.SaveSystemVersion.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double version) && version >= minSupportedVersion)
                         {
                             cachedSaves.Add(saveFile);
                             cachedFilenames.Add(names[indexOfHopefullyNoAccessedModifiedClosure]);

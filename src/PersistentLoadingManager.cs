@@ -190,7 +190,7 @@ public class PersistentLoadingManager : SimpleSingleton<PersistentLoadingManager
 
             if (tempCachedSave != null)
             {
-                if (double.Parse(tempCachedSave.SaveSystemVersion.Replace(',', '.'), CultureInfo.InvariantCulture) >= DataManager.minSupportedVersion)
+                if (tempCachedSave.SaveSystemVersion != null && double.TryParse(tempCachedSave.SaveSystemVersion.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double cachedVersion) && cachedVersion >= DataManager.minSupportedVersion)
                 {
                     SaveFiles.Add(tempCachedSave);
                 }
