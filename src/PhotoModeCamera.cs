@@ -48,14 +48,14 @@ public class PhotoModeCamera : MonoBehaviour
     private static bool wasAllowShowMinimap;
 
     /// <summary>
-    /// Static toggle; does nothing until Awake has set Instance. The cursor and minimap flags are
-    /// sampled on every call, so they reflect the state at the moment of switching.
+    /// Static toggle; does nothing until Awake has set Instance. The minimap flag is sampled on
+    /// every call and the cursor flag on entering, so they reflect the state before photo mode.
     /// </summary>
     public static void SetState(bool state)
     {
         if (Instance == null) return;
 
-        cursorWasVisible = Cursor.visible;
+        if (state) cursorWasVisible = Cursor.visible;
 
         wasAllowShowMinimap = MinimapBehaviour.AllowShowMinimap;
 
@@ -166,10 +166,7 @@ public class PhotoModeCamera : MonoBehaviour
     {
         // The cursor is only ever made visible here, never hidden, so it returns to its state
         // before enabling.
-        if (cursorWasVisible)
-        {
-            Cursor.visible = true;
-        }
+        ResetCursor();
 
         if (dofVolume != null)
         {
@@ -208,8 +205,8 @@ public class PhotoModeCamera : MonoBehaviour
     }
 
     /// <summary>
-    /// Unscaled delta is sampled here and used by Update for movement, so flying still works while
-    /// timeScale is 0.
+    /// Unscaled delta is sampled here and in Update, and used by Update for movement, so flying
+    /// still works while timeScale is 0.
     /// </summary>
     void FixedUpdate()
     {
@@ -218,6 +215,8 @@ public class PhotoModeCamera : MonoBehaviour
 
     void Update()
     {
+        deltaTime = Time.unscaledDeltaTime;
+
         // When the window loses focus the cursor is released and all input is ignored.
         if (!hasFocus)
         {

@@ -149,6 +149,27 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     }
 
     [Fact]
+    public void PhotoModeTurnedOnWhilePausedStillFliesTheCamera()
+    {
+        Assert.True(Scenes.LoadWorld());
+        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 600));
+        Press(KeyCode.Escape);
+        Assert.Equal(0f, Time.timeScale);
+        OpenDeveloperWindow("Graphics");
+        Click("Toggle photo mode [OFF]");
+        Transform camera = PhotoModeCamera.Instance.transform;
+        Vector3 start = camera.position;
+
+        Input.SetKey(KeyCode.Mouse1, true);
+        Input.SetAxis("Vertical", 1f);
+        Engine.Run(10);
+        Input.SetAxis("Vertical", 0f);
+        Input.SetKey(KeyCode.Mouse1, false);
+
+        Assert.True(Vector3.Distance(start, camera.position) > 0.1f);
+    }
+
+    [Fact]
     public void WeatherButtonsBlendToTheChosenWeatherAndWinterBringsSnowAndFrost()
     {
         Assert.True(Scenes.LoadWorld());
