@@ -35,6 +35,10 @@ public class PlatformHandler : MonoBehaviour
     }
 
     private void OnDisable() {
+        if (ShouldDestroy)
+        {
+            return;
+        }
         if (PlatformFunctionality.Debugging)
         {
             Debug.Log("PlatformFunc: Shutting down");
