@@ -375,6 +375,7 @@ public class PlayerAgenda : Lanmevia.Singleton<PlayerAgenda>
         }
 
         pageNumber = Mathf.Clamp(pageNumber, 0, Weeks.Count - 1);
+        currentPage = pageNumber;
         AgendaPageData page = Weeks[pageNumber];
 
         currentMonthsOnDisplay.Clear();
