@@ -28,7 +28,7 @@ public class PlayerCollisionIntersection : MonoBehaviour
     {
         if(collider != null && Collider != null)
         {
-            collider.bounds.Intersects(Collider.bounds);
+            return collider.bounds.Intersects(Collider.bounds);
         }
         return false;
     }
