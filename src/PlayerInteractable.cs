@@ -74,7 +74,7 @@ public class PlayerInteractable : MonoBehaviour
 
     /// <summary>
     /// The action is static, so one pending action is shared by every interactable. Each new
-    /// registration overwrites the previous one. OnArrival runs it and then leaves it set.
+    /// registration overwrites the previous one. OnArrival clears it and then runs it.
     /// </summary>
     public static Action ActionOnArrival;
     public const float MAX_DISTANCE_INTERACTION = 0.25f;
@@ -766,6 +766,7 @@ public class PlayerInteractable : MonoBehaviour
 
         GameManager.OnResume -= OnResume;
         WorldTransition.OnTransition -= OnTransition;
+        CleanUp();
         if (!GameManager.applicationIsQuitting)
         {
             // This is skipped while quitting, when the manager's list may already be gone.
@@ -813,7 +814,9 @@ public class PlayerInteractable : MonoBehaviour
             // Paused frames skip the action, but it stays pending.
             if (!GameManager.IsGamePaused)
             {
-                ActionOnArrival();
+                Action action = ActionOnArrival;
+                ActionOnArrival = null;
+                action();
             }
         }
     }
