@@ -1565,6 +1565,7 @@ public class PlayerManager : Singleton<PlayerManager>, ISaveLoadHandler {
 	}
 
 	public void RefreshDeliveriesComplete() {
+		GameManager.Instance.OnConversationEnd.RemoveListener(RefreshDeliveriesComplete);
 		if(HasCompletedDailyDeliveries()) {
 			InvokeOnDayDeliveriesComplete();
 		}
@@ -1821,6 +1822,7 @@ public class PlayerManager : Singleton<PlayerManager>, ISaveLoadHandler {
 				if(package != null) {
 					package.SetActive(false);
 					ObjectPoolManager.StaticReleaseObject(package);
+					UnlinkPackage();
 				}
 				PlayerController.PlayerAnimator.SetBool("HoldingParcel", false);
 				PlayerController.PlayerAnimator.SetBool("HoldingItem", false);
