@@ -727,6 +727,8 @@ public class PlayerMovementController : MonoBehaviour {
 		Agent.updateUpAxis = true;
 		Agent.isStopped = false;
 		pathActive = true;
+		TrackDynamicAgent = false;
+		DynamicAgentFollowTarget = null;
 	}
 
 	public void StartNavigationToTarget(Transform target, PlayerInteractable interactable) {
