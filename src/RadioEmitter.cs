@@ -163,6 +163,7 @@ public class RadioEmitter : MonoBehaviour
     private void UpdateParameters()
     {
         hasParamMusicVolume = SetParameterSafe(KEY_PARAM_MUSICVOLUME, paramMusicVolume, hasParamMusicVolume);
+        hasParamRadioFilter = SetParameterSafe(KEY_PARAM_RADIOFILTER, paramRadioFilter, hasParamRadioFilter);
         hasParamDialogueMusic = SetGlobalParameterSafe(KEY_PARAM_DIALOGUEMUSIC, paramDialogueMusic, hasParamDialogueMusic);
         // Volume is applied every frame, so an inside/outside switch takes effect on the next
         // Update.
