@@ -533,7 +533,7 @@ public class RebindActionButton : MonoBehaviour
 
         // HasMinimumBindings also tints the empty slots below the minimum count as a side effect.
         HasMissingBindings = !HasMinimumBindings();
-        if(HasMissingBindings)
+        if(HasMissingBindings && source == null)
         {
           RebindButtons[index].Button.colors = conflictingTransition;
           HasMissingBindings = true;
@@ -575,7 +575,7 @@ public class RebindActionButton : MonoBehaviour
         }
 
         HasMissingBindings = !HasMinimumBindings();
-        if (HasMissingBindings)
+        if (HasMissingBindings && source == null)
         {
             RebindButtons[index].Button.colors = conflictingTransition;
             HasMissingBindings = true;
@@ -744,8 +744,8 @@ public class RebindActionButton : MonoBehaviour
 					}
 		}
 		bool buttonHasConflicts = false;
-		// While conflicts exist, a slot with a conflict is opened with reset turned off; reaching
-		// a slot without one ends the loop and returns, so the prompt does not open.
+		// While conflicts exist, a slot with a conflict is opened with reset turned off; clicking
+		// a slot without one returns, so the prompt does not open.
 		if (ControlsRebindWindow.UserHasConflicts)
 		{
 			foreach (var rebindSourceButton in RebindButtons)
@@ -759,7 +759,7 @@ public class RebindActionButton : MonoBehaviour
 						break;
 					}
 				}
-				if(!rebindSourceButton.HasConflictKeyboard && !rebindSourceButton.HasConflictDevice)
+				if(rebindSourceButton == source && !rebindSourceButton.HasConflictKeyboard && !rebindSourceButton.HasConflictDevice)
 				return;
 
 			}
