@@ -5,6 +5,7 @@ using UnityEngine;
 public class RenderAlbedo : MonoBehaviour {
     public Shader shader;
     public Material mat;
+    private Material createdMat;
  
     public Texture2D globalColor;
  
@@ -18,6 +19,7 @@ public class RenderAlbedo : MonoBehaviour {
  
         if (!mat) {
             mat = new Material (shader);
+            createdMat = mat;
         }
         
         // DontSave keeps this runtime material out of saved scenes and assets.
@@ -28,8 +30,10 @@ public class RenderAlbedo : MonoBehaviour {
     }
  
     void OnDisable() {
-        if (mat) {
+        if (mat && mat == createdMat) {
             DestroyImmediate(mat);
+            mat = null;
+            createdMat = null;
         }
     }
      
