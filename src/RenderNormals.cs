@@ -49,7 +49,7 @@ public class RenderNormals : MonoBehaviour
 		cam.SetReplacementShader(shader, null);
 
 		cam.transform.position = new Vector3(0, highestPoint, 0);
-		cam.farClipPlane = highestPoint;
+		cam.farClipPlane = highestPoint - lowestPoint;
 	}
 
     private void OnDisable()
