@@ -59,7 +59,10 @@ public class SetCinemachineTarget : MonoBehaviour
         // UseActivePlayer takes priority over AutoFindPlayer.
         if(UseActivePlayer)
         {
-            Camera.Follow = Singleton<PlayerManager>.Instance.ActivePlayer.transform;
+            if (Singleton<PlayerManager>.HasInstance && Singleton<PlayerManager>.Instance.ActivePlayer != null)
+            {
+                Camera.Follow = Singleton<PlayerManager>.Instance.ActivePlayer.transform;
+            }
             return;
         }
 
