@@ -10,7 +10,7 @@ public class SetInstancedColor : MonoBehaviour
     readonly int _Color = Shader.PropertyToID("_Color");
     readonly int _SnowOn = Shader.PropertyToID("_SnowOn");
 
-    [HelpBox("Snow coverage is only enabled if the GameObject's static flag is disabled")]
+    [HelpBox("Snow coverage is only enabled if the GameObject's static flag is enabled")]
     public MeshRenderer[] renderers;
 
     MaterialPropertyBlock props;
