@@ -51,7 +51,7 @@ public class SetPlayerPrefsInput : MonoBehaviour
         // This action's listen options are replaced on each enable and cleared on disable.
         actionObject.ListenOptions = listenOptions;
 
-        // This handler is added on each enable but never removed in OnDisable.
+        // This handler is added on each enable and removed in OnDisable.
         actionObject.OnLastInputTypeChanged += UpdateUI;
 
         UpdateUI();
@@ -62,6 +62,7 @@ public class SetPlayerPrefsInput : MonoBehaviour
     private void OnDisable()
     {
         actionObject.ListenOptions = null;
+        actionObject.OnLastInputTypeChanged -= UpdateUI;
         
     }
 
