@@ -256,9 +256,10 @@ public class SpecialEventHandler : MonoBehaviour
                 return true;
             }
 
-            // Unlike the afternoon path, a failed single morning option does not call Continue
-            // here, so the flow is not advanced by this method.
+            // Like the afternoon path, a failed single morning option calls Continue here, so the
+            // flow is advanced by this method.
             CurrentEventType = EventTypes.None;
+            GameManager.Instance.FlowHandler.Continue(FlowHandler.State.Continue);
             return false;
 
         }
@@ -328,6 +329,8 @@ public class SpecialEventHandler : MonoBehaviour
         Singleton<CharacterManager>.Instance.ResetAllAnimations();
 
         if (!StartEventConversation(startPoint)) {
+            if (finishDay)
+                CurrentEventType = EventTypes.EveningEvent;
             FinishEvent(finishDay, afternoonEvent);
         }
     }
