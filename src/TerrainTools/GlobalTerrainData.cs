@@ -14,6 +14,7 @@ namespace TerrainTools
         public float minHeight;
         public float maxHeight;
 
+        [SerializeField]
         private Texture2D _Albedo;
         public Texture2D _Normals;
         public Texture2D Albedo { get { return _Albedo; } }
