@@ -113,7 +113,7 @@ namespace Testing
         public void ResumeBenchmark()
         {
             director.Resume();
-            ToggleProfiling(false);
+            ToggleProfiling(true);
         }
 
         public void PauseBenchmark()
