@@ -437,7 +437,6 @@ public class TimeManager : Singleton<TimeManager>, ISaveLoadHandler {
   /// of the workday. Any earlier time of day is true.
   /// </summary>
   bool AllowNormalTimeAddition () =>
-    (Timer.GameTime.Hour != ClampedTime.hour && Timer.GameTime.Minute != ClampedTime.minute) ||
     Timer.GameTime.Hour < ClampedTime.hour ||
     (Timer.GameTime.Hour == ClampedTime.hour && Timer.GameTime.Minute < ClampedTime.minute);
 
