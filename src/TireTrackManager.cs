@@ -96,8 +96,8 @@ public class TireTrackManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A GraphicsManager profile is applied first, then the preset check below runs anyway and
-    /// overwrites AllowTrackEmission and the imprint setting.
+    /// A GraphicsManager profile is applied when present; otherwise the preset check below sets
+    /// AllowTrackEmission and the imprint setting.
     /// </summary>
     private void UpdateQualitySettings()
     {
@@ -117,6 +117,7 @@ public class TireTrackManager : MonoBehaviour
             {
                 this.InitializePool();
             }
+            return;
         }
 
         //Old system
