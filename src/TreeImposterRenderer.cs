@@ -60,7 +60,7 @@ public class TreeImposterRenderer : MonoBehaviour
         rt.name = name;
         cam.SetReplacementShader(albedoShader, null);
         cam.backgroundColor = paddingColor;
-        cam.clearFlags = CameraClearFlags.Depth;
+        cam.clearFlags = CameraClearFlags.Color;
 
         rt.DiscardContents();
         cam.targetTexture = rt;
@@ -120,7 +120,7 @@ public class TreeImposterRenderer : MonoBehaviour
         rt.name = name;
         cam.SetReplacementShader(dataShader, null);
         cam.backgroundColor = Color.clear;
-        cam.clearFlags = CameraClearFlags.Depth;
+        cam.clearFlags = CameraClearFlags.Color;
 
         rt.DiscardContents();
         cam.targetTexture = rt;
