@@ -300,8 +300,9 @@ public class UILoadingStreamer : MonoBehaviour
             yield return new WaitUntil(() => op.IsDone);
             var operation = op.Result.ActivateAsync();
             yield return new WaitUntil(() => operation == null ||operation.isDone);
-            operation.allowSceneActivation = true;
-            while (!operation.isDone)
+            if (operation != null)
+                operation.allowSceneActivation = true;
+            while (operation != null && !operation.isDone)
             {
                 yield return null;
             }
