@@ -267,6 +267,9 @@ public class VehicleAudioControllerFMOD : MonoBehaviour
 
     private void OnDisable()
     {
+        if (mVehicle != null)
+            mVehicle.onImpact -= HandleImpactAudio;
+
         timeLastEngineStart = 0;
 
         ReleaseAudioInstances();
@@ -439,7 +442,7 @@ public class VehicleAudioControllerFMOD : MonoBehaviour
             }
         }
         else if (Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasReleased
-            || Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasReleased
+            || Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasPressed
             || angle > (0f + SurfaceAngleThreshold))
         {
             if (angle > (0f + SurfaceAngleThreshold) || (!Singleton<InputManager>.Instance.PlayerInput.VehiclePlayerActions.ThrottleAxis.WasPressed
