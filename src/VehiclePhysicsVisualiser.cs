@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public class VehiclePhysicsVisualiser : MonoBehaviour
 {
     bool _show;
-    public Rect GUIRect = new Rect(10,10,Screen.width/4f,Screen.height);
+    public Rect GUIRect = new Rect(10,10,0f,0f);
     public Text SpeedMSText;
     public Text SpeedKMPHText;
     public Text SpeedPercentageText;
@@ -46,6 +46,14 @@ public class VehiclePhysicsVisualiser : MonoBehaviour
     }
 
     #region InputUpdate
+    void Awake()
+    {
+        if (GUIRect.width == 0f && GUIRect.height == 0f)
+        {
+            GUIRect = new Rect(GUIRect.x, GUIRect.y, Screen.width / 4f, Screen.height);
+        }
+    }
+
     void OnEnable()
     {
     }
