@@ -287,7 +287,8 @@ public class VehicleRadioController : MonoBehaviour
         }
 
         // Stored even when out of the vehicle, so the next entry is seen as a fresh entry.
-        wasInVehicle = isInVehicle;
+        if (!isInVehicle || !CameraManager.Instance.IsFadeActive)
+            wasInVehicle = isInVehicle;
     }
 
     /// <summary>
