@@ -21,10 +21,12 @@ namespace WSMeshCombiner {
     public int vertexCount = 0;
     public const int MAX_VERT_COUNT = 65534;
 
+    static int nextID = 0;
+
     static int GenerateUniqueID()
     {
-      // Integer overload excludes the maximum, so IDs fall in 1000–9998.
-      return UnityEngine.Random.Range(1000, 9999);
+      // IDs are handed out in order and stay in 1000–9998.
+      return 1000 + (nextID++ % 8999);
     }
 
     public static Batch New(GameModel m)
