@@ -60,7 +60,7 @@ namespace WSMeshCombiner
                 {
                     clear = true;
 
-                    if (w.position != w.source.transform.position || w.rotation != w.source.transform.localRotation)
+                    if (w.position != w.source.transform.position || w.rotation != w.source.transform.rotation)
                     {
                         DestroyImmediate(w.gameObject);
                         clear = false;
@@ -97,7 +97,11 @@ namespace WSMeshCombiner
                     if (colliders[i].gameObject == go)
                     {
                         if (colliders[i].isTrigger || !colliders[i].enabled)
+                        {
+                            foreach (WorldCollider made in worldColliders)
+                                DestroyImmediate(made.gameObject);
                             return null;
+                        }
 
                         WorldCollider wc = new WorldCollider(colliders[i]);
                         worldColliders.Add(wc);
