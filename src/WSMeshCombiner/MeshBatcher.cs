@@ -94,9 +94,9 @@ namespace WSMeshCombiner
 
             if ((mr && mf) && mr.enabled)
             {
-                batchModels = new GameModel[mf.sharedMesh.subMeshCount];
+                batchModels = new GameModel[Mathf.Min(mf.sharedMesh.subMeshCount, mr.sharedMaterials.Length)];
 
-                for (int s = 0; s < mf.sharedMesh.subMeshCount; s++)
+                for (int s = 0; s < batchModels.Length; s++)
                 {
                     batchModel = new GameModel();
                     batchModel.source = go;
