@@ -50,8 +50,20 @@ public class WeightedRandomList<T> where T : class
 
     public void RemoveEntry(T item)
     {
-        Entry entry = entries.Find(x=> x.Item == item);
-        entries.Remove(entry);
+        int index = entries.FindIndex(x=> x.Item == item);
+        if (index < 0)
+        {
+            return;
+        }
+        double weight = entries[index].accumulatedWeight - (index > 0 ? entries[index - 1].accumulatedWeight : 0);
+        entries.RemoveAt(index);
+        for (int i = index; i < entries.Count; i++)
+        {
+            Entry entry = entries[i];
+            entry.accumulatedWeight -= weight;
+            entries[i] = entry;
+        }
+        accumulatedWeight -= weight;
     }
 
     public T GetRandom()
