@@ -103,7 +103,7 @@ public class PublisherMenu : MonoBehaviour
 
 		foreach (ConversationTeleport c in Teleports)
 		{
-			if (c.Conversation == conversation)
+			if (c.Conversation == conversation && c.Day == day)
 			{
 				// Jumps to 8:00 on the target day, then waits so day-change handlers can run
 				// before the vehicle and player are moved.
