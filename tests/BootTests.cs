@@ -1,4 +1,4 @@
-// Boot, platform and the save list (issue 11, A1–A4) through the start program's scenes.
+// Boot, platform and the save list through the start program's scenes.
 using System.IO;
 using System.Linq;
 using FMODUnity;

@@ -1,4 +1,4 @@
-// Developer tools (issue 22, N1–N3): the developer window, the publisher menu and convention mode,
+// Developer tools: the developer window, the publisher menu and convention mode,
 // and the analytics and playtest hooks.
 using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
@@ -84,7 +84,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     }
 
     /// <summary>
-    /// E3: the day grid's 15, a day with no mail, ends into the evening; Jump to next Day from there
+    /// The day grid's 15, a day with no mail, ends into the evening; Jump to next Day from there
     /// reaches the last story day, whose evening call rolls the end-game credits, which end on the menu.
     /// </summary>
     [Fact]
@@ -212,7 +212,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     }
 
     /// <summary>
-    /// N2: P opens the publisher menu with a jump to each conversation teleport of the world;
+    /// P opens the publisher menu with a jump to each conversation teleport of the world;
     /// Beth Parker's puts the clock on its day and the player at her conversation spot, the truck
     /// parked in her street.
     /// </summary>
@@ -243,7 +243,7 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
     }
 
     /// <summary>
-    /// N3: the boot scene's analytics manager hears the save's hook and the world's build manager
+    /// The boot scene's analytics manager hears the save's hook and the world's build manager
     /// marks the build neither demo nor playtest; quitting to the desktop sends nothing and opens
     /// no feedback page.
     /// </summary>

@@ -1,11 +1,11 @@
-// Dialogue, NPCs and events (issue 17, I1–I5) and the dialogue-script functions the managers register (issue 7).
+// Dialogue, NPCs and events and the dialogue-script functions the managers register.
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
 
 public class DialogueTests : GameTest
 {
-    // ---- I1: talk to an NPC
+    // ---- talk to an NPC
 
     /// <summary>
     /// Beth Parker at her house (Residentials): Interact starts her conversation and the chosen
@@ -56,7 +56,7 @@ public class DialogueTests : GameTest
         Assert.False(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
     }
 
-    // ---- I3: dialogue-script functions
+    // ---- dialogue-script functions
 
     /// <summary>
     /// The world's door manager answers its script functions; quitting to the menu takes it away
@@ -81,7 +81,7 @@ public class DialogueTests : GameTest
         Assert.False(AudioControllerFMOD.IsInside);
     }
 
-    // ---- I2: musings and dialogue triggers
+    // ---- musings and dialogue triggers
 
     /// <summary>
     /// The road out of Bear Creek holds a musing for the truck (DialogueTriggerVehicle): driving
@@ -143,7 +143,7 @@ public class DialogueTests : GameTest
     }
 
     /// <summary>
-    /// I3: the world's sound manager and date text answer their script functions: a global sound
+    /// The world's sound manager and date text answer their script functions: a global sound
     /// parameter is set, and the date shows over black, then fades away.
     /// </summary>
     [Fact]
@@ -161,7 +161,7 @@ public class DialogueTests : GameTest
         Assert.True(Scenes.RunUntil(() => date.Image.color.a < 0.01f, 600));
     }
 
-    // ---- I4: story NPCs
+    // ---- story NPCs
 
     /// <summary>
     /// Scripts route the Diner's story NPC to the place behind the bar, where she walks, and mark
@@ -303,7 +303,7 @@ public class DialogueTests : GameTest
         Assert.Equal(Scenes.MenuBoardPosition, head.target);
     }
 
-    // ---- I5: special and evening events
+    // ---- special and evening events
 
     /// <summary>
     /// Day 9, whose morning offers two events, picked in the developer window: the night's

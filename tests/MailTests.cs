@@ -168,7 +168,7 @@ public class MailTests : GameTest
         Input.SetKey(KeyCode.W, false);
     }
 
-    // ---- H2: cargo and inventory
+    // ---- cargo and inventory
 
     /// <summary>Puts the player on foot beside the parked truck's cargo door.</summary>
     private static PlayerManager StandAtCargoDoor()
@@ -240,7 +240,7 @@ public class MailTests : GameTest
         Assert.True(inventory.IsShowingUI());
     }
 
-    // ---- H4: parcel at a door
+    // ---- parcel at a door
 
     /// <summary>A new game with Beth's house; her parcel quest is active, as the day's dialogue sets it.</summary>
     private static PlayerManager StartAtBethsStreet()
@@ -259,7 +259,7 @@ public class MailTests : GameTest
     }
 
     /// <summary>
-    /// J3: day 2's start-of-day conversation starts Beth's quest (SetQuestState) and dates it on
+    /// Day 2's start-of-day conversation starts Beth's quest (SetQuestState) and dates it on
     /// her parcel's day: the agenda lists it and her door offers Ring.
     /// </summary>
     [Fact]

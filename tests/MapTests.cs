@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Map, minimap and fast travel (issue 19, K1–K3), in the start program's world.</summary>
+/// <summary>Map, minimap and fast travel, in the start program's world.</summary>
 public class MapTests : GameTest
 {
     /// <summary>Uninstalls the add-on again (its set lives on the platform object, not in a static).</summary>
@@ -14,7 +14,7 @@ public class MapTests : GameTest
     }
 
     /// <summary>
-    /// K1: the Toggle Map key (M) opens the map over the frozen player: its show clip opens it and
+    /// The Toggle Map key (M) opens the map over the frozen player: its show clip opens it and
     /// pauses the game; the key closes it again and the hide clip hides it.
     /// </summary>
     [Fact]
@@ -62,7 +62,7 @@ public class MapTests : GameTest
         Assert.True(PlayerMovementController.AllowInput);
     }
 
-    /// <summary>H5: on the open map the Toggle Delivery List key (Tab) hides the delivery list that opened with it and shows it again.</summary>
+    /// <summary>On the open map the Toggle Delivery List key (Tab) hides the delivery list that opened with it and shows it again.</summary>
     [Fact]
     public void TabOnTheOpenMapTogglesTheDeliveryList()
     {
@@ -79,7 +79,7 @@ public class MapTests : GameTest
         Assert.True(players.GetComponent<Animator>().GetBool("Open"));
     }
 
-    /// <summary>K1: on the open map the zoom key (=) scales the map up a level, the arrow keys pan it, and the cursor follows the mouse.</summary>
+    /// <summary>On the open map the zoom key (=) scales the map up a level, the arrow keys pan it, and the cursor follows the mouse.</summary>
     [Fact]
     public void ZoomKeyScalesTheMapArrowKeysPanItAndTheCursorFollowsTheMouse()
     {
@@ -101,7 +101,7 @@ public class MapTests : GameTest
     }
 
     /// <summary>
-    /// K1: the Place Waypoint key (X) drops a waypoint icon under the cursor and its tracker at the
+    /// The Place Waypoint key (X) drops a waypoint icon under the cursor and its tracker at the
     /// matching world point; with the cursor on the waypoint the same key removes both.
     /// </summary>
     [Fact]
@@ -126,7 +126,7 @@ public class MapTests : GameTest
         Assert.Null(GameObject.Find("Waypoint World Object"));
     }
 
-    /// <summary>K1: walking into a point of interest discovers it: the Lua flag is set and its map icon shows.</summary>
+    /// <summary>Walking into a point of interest discovers it: the Lua flag is set and its map icon shows.</summary>
     [Fact]
     public void EnteringAPointOfInterestDiscoversItAndShowsItsMapIcon()
     {
@@ -144,7 +144,7 @@ public class MapTests : GameTest
     }
 
     /// <summary>
-    /// K2: in the truck, the Interact key (E) on a discovered point's map icon advances the clock by
+    /// In the truck, the Interact key (E) on a discovered point's map icon advances the clock by
     /// the distance and moves the truck there behind the loading screen.
     /// </summary>
     [Fact]
@@ -172,7 +172,7 @@ public class MapTests : GameTest
         Assert.False(MapBehaviour.Instance.IsOpening);
     }
 
-    /// <summary>K2: an undiscovered point's icon stays hidden, so Interact there neither moves the truck nor the clock.</summary>
+    /// <summary>An undiscovered point's icon stays hidden, so Interact there neither moves the truck nor the clock.</summary>
     [Fact]
     public void InteractWhereAnUndiscoveredPointIsDoesNotTravel()
     {
@@ -193,7 +193,7 @@ public class MapTests : GameTest
     }
 
     /// <summary>
-    /// K2: in the add-on's campaign fast travel is story-locked once the crew's fourth meeting is
+    /// In the add-on's campaign fast travel is story-locked once the crew's fourth meeting is
     /// done and Gabe's fourth meeting is not: Interact on a discovered point refuses until Gabe's
     /// meeting is done.
     /// </summary>
@@ -229,7 +229,7 @@ public class MapTests : GameTest
     }
 
     /// <summary>
-    /// K3: the minimap follows the player; the Show Minimap setting hides and shows it, the Map
+    /// The minimap follows the player; the Show Minimap setting hides and shows it, the Map
     /// Rotation setting turns it with the player's heading.
     /// </summary>
     [Fact]
@@ -259,7 +259,7 @@ public class MapTests : GameTest
         Assert.Equal(new Vector2(player.position.x, player.position.z), new Vector2(minimap.transform.position.x, minimap.transform.position.z));
     }
 
-    /// <summary>K3: driving zooms the minimap out with the truck's speed.</summary>
+    /// <summary>Driving zooms the minimap out with the truck's speed.</summary>
     [Fact]
     public void DrivingZoomsTheMinimapOut()
     {
@@ -276,7 +276,7 @@ public class MapTests : GameTest
         Assert.True(minimap.MinimapCamera.orthographicSize > parked + 50f);
     }
 
-    /// <summary>K3: a waypoint beyond the minimap's range shows at the minimap's edge, in its direction.</summary>
+    /// <summary>A waypoint beyond the minimap's range shows at the minimap's edge, in its direction.</summary>
     [Fact]
     public void AFarWaypointShowsAtTheMinimapsEdge()
     {
@@ -300,7 +300,7 @@ public class MapTests : GameTest
     }
 
     /// <summary>
-    /// K3: the day's mail registers the mailbox of a letter's address on the minimap; beyond the
+    /// The day's mail registers the mailbox of a letter's address on the minimap; beyond the
     /// minimap's range its icon sits on the edge, in its direction, with the out-of-range sprite.
     /// </summary>
     [Fact]

@@ -1,4 +1,4 @@
-// Main menu, campaigns, save slots and the world load (issue 11, A5–A6, B1–B6), through the start
+// Main menu, campaigns, save slots and the world load, through the start
 // program's scenes and the menu's buttons.
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,7 @@ using Cinemachine;
 using UnityEngine;
 using Xunit;
 
-/// <summary>On foot and in the truck (issue 15, F1–F4, G1–G4), in the start program's world.</summary>
+/// <summary>On foot and in the truck, in the start program's world.</summary>
 public class MovementTests : GameTest
 {
     private GameManager Game => GameManager.Instance;
@@ -12,7 +12,7 @@ public class MovementTests : GameTest
     private CameraManager Cameras => CameraManager.Instance;
     private PlayerMovementController Player => Players.PlayerController;
 
-    /// <summary>F1: the Walk axis (W) and the sprint modifier (left shift).</summary>
+    /// <summary>The Walk axis (W) and the sprint modifier (left shift).</summary>
     [Fact]
     public void WalkKeyMovesPlayerAwayFromCameraAndSprintMovesFaster()
     {
@@ -52,7 +52,7 @@ public class MovementTests : GameTest
         Assert.InRange(Vector3.Distance(Player.transform.position, Players.MailTruckStatic.transform.position), 3f, 10f);
     }
 
-    /// <summary>G1: the Enter Vehicle key at the parked truck's door, then the Exit Vehicle key.</summary>
+    /// <summary>The Enter Vehicle key at the parked truck's door, then the Exit Vehicle key.</summary>
     [Fact]
     public void EnterAtVanDoorPutsPlayerInTruckAndExitPutsPlayerOutBeside()
     {
@@ -77,7 +77,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F2: the dialogue's camera commands: FadeToBlack and FadeFromBlack run the camera fade over
+    /// The dialogue's camera commands: FadeToBlack and FadeFromBlack run the camera fade over
     /// the given seconds; SwitchToPlayerCamera makes the player camera live from the truck.
     /// </summary>
     [Fact]
@@ -106,7 +106,7 @@ public class MovementTests : GameTest
         Assert.Equal(0, Game.VehicleCamera.Priority);
     }
 
-    /// <summary>G2: the throttle key (W) drives the truck forward through the vehicle controller.</summary>
+    /// <summary>The throttle key (W) drives the truck forward through the vehicle controller.</summary>
     [Fact]
     public void ThrottleKeyDrivesTheTruckForward()
     {
@@ -126,7 +126,7 @@ public class MovementTests : GameTest
         Assert.True(Vector3.Dot(driven, truck.transform.forward) > 0.5f, driven.ToString());
     }
 
-    /// <summary>G2: the horn key (Q) sounds the truck's horn while it is held.</summary>
+    /// <summary>The horn key (Q) sounds the truck's horn while it is held.</summary>
     [Fact]
     public void HornKeySoundsTheHornWhileHeld()
     {
@@ -143,7 +143,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// G2: a truck standing on its wheels offers no Reset; one stopped with its wheels off the
+    /// A truck standing on its wheels offers no Reset; one stopped with its wheels off the
     /// street's end is stuck: Reset shows, and its key (X) puts the truck back on the nearest road,
     /// Main Street's.
     /// </summary>
@@ -173,7 +173,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F3: in the bench's trigger InteractableManager's pass shows "Sit on bench" through
+    /// In the bench's trigger InteractableManager's pass shows "Sit on bench" through
     /// UserInterfaceManager; the Interact key (E) walks the player to the seat and sits the player
     /// down.
     /// </summary>
@@ -194,7 +194,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F3: prompts fade out after 5 s without input, and none shows while faded; any input
+    /// Prompts fade out after 5 s without input, and none shows while faded; any input
     /// brings the bench's prompt back.
     /// </summary>
     [Fact]
@@ -213,7 +213,7 @@ public class MovementTests : GameTest
         Assert.True(prompts.OptionPositive.IsShown);
     }
 
-    /// <summary>F3: with a parcel in hand the bench refuses the Interact key.</summary>
+    /// <summary>With a parcel in hand the bench refuses the Interact key.</summary>
     [Fact]
     public void BenchRefusesToSeatAPlayerHoldingAParcel()
     {
@@ -227,7 +227,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F4: the truck driven into the lake's water is put back at the nearest respawn teleport
+    /// The truck driven into the lake's water is put back at the nearest respawn teleport
     /// (PlayerTeleport, behind a fade), where it stands still.
     /// </summary>
     [Fact]
@@ -245,7 +245,7 @@ public class MovementTests : GameTest
         Assert.Equal(Scenes.RespawnPosition, Game.VehicleController.transform.position);
     }
 
-    /// <summary>F4: a player on foot who walks into the water is put back into the truck instead, each time.</summary>
+    /// <summary>A player on foot who walks into the water is put back into the truck instead, each time.</summary>
     [Fact]
     public void PlayerOnFootInTheWaterIsPutBackInTheTruckEachTime()
     {
@@ -262,7 +262,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F4: the lake's ice puts a player who walks onto it back in the truck, unless a dialogue
+    /// The lake's ice puts a player who walks onto it back in the truck, unless a dialogue
     /// script has switched its respawning off.
     /// </summary>
     [Fact]
@@ -279,7 +279,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F4: at the world's edge the musing trigger starts the remark, and the teleport trigger
+    /// At the world's edge the musing trigger starts the remark, and the teleport trigger
     /// beyond it puts the player back at the edge's teleport.
     /// </summary>
     [Fact]
@@ -296,7 +296,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// G3: an endless game turns the radio on as the player gets in; the Toggle Radio key (R)
+    /// An endless game turns the radio on as the player gets in; the Toggle Radio key (R)
     /// turns it off: the dialogue variable and the music's radio parameter follow.
     /// </summary>
     [Fact]
@@ -313,7 +313,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// G4: from the truck's spot on Main Street, Interact (E) on a discovered autopilot point's map
+    /// From the truck's spot on Main Street, Interact (E) on a discovered autopilot point's map
     /// icon builds a path over the road nodes and the truck drives itself along it to the point,
     /// where it hands the wheel back.
     /// </summary>
@@ -348,7 +348,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// G2: the steer-right key (D) held with the throttle turns the truck right; the brake key (S)
+    /// The steer-right key (D) held with the throttle turns the truck right; the brake key (S)
     /// then stops it far sooner than coasting would.
     /// </summary>
     [Fact]
@@ -375,7 +375,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F3: by the old mailbox its prompt "Look at mailbox" shows; the Interact key (E) opens the
+    /// By the old mailbox its prompt "Look at mailbox" shows; the Interact key (E) opens the
     /// item's description (its conversation).
     /// </summary>
     [Fact]
@@ -393,7 +393,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F3: at the house's door the Interact key (E) fades out and puts the player inside, at the
+    /// At the house's door the Interact key (E) fades out and puts the player inside, at the
     /// interior door's arrival spot.
     /// </summary>
     [Fact]
@@ -410,7 +410,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F2: the mouse's camera actions orbit the player camera, scaled by the stored mouse
+    /// The mouse's camera actions orbit the player camera, scaled by the stored mouse
     /// sensitivity and turned round by the stored axis inversion.
     /// </summary>
     [Fact]
@@ -435,7 +435,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// F2: walking up Main Street onto the footbridge makes its camera zone's camera live, with no
+    /// Walking up Main Street onto the footbridge makes its camera zone's camera live, with no
     /// error; walking off the far end gives the player camera back.
     /// </summary>
     [Fact]
@@ -490,7 +490,7 @@ public class MovementTests : GameTest
     }
 
     /// <summary>
-    /// G3 in Classic: on mail day (Lori met, day 2) the first ride shows the radio tutorial once
+    /// In Classic: on mail day (Lori met, day 2) the first ride shows the radio tutorial once
     /// the weather forecast is over; the Toggle Radio key (R) switches the radio and clears it.
     /// </summary>
     [Fact]

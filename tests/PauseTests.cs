@@ -1,4 +1,4 @@
-// Pause, quit and credits (issue 14, E1–E3), in the world that the start program loads.
+// Pause, quit and credits, in the world that the start program loads.
 using System.Linq;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
@@ -7,7 +7,7 @@ using Xunit;
 
 public class PauseTests : GameTest
 {
-    // ---------- E1 pause ----------
+    // ---------- pause ----------
 
     [Fact]
     public void PauseKeyFreezesTheGameAndShowsThePauseMenuAndPressingItAgainResumes()
@@ -60,7 +60,7 @@ public class PauseTests : GameTest
         Assert.False(game.PauseMenu.activeSelf);
     }
 
-    // ---------- E2 quit ----------
+    // ---------- quit ----------
 
     [Fact]
     public void QuitToDesktopEndsTheRun()
@@ -153,7 +153,7 @@ public class PauseTests : GameTest
         Assert.True(Object.FindObjectOfType<MainMenuController>().Menu.activeSelf);
     }
 
-    // ---------- B4 loading from the pause menu ----------
+    // ---------- loading from the pause menu ----------
 
     [Fact]
     public void LoadGameInThePauseMenuListsTheSavesAndLoadsTheChosenOne()
@@ -191,7 +191,7 @@ public class PauseTests : GameTest
         Assert.Equal(save, DataManager.CurrentLoad.SaveData.Name);
     }
 
-    // ---------- E3 credits ----------
+    // ---------- credits ----------
 
     [Fact]
     public void CreditsFromTheMenuScrollAlongTheirCurveWithTheirMusicAndReturnToTheMenu()

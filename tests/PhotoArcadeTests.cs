@@ -1,4 +1,4 @@
-// Photo camera, arcade game and achievements (issue 20, L1–L3).
+// Photo camera, arcade game and achievements.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -79,7 +79,7 @@ public class PhotoArcadeTests : GameTest
         Assert.Contains("PlatformFunc: achievement ACH_BRIDGE_CROSS", logs);
     }
 
-    // ---------------------------------------------------------------- L1 photo camera
+    // ---------------------------------------------------------------- photo camera
 
     [Fact]
     public void TakingOutTheCameraAndTakingAPhotoWritesTheNumberedPhotoAndCountsIt()
@@ -179,7 +179,7 @@ public class PhotoArcadeTests : GameTest
         Assert.False(PhotoCamera.enabled);
     }
 
-    // ---------------------------------------------------------------- L2 arcade
+    // ---------------------------------------------------------------- arcade
 
     [Fact]
     public void PlayingTheArcadeLoadsGhostBlastersWhereClearedWavesScoreAndTheHighScoreIsKept()

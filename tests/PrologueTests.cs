@@ -1,5 +1,5 @@
-// The prologue and the day-1 intro tutorial of a new Classic game (issue 18, J4), played from the
-// dialogue data's conversations (issue 28).
+// The prologue and the day-1 intro tutorial of a new Classic game, played from the
+// dialogue data's conversations.
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -60,7 +60,7 @@ public class PrologueTests : GameTest
     }
 
     /// <summary>
-    /// F3: the prologue's conversation turns the apartment laptop to its logo screen, which shows
+    /// The prologue's conversation turns the apartment laptop to its logo screen, which shows
     /// its first line and types the next; later dialogue scripts pick another screen, which shows
     /// its first line, and type its next line out.
     /// </summary>

@@ -1,4 +1,4 @@
-// Save and load (issue 12, C1–C3): the pause menu's save button, autosaves, and restoring a save
+// Save and load: the pause menu's save button, autosaves, and restoring a save
 // from the main menu's Continue, through the start program's scenes.
 using System.IO;
 using System.Linq;

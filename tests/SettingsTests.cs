@@ -1,4 +1,4 @@
-// Settings jobs (issue 13, D1–D5): the settings menu of the main menu and of the pause menu, the
+// Settings jobs: the settings menu of the main menu and of the pause menu, the
 // listeners that apply its options, and what is read back on the next start.
 using System;
 using System.Globalization;
@@ -24,7 +24,7 @@ public class SettingsTests : GameTest, IDisposable
         Dispose();
     }
 
-    // ---------- D1 general settings ----------
+    // ---------- general settings ----------
 
     [Fact]
     public void GeneralOptionsInThePauseMenuAreReadByTheGameAndKeptForTheNextStart()
@@ -118,7 +118,7 @@ public class SettingsTests : GameTest, IDisposable
         Assert.False(Get<Toggle>(general, "Subtitles").isOn);
     }
 
-    // ---------- D2 graphics ----------
+    // ---------- graphics ----------
 
     [Fact]
     public void PresetChangeInThePausedGameSetsQualityLevelProfileAndEachListenerAppliesIt()
@@ -209,7 +209,7 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal(2, QualitySettings.GetQualityLevel());
     }
 
-    // ---------- D3 volumes ----------
+    // ---------- volumes ----------
 
     [Fact]
     public void AFreshStartIsNotMutedAndVolumeSlidersSetTheVcasKeptForTheNextStart()
@@ -237,7 +237,7 @@ public class SettingsTests : GameTest, IDisposable
         return volume;
     }
 
-    // ---------- D4 rebind controls ----------
+    // ---------- rebind controls ----------
 
     [Fact]
     public void RebindButtonTakesTheNextKeySavesTheBindingsAndTheKeyWorksInTheWorldOnTheNextStart()
@@ -392,7 +392,7 @@ public class SettingsTests : GameTest, IDisposable
         }
     }
 
-    // ---------- D5 language ----------
+    // ---------- language ----------
 
     [Fact]
     public void FirstStartDetectsTheSystemLanguageAndChoosingOneRelocalisesTextAndFonts()

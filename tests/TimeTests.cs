@@ -80,7 +80,7 @@ public class TimeTests : GameTest
         Assert.Equal((2, 8, 4), (time.Day, time.Hour, time.Minute));
     }
 
-    // ---- J2, J4, C2: the day's flow, skipping the intro, the autosaves
+    // ---- the day's flow, skipping the intro, the autosaves
 
     private static FlowHandler Flow => GameManager.Instance.FlowHandler;
     private static TMPro.TMP_Text FlowText => GameObject.Find("Flow Text").GetComponent<TMPro.TMP_Text>();
@@ -207,7 +207,7 @@ public class TimeTests : GameTest
         Assert.True(Scenes.RunUntil(() => SaveWritten() > first, 600));
     }
 
-    // ---- J3: the agenda
+    // ---- the agenda
 
     private static void Press(KeyCode key)
     {

@@ -1,4 +1,4 @@
-// Ambience, weather, sky, traffic and pedestrians (issue 21, M1–M5), in the start program's world.
+// Ambience, weather, sky, traffic and pedestrians, in the start program's world.
 using System;
 using System.Collections.Generic;
 using Atmos;
