@@ -119,7 +119,7 @@ public class GameTimer
 	public void SetCurrentTimeDelta(int dayDelta, int hourDelta, int minuteDelta, Action OnUpdateComplete = null)
 	{
 		int day = GameTime.Day;
-		int num = 0;
+		int hoursPassed = 0;
 		calculatedMinutes = GameTime.Minute;
 		calculatedHours = GameTime.Hour;
 		calculatedDays = GameTime.Day;
@@ -133,17 +133,17 @@ public class GameTimer
 		{
 			calculatedMinutes -= 60;
 			calculatedHours++;
-			num = 1;
+			hoursPassed = 1;
 		}
 		if (calculatedMinutes < 0)
 		{
 			calculatedHours--;
 			calculatedMinutes += 60;
-			num = -1;
+			hoursPassed = -1;
 		}
-		// num counts hours crossed, including a carry from the minutes, e.g. 10:50 +15 min gives
-		// num = 1; it is passed to InvokeHourPassed at the end.
-		num += hourDelta;
+		// hoursPassed counts hours crossed, including a carry from the minutes, e.g. 10:50 +15 min gives
+		// hoursPassed = 1; it is passed to InvokeHourPassed at the end.
+		hoursPassed += hourDelta;
 		calculatedHours += hourDelta;
 		if (calculatedHours >= 24)
 		{
@@ -158,10 +158,10 @@ public class GameTimer
 		calculatedDays += dayDelta;
 		// Uses the month length before any month change, so a backwards rollover reads the
 		// previous month's length below instead.
-		int num2 = DateTime.DaysInMonth(calculatedYears, calculatedMonths);
-		if (calculatedDays > num2)
+		int daysInMonth = DateTime.DaysInMonth(calculatedYears, calculatedMonths);
+		if (calculatedDays > daysInMonth)
 		{
-			calculatedDays -= num2;
+			calculatedDays -= daysInMonth;
 			calculatedMonths++;
 		}
 		if (calculatedDays < 1)
@@ -230,8 +230,8 @@ public class GameTimer
 		{
 			OnUpdateComplete();
 		}
-		// Runs last, after OnUpdateComplete, even when num is 0 or negative.
-		GameTime.InvokeHourPassed(num);
+		// Runs last, after OnUpdateComplete, even when hoursPassed is 0 or negative.
+		GameTime.InvokeHourPassed(hoursPassed);
 	}
 
 	public void InvokeNextDay()
