@@ -108,7 +108,7 @@ public class GameTimer
 
 	public void UpdateVisuals()
 	{
-		if ((bool)Atmos.TimeController.Instance)
+		if (Atmos.TimeController.Instance)
 		{
 			Atmos.TimeController.Override = true;
 			Atmos.TimeController.Instance.timeMode = Atmos.TimeController.TimeMode.Clock;

@@ -119,7 +119,7 @@ public class WorldTransition : MonoBehaviour
     {
         // Nothing runs while the manager is missing, the day is wrapping up, or a load is in
         // progress.
-        if (!(bool)Lanmevia.Singleton<GameManager>.Instance || CompleteDayInteractable.WrapUpDay || GameManager.IsGameLoading || UILoadingStreamer.Instance.Showing)
+        if (!Lanmevia.Singleton<GameManager>.Instance || CompleteDayInteractable.WrapUpDay || GameManager.IsGameLoading || UILoadingStreamer.Instance.Showing)
             return;
         if (Lanmevia.Singleton<GameManager>.Instance.VehicleController.gameObject.activeInHierarchy && !MapBehaviour.IsOpen && !Lanmevia.Singleton<AutoPilotManager>.Instance.AutoPilotActive)
         {
@@ -176,7 +176,7 @@ public class WorldTransition : MonoBehaviour
         PlayerAudioCollisionHandler.IsInsideVolume = false;
         if(Lanmevia.Singleton<PlayerManager>.Instance.Vehicle == null)
             Lanmevia.Singleton<PlayerManager>.Instance.Vehicle = Lanmevia.Singleton<GameManager>.Instance.VehicleController;
-        if ((bool) Lanmevia.Singleton<PlayerManager>.Instance.Vehicle)
+        if (Lanmevia.Singleton<PlayerManager>.Instance.Vehicle)
         {
             Lanmevia.Singleton<GameManager>.Instance.ActiveWorldTransition = gameObject;
             // MailTruckStatic is the non-driving truck left standing while the player walks. It
@@ -206,8 +206,8 @@ public class WorldTransition : MonoBehaviour
             truck.gameObject.SetActive(true);
             StartCoroutine(DelayedKinematic(truck.GetComponent<Rigidbody>(), true));
             Resources.UnloadUnusedAssets();
-            if ((bool) Lanmevia.Singleton<GameManager>.Instance.VehicleCamera &&
-                (bool) Lanmevia.Singleton<GameManager>.Instance.PlayerCamera)
+            if (Lanmevia.Singleton<GameManager>.Instance.VehicleCamera &&
+                Lanmevia.Singleton<GameManager>.Instance.PlayerCamera)
             {
                 Lanmevia.Singleton<GameManager>.Instance.EnableCameraCollider(false);
                 Lanmevia.Singleton<GameManager>.Instance.FMODListenerObject.transform.localPosition = Vector3.zero;
@@ -304,7 +304,7 @@ public class WorldTransition : MonoBehaviour
         PlayerAudioCollisionHandler.IsInsideVolume = false;
         if(Lanmevia.Singleton<PlayerManager>.Instance.Vehicle == null)
             Lanmevia.Singleton<PlayerManager>.Instance.Vehicle = Lanmevia.Singleton<GameManager>.Instance.VehicleController;
-        if ((bool) Lanmevia.Singleton<PlayerManager>.Instance.Vehicle)
+        if (Lanmevia.Singleton<PlayerManager>.Instance.Vehicle)
         {
             Lanmevia.Singleton<GameManager>.Instance.ActiveWorldTransition = gameObject;
             var truck = Lanmevia.Singleton<PlayerManager>.Instance.MailTruckStatic;
@@ -314,7 +314,7 @@ public class WorldTransition : MonoBehaviour
             // open.
             var cargoDoor = FindObjectOfType<CargoDoor>();
             
-            if ((bool) cargoDoor)
+            if (cargoDoor)
             cargoDoor.Close();
             if (setPosition)
             {
@@ -347,8 +347,8 @@ public class WorldTransition : MonoBehaviour
                 StartCoroutine(DelayedKinematic(truck.GetComponent<Rigidbody>(), true));
                 if(!isStart && !muteAudio) RuntimeManager.PlayOneShotAttached(audioDoorCloseEvent, truck.gameObject);
                 Resources.UnloadUnusedAssets();
-                if ((bool) Lanmevia.Singleton<GameManager>.Instance.VehicleCamera &&
-                    (bool) Lanmevia.Singleton<GameManager>.Instance.PlayerCamera)
+                if (Lanmevia.Singleton<GameManager>.Instance.VehicleCamera &&
+                    Lanmevia.Singleton<GameManager>.Instance.PlayerCamera)
                 {
                     // The player camera goes to priority 20 above the vehicle camera's 0, and is
                     // moved to the top of its subqueue. This makes it the one Cinemachine picks
@@ -623,7 +623,7 @@ public class WorldTransition : MonoBehaviour
         }
         boxCasts[1].color = Color.red;
         var cargoDoor = FindObjectOfType<CargoDoorHandler>();
-        if ((bool) cargoDoor)
+        if (cargoDoor)
             player.transform.position = cargoDoor.Interactable.PlayerTarget.position;
     }
 
@@ -738,7 +738,7 @@ public class WorldTransition : MonoBehaviour
         PlayerAudioCollisionHandler.IsInsideVolume = false;
         Lanmevia.Singleton<GameManager>.Instance.playerIsOnFoot = false;
         var vehicle = Lanmevia.Singleton<PlayerManager>.Instance.Vehicle;
-        if ((bool) vehicle)
+        if (vehicle)
         {
             Lanmevia.Singleton<PlayerManager>.Instance.Vehicle.enabled = true;
             var truck = Lanmevia.Singleton<PlayerManager>.Instance.MailTruckStatic;
@@ -795,8 +795,8 @@ public class WorldTransition : MonoBehaviour
         // The truck is deactivated before this line, so its pending DelayedKinematic no longer
         // matters. The driving body must be non-kinematic to move.
         vehicle.cachedRigidbody.isKinematic = false;
-        if ((bool) Lanmevia.Singleton<GameManager>.Instance.VehicleCamera &&
-            (bool) Lanmevia.Singleton<GameManager>.Instance.PlayerCamera)
+        if (Lanmevia.Singleton<GameManager>.Instance.VehicleCamera &&
+            Lanmevia.Singleton<GameManager>.Instance.PlayerCamera)
         {
             Lanmevia.Singleton<GameManager>.Instance.VehicleCamera.enabled = true;
             Lanmevia.Singleton<GameManager>.Instance.VehicleCamera.Priority = 20;
