@@ -130,16 +130,12 @@ public class DataManager
                     indexOfHopefullyNoAccessedModifiedClosure = i;
 
                     DataManager.RequestSaveFile(names[i], (saveFile) => {
-                        if (saveFile == null)
-                        {
-                            return;
-                        }
-
                         nSaveFilesToLoad--;
                         // The version may have been written with a comma as the decimal mark, so
-                        // it is normalised before the invariant parse. Saves older than
-                        // minSupportedVersion, or with a malformed version, are left out of the cache.
-                        if (saveFile.SaveData.SaveSystemVersion != null && Double.TryParse(saveFile.SaveData.SaveSystemVersion.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double version) && version >= minSupportedVersion)
+                        // it is normalised before the invariant parse. Saves that failed to load or
+                        // are older than minSupportedVersion, or have a malformed version, are left
+                        // out of the cache; their answers still count towards the total.
+                        if (saveFile != null && saveFile.SaveData.SaveSystemVersion != null && Double.TryParse(saveFile.SaveData.SaveSystemVersion.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double version) && version >= minSupportedVersion)
                         {
                             cachedSaves.Add(saveFile);
                             cachedFilenames.Add(names[indexOfHopefullyNoAccessedModifiedClosure]);

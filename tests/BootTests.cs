@@ -79,6 +79,18 @@ public class BootTests : GameTest
     }
 
     [Fact]
+    public void AnEmptyMetadataFileInTheDataFolderStillLetsTheSaveListFinishLoading()
+    {
+        string saves = Path.Combine(DataPath, "lake", "saves");
+        Directory.CreateDirectory(saves);
+        File.WriteAllText(Path.Combine(saves, new SaveData("100", 1, "empty").Name + "-meta.txt"), "");
+
+        Assert.True(Scenes.ReachMainMenu(900));
+
+        Assert.Empty(DataManager.cachedSaves);
+    }
+
+    [Fact]
     public void TheMenuLoadsTheSelectedCampaignsBanksOnly()
     {
         Assert.True(Scenes.ReachMainMenu());
