@@ -117,7 +117,6 @@ public class DataManager
 
             bool gonnaBeTrueTrust = false;
 
-            int indexOfHopefullyNoAccessedModifiedClosure = 0;
             int nSaveFilesToLoad = 0;
             for (int i = 0; i < names.Length; i++)
             {
@@ -127,7 +126,7 @@ public class DataManager
                     // Counts outstanding requests, so the event fires only when all of them have
                     // answered.
                     nSaveFilesToLoad++;
-                    indexOfHopefullyNoAccessedModifiedClosure = i;
+                    int indexOfHopefullyNoAccessedModifiedClosure = i;
 
                     DataManager.RequestSaveFile(names[i], (saveFile) => {
                         nSaveFilesToLoad--;
