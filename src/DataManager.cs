@@ -747,13 +747,17 @@ public class DataManager
             pathMeta = string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}{3}", saveFilePath, dataFileName, NAME_META, fileExtensionCompressed);
         }
 
+        // The answer may come after later requests have overwritten the shared fields, so the
+        // callbacks keep this request's format and data path.
+        bool plainText = isPlainText;
+        string localPathData = pathData;
         if (isPlainText)
         {
-            RequestTextFile(pathMeta, (data) => OnLoadedSaveDataForSaveFile(data, isPlainText, pathData, callback));
+            RequestTextFile(pathMeta, (data) => OnLoadedSaveDataForSaveFile(data, plainText, localPathData, callback));
         }
         else
         {
-            RequestByteFile(pathMeta, (data) => OnLoadedSaveDataForSaveFile(data, isPlainText, pathData, callback));
+            RequestByteFile(pathMeta, (data) => OnLoadedSaveDataForSaveFile(data, plainText, localPathData, callback));
         }
     }
 
