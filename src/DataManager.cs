@@ -914,14 +914,14 @@ public class DataManager
     {
         pathSprite = string.Format("{0}{1}{2}", saveFilePath, name, fileExtensionSprite);
         Debug.Log("requestingspritedata w/ path of " + pathSprite);
-        if (!Directory.Exists(Path.GetDirectoryName(pathData)))
+        if (!Directory.Exists(Path.GetDirectoryName(pathSprite)))
         {
             Debug.LogWarning($"Directory does not exist");
             callback?.Invoke(null);
             return;
         }
 
-        if (!File.Exists(pathData))
+        if (!File.Exists(pathSprite))
         {
             Debug.Log($"File does not exist");
             callback?.Invoke(null);
