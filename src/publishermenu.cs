@@ -100,11 +100,13 @@ public class PublisherMenu : MonoBehaviour
 		string[] str = input.Split(new[] { ',' });
 		var conversation = str[0];
 		var day = int.Parse(str[1]);
+		bool matched = false;
 
 		foreach (ConversationTeleport c in Teleports)
 		{
 			if (c.Conversation == conversation && c.Day == day)
 			{
+				matched = true;
 				// Jumps to 8:00 on the target day, then waits so day-change handlers can run
 				// before the vehicle and player are moved.
 				var prevDay = Singleton<TimeManager>.Instance.Timer.GameTime.Day;
@@ -138,15 +140,18 @@ public class PublisherMenu : MonoBehaviour
 					catQuestStart = false;
 				}
 
-				// The curtain stays up three seconds and is only lifted when the conversation has
-				// a handler.
+				// The curtain stays up three seconds, then is lifted.
 				StartCoroutine(WaitForSeconds(3, () =>
 				{
-					if (c.ConversationHandler != null)
-						curtain.SetActive(false);
+					curtain.SetActive(false);
 				}));
 			}
 		}
+
+		// With no teleport for the conversation, the curtain raised by TeleportToConversation is
+		// lifted here.
+		if (!matched)
+			curtain.SetActive(false);
 	}
 
 	IEnumerator WaitForSeconds(float seconds, Action callback)

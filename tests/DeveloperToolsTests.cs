@@ -236,6 +236,20 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
         Assert.Equal(beth.vehicleParkedLocation.position, PlayerManager.Instance.MailTruckStatic.transform.position);
     }
 
+    /// <summary>A publisher menu jump to a conversation that no teleport of the world holds lifts its curtain again.</summary>
+    [Fact]
+    public void PublisherMenuJumpWithNoTeleportForItsConversationLiftsTheCurtain()
+    {
+        SkipToDayTwo();
+        PublisherMenu publisher = Object.FindObjectOfType<PublisherMenu>();
+        Assert.True(Scenes.RunUntil(() => GameManager.IsPauseAllowed && !CameraManager.Instance.IsFadeActive, 900));
+        Press(KeyCode.P);
+
+        publisher.TeleportToConversation("Beth Parker Parcel, 2");
+
+        Assert.True(Scenes.RunUntil(() => !publisher.curtain.activeSelf, 600));
+    }
+
     private static void Click(string label)
     {
         GUI.SimulateClick(label);
