@@ -40,6 +40,8 @@ public class FlowHandler : MonoBehaviour
 
     Coroutine _transitionRoutineOn = null;
     Coroutine _transitionRoutineOff = null;
+    // The state the latest fade-in sets up once the screen is covered; Continue for no state.
+    State _transitionStateOn;
 
     bool _transitionEnabled;
     public bool TransitionEnabled { get { return _transitionEnabled; } }
@@ -143,6 +145,12 @@ public class FlowHandler : MonoBehaviour
             StopCoroutine(_transitionRoutineOff);
             _transitionRoutineOff = null;
         }
+
+        // A call for the state that a fade-in still covering the screen will set up is the same
+        // request, e.g. a double click, and would set that state up twice.
+        if (_transitionRoutineOn != null && !_transitionEnabled && nextState == _transitionStateOn)
+            return;
+        _transitionStateOn = nextState;
 
         // When a fade-in is already tracked, the new routine runs untracked and the stored handle
         // stays on the first one.
@@ -251,6 +259,7 @@ public class FlowHandler : MonoBehaviour
             return;
         }
 
+        _transitionStateOn = State.Continue;
         _transitionRoutineOn = _transitionRoutineOn ?? StartCoroutine(TransitionScreenOn(State.Continue, fadeSpeed));
     }
 

@@ -119,6 +119,23 @@ public class DeveloperToolsTests : GameTest, System.IDisposable
             line => line.text.text == mail.Address.ToString() && !line.image.enabled));
     }
 
+    /// <summary>
+    /// A double click on End Workday in an endless game, the second before the fade has covered
+    /// the screen, moves on one day only.
+    /// </summary>
+    [Fact]
+    public void EndWorkdayClickedTwiceInAnEndlessGameMovesOnOneDayOnly()
+    {
+        StartEndlessOnFoot();
+        OpenDeveloperWindow("Time");
+        Click("End Workday");
+        Click("End Workday");
+
+        FlowHandler flow = GameManager.Instance.FlowHandler;
+        Assert.True(Scenes.RunUntil(() => flow.CurrentState == FlowHandler.State.Workday && !flow.TransitionShown, 1500));
+        Assert.Equal(3, TimeManager.Instance.Timer.GameTime.Day);
+    }
+
     [Fact]
     public void SkipPrologueButtonStartsTheIntroSequence()
     {
