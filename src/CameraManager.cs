@@ -276,13 +276,15 @@ public class CameraManager : Singleton<CameraManager>
                     OnCameraObscured.Invoke();
                 }
 
+                // Cleared before the callback, so a fade the callback starts stays tracked and
+                // marked active.
+                IsFadeActive = false;
+                FadeRoutine = null;
+
                 if (callback != null)
                 {
                     callback();
                 }
-
-                IsFadeActive = false;
-                FadeRoutine = null;
             }));
         }
         else
@@ -308,13 +310,15 @@ public class CameraManager : Singleton<CameraManager>
                     OnCameraObscured.Invoke();
                 }
 
+                // Cleared before the callback, so a fade the callback starts stays tracked and
+                // marked active.
+                IsFadeActive = false;
+                FadeRoutine = null;
+
                 if (callback != null)
                 {
                     callback();
                 }
-
-                IsFadeActive = false;
-                FadeRoutine = null;
             }));
         }
         else
@@ -338,13 +342,15 @@ public class CameraManager : Singleton<CameraManager>
                     OnCameraVisible.Invoke();
                 }
 
+                // Cleared before the callback, so a fade the callback starts stays tracked and
+                // marked active.
+                IsFadeActive = false;
+                FadeRoutine = null;
+
                 if (callback != null)
                 {
                     callback();
                 }
-
-                IsFadeActive = false;
-                FadeRoutine = null;
             }));
         }
         else

@@ -44,10 +44,10 @@ public class DialogueTests : GameTest
         Assert.True(Scenes.RunUntil(() => !DialogueManager.isConversationActive, 900));
 
         Assert.True(DialogueLua.GetVariable("BethParker.DiscussedGlaucoma").asBool);
-        Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == GameManager.Instance.PlayerCamera && !CameraManager.Instance.IsFadeActive, 300));
+        Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == GameManager.Instance.PlayerCamera, 300));
 
         Press(KeyCode.E);
-        Assert.True(Scenes.RunUntil(() => CameraManager.Instance.CameraFade.alpha == 0f, 300));
+        Assert.True(Scenes.RunUntil(() => CameraManager.Instance.CameraFade.alpha == 0f && !CameraManager.Instance.IsFadeActive, 300));
         Assert.False(PlayerManager.Instance.PlayerController.Rigidbody.isKinematic);
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => DialogueManager.isConversationActive && DialogueManager.conversationView.isShowingResponseMenu, 900));

@@ -97,12 +97,16 @@ public abstract class GameTest : IDisposable
         Engine.Run(5);
     }
 
-    /// <summary>Gets into the parked truck and waits until the screen has faded back in.</summary>
+    /// <summary>
+    /// Gets into the parked truck and waits until the screen has faded back in, and a frame more,
+    /// in which the truck's radio sees the fade over.
+    /// </summary>
     protected static void EnterTruck()
     {
         StandAtTruckDoor();
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => PlayerManager.Instance.IsInVehicle && !CameraManager.Instance.IsFadeActive && CameraManager.Instance.CameraFade.alpha == 0f, 900));
+        Engine.Step();
     }
 
     /// <summary>The meta data of every Classic save, newest first.</summary>

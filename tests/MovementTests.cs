@@ -65,8 +65,10 @@ public class MovementTests : GameTest
         Assert.True(Players.IsInVehicle);
         Assert.False(Player.gameObject.activeSelf);
 
-        // Exiting waits for the fade back from black, held 5 s longer on a session's first transition.
+        // Exiting waits for the fade back from black, held 5 s longer on a session's first transition;
+        // the fade back, which the fade to black starts, counts as running until the screen is clear.
         Assert.True(Scenes.RunUntil(() => !Cameras.IsFadeActive, 600));
+        Assert.Equal(0f, Cameras.CameraFade.alpha);
         Press(KeyCode.E);
         Assert.True(Scenes.RunUntil(() => Brain.ActiveVirtualCamera == (ICinemachineCamera)Game.PlayerCamera, 600));
 
