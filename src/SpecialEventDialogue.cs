@@ -123,6 +123,13 @@ public class SpecialEventDialogue : MonoBehaviour
         SpecialEvent.OnEndCurrentPart += NextScene;
     }
 
+    void OnDisable()
+    {
+        // Edit mode added no listeners; OnEnable adds them again.
+        if (Application.isPlaying)
+            RemoveListeners();
+    }
+
     /// <summary>
     /// Starts the conversation only once the handler is initialized, a fade is active and the flow
     /// handler has finished its transition.
@@ -174,6 +181,12 @@ public class SpecialEventDialogue : MonoBehaviour
 
     void RemoveListeners()
     {
+        SpecialEvent.OnEndCurrentPart -= NextScene;
+
+        // At teardown the dialogue manager can be gone before this part.
+        if (!DialogueManager.HasInstance)
+            return;
+
         var dialogueSystemEvents = DialogueManager.Instance.gameObject.GetComponent<DialogueSystemEvents>();
         dialogueSystemEvents.conversationEvents.onConversationLine.RemoveListener(OnDialogueLine);
         dialogueSystemEvents.conversationEvents.onConversationEnd.RemoveListener(EndConversation);

@@ -335,6 +335,8 @@ public class DialogueTests : GameTest
         Assert.True(Scenes.RunUntil(() => DialogueManager.currentConversationState?.subtitle.formattedText.text == "Not a bite.", 600));
         Assert.True(Scenes.RunUntil(() => GameManager.Instance.FlowHandler.CurrentState == FlowHandler.State.Workday, 900));
         Assert.Equal(start, PlayerManager.Instance.ActivePlayer.transform.position);
+        // The ended part no longer listens for an end of the event's current part.
+        Assert.Null(SpecialEvent.OnEndCurrentPart);
     }
 
     [Fact]
