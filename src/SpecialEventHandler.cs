@@ -207,6 +207,7 @@ public class SpecialEventHandler : MonoBehaviour
                 return TryStartAfternoonEvent();
             }
             
+            CurrentEventType = EventTypes.None;
             GameManager.Instance.FlowHandler.Continue(FlowHandler.State.Continue);
             return false; 
         }
@@ -447,7 +448,8 @@ public class SpecialEventHandler : MonoBehaviour
         else {
             // Uses a non-short-circuit '&' here, but both operands are plain bools, so the result
             // is the same as '&&'. A slot 0 event moves straight to the afternoon event and
-            // returns early, which leaves CurrentEventType set.
+            // returns early, which leaves CurrentEventType to TryStartAfternoonEvent: set while an
+            // afternoon event starts or is offered, None when there is none.
             if (TimeSlot == 0 & afternoonEvent) {
                 TimeSlot = 1;
                 Singleton<PlayerManager>.Instance.specialEventHandler.TryStartAfternoonEvent();
