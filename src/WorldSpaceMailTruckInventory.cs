@@ -528,8 +528,10 @@ public class WorldSpaceMailTruckInventory : BasicAudioControllerFMOD
                             {
                                 go.transform.SetParent(MailtruckInteriorVisuals[0].transform, true);
                                 // This type goes to slot 0 with its world position kept and is not
-                                // reset like other boxes. The continue skips i++, so the next mail
-                                // reuses this index and the current slot is left unchanged.
+                                // reset like other boxes. The index moves on before the continue,
+                                // so the next mail takes the next slot and the current slot is left
+                                // unchanged.
+                                i++;
                                 continue;
                             } else
                             {
