@@ -784,7 +784,7 @@ public class WorldTransition : MonoBehaviour
                 if (DataManager.CurrentLoad.GameData != null)
                 {
                     truck.transform.position = DataManager.CurrentLoad.GameData.VehicleTransform.Position.ToVector3();
-                    truck.transform.rotation = Quaternion.Euler(DataManager.CurrentLoad.GameData.VehicleTransform.Position.ToVector3());
+                    truck.transform.rotation = Quaternion.Euler(DataManager.CurrentLoad.GameData.VehicleTransform.Rotation.ToVector3());
                 }
         // The pose is copied before activation so the vehicle physics start at the parked spot.
         vehicle.gameObject.transform.position = truck.transform.position;
