@@ -301,8 +301,8 @@ public class AICharacter : MonoBehaviour
                 // check if current Waypoint has been reached
                 if (getDestinationCoroutine == null && DistanceTarget())
                 {
-                    getDestinationCoroutine = StartCoroutine(SetDestination(false));
                     CharacterState = AmbientCharacterState.Animate;
+                    getDestinationCoroutine = StartCoroutine(SetDestination(false));
                 }
             }
                 break;
