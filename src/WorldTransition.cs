@@ -474,9 +474,12 @@ public class WorldTransition : MonoBehaviour
                     Lanmevia.Singleton<GameManager>.Instance.PlayerCamera.transform.rotation =
                         Quaternion.LookRotation(lookAtDir, Vector3.up);
                     Lanmevia.Singleton<GameManager>.Instance.PlayerCameraController.mouseOrbit.OrbitX =
-                        Lanmevia.Singleton<GameManager>.Instance.PlayerCamera.transform.rotation.eulerAngles.x;
-                    Lanmevia.Singleton<GameManager>.Instance.PlayerCameraController.mouseOrbit.OrbitY =
                         Lanmevia.Singleton<GameManager>.Instance.PlayerCamera.transform.rotation.eulerAngles.y;
+                    Lanmevia.Singleton<GameManager>.Instance.PlayerCameraController.mouseOrbit.OrbitY =
+                        Lanmevia.Singleton<GameManager>.Instance.PlayerCamera.transform.rotation.eulerAngles.x;
+                    // A pitch above 180 is mapped to a negative value, as on a normal exit.
+                    if (Lanmevia.Singleton<GameManager>.Instance.PlayerCameraController.mouseOrbit.OrbitY > 180f)
+                        Lanmevia.Singleton<GameManager>.Instance.PlayerCameraController.mouseOrbit.OrbitY -= 360f;
                     Lanmevia.Singleton<GameManager>.Instance.PlayerCamera.transform.position =
                         player.transform.position - lookAtDir *
                         Lanmevia.Singleton<GameManager>.Instance.PlayerCameraController.mouseOrbit.Distance;
