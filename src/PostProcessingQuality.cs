@@ -27,11 +27,11 @@ public class PostProcessingQuality : MonoBehaviour
         
         if(!bloomLayer)
             volume.profile.TryGetSettings<Bloom>(out bloomLayer);
+
+        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
     }
 
     private void Start() {
-        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
-
         SetQuality();
     }
 

@@ -155,6 +155,21 @@ public class SettingsTests : GameTest, IDisposable
         Assert.Equal(4, QualitySettings.GetQualityLevel());
     }
 
+    [Fact]
+    public void PostProcessingSwitchedOffAndOnAgainStillFollowsTheBloomOption()
+    {
+        PlayerPrefs.SetInt(SettingKeys.GraphicsPresetKey, 4);
+        PlayerPrefs.SetInt(SettingKeys.BloomKey, 1);
+        StartEndlessOnFoot();
+        PostProcessingQuality quality = UnityEngine.Object.FindObjectOfType<PostProcessingQuality>();
+        quality.enabled = false;
+        quality.enabled = true;
+
+        Get<Toggle>(Tab(OpenSettingsInThePauseMenu(), "Graphics"), "Bloom").isOn = false;
+
+        Assert.False(Bloom().enabled.value);
+    }
+
     /// <summary>The world's post-processing bloom.</summary>
     private static UnityEngine.Rendering.PostProcessing.Bloom Bloom()
     {
