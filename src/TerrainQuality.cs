@@ -7,6 +7,7 @@ public class TerrainQuality : MonoBehaviour
     public Terrain terrain;
 
     void OnEnable(){
+        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
     }
 
     void OnValidate(){
@@ -15,8 +16,6 @@ public class TerrainQuality : MonoBehaviour
     }
 
     private void Start() {
-        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
-
         SetQuality();
     }
 

@@ -142,6 +142,21 @@ public class SettingsTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void TerrainSwitchedOffAndOnAgainStillFollowsThePreset()
+    {
+        PlayerPrefs.SetInt(SettingKeys.GraphicsPresetKey, 1);
+        StartEndlessOnFoot();
+        TerrainQuality quality = UnityEngine.Object.FindObjectOfType<TerrainQuality>();
+        quality.enabled = false;
+        quality.enabled = true;
+
+        Move(Get<StandardOptionSelector>(Tab(OpenSettingsInThePauseMenu(), "Graphics"), "Preset"), MoveDirection.Right);
+        Engine.Step();
+
+        Assert.Equal(10f, quality.terrain.heightmapPixelError);
+    }
+
+    [Fact]
     public void SingleOptionOnTheCustomPresetAppliesWithoutChangingTheLevel()
     {
         PlayerPrefs.SetInt(SettingKeys.GraphicsPresetKey, 4);
