@@ -53,12 +53,12 @@ public class ReflectionsController : MonoBehaviour
             probe = gameObject.AddComponent<ReflectionProbe>();
             InitProbe();
         }
+        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
     }
 
     private void Start()
     {
         SetQuality();
-        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
     }
 
     private void OnDisable()
