@@ -25,9 +25,11 @@ public class AtmosQuality : MonoBehaviour
             skybox = GetComponent<SkyboxController>();
     }
 
-    private void Start() {
+    private void OnEnable() {
         GraphicsManager.OnChangeGraphicsQuality += SetQuality;
+    }
 
+    private void Start() {
         SetQuality();
     }
 

@@ -9,9 +9,11 @@ public class SunQuality : MonoBehaviour
     const int CHARACTER_LAYER = 16;
     const int VEHICLE_LAYER = 18;
 
-    private void Start() {
+    private void OnEnable() {
         GraphicsManager.OnChangeGraphicsQuality += SetQuality;
+    }
 
+    private void Start() {
         SetQuality();
     }
 

@@ -28,6 +28,7 @@ public class VegetationQuality: MonoBehaviour
         {
             vs = GetComponent<VegetationSystemPro>();
         }
+        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
     }
 
     void OnValidate()
@@ -40,7 +41,6 @@ public class VegetationQuality: MonoBehaviour
 
     void Start()
     {
-        GraphicsManager.OnChangeGraphicsQuality += SetQuality;
         SetQuality();
     }
 
