@@ -95,10 +95,9 @@ public class TimelineAudioControllerBehaviour : PlayableBehaviour {
     void PlayInstanced() {
         if (audioInstance.isValid()) {
             audioInstance.start();
-            // Release right after start lets FMOD free the instance once it finishes. Clearing the
-            // handle means later pauses cannot stop this sound.
+            // Release right after start lets FMOD free the instance once it finishes. The handle is
+            // kept, so a pause or graph stop can still stop this sound.
             audioInstance.release();
-            audioInstance.clearHandle();
         }
     }
 }
