@@ -34,8 +34,8 @@ public class AudioTriggerSetAmbienceRegion : MonoBehaviour
     {
         if (UpdateOnExit && other.CompareTag(PlayerTag))
         {
-            // Exit also sets Region; DefaultRegion is not used by any of the handlers shown.
-            AudioControllerFMOD.AmbienceRegion = Region;
+            // Leaving restores DefaultRegion.
+            AudioControllerFMOD.AmbienceRegion = DefaultRegion;
         }
     }
 }
