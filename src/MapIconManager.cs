@@ -213,8 +213,12 @@ public class MapIconManager : Singleton<MapIconManager>
         }
 
         // Returns null when no doorbell in the scene matches an address still awaiting delivery;
-        // the addressed icon helpers then dereference it.
+        // then there is nowhere to put the icon, and none is added.
         var owner = FindQuestOwner(address);
+        if (owner == null)
+        {
+            return;
+        }
         var asyncHandle = Addressables.LoadAssetAsync<Texture2D>(QUEST_ICON_PATH + sprite + ".png");
         asyncHandle.WaitForCompletion();
         var texture = asyncHandle.Result;
