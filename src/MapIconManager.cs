@@ -212,7 +212,7 @@ public class MapIconManager : Singleton<MapIconManager>
             Debug.Log($"Add quest icon for {quest}, belongs to address {address.ToString()}, with sprite {sprite}");
         }
 
-        // Returns null when no doorbell in the scene matches an address still awaiting delivery;
+        // Returns null when no doorbell in the scene matches the address while it awaits delivery;
         // then there is nowhere to put the icon, and none is added.
         var owner = FindQuestOwner(address);
         if (owner == null)
@@ -323,7 +323,7 @@ public class MapIconManager : Singleton<MapIconManager>
         {
             foreach (var mail in Singleton<PlayerManager>.Instance.DeliveryData.AddressesMailToDeliver)
             {
-                if (door.Address == mail.Address)
+                if (door.Address == mail.Address && mail.Address == lookup)
                 {
                     return door.gameObject;
                 }
