@@ -661,6 +661,12 @@ public class DataManager
         }
         RequestSpriteData(data.Name, (bytes) =>
         {
+            // A missing folder or file answers with no texture, and then with no sprite.
+            if (bytes == null)
+            {
+                callback?.Invoke(null);
+                return;
+            }
             if (!spriteCache.ContainsKey(data.Name))
             {
                 spriteCache.Add(data.Name, Sprite.Create(bytes, new Rect(0.0f, 0.0f, bytes.width, bytes.height), new Vector2(0.5f, 0.5f), 100.0f, 0U, SpriteMeshType.FullRect));
@@ -683,6 +689,12 @@ public class DataManager
         }
         RequestSpriteDataPhoto(name, (bytes) =>
         {
+            // A missing folder or file answers with no texture, and then with no sprite.
+            if (bytes == null)
+            {
+                callback?.Invoke(null);
+                return;
+            }
             if (!spriteCache.ContainsKey(name))
             {
                 spriteCache.Add(name, Sprite.Create(bytes, new Rect(0.0f, 0.0f, bytes.width, bytes.height), new Vector2(0.5f, 0.5f), 100.0f, 0U, SpriteMeshType.FullRect));

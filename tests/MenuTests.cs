@@ -172,6 +172,21 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void LoadBrowserFillsTheCardOfASaveWhoseScreenshotIsMissing()
+    {
+        SaveAndQuitToMenu();
+        foreach (string png in Directory.GetFiles(SavesFolder, "*.png")) File.Delete(png);
+        MainMenuController menu = Object.FindObjectOfType<MainMenuController>();
+
+        menu.LoadGameButton.onClick.Invoke();
+        Engine.Run(3);
+
+        UISaveGameEntry card = Assert.Single(Cards(menu));
+        Assert.Null(card.Image.sprite);
+        Assert.Equal("Wednesday September 3", card.LabelTitle.text);
+    }
+
+    [Fact]
     public void LoadBrowserGoesBackToTheMenuOnBackAndOnEscapeAndItsPopupCancels()
     {
         SaveAndQuitToMenu();
